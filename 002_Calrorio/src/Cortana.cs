@@ -1,0 +1,6 @@
+namespace Calrorio
+{
+    internal class Cortana
+    {
+    }
+}

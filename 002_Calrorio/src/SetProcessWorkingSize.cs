@@ -1,0 +1,33 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Calrorio
+{
+    class SetProcessWorkingSize
+    {
+        [DllImport("KERNEL32.DLL", EntryPoint = "SetProcessWorkingSetSize", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+        internal static extern bool SetProcessWorkingSetSize(IntPtr pProcess, int dwMinimumWorkingSetSize, int dwMaximumWorkingSetSize);
+        [DllImport("KERNEL32.DLL", EntryPoint = "GetCurrentProcess", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+        internal static extern IntPtr GetCurrentProcess();
+
+        /// <summary>
+        /// Returns true whenever the call does not throw; the Win32 result is not checked.
+        /// </summary>
+        public static bool FlushMemory()
+        {
+            try
+            {
+                // setting -1, -1 trims the process working set
+                SetProcessWorkingSetSize(GetCurrentProcess(), -1, -1);
+                return true;
+            }
+            catch (Exception e)
+            {
+                App.LogException(e);
+                return false;
+            }
+
+        }
+    }
+
+}
