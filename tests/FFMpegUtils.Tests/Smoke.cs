@@ -1,0 +1,9 @@
+using Xunit;
+namespace FFMpegUtils.Tests
+{
+    public class SmokeTests
+    {
+        [Fact]
+        public void Runs() { Assert.True(true); }
+    }
+}
