@@ -167,10 +167,7 @@ namespace FFMpegUtils
             // a comma.
             strResult += "  -vf fps=" + fpsOut.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
-            strResult += " \"" + ThumbnailDirectory;
-            // The closing quote is never added, so the output argument has an opening quote with
-            // nothing to end it.
-            strResult += "\\thumbnail%d.jpg";
+            strResult += " \"" + Path.Combine(ThumbnailDirectory, "thumbnail%d.jpg") + "\"";
             return strResult;
         }
 

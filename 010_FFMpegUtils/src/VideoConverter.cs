@@ -259,13 +259,13 @@ namespace FFMpegUtils
 
                 if (fields.Length == 4)
                 {
-                    // The last field is passed as milliseconds, so ".45" becomes 45 ms rather than
-                    // 450 ms. Any other number of fields leaves Duration at zero.
+                    // The last field is hundredths, so ".45" becomes 450 ms. Any other number of
+                    // fields leaves Duration at zero.
                     result.Duration = new TimeSpan(0,
                                                 System.Convert.ToInt16(fields[0]),
                                                 System.Convert.ToInt16(fields[1]),
                                                 System.Convert.ToInt16(fields[2]),
-                                                System.Convert.ToInt16(fields[3]));
+                                                System.Convert.ToInt16(fields[3]) * 10);
                 }
 
             }
