@@ -10,6 +10,9 @@ namespace RenteVel
     /// </summary>
     class MitarenRunningMonitor : IDisposable
     {
+        // The program's process carries its assembly name.
+        public const string ProcessName = "Calrorio";
+
         private readonly Timer _pollTimer;
         private readonly int _gracePeriodMs;
         private readonly DateTime _startTime;
@@ -47,9 +50,9 @@ namespace RenteVel
 
         private void OnPoll(object sender, EventArgs e)
         {
-            // Matches by process name only, so any process named Mitaren counts as running,
+            // Matches by process name only, so any process named Calrorio counts as running,
             // whatever its path.
-            bool running = Process.GetProcessesByName("Mitaren").Length > 0;
+            bool running = Process.GetProcessesByName(ProcessName).Length > 0;
 
             if (running)
             {
