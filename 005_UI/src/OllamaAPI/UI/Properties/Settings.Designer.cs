@@ -12,5 +12,16 @@ namespace OllamaAPI.UI.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:11434")]
+        public string OllamaBaseUrl {
+            get {
+                return ((string)(this["OllamaBaseUrl"]));
+            }
+            set {
+                this["OllamaBaseUrl"] = value;
+            }
+        }
     }
 }
