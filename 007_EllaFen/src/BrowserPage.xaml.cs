@@ -28,6 +28,23 @@ namespace EllaFen
         {
             Init();            
         }
+
+        void Init()
+        {
+            InitializeComponent();
+            m_ScriptManager = new JavascriptManager(this);
+            webBrowser.ObjectForScripting = m_ScriptManager;
+            webBrowser.NavigateError += BrowserPage_NavigateError;
+            webBrowser.NewWindow2 += OnlineViewerPage_NewWindow2;
+            webBrowser.NewWindow3 += MainWindow_NewWindow3;
+            webBrowser.NavigateComplete2 += OnlineViewerPage_NavigateComplete2;
+            webBrowser.DocumentCompleted += (s, e) =>
+            {
+                FormHostBorder.Visibility = Visibility.Visible;
+                webBrowser.Document.MouseDown += (o, a) => webBrowser_MouseEvent("MouseDown", o, a);
+                webBrowser.Document.MouseMove += (o, a) => webBrowser_MouseEvent("MouseMove", o, a);
+            };
+        }
         
         // Cancels the failed navigation and shows an offline notice in its place.
         private void BrowserPage_NavigateError(object pDisp, ref object URL, ref object Frame, ref object StatusCode, ref bool Cancel)
@@ -211,7 +228,7 @@ namespace EllaFen
             { }
         }
 
-        public void PlayYoutubeVideo(string strYoutubeID, bool bFirstTime)
+        public void PlayYoutubeVideo(string strYoutubeID, bool bFirstTime = false)
         {
             string strURL = YoutubeURLParser.GetHTMLTemplatePath("youtubeplayertemplate.aspx?videoid=" + strYoutubeID);            
 

@@ -350,7 +350,7 @@ namespace EllaFen
       TabSet tabSet,
       string url,
       string title,
-      MitarenBrowserPage browserPage,
+      MitarenBrowserPage browserPage = null,
       string engineName = null,
       string engineColor = null)
     {

@@ -169,6 +169,9 @@ namespace EllaFen
             root.Children.Add(BackgroundBorder);
 
             btnLighthouse = new Button();
+            btnLighthouse.Click += Lighthouse_Click;
+            btnLighthouse.MouseEnter += Lighthouse_MouseEnter;
+            btnLighthouse.MouseLeave += Lighthouse_MouseLeave;
             root.Children.Add(btnLighthouse);
 
             PinToolbar = new ToggleButton();
@@ -284,6 +287,10 @@ namespace EllaFen
             compactTabsContent.Children.Add(TabBarPinButton);
 
             NewTabStrip = new TabStripControl();
+            NewTabStrip.TabSelected += NewTabStrip_TabSelected;
+            NewTabStrip.TabCloseRequested += NewTabStrip_TabCloseRequested;
+            NewTabStrip.TabPinToggled += NewTabStrip_TabPinToggled;
+            NewTabStrip.NewTabRequested += NewTabStrip_NewTabRequested;
             compactTabsContent.Children.Add(NewTabStrip);
 
             CompactTabsPanelBorder.Child = compactTabsContent;
@@ -294,6 +301,7 @@ namespace EllaFen
             TabsPanel = new Grid();
             TabsPanelBorder = new Border();
             TabsList = new ListBox();
+            TabsList.SetBinding(ItemsControl.ItemsSourceProperty, new System.Windows.Data.Binding("SortedPages"));
             TabsList.MouseMove += TabsPanel_MouseMove;
             TabsList.SelectionChanged += TabsList_SelectionChanged;
             TabsPanelBorder.Child = TabsList;
@@ -470,6 +478,7 @@ namespace EllaFen
             // Tab count
             TabButtonPanel = new Grid();
             TabCountText = new TextBlock();
+            TabCountText.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding("TabCount"));
             TabButtonPanel.Children.Add(TabCountText);
             root.Children.Add(TabButtonPanel);
 
@@ -506,6 +515,8 @@ namespace EllaFen
             root.Children.Add(DownloadPanel);
 
             ControlBox = new ControlBox();
+            ControlBox.ButtonClick += ControlBox_ButtonClick;
+            ControlBox.DeviceClick += ControlBox_DeviceClick;
             root.Children.Add(ControlBox);
 
             // Credential notification

@@ -147,7 +147,7 @@ namespace EllaFen
                     pageData.PinnedOrder = DateTime.Now.Ticks;
                     if (!string.IsNullOrEmpty(pageData.Url))
                     {
-                        Navigate(pageData.Url, addToHistory: false);
+                        Navigate(pageData.Url);
                     }
                 }
                 else

@@ -1,7 +1,4 @@
 using FFMpegUtils;
-using Google.Apis.Services;
-using Google.Apis.YouTube.v3;
-using Google.Apis.YouTube.v3.Data;
 using HtmlAgilityPack;
 using Microsoft.Web.WebView2.Core;
 using TelmeTo;
@@ -172,6 +169,17 @@ namespace EllaFen
 
 		private void HideCompactTabsPanelAnimated()
 		{
+			// The reverse of ShowCompactTabsPanelAnimated: the strip folds up, then collapses.
+			var scaleAnimation = new DoubleAnimation
+			{
+				To = 0,
+				Duration = new Duration(TimeSpan.FromMilliseconds(250)),
+				EasingFunction = new QuadraticEase { EasingMode = EasingMode.EaseIn }
+			};
+			scaleAnimation.Completed += (s, e) => CompactTabsPanel.Visibility = Visibility.Collapsed;
+			CompactTabsScaleTransform.BeginAnimation(ScaleTransform.ScaleYProperty, scaleAnimation);
+
+			ToolBarOverlay.SetTabsToggleState(false);
 		}
 
 		private void CompactTabItem_Click(object sender, RoutedEventArgs e)

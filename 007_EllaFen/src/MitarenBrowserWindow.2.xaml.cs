@@ -1,6 +1,4 @@
 using EllaFen.TabbedBrowser;
-using FenveriaDesktop;
-using FenveriaDesktop.Helpers;
 using FFMpegUtils;
 using HtmlAgilityPack;
 using MailKit;
@@ -9,7 +7,6 @@ using MailKit.Net.Smtp;
 using MailKit.Search;
 using MimeKit;
 using Microsoft.Web.WebView2.Core;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Newtonsoft.Json;
 using System;
 using System.Drawing;
@@ -24,9 +21,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using FenveriaDesktop.Properties;
-using FenveriaDesktop.ViewModels;
-using FenveriaDesktop.Models;
 using System.Windows.Input;
 using System.Windows.Media.Effects;
 

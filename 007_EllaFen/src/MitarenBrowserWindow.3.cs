@@ -11,12 +11,9 @@ using System.Speech.Synthesis;
 using System.Windows.Shapes;
 using System.Windows.Media.Animation;
 using TelmeTo;
-using YoutubeExtractor;
 using System.Web;
 using System.Net.Http;
 using System.Net.NetworkInformation;
-using EllaFen.WelcomeScreen;
-using EllaFen.MailScreen;
 
 namespace EllaFen
 {
@@ -31,7 +28,7 @@ namespace EllaFen
         /// after an await. Unless a case returns early, the command and its possibly rewritten
         /// param are forwarded to OnOverlayEvent after the switch.
         /// </summary>
-        public async void RunCommand(string command, object param)
+        public async void RunCommand(string command, object param = null)
         {
             command = command.ToLower();
             MitarenLogger.LogCommand($"MitarenBrowserWindow.RunCommand({command})");
@@ -974,6 +971,7 @@ namespace EllaFen
                         OverlayEvent?.Invoke("openfileexplorer", myDownloads);
                         break;
 
+                    case "find":
                     case "findonpage":
                         try
                         {

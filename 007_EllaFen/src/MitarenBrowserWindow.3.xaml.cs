@@ -20,9 +20,7 @@ using System.Windows.Media.Effects;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using SharpCapture_Library;
 using TelmeTo;
-using WebBrowserMedia;
 using EllaFen.TabbedBrowser;
 
 namespace EllaFen
@@ -603,11 +601,6 @@ namespace EllaFen
         }
 
         /// <summary>
-        /// DNS lookup results, kept for the life of the session.
-        /// </summary>
-        private static readonly ConcurrentDictionary<string, bool> DnsCache = new ConcurrentDictionary<string, bool>();
-
-        /// <summary>
         /// Checks whether the hostname of the given URI resolves to an address.
         /// </summary>
         public static async Task<bool> IsValidURLAsync(string uriString)
@@ -874,6 +867,7 @@ h1 {{ font-size: 28px; font-weight: 600; margin-bottom: 8px; color: {theme.Headi
             }
         }
 
+#if USES_OTHER_PRODUCT // repeat of RunCommand in MitarenBrowserWindow.3.cs (the fuller one); it uses another product's types, so it stays out of the build
         public async void RunCommand(string command, object param = null)
         {
             MitarenLogger.LogEvent($"[Browser][Nav] RunCommand — command='{command}', param='{param}', thread={System.Threading.Thread.CurrentThread.ManagedThreadId}");
@@ -1533,5 +1527,6 @@ h1 {{ font-size: 28px; font-weight: 600; margin-bottom: 8px; color: {theme.Headi
                     }
             }
         }
+#endif
     }
 }

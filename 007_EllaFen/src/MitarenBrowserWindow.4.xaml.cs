@@ -1,4 +1,3 @@
-using Google.Apis.Util;
 using Microsoft.Web.WebView2.Core;
 using TreeView = System.Windows.Controls.TreeView;
 using Microsoft.Win32;
@@ -18,9 +17,7 @@ using DrawingColor = System.Drawing.Color;
 using Image = System.Windows.Controls.Image;
 using Point = System.Windows.Point;
 using MessageBox = System.Windows.MessageBox;
-using NotificationWindow = EllaFen.Notifications.NotificationWindow;
 using Application = System.Windows.Application;
-using Osk = EllaFen.OnScreenKeyboard;
 using ThreadingTimer = System.Threading.Timer;
 
 namespace EllaFen

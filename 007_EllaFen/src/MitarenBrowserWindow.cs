@@ -1051,9 +1051,9 @@ namespace EllaFen
                 // page do not navigate the frame again. Declaring it as null first lets the lambda
                 // refer to itself.
                 MitarenBrowserPage.BrowserEventHandler tempHandler = null;
-                tempHandler = (browser, ev) =>
+                tempHandler = (strEvent, param) =>
                 {
-                    if (ev.Action == MitarenBrowserPage.BrowserAction.PageLoaded)
+                    if (strEvent == "navigationcompleted")
                     {
                         targetPage.BrowserEvent -= tempHandler;
                         BrowserFrame.Navigate(targetPage);

@@ -196,7 +196,7 @@ namespace EllaFen
             ShareFormUrlPlaceholder.Visibility = string.IsNullOrEmpty(url) ? Visibility.Visible : Visibility.Collapsed;
             _shareFormCurrentUrl = url;
 
-            string videoId = GetYouTubeVideoId(url);
+            string videoId = YoutubeURLParser.GetYoutubeIDFromURL(url);
             if (!string.IsNullOrEmpty(videoId))
             {
                 SetYouTubeThumbnail(ShareFormThumbnailImage, videoId);
@@ -426,7 +426,7 @@ namespace EllaFen
             ShareFormUrl.Text = url;
             ShareFormUrlPlaceholder.Visibility = string.IsNullOrEmpty(url) ? Visibility.Visible : Visibility.Collapsed;
 
-            string videoId = GetYouTubeVideoId(url);
+            string videoId = YoutubeURLParser.GetYoutubeIDFromURL(url);
             if (!string.IsNullOrEmpty(videoId))
             {
                 SetYouTubeThumbnail(ShareFormThumbnailImage, videoId);

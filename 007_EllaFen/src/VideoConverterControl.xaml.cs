@@ -1,4 +1,4 @@
-using FFMPEGUtils;
+using FFMpegUtils;
 using Microsoft.Win32;
 using System;
 using System.ComponentModel;
@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using EllaFen.TelmeToCommon;
 using Path = System.IO.Path;
 
 namespace EllaFen

@@ -379,7 +379,7 @@ namespace EllaFen
 		{
 			set
 			{
-				RenteVel.Data = Geometry.Parse(value);
+				BackgroundPath.Data = Geometry.Parse(value);
             }
         }
 

@@ -1,5 +1,4 @@
 using TelmeTo;
-using TelmeTo.Mail;
 
 using System;
 using System.Collections.Generic;
@@ -17,9 +16,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 
-using ColorPicker;
-using ColorPicker.Models;
-using ColorPicker.Generators;
 
 using HtmlAgilityPack;
 

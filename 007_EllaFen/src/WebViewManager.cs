@@ -251,7 +251,7 @@ namespace EllaFen
                 return Entries
                     .Where(e => !e.BrowserPage.IsDisposed && e.BrowserPage.IsCoreWebView2Available())
                     .Select(e => e.BrowserPage.webView)
-                    .ToList();
+                    .ToList<WebView2>();
             }
         }
 

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.ComponentModel;
 
-using YoutubeSearchV3;
+using static EllaFen.YoutubeSearchV3;
 
 namespace EllaFen
 {

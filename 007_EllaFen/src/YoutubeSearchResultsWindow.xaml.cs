@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using System.Windows.Threading;
-using YoutubeSearchV3;
+using static EllaFen.YoutubeSearchV3;
 
 namespace EllaFen
 {

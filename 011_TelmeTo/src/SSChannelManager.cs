@@ -1806,7 +1806,7 @@ LogEvent("unsubscribing from " + channel.Name);
         {
             try
             {
-                TelmeToChannel channel = ServiceClient.IsChannelNameAvailable(strChannelName);
+                TelmeToDBResult channel = ServiceClient.IsChannelNameAvailable(strChannelName);
                 if (channel.Results == TelmeToDBResults.Success) return true;
 
             }

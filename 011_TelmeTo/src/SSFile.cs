@@ -18,6 +18,7 @@ using Amazon.S3;
 using Amazon.S3.Model;
 using Amazon;
 using Amazon.Runtime;
+using S3Bucket = TelmeTo.S3.S3Bucket;
 
 
 

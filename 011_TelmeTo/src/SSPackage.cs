@@ -611,7 +611,7 @@ namespace TelmeTo
                 for (int index = this.Files.Count - 1; index >= 0; index--)
                 {
                     SSFile file = this.Files[index];
-                    if (file.DownloadStatus == SSFile.DownloadStatuses.Complete)
+                    if (file.DownloadStatus == SSFile.DownloadStatusCode.Ready)
                     {
                         files.Add(file);
                     }
@@ -865,7 +865,7 @@ namespace TelmeTo
                             }
                             else
                             {
-                                if (file.DownloadStatus != SSFile.DownloadStatuses.Complete)
+                                if (file.DownloadStatus != SSFile.DownloadStatusCode.Ready)
                                 {
                                     this.LogEvent(file.Name + " not ready: " + file.DownloadStatus);
                                     return false;
@@ -874,7 +874,7 @@ namespace TelmeTo
                         }
                         if (this.Upload)
                         {
-                            if (file.UploadStatus != SSFile.UploadStatuses.Complete)
+                            if (file.UploadStatus != SSFile.UploadStatusCode.Ready)
                             {
                                 this.LogEvent(file.Name + " not ready: " + file.Error + " UploadStatus: " + file.UploadStatus);
                                 return false;
@@ -1301,7 +1301,7 @@ namespace TelmeTo
                     return;
                 }
                 this.ServerNotified = true; // don't keep notifying the server
-                if (result.Results != ServiceReference.DBResultTypes.Success)
+                if (result.Results != ServiceReference.TelmeToDBResults.Success)
                 {
                     this.LogEvent("error in ServiceClient_UpdatePackageCompleted :" + result.Message);
                     this.RecordNotificationFailure(result.Message);

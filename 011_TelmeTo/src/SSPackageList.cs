@@ -1,6 +1,5 @@
 using Meziantou.Framework.WPF.Collections;
 using Newtonsoft.Json;
-using TelmeTo.Services.LocalVm;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,4 +1,3 @@
-using Amazon.SimpleDB.Model;
 using Microsoft.Win32;
 using TelmeTo.S3;
 using System.Net.Http;

@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
-using EllaFen.Controls;
-using EllaFen.Models;
 
 namespace EllaFen.TabbedBrowser
 {

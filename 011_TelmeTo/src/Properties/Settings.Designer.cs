@@ -12,5 +12,13 @@ namespace TelmeTo.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8733/TelmeToService.svc")]
+        public string TelmeToServiceAddress {
+            get {
+                return ((string)(this["TelmeToServiceAddress"]));
+            }
+        }
     }
 }

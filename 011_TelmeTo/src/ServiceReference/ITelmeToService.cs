@@ -317,20 +317,20 @@ namespace TelmeTo.ServiceReference {
         TelmeTo.ServiceReference.TelmeToDBResult EndUpdatePackageWithBaseObject(System.IAsyncResult result);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ITelmeToService/GetVeamSendPayload", ReplyAction="http://tempuri.org/ITelmeToService/GetVeamSendPayloadResponse")]
-        TelmeTo.ServiceReference.TelmeToPackage.VeamLocalSendItem[] GetVeamSendPayload(string strPackageID);
+        TelmeTo.ServiceReference.TelmeToPackage.DraveliaLocalSendItem[] GetDraveliaSendPayload(string strPackageID);
         
         [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/ITelmeToService/GetVeamSendPayload", ReplyAction="http://tempuri.org/ITelmeToService/GetVeamSendPayloadResponse")]
-        System.IAsyncResult BeginGetVeamSendPayload(string strPackageID, System.AsyncCallback callback, object asyncState);
+        System.IAsyncResult BeginGetDraveliaSendPayload(string strPackageID, System.AsyncCallback callback, object asyncState);
         
-        TelmeTo.ServiceReference.TelmeToPackage.VeamLocalSendItem[] EndGetVeamSendPayload(System.IAsyncResult result);
+        TelmeTo.ServiceReference.TelmeToPackage.DraveliaLocalSendItem[] EndGetDraveliaSendPayload(System.IAsyncResult result);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ITelmeToService/ReportVeamLocalSend", ReplyAction="http://tempuri.org/ITelmeToService/ReportVeamLocalSendResponse")]
-        TelmeTo.ServiceReference.TelmeToDBResult ReportVeamLocalSend(string strPackageID, string[] failedRecipientIDs, string strClientSummary);
+        TelmeTo.ServiceReference.TelmeToDBResult ReportDraveliaLocalSend(string strPackageID, string[] failedRecipientIDs, string strClientSummary);
         
         [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/ITelmeToService/ReportVeamLocalSend", ReplyAction="http://tempuri.org/ITelmeToService/ReportVeamLocalSendResponse")]
-        System.IAsyncResult BeginReportVeamLocalSend(string strPackageID, string[] failedRecipientIDs, string strClientSummary, System.AsyncCallback callback, object asyncState);
+        System.IAsyncResult BeginReportDraveliaLocalSend(string strPackageID, string[] failedRecipientIDs, string strClientSummary, System.AsyncCallback callback, object asyncState);
         
-        TelmeTo.ServiceReference.TelmeToDBResult EndReportVeamLocalSend(System.IAsyncResult result);
+        TelmeTo.ServiceReference.TelmeToDBResult EndReportDraveliaLocalSend(System.IAsyncResult result);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ITelmeToService/InitiatePackageDownload", ReplyAction="http://tempuri.org/ITelmeToService/InitiatePackageDownloadResponse")]
         string InitiatePackageDownload(string strPackageID, string strUserID, string strInstallationID);
@@ -693,20 +693,20 @@ namespace TelmeTo.ServiceReference {
         string EndAddRecipientToPackage(System.IAsyncResult result);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ITelmeToService/ForwardVeam", ReplyAction="http://tempuri.org/ITelmeToService/ForwardVeamResponse")]
-        string ForwardVeam(string strSender, string strPassword, TelmeTo.ServiceReference.AjaxServiceRecipient[] Recipients, string strPackageID, string strMessage);
+        string ForwardDravelia(string strSender, string strPassword, TelmeTo.ServiceReference.AjaxServiceRecipient[] Recipients, string strPackageID, string strMessage);
         
         [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/ITelmeToService/ForwardVeam", ReplyAction="http://tempuri.org/ITelmeToService/ForwardVeamResponse")]
-        System.IAsyncResult BeginForwardVeam(string strSender, string strPassword, TelmeTo.ServiceReference.AjaxServiceRecipient[] Recipients, string strPackageID, string strMessage, System.AsyncCallback callback, object asyncState);
+        System.IAsyncResult BeginForwardDravelia(string strSender, string strPassword, TelmeTo.ServiceReference.AjaxServiceRecipient[] Recipients, string strPackageID, string strMessage, System.AsyncCallback callback, object asyncState);
         
-        string EndForwardVeam(System.IAsyncResult result);
+        string EndForwardDravelia(System.IAsyncResult result);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ITelmeToService/ReplyToVeam", ReplyAction="http://tempuri.org/ITelmeToService/ReplyToVeamResponse")]
-        string ReplyToVeam(string strSender, string strPassword, string strRecipient, string strPackageID, string strMessage);
+        string ReplyToDravelia(string strSender, string strPassword, string strRecipient, string strPackageID, string strMessage);
         
         [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/ITelmeToService/ReplyToVeam", ReplyAction="http://tempuri.org/ITelmeToService/ReplyToVeamResponse")]
-        System.IAsyncResult BeginReplyToVeam(string strSender, string strPassword, string strRecipient, string strPackageID, string strMessage, System.AsyncCallback callback, object asyncState);
+        System.IAsyncResult BeginReplyToDravelia(string strSender, string strPassword, string strRecipient, string strPackageID, string strMessage, System.AsyncCallback callback, object asyncState);
         
-        string EndReplyToVeam(System.IAsyncResult result);
+        string EndReplyToDravelia(System.IAsyncResult result);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ITelmeToService/ChangePassword", ReplyAction="http://tempuri.org/ITelmeToService/ChangePasswordResponse")]
         string ChangePassword(string strUserID, string strHashedPassword, string strNewPassword);

@@ -2,8 +2,6 @@ namespace TelmeTo.ServiceReference {
     using System.Data;
     
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public partial class TelmeToServiceClient : System.ServiceModel.ClientBase<ITelmeToService>, ITelmeToService {
         
         private void OnDeleteDatabaseItemCompleted(object state) {

@@ -1,6 +1,4 @@
 namespace TelmeTo.ServiceReference {
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public partial class TelmeToServiceClient : System.ServiceModel.ClientBase<ITelmeToService>, ITelmeToService {
         
         public void LookupNotificationEmailAsync(string strPackageID, string strViewer, object userState) {

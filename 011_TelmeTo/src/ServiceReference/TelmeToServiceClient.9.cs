@@ -377,140 +377,140 @@ namespace TelmeTo.ServiceReference {
         /// Recipients is a typed array, unlike the other arguments. It is passed through as given,
         /// so changes the caller makes to it before the send completes may affect what is sent.
         /// </summary>
-        public string ForwardVeam(string strSender, string strPassword, AjaxServiceRecipient[] Recipients, string strPackageID, string strMessage) {
-            return base.Channel.ForwardVeam(strSender, strPassword, Recipients, strPackageID, strMessage);
+        public string ForwardDravelia(string strSender, string strPassword, AjaxServiceRecipient[] Recipients, string strPackageID, string strMessage) {
+            return base.Channel.ForwardDravelia(strSender, strPassword, Recipients, strPackageID, strMessage);
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        public System.IAsyncResult BeginForwardVeam(string strSender, string strPassword, AjaxServiceRecipient[] Recipients, string strPackageID, string strMessage, System.AsyncCallback callback, object asyncState) {
-            return base.Channel.BeginForwardVeam(strSender, strPassword, Recipients, strPackageID, strMessage, callback, asyncState);
+        public System.IAsyncResult BeginForwardDravelia(string strSender, string strPassword, AjaxServiceRecipient[] Recipients, string strPackageID, string strMessage, System.AsyncCallback callback, object asyncState) {
+            return base.Channel.BeginForwardDravelia(strSender, strPassword, Recipients, strPackageID, strMessage, callback, asyncState);
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        public string EndForwardVeam(System.IAsyncResult result) {
-            return base.Channel.EndForwardVeam(result);
+        public string EndForwardDravelia(System.IAsyncResult result) {
+            return base.Channel.EndForwardDravelia(result);
         }
         
         /// <summary>
         /// Index 2 is the only element not cast to string. Moving the Recipients position in
-        /// ForwardVeamAsync without moving it here makes this cast throw.
+        /// ForwardDraveliaAsync without moving it here makes this cast throw.
         /// </summary>
-        private System.IAsyncResult OnBeginForwardVeam(object[] inValues, System.AsyncCallback callback, object asyncState) {
+        private System.IAsyncResult OnBeginForwardDravelia(object[] inValues, System.AsyncCallback callback, object asyncState) {
             string strSender = ((string)(inValues[0]));
             string strPassword = ((string)(inValues[1]));
             AjaxServiceRecipient[] Recipients = ((AjaxServiceRecipient[])(inValues[2]));
             string strPackageID = ((string)(inValues[3]));
             string strMessage = ((string)(inValues[4]));
-            return this.BeginForwardVeam(strSender, strPassword, Recipients, strPackageID, strMessage, callback, asyncState);
+            return this.BeginForwardDravelia(strSender, strPassword, Recipients, strPackageID, strMessage, callback, asyncState);
         }
         
-        private object[] OnEndForwardVeam(System.IAsyncResult result) {
-            string retVal = this.EndForwardVeam(result);
+        private object[] OnEndForwardDravelia(System.IAsyncResult result) {
+            string retVal = this.EndForwardDravelia(result);
             return new object[] {
                     retVal};
         }
         
         /// <summary>
-        /// Runs on the context captured at ForwardVeamAsync. Errors reach only subscribers to
-        /// ForwardVeamCompleted.
+        /// Runs on the context captured at ForwardDraveliaAsync. Errors reach only subscribers to
+        /// ForwardDraveliaCompleted.
         /// </summary>
-        private void OnForwardVeamCompleted(object state) {
-            if ((this.ForwardVeamCompleted != null)) {
+        private void OnForwardDraveliaCompleted(object state) {
+            if ((this.ForwardDraveliaCompleted != null)) {
                 System.ServiceModel.ClientBase<ITelmeToService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<ITelmeToService>.InvokeAsyncCompletedEventArgs)(state));
-                this.ForwardVeamCompleted(this, new ForwardVeamCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                this.ForwardDraveliaCompleted(this, new ForwardDraveliaCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
-        public void ForwardVeamAsync(string strSender, string strPassword, AjaxServiceRecipient[] Recipients, string strPackageID, string strMessage) {
-            this.ForwardVeamAsync(strSender, strPassword, Recipients, strPackageID, strMessage, null);
+        public void ForwardDraveliaAsync(string strSender, string strPassword, AjaxServiceRecipient[] Recipients, string strPackageID, string strMessage) {
+            this.ForwardDraveliaAsync(strSender, strPassword, Recipients, strPackageID, strMessage, null);
         }
         
-        public void ForwardVeamAsync(string strSender, string strPassword, AjaxServiceRecipient[] Recipients, string strPackageID, string strMessage, object userState) {
-            if ((this.onBeginForwardVeamDelegate == null)) {
-                this.onBeginForwardVeamDelegate = new System.ServiceModel.ClientBase<ITelmeToService>.BeginOperationDelegate(this.OnBeginForwardVeam);
+        public void ForwardDraveliaAsync(string strSender, string strPassword, AjaxServiceRecipient[] Recipients, string strPackageID, string strMessage, object userState) {
+            if ((this.onBeginForwardDraveliaDelegate == null)) {
+                this.onBeginForwardDraveliaDelegate = new System.ServiceModel.ClientBase<ITelmeToService>.BeginOperationDelegate(this.OnBeginForwardDravelia);
             }
-            if ((this.onEndForwardVeamDelegate == null)) {
-                this.onEndForwardVeamDelegate = new System.ServiceModel.ClientBase<ITelmeToService>.EndOperationDelegate(this.OnEndForwardVeam);
+            if ((this.onEndForwardDraveliaDelegate == null)) {
+                this.onEndForwardDraveliaDelegate = new System.ServiceModel.ClientBase<ITelmeToService>.EndOperationDelegate(this.OnEndForwardDravelia);
             }
-            if ((this.onForwardVeamCompletedDelegate == null)) {
-                this.onForwardVeamCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnForwardVeamCompleted);
+            if ((this.onForwardDraveliaCompletedDelegate == null)) {
+                this.onForwardDraveliaCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnForwardDraveliaCompleted);
             }
             // The sender and password go into the argument array in plain form and travel in that
             // form to the channel.
-            base.InvokeAsync(this.onBeginForwardVeamDelegate, new object[] {
+            base.InvokeAsync(this.onBeginForwardDraveliaDelegate, new object[] {
                         strSender,
                         strPassword,
                         Recipients,
                         strPackageID,
-                        strMessage}, this.onEndForwardVeamDelegate, this.onForwardVeamCompletedDelegate, userState);
+                        strMessage}, this.onEndForwardDraveliaDelegate, this.onForwardDraveliaCompletedDelegate, userState);
         }
         
         /// <summary>
-        /// Unlike ForwardVeam, this takes a single recipient string instead of an array.
+        /// Unlike ForwardDravelia, this takes a single recipient string instead of an array.
         /// </summary>
-        public string ReplyToVeam(string strSender, string strPassword, string strRecipient, string strPackageID, string strMessage) {
-            return base.Channel.ReplyToVeam(strSender, strPassword, strRecipient, strPackageID, strMessage);
+        public string ReplyToDravelia(string strSender, string strPassword, string strRecipient, string strPackageID, string strMessage) {
+            return base.Channel.ReplyToDravelia(strSender, strPassword, strRecipient, strPackageID, strMessage);
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        public System.IAsyncResult BeginReplyToVeam(string strSender, string strPassword, string strRecipient, string strPackageID, string strMessage, System.AsyncCallback callback, object asyncState) {
-            return base.Channel.BeginReplyToVeam(strSender, strPassword, strRecipient, strPackageID, strMessage, callback, asyncState);
+        public System.IAsyncResult BeginReplyToDravelia(string strSender, string strPassword, string strRecipient, string strPackageID, string strMessage, System.AsyncCallback callback, object asyncState) {
+            return base.Channel.BeginReplyToDravelia(strSender, strPassword, strRecipient, strPackageID, strMessage, callback, asyncState);
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        public string EndReplyToVeam(System.IAsyncResult result) {
-            return base.Channel.EndReplyToVeam(result);
+        public string EndReplyToDravelia(System.IAsyncResult result) {
+            return base.Channel.EndReplyToDravelia(result);
         }
         
         /// <summary>
         /// The five strings are read by position. Sender and recipient are both strings, so
-        /// swapping them in ReplyToVeamAsync would go unnoticed.
+        /// swapping them in ReplyToDraveliaAsync would go unnoticed.
         /// </summary>
-        private System.IAsyncResult OnBeginReplyToVeam(object[] inValues, System.AsyncCallback callback, object asyncState) {
+        private System.IAsyncResult OnBeginReplyToDravelia(object[] inValues, System.AsyncCallback callback, object asyncState) {
             string strSender = ((string)(inValues[0]));
             string strPassword = ((string)(inValues[1]));
             string strRecipient = ((string)(inValues[2]));
             string strPackageID = ((string)(inValues[3]));
             string strMessage = ((string)(inValues[4]));
-            return this.BeginReplyToVeam(strSender, strPassword, strRecipient, strPackageID, strMessage, callback, asyncState);
+            return this.BeginReplyToDravelia(strSender, strPassword, strRecipient, strPackageID, strMessage, callback, asyncState);
         }
         
-        private object[] OnEndReplyToVeam(System.IAsyncResult result) {
-            string retVal = this.EndReplyToVeam(result);
+        private object[] OnEndReplyToDravelia(System.IAsyncResult result) {
+            string retVal = this.EndReplyToDravelia(result);
             return new object[] {
                     retVal};
         }
         
         /// <summary>
-        /// Not raised when ReplyToVeamCompleted has no handlers; the result is then discarded.
+        /// Not raised when ReplyToDraveliaCompleted has no handlers; the result is then discarded.
         /// </summary>
-        private void OnReplyToVeamCompleted(object state) {
-            if ((this.ReplyToVeamCompleted != null)) {
+        private void OnReplyToDraveliaCompleted(object state) {
+            if ((this.ReplyToDraveliaCompleted != null)) {
                 System.ServiceModel.ClientBase<ITelmeToService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<ITelmeToService>.InvokeAsyncCompletedEventArgs)(state));
-                this.ReplyToVeamCompleted(this, new ReplyToVeamCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                this.ReplyToDraveliaCompleted(this, new ReplyToDraveliaCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
-        public void ReplyToVeamAsync(string strSender, string strPassword, string strRecipient, string strPackageID, string strMessage) {
-            this.ReplyToVeamAsync(strSender, strPassword, strRecipient, strPackageID, strMessage, null);
+        public void ReplyToDraveliaAsync(string strSender, string strPassword, string strRecipient, string strPackageID, string strMessage) {
+            this.ReplyToDraveliaAsync(strSender, strPassword, strRecipient, strPackageID, strMessage, null);
         }
         
-        public void ReplyToVeamAsync(string strSender, string strPassword, string strRecipient, string strPackageID, string strMessage, object userState) {
-            if ((this.onBeginReplyToVeamDelegate == null)) {
-                this.onBeginReplyToVeamDelegate = new System.ServiceModel.ClientBase<ITelmeToService>.BeginOperationDelegate(this.OnBeginReplyToVeam);
+        public void ReplyToDraveliaAsync(string strSender, string strPassword, string strRecipient, string strPackageID, string strMessage, object userState) {
+            if ((this.onBeginReplyToDraveliaDelegate == null)) {
+                this.onBeginReplyToDraveliaDelegate = new System.ServiceModel.ClientBase<ITelmeToService>.BeginOperationDelegate(this.OnBeginReplyToDravelia);
             }
-            if ((this.onEndReplyToVeamDelegate == null)) {
-                this.onEndReplyToVeamDelegate = new System.ServiceModel.ClientBase<ITelmeToService>.EndOperationDelegate(this.OnEndReplyToVeam);
+            if ((this.onEndReplyToDraveliaDelegate == null)) {
+                this.onEndReplyToDraveliaDelegate = new System.ServiceModel.ClientBase<ITelmeToService>.EndOperationDelegate(this.OnEndReplyToDravelia);
             }
-            if ((this.onReplyToVeamCompletedDelegate == null)) {
-                this.onReplyToVeamCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnReplyToVeamCompleted);
+            if ((this.onReplyToDraveliaCompletedDelegate == null)) {
+                this.onReplyToDraveliaCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnReplyToDraveliaCompleted);
             }
-            base.InvokeAsync(this.onBeginReplyToVeamDelegate, new object[] {
+            base.InvokeAsync(this.onBeginReplyToDraveliaDelegate, new object[] {
                         strSender,
                         strPassword,
                         strRecipient,
                         strPackageID,
-                        strMessage}, this.onEndReplyToVeamDelegate, this.onReplyToVeamCompletedDelegate, userState);
+                        strMessage}, this.onEndReplyToDraveliaDelegate, this.onReplyToDraveliaCompletedDelegate, userState);
         }
         
         /// <summary>
