@@ -12,7 +12,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using NAudio.Wave;
 using Microsoft.CognitiveServices.Speech;
-using SpeechLibrary.Helpers;
 using EllaFen;
 using System.ComponentModel;
 using Microsoft.Win32;
@@ -159,7 +158,7 @@ namespace SpeechLibrary
             wakeTimer.Tick += async (s, args) =>
             {
                 wakeTimer.Stop();
-                await FaceBackgound.AnimateTransition("Happy", effect: "Pulse", animation: "BounceIn");
+                await FaceBackgound.AnimateTransition("Happy", exitScript: "Pulse", entryScript: "BounceIn");
                 txtFaceName.Text = "Happy";
                 AnimateBackgroundColor();
             };
