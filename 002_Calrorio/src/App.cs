@@ -853,6 +853,9 @@ using Microsoft.WindowsAPICodePack.Shell;
                     try { CloseApp(false); } catch { }
                 };
 
+                // The default Window style is looked up in App.xaml's resources, so they load first
+                // (Main's later InitializeComponent call then does nothing).
+                InitializeComponent();
                 FrameworkElement.StyleProperty.OverrideMetadata(typeof(Window),
                     new FrameworkPropertyMetadata { DefaultValue = FindResource(typeof(Window)) });
 

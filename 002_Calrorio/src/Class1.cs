@@ -12,7 +12,7 @@ using System.Globalization;
 
 using Calrorio.Events;
 
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon; // H.NotifyIcon.Wpf serves the Hardcodet TaskbarIcon API under this namespace
 using System.Windows.Controls.Primitives;
 using Mitaren;
 using System.Xml.Serialization;

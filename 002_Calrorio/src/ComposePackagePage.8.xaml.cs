@@ -4,7 +4,7 @@ using Google.Apis.Gmail.v1.Data;
 using Google.Apis.Util.Store;
 using Google.Apis.YouTube.v3;
 using Google.Apis.YouTube.v3.Data;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon; // H.NotifyIcon.Wpf serves the Hardcodet TaskbarIcon API under this namespace
 using SocialImporter;
 using SpeechLibrary;
 using TelmeTo;

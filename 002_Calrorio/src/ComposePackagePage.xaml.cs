@@ -5,7 +5,7 @@ using FacebookLogon;
 using FireSharp.Interfaces;
 using FireSharp.Response;
 using Google.Apis.Http;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon; // H.NotifyIcon.Wpf serves the Hardcodet TaskbarIcon API under this namespace
 using MimeKit;
 using MimeKit.Text;
 using Newtonsoft.Json;

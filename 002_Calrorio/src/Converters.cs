@@ -5,7 +5,8 @@ using System.Windows.Media.Imaging;
 
 namespace Calrorio
 {
-internal class Converters
+// Named apart from the namespace Calrorio.Converters (Converters/*.cs), which it hid.
+internal class CalrorioConverters
 {
 }
 

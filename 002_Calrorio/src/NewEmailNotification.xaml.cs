@@ -1,5 +1,5 @@
 using EmailLibrary;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon; // H.NotifyIcon.Wpf serves the Hardcodet TaskbarIcon API under this namespace
 using System;
 using System.Linq;
 using System.Windows;

@@ -242,7 +242,7 @@ namespace Calrorio
                 case "recordscreen":
                     // Opens a Multimedia package, then runs the lowercased command in it. A null
                     // window is skipped.
-                    SlidingFrameWindow win = App.MainAppWindow.NewPackage("Multimedia");
+                    ComposePackagePage win = App.MainAppWindow.NewPackage("Multimedia");
                     win?.RunCommand(strParameter.ToLower());
                     break;
                 case "settings":

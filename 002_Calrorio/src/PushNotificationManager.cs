@@ -109,7 +109,7 @@ namespace Calrorio
             {
 
                 PushNotificationManager.LogNotificationEvent("creating push notification channel...");
-                EllaFen.App.LobbyPage.SetConnectionState(EllaFen.LobbyPage.ConnectionState.Connecting);
+                App.LobbyPage.SetConnectionState(LobbyPage.ConnectionState.Connecting);
                 // WNS may return the same URI as before with a new expiry time. Both are saved to
                 // disk by the property setters so a later failure can report the cached values.
                 pushNotificationChannel = await PushNotificationChannelManager.CreatePushNotificationChannelForApplicationAsync();
@@ -148,7 +148,7 @@ namespace Calrorio
                 }
                 err += " messaging may be delayed.";
 
-                EllaFen.App.LobbyPage.SetConnectionState(EllaFen.LobbyPage.ConnectionState.Error, err);
+                App.LobbyPage.SetConnectionState(LobbyPage.ConnectionState.Error, err);
                 return false;
             }
         }
@@ -268,7 +268,7 @@ namespace Calrorio
             {
                 App.PlaySound("error");
                 PushNotificationManager.LogNotificationEvent("!!!SetupPushNotifications threw: " + ex.Message);
-                EllaFen.App.LobbyPage.SetConnectionState(EllaFen.LobbyPage.ConnectionState.Error, ex.Message);
+                App.LobbyPage.SetConnectionState(LobbyPage.ConnectionState.Error, ex.Message);
                 return false;
             }
         }
@@ -282,7 +282,7 @@ namespace Calrorio
                 SetupPushNotificationsResult = "SetupPushNotifications error: " + e.Error.Message;  
                 LogNotificationEvent(SetupPushNotificationsResult);
 
-                EllaFen.App.LobbyPage.SetConnectionState(EllaFen.LobbyPage.ConnectionState.Error, e.Error.Message);
+                App.LobbyPage.SetConnectionState(LobbyPage.ConnectionState.Error, e.Error.Message);
             }
             else
             {
@@ -291,7 +291,7 @@ namespace Calrorio
                 {
                     SetupPushNotificationsResult = "SetupPushNotifications error: result == null";
                     LogNotificationEvent(SetupPushNotificationsResult);
-                    EllaFen.App.LobbyPage.SetConnectionState(EllaFen.LobbyPage.ConnectionState.Error, "result == null");
+                    App.LobbyPage.SetConnectionState(LobbyPage.ConnectionState.Error, "result == null");
                 }
                 else
                 {
@@ -300,13 +300,13 @@ namespace Calrorio
                         SetupPushNotificationsResult = "SetupPushNotifications error: " + result.Message;
                         LogNotificationEvent(SetupPushNotificationsResult);
 
-                        EllaFen.App.LobbyPage.SetConnectionState(EllaFen.LobbyPage.ConnectionState.Error, result.Message);
+                        App.LobbyPage.SetConnectionState(LobbyPage.ConnectionState.Error, result.Message);
                     }
                     else
                     {
                         SetupPushNotificationsResult = "SetupPushNotifications OK";
                         LogNotificationEvent(SetupPushNotificationsResult);
-                        EllaFen.App.LobbyPage.SetConnectionState(EllaFen.LobbyPage.ConnectionState.Connected);
+                        App.LobbyPage.SetConnectionState(LobbyPage.ConnectionState.Connected);
                     }
                 }
             }
@@ -315,7 +315,7 @@ namespace Calrorio
         private static string SendPushNotificationMessageResult;
         private static string SendPushNotificationVeamResult;
 
-        public static bool SendMessage(EllaFen.ChatRoomViewModel chatRoomViewModel, string strMessage)
+        public static bool SendMessage(ChatRoomViewModel chatRoomViewModel, string strMessage)
         {
             try
             {
@@ -326,7 +326,7 @@ namespace Calrorio
                 pushNotification.SenderUserID = App.CurrentUserID;
                 pushNotification.SenderEmail = App.CurrentUser.EmailAddress;
                 pushNotification.SenderName = App.CurrentUser.Name;
-                pushNotification.SenderAvatar = EllaFen.App.CurrentUser.Avatar;
+                pushNotification.SenderAvatar = App.CurrentUser.Avatar;
 
                 List<string> strList = new List<string>();
                 foreach (string str in chatRoomViewModel.LobbyListIDs)
@@ -372,7 +372,7 @@ namespace Calrorio
             }
         }
 
-        public static bool SendChatMessage(EllaFen.ChatViewModel chatViewModel, string strMessage)
+        public static bool SendChatMessage(ChatViewModel chatViewModel, string strMessage)
         {
             try
             {
@@ -383,7 +383,7 @@ namespace Calrorio
                 pushNotification.SenderUserID = App.CurrentUserID;
                 pushNotification.SenderEmail = App.CurrentUser.EmailAddress;
                 pushNotification.SenderName = App.CurrentUser.Name;
-                pushNotification.SenderAvatar = EllaFen.App.CurrentUser.Avatar;
+                pushNotification.SenderAvatar = App.CurrentUser.Avatar;
 
                 List<string> strList = new List<string>();
                 foreach (string str in chatViewModel.LobbyListIDs)
@@ -834,7 +834,7 @@ public static async Task<bool> InitFirebaseOnly()
             if (result)
             {
                 LogNotificationEvent("Firebase listener started successfully");
-                App.LobbyPage.SetConnectionState(EllaFen.LobbyPage.ConnectionState.Connected);
+                App.LobbyPage.SetConnectionState(LobbyPage.ConnectionState.Connected);
             }
             else
             {
@@ -849,7 +849,7 @@ public static async Task<bool> InitFirebaseOnly()
         /// </summary>
         public static async Task InitWithCascade()
         {
-            App.LobbyPage.SetConnectionState(EllaFen.LobbyPage.ConnectionState.Connecting);
+            App.LobbyPage.SetConnectionState(LobbyPage.ConnectionState.Connecting);
 
             bool anyConnected = false;
 
@@ -895,7 +895,7 @@ public static async Task<bool> InitFirebaseOnly()
             }
 
             // Check if SignalR is already connected (it starts independently)
-            var signalRClient = EllaFen.App.StatusPage?._notificationClient;
+            var signalRClient = App.StatusPage?._notificationClient;
             if (signalRClient != null && signalRClient.IsConnected)
             {
                 LogNotificationEvent("Init: SignalR already connected");
@@ -911,14 +911,14 @@ public static async Task<bool> InitFirebaseOnly()
             {
                 // Connected is set even if only WNS, whose server registration is still pending,
                 // reported success; its completed handler may later switch the state to Error.
-                App.LobbyPage.SetConnectionState(EllaFen.LobbyPage.ConnectionState.Connected);
+                App.LobbyPage.SetConnectionState(LobbyPage.ConnectionState.Connected);
                 LogNotificationEvent("Init: At least one channel connected");
             }
             else
             {
                 // SignalR might connect shortly via its own background task
                 LogNotificationEvent("Init: No channels connected yet — SignalR may still connect");
-                App.LobbyPage.SetConnectionState(EllaFen.LobbyPage.ConnectionState.Error, "Push notifications connecting — SignalR may still connect");
+                App.LobbyPage.SetConnectionState(LobbyPage.ConnectionState.Error, "Push notifications connecting — SignalR may still connect");
             }
         }
 

@@ -24,7 +24,7 @@ using System.Drawing;
 
 using VeamChrome;
 
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon; // H.NotifyIcon.Wpf serves the Hardcodet TaskbarIcon API under this namespace
 
 using System.Net.Mail;
 using System.Net.NetworkInformation;
