@@ -174,11 +174,11 @@ namespace RecorderLibrary
 
         public bool IsRecording
         {
-            get;
+            get; private set;
         } = false;
         public bool IsPlaying
         {
-            get;
+            get; private set;
         } = false;
 
         #region Methods
@@ -326,6 +326,8 @@ namespace RecorderLibrary
             txtPressRecordToBegin.Visibility = System.Windows.Visibility.Collapsed;
 
             StartTime = DateTime.Now;
+            stopped = false;
+            IsRecording = true;
             StartTimer();
             sampleAggregator = new SampleAggregator();
             sourceStream = new WaveInEvent();
@@ -645,6 +647,9 @@ namespace RecorderLibrary
                 waveWriter = null;
 
             }
+            IsRecording = false;
+            paused = false;
+            RecordingStopped?.Invoke();
 
         }
 
@@ -718,10 +723,26 @@ namespace RecorderLibrary
             IDLE_CLEAN,
             IDLE_DIRTY,
             PLAYBACK,
-            RECORDING
+            RECORDING,
+            InitialState = NEW_MESSAGE,
+            StandardState = IDLE_CLEAN,
+            PausedState = IDLE_DIRTY,
+            PlayingState = PLAYBACK,
+            RecordingState = RECORDING
         }
 
-        public VisiblityStates CurrentState { get; set; }
+        public delegate void GraphicsVisiblityStateChangedEventHandler(VisiblityStates state);
+        public event GraphicsVisiblityStateChangedEventHandler GraphicsVisiblityStateChanged;
+        private VisiblityStates _CurrentState;
+        public VisiblityStates CurrentState
+        {
+            get { return _CurrentState; }
+            set
+            {
+                _CurrentState = value;
+                GraphicsVisiblityStateChanged?.Invoke(value);
+            }
+        }
         public class AverageCalculator
         {
             private readonly int maxValues;
