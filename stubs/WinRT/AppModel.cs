@@ -69,14 +69,14 @@ namespace Windows.Storage
         public StorageFolder LocalCacheFolder { get; private set; }
     }
 
-    public static class StorageFolderExtensions
+    public sealed partial class StorageFolder
     {
         /// <summary>The sub-folder <paramref name="desiredName"/>, made when it does not exist (OpenIfExists).</summary>
-        public static async Task<StorageFolder> CreateFolderAsync(this StorageFolder folder, string desiredName, CreationCollisionOption options)
+        public async Task<StorageFolder> CreateFolderAsync(string desiredName, CreationCollisionOption options)
         {
-            string path = global::System.IO.Path.Combine(folder.Path, desiredName);
+            string path = global::System.IO.Path.Combine(Path, desiredName);
             global::System.IO.Directory.CreateDirectory(path);
-            return await StorageFolder.GetFolderFromPathAsync(path);
+            return await GetFolderFromPathAsync(path);
         }
     }
 }

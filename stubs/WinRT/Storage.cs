@@ -19,7 +19,7 @@ namespace Windows.Storage
         public string Path { get; }
     }
 
-    public sealed class StorageFolder
+    public sealed partial class StorageFolder
     {
         private StorageFolder(string path) { Path = path; }
 
