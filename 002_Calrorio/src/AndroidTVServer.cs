@@ -266,7 +266,7 @@ namespace Calrorio
                     {
                         var url = requestData["url"].ToString();
                         var androidTVIP = requestData.ContainsKey("androidTVIP") ?
-                            requestData["androidTVIP"].ToString() : "192.168.1.124";
+                            requestData["androidTVIP"].ToString() : DefaultAndroidTVAddress;
 
                         var success = await SendUrlToAndroidTVInternal(url, androidTVIP);
 
@@ -286,8 +286,23 @@ namespace Calrorio
             }
         }
 
-        public async Task<bool> SendUrlToAndroidTV(string url, string androidTVIP = "192.168.1.124")
+        /// <summary>
+        /// The Android TV receiver's address: the appSetting AndroidTVAddress of Calrorio.exe.config,
+        /// else this machine.
+        /// </summary>
+        public static string DefaultAndroidTVAddress
         {
+            get
+            {
+                string value = null;
+                try { value = System.Configuration.ConfigurationManager.AppSettings["AndroidTVAddress"]; } catch { }
+                return string.IsNullOrEmpty(value) ? "127.0.0.1" : value;
+            }
+        }
+
+        public async Task<bool> SendUrlToAndroidTV(string url, string androidTVIP = null)
+        {
+            androidTVIP = androidTVIP ?? DefaultAndroidTVAddress;
             try
             {
                 using (var client = new System.Net.Http.HttpClient())

@@ -1,6 +1,5 @@
 using Microsoft.Shell;
 using TelmeTo;
-using TelmeTo.ch9;
 using System;
 using System.Data;
 using System.Diagnostics;
@@ -17,12 +16,9 @@ using System.Windows.Media;
 using System.Windows.Media.TextFormatting;
 using Mitaren;
 using Windows.Storage;
-using Calrorio.Helpers;
-using Calrorio.Packages;
 using Calrorio.Properties;
 using static Calrorio.VoiceRecorder;
 using static Calrorio.WelcomePage;
-using SavedSettings = TelmeTo.Properties.Settings;
 
 
 namespace Calrorio

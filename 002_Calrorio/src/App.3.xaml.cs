@@ -647,6 +647,7 @@ namespace Calrorio
                     {
                         var message = param as System.Collections.Generic.Dictionary<string, object>;
                         // Sync AI uses CallAPIStream with sync_prompt.txt as system prompt
+#if USES_OTHER_PRODUCT // left out: TelmeTo.SSWindow (sync_prompt.txt) is in no part of this program
                         if (message.ContainsKey("_action"))
                         {
                             // The "create" action, in any letter case, selects SyncPrompt(false);
@@ -662,6 +663,7 @@ namespace Calrorio
                                 message["_systemPrompt"] = TelmeTo.SSWindow.SyncPrompt(true);
                             }
                         }
+#endif
                         _ = HandleAIRequestAsync(message);
                     }
                     else if (strEvent.ToLower() == "outlook-inbox-ready" ||
@@ -683,8 +685,10 @@ namespace Calrorio
                         {
                             // Outlook actions are dropped silently when no browser page is
                             // current.
+#if USES_OTHER_PRODUCT // left out: the embedded OutlookPage is in no part of this program
                             _ = BrowserWindow.CurrentBrowserPage.HandleOutlookActionAsync(
                                 strEvent.ToLower(), param);
+#endif
                         }
                     }
                     else if (strEvent.ToLower() == "open-compose-from-preview")
@@ -702,9 +706,11 @@ namespace Calrorio
                         {
                             // The contact list is reached through dynamic, so a missing member
                             // fails only at run time.
+#if USES_OTHER_PRODUCT // left out: the email window's contactListWindow is in no part of this program
                             dynamic contList = MainAppWindow.EmailMasterPage.contactListWindow.contactListPage;
                             contList.mitarenReference = message["tagAction"]?.ToString();
                             contList.mitarenInstructions = message.ContainsKey("tagName") ? message["tagName"]?.ToString() : "";
+#endif
                             // Update filterDropdown to match selected tagName
                             string tagName = message.ContainsKey("tagName") ? message["tagName"]?.ToString() : "";
                             // A tagged update first opens the email page filtered by tag name. The
@@ -715,9 +721,11 @@ namespace Calrorio
                         else
                         {
                             // Filter navigation: clear tag properties for normal filter view
+#if USES_OTHER_PRODUCT // left out: the email window's contactListWindow is in no part of this program
                             dynamic contList = MainAppWindow.EmailMasterPage.contactListWindow.contactListPage;
                             contList.mitarenReference = "";
                             contList.mitarenInstructions = "";
+#endif
                         }
                         ShowEmailPage();
                     }
@@ -771,6 +779,7 @@ namespace Calrorio
                         if (!found)
                         {
                             // Open new compose tab in same folder as assistant, then switch to packages list
+#if USES_OTHER_PRODUCT // left out: the key-list navigation (UpperKeyListItemBlock, ControlBox.SelectedGroup) is in no part of this program
                             UpperKeyListItemBlock kitemblockPackages = ControlBox.SelectedGroup.currentKItemBlock;
                             // When no "assistants" block exists, no draft is opened, but the
                             // status message below is still shown.
@@ -785,6 +794,7 @@ namespace Calrorio
                                 if (kitemblockPackages2 != null)
                                     ControlBox.SelectKItem(kitemblockPackages2);
                             }
+#endif
                             UpdateLogonStatus($"Opened new draft for package: {packageId}");
                         }
                     }
@@ -857,7 +867,11 @@ namespace Calrorio
                     if (page != null)
                     {
                         // Always prefer OVERVIEW.md — built from all source pages
+#if USES_OTHER_PRODUCT // left out: OVERVIEW.md pages are in no part of this program
                         var overviewJson = await page.GetOverviewContentAsync();
+#else
+                        string overviewJson = null;
+#endif
                         if (!string.IsNullOrEmpty(overviewJson))
                         {
                             currentPageContent = overviewJson;

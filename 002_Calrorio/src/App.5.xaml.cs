@@ -5,22 +5,18 @@ using System.Text;
 using System.Windows;
 using System.Net.NetworkInformation;
 using RecorderLibrary;
-using EllaFen.Controls;
 using GoogleCastLib;
 using CallLibrary;
 using System.Net.Http;
 using System.Runtime.Remoting;
-using FCM.SignalRClientAPI;
 using SpeechLibrary;
 using Microsoft.Shell;
 using System.Text.Json;
 using System.Security.Cryptography;
-using DesktopBridge;
 using Microsoft.Web.WebView2.Core;
 using TelmeTo;
 using TelmeTo.ServiceReference;
 using Calrorio;
-using SocialImporter.Configs;
 
 namespace Calrorio
 {

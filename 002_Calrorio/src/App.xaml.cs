@@ -1,5 +1,4 @@
 using CastLib;
-using DesktopBridge.Helpers;
 using EmailLibrary;
 using GoogleCastLib;
 using Microsoft.Win32;
@@ -31,19 +30,16 @@ using TelmeTo;
 using EllaFen;
 using Microsoft.Shell;
 using NAudio.Wave;
-using SocialImporter;
 using SpeechLibrary;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
 using System.Windows.Interop;
-using Windows.ApplicationModel;
 using Microsoft.Web.WebView2.Core;
 using static System.Windows.Application;
 using static System.Windows.Forms.AxHost;
 using Keyboard = System.Windows.Input.Keyboard;
 using Point = System.Windows.Point;
 using ProgressBar = System.Windows.Controls.ProgressBar;
-using ProgressBarWithText = EllaFen.ProgressBarWithText;
 using DragDropEffects = System.Windows.DragDropEffects;
 namespace Calrorio
 {

@@ -99,7 +99,7 @@ namespace Calrorio
 			if (page == null) return;
 
 			foreach (FileInfo fi in selectedFiles)
-				page.AttachFile(fi.FullName, recordInList: false);
+				page.AttachFile(fi.FullName, bOpenEditor: false);
 
 			page.ShowItemsList();
 		}

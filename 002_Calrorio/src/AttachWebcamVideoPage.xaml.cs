@@ -1,9 +1,7 @@
-using EmailLibrary;
 using FFMpegUtils;
 using Microsoft.Identity.Client;
 using Newtonsoft.Json;
 using RecorderLibrary;
-using RokuRemoteLib;
 using SpeechLibrary;
 using TelmeTo;
 using System;
@@ -871,9 +869,9 @@ public partial class AttachWebcamVideoPage : Page, INotifyPropertyChanged
             // Always open the editor page immediately; transcription runs in the background.
             PackagePage.AttachFile(exportPath,
                 descriptionToUse,
-                captureAudio: true,
-                audioSource: null,
-                transcriptionTaskFactory: transcriptionTaskFactory);
+                bOpenEditor: true,
+                strTag: null,
+                transcriptionFactory: transcriptionTaskFactory);
 
             PackagePage.ShowItemsList();
 
@@ -910,8 +908,8 @@ public partial class AttachWebcamVideoPage : Page, INotifyPropertyChanged
 
             PackagePage.AttachFile(VideoExportFileName,
                 description,
-                captureAudio: true,
-                audioSource: null);
+                bOpenEditor: true,
+                strTag: null);
 
             PackagePage.ShowItemsList();
             DescriptionPanel.Visibility = Visibility.Collapsed;

@@ -77,4 +77,15 @@ namespace Calrorio
         public JsonObject Avatar { get; set; }
     }
 
+    /// <summary>
+    /// A Facebook friend as the Graph API returns it; a Contact is made from it.
+    /// </summary>
+    public class FriendResult
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+        public string email { get; set; }
+        public JsonObject avatar { get; set; }
+    }
+
 }

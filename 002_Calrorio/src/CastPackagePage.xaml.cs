@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media.Imaging;
 using static RokuRemoteLib.RokuDevice;
-using Microphone = SpeechLibrary.Microphone;
 
 namespace Calrorio
 {

@@ -241,11 +241,9 @@ namespace Calrorio
 			
 			try
 			{
-				// The debug build points at a local hub. Presence and email call requests share
-				// this base URL.
-				var baseUrl = App.IsDebugRelease
-					? "https://localhost:5301"
-					: "https://api.callhub.example";
+				// The hub's address (the AIApiUrl setting, as for the SignalR connection). Presence
+				// and email call requests share this base URL.
+				var baseUrl = App.AIApiUrl.TrimEnd('/');
 				
 				// With the 4-second timeout, a slow hub delays ringing by at most about 4 s before
 				// the code falls back to the LastLogon check.
@@ -953,7 +951,7 @@ namespace Calrorio
 				if (composePage != null)
 				{
 					// Attach the recording immediately — it will be added as an ATTACH blob in the package
-					composePage.AttachFile(filePath, "Call Recording", associateToPackage: true);
+					composePage.AttachFile(filePath, "Call Recording");
 				}
 			}
 			catch (Exception ex)
@@ -1668,9 +1666,7 @@ _emailPromptTimer = null;
 
 			try
 			{
-				var baseUrl = App.IsDebugRelease
-					? "https://localhost:5301"
-					: "https://api.callhub.example";
+				var baseUrl = App.AIApiUrl.TrimEnd('/');
 
 				var senderName = App.CurrentUser?.Name ?? App.CurrentUserEmail;
 				// If the call has already been accepted or cancelled, the recipient ID is sent

@@ -10,7 +10,6 @@ using System.Diagnostics;
 using System.ComponentModel;
 using System.Globalization;
 
-using Calrorio.Events;
 
 using H.NotifyIcon; // H.NotifyIcon.Wpf serves the Hardcodet TaskbarIcon API under this namespace
 using System.Windows.Controls.Primitives;
@@ -24,7 +23,6 @@ using Facebook;
 using System.Web;
 using EmailLibrary;
 using TelmeTo.ServiceReference;
-using Calrorio.Push;
 using System.Windows.Threading;
 
 namespace Calrorio

@@ -14,9 +14,7 @@ using Microsoft.Win32;
 using Microsoft.WindowsAPICodePack.Shell;
 using TelmeTo;
 using TelmeTo.ServiceReference;
-using TelmeTo.Upload;
 using EllaFen;
-using YouTubeDownloader;
 using RecorderLibrary;
 using SpeechLibrary;
 using System.Security.Principal;
@@ -209,7 +207,7 @@ namespace Calrorio
             // Don't re-download the playlist again if we have it already, coming back from a preview.
             if (packagelistitem.Reader is null)
             {
-                Boolean bReturn = packagelistitem.LoadReader(strLink + "playlist.xml");
+                packagelistitem.LoadReader(strLink + "playlist.xml");
 
                 // LoadReader's return value is not checked; a reader still null after loading
                 // stops the whole attach with an exception.

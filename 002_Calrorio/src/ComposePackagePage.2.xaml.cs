@@ -22,13 +22,11 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using EllaFen;
-using EllaFen.Converters;
 using static Calrorio.EditVideoPage;
 using static Calrorio.PackageItemsPage;
 using static EllaFen.VideoEditorControl;
 using Microsoft.WindowsAPICodePack.Shell;
 using SpeechLibrary;
-using DesktopBridge;
 
 namespace Calrorio
 {
@@ -1021,7 +1019,7 @@ namespace Calrorio
                             {
                                 ItemsPage.AddItemToList(item);
                             }
-                            EditVideoPage editVideoPage = new EditVideoPage(ItemsPage, videoEditorPageModel, Modes.EditorOnce);
+                            EditVideoPage editVideoPage = new EditVideoPage(ItemsPage, videoEditorPageModel, Modes.SplitMode);
                             if (addThumb)
                             {
                                 editVideoPage.BeginDeferredThumbnails(item.FilePath, thumbPath, FFMPEGUtilsWrapper.FFMpegPath, _strVideoFirstFrameJpgPath);

@@ -19,7 +19,6 @@ using System.Windows.Shapes;
 using System.Xml.Linq;
 using Calrorio.Controls;
 using System.Security.Policy;
-using ContactsAndViews;
 using Microsoft.Identity.Client;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.YouTube.v3;
@@ -29,8 +28,6 @@ using Google.Apis.Gmail.v1;
 using System.IO.Packaging;
 using RecorderLibrary;
 using TelmeTo;
-using SocialImporter.SocialMediaImport;
-using SocialImporter.SocialMediaImport.Common;
 
 namespace Calrorio
 {
@@ -689,7 +686,7 @@ namespace Calrorio
             if(_askPage == null)
             {
                 _askPage = new SpeechLibrary.AskPage();
-                _askPage.SpeechCommand += _askPage_SpeechCommand;
+                _askPage.SpeechCommand += AskPage_SpeechEvent;
             }
             string strDefaultVoice = "en-US-AriaNeural";
             // The saved voice setting wins; the default voice is used only when none is stored.

@@ -3,8 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Osklib;
 using RecorderLibrary;
-using SocialImporter;
-using SpeechLib;
 using TelmeTo;
 using System;
 using System.Collections.Generic;
@@ -25,15 +23,12 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using Mitaren;
 using EllaFen;
-using VeamRemote;
 using Calrorio.Controls;
-using static Calrorio.VeamPanel;
 
 namespace Calrorio
 {
 	using Application = System.Windows.Application;
 	using FlowDirection = System.Windows.FlowDirection;
-	using Localization = Calrorio.Controls.Localization;
 	using MessageBox = System.Windows.MessageBox;
 	using Path = System.IO.Path;
 

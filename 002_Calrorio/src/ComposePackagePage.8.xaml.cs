@@ -1,11 +1,8 @@
-using EmailLibrary;
 using Google.Apis.Gmail.v1;
-using Google.Apis.Gmail.v1.Data;
 using Google.Apis.Util.Store;
 using Google.Apis.YouTube.v3;
 using Google.Apis.YouTube.v3.Data;
 using H.NotifyIcon; // H.NotifyIcon.Wpf serves the Hardcodet TaskbarIcon API under this namespace
-using SocialImporter;
 using SpeechLibrary;
 using TelmeTo;
 using TelmeTo.ServiceReference;

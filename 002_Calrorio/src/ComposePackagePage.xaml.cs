@@ -1,21 +1,9 @@
-using DesktopBridge;
-using DesktopBridge.Helpers;
-using Facebook;
-using FacebookLogon;
-using FireSharp.Interfaces;
-using FireSharp.Response;
 using Google.Apis.Http;
 using H.NotifyIcon; // H.NotifyIcon.Wpf serves the Hardcodet TaskbarIcon API under this namespace
 using MimeKit;
 using MimeKit.Text;
 using Newtonsoft.Json;
-using OAuthSocialImporter.ViewModels;
-using OSKLib;
-using RecorderLib;
 using RecorderLibrary;
-using RokuRemoteLib;
-using ScreenLib;
-using ScreenRecorderLib;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -33,9 +21,7 @@ using System.Windows.Forms.Integration;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using WinFormsIntegration;
 using Calrorio.Controls;
-using Calrorio.SlidingMessageWindow;
 
 namespace Calrorio
 {
@@ -389,6 +375,27 @@ namespace Calrorio
         private string strMyDefaultPicturesDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
         private string strMyDocumentsDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
         ValidatePackageConfirmation validationPage;
+        ContactBooksPage ContactBooksPage;
+        Page CurrentSendOptionsPage;
+        bool PageScaling;
+        System.ComponentModel.BackgroundWorker PreparePackageWorker;
+        string m_strPreparePackageError;
+        UserChannelListPage m_UserChannelListPage;
+        string strTextHTML;
+        bool ShareOptionsPanelOpen;
+        bool AttachmentFrameOpen;
+        string CleanSubject = "";
+        string CleanTag = "";
+        int CleanPlaylistCount;
+        SpeechLibrary.AskPage _askPage;
+        VeamPreviewPage _inlinePreviewPage;
+        bool _previewOpen;
+        bool _hasBeenPreviewed;
+        bool _waitingForConversionsToPreview;
+        bool _draftTuckedForCapture;
+        int _totalConversionsNeeded;
+        int _conversionsCompleted;
+        int _sizeChangedLogCount;
         public ComposePackagePage(SlidingFrameWindow window, ContactBooksPage contactsbookpage)
         {
 

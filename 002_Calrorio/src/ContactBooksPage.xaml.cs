@@ -1,5 +1,4 @@
 using EmailLibrary;
-using FireSharp.EventStreaming;
 using MimeKit.Utils;
 using System;
 using System.Collections.Generic;
@@ -17,8 +16,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
-using Windows.Media.ClosedCaptioning;
-using Windows.UI.Popups;
 using static Calrorio.App;
 
 namespace Calrorio
@@ -454,7 +451,7 @@ namespace Calrorio
                     if (ContactTabs.SelectedItem != TabEmail) ContactTabs.SelectedItem = TabEmail;
 
                     // Initialize the email contacts page if not already done
-                    if (_emailContactsPage == null && EmailMasterPage.MasterPage != null)
+                    if (_emailContactsPage == null && EmailLibrary.EmailMasterPage.MasterPage != null)
                     {
                         try
                         {
@@ -833,9 +830,9 @@ namespace Calrorio
         /// </summary>
         private EmailLibrary.EmailContactsManager GetProviderManager()
         {
-            if (_providerContactsManager == null && EmailMasterPage.MasterPage != null)
+            if (_providerContactsManager == null && EmailLibrary.EmailMasterPage.MasterPage != null)
             {
-                _providerContactsManager = new EmailContactsManager(EmailMasterPage.MasterPage.EmailRootDirectory);
+                _providerContactsManager = new EmailContactsManager(EmailLibrary.EmailMasterPage.MasterPage.EmailRootDirectory);
             }
             return _providerContactsManager;
         }
@@ -848,10 +845,10 @@ namespace Calrorio
                 // and then runs an initial search. Any failure, including a cancelled sign-in that
                 // throws, is shown in the status text.
                 var result = await EmailLibrary.MitarenOAuthHelper.GetOutlookOAuthAsync(
-                    loginHint: "",
-                    includeContacts: true,
-                    promptConsent: true,
-                    scopes: EmailLibrary.MitarenOAuthHelper.GraphContactsScopes);
+                    userNameHint: "",
+                    forceInteractive: true,
+                    useGraphScopes: true,
+                    customScopes: EmailLibrary.MitarenOAuthHelper.GraphContactsScopes);
 
                 if (result != null && result.Success)
                 {
@@ -873,7 +870,7 @@ namespace Calrorio
             try
             {
                 var result = await EmailLibrary.MitarenOAuthHelper.GetGmailOAuthAsync(
-                    loginHint: "");
+                    userNameHint: "");
 
                 if (result != null && result.Success)
                 {
@@ -894,7 +891,7 @@ namespace Calrorio
         {
             try
             {
-                var result = await EmailLibrary.MitarenOAuthHelper.GetYahooOAuthAsync(loginHint: "");
+                var result = await EmailLibrary.MitarenOAuthHelper.GetYahooOAuthAsync(userNameHint: "");
 
                 if (result != null && result.Success)
                 {

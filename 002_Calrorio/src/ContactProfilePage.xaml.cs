@@ -4,7 +4,6 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using TelmeTo;
-using ScreenRecorderLib;
 using System.Diagnostics;
 
 namespace Calrorio

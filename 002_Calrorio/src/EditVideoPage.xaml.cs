@@ -264,20 +264,20 @@ namespace Calrorio
         }
 
         /// <summary>
-        /// Split reports parts in order: start and first_part both set the first file, and only
-        /// "other" stores the second part and closes the editor.
+        /// Split reports parts in order: OneOfOne and OneOfTwo both set the first file, and only
+        /// TwoOfTwo stores the second part and closes the editor.
         /// </summary>
         private void VideoEditor_Split(string strFilePath,  VideoSplitterControl.SplitStatus status )
         {
             switch (status)
             {
-                case VideoSplitterControl.SplitStatus.start:
+                case VideoSplitterControl.SplitStatus.OneOfOne:
                     FirstFileToAttach = strFilePath;
                     break;
-                case VideoSplitterControl.SplitStatus.first_part:
+                case VideoSplitterControl.SplitStatus.OneOfTwo:
                     FirstFileToAttach = strFilePath;
                     break;
-                case VideoSplitterControl.SplitStatus.other:
+                case VideoSplitterControl.SplitStatus.TwoOfTwo:
                     SecondFileToAttach = strFilePath;
                     if (ItemsPage != null)
                         ItemsPage.ShowEditor(false);

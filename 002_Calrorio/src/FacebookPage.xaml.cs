@@ -11,7 +11,6 @@ using System.Windows.Documents;
 using System.Dynamic;
 using System.Windows.Threading;
 using TelmeTo.ServiceReference;
-using TelmeTo.Logging;
 
 
 namespace Calrorio

@@ -49,7 +49,7 @@ namespace Calrorio
         /// Analyzes the query locally, pre-builds context if needed, then streams from the API.
         /// Each failure mode produces a distinct response so the JS can dispatch the right UX.
         /// </summary>
-        public async Task HandleAsync(string query, string requestId)
+        public async Task HandleAsync(string query, string requestId, string pageContent = null)
         {
             // Starting a new request cancels the previous one's token. The earlier stream then
             // throws OperationCanceledException at its next check and ends silently, without
@@ -128,7 +128,7 @@ namespace Calrorio
                 // A null result (error already reported through SendDone) or an empty reply leaves
                 // the user turn in history with no assistant turn after it. The next request then
                 // sends two user messages in a row.
-                string fullResponse = await StreamResponseAsync(apiUrl, apiKey, provider, enrichedQuery, requestId, ct);
+                string fullResponse = await StreamResponseAsync(apiUrl, apiKey, provider, enrichedQuery, requestId, ct, pageContent);
 
                 // 5. Append assistant response to conversation history
                 if (!string.IsNullOrEmpty(fullResponse))
@@ -176,7 +176,7 @@ namespace Calrorio
 
         private async Task<string> StreamResponseAsync(
             string apiUrl, string apiKey, string provider, string prompt, string requestId,
-            CancellationToken ct)
+            CancellationToken ct, string pageContent = null)
         {
             // Use keep-alive connections for faster TLS
             ConfigureServicePoint(apiUrl);
@@ -198,7 +198,8 @@ namespace Calrorio
             {
                 provider = provider,
                 prompt = prompt,
-                systemPrompt = SystemPrompt,
+                // The caller's page content and web research go after the assistant's own instructions.
+                systemPrompt = string.IsNullOrEmpty(pageContent) ? SystemPrompt : SystemPrompt + "\n\n" + pageContent,
                 messages = messages
             };
 

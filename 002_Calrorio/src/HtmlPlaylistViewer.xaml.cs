@@ -265,7 +265,7 @@ namespace Calrorio
                 // When the reader has no ID, a new GUID is used so the generated playlist always
                 // has one.
                 string playlistID = m_PlayListReader.ID ?? Guid.NewGuid().ToString();
-                var playlist = new TelmeTo.SSPlayList(playlistID, packageDir, m_PlayListReader.Owner?.ID ?? "");
+                var playlist = new TelmeTo.SSPlayList(playlistID, packageDir, m_PlayListReader.Owner?.ID ?? "", App.GetPlaylistTemplatesDirectory(), App.LogEvent);
                 playlist.Subject = m_PlayListReader.Subject;
                 playlist.Tag = m_PlayListReader.Tag;
                 playlist.ThreadID = m_PlayListReader.ThreadID;

@@ -734,11 +734,11 @@ namespace Calrorio
                                             DateCreated = DateTime.UtcNow,
                                             Status = TelmeToPushNotification.StatusEnum.Sent
                                         };
-                                        // The task is discarded on purpose. The try around it only
+                                        // The send is not waited for on purpose. The try around it only
                                         // catches exceptions raised while the request is being
                                         // built; a failure inside the asynchronous send is not
                                         // logged here.
-                                        _ = App.ServiceClient.SendPushNotificationAsync(ack);
+                                        App.ServiceClient.SendPushNotificationAsync(ack);
                                     }
                                     catch (Exception ex) { App.LogException(ex, "LobbyPage.SendCallReceivedAck"); }
                                 }

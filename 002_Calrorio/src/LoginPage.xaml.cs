@@ -2,7 +2,6 @@ using System.Linq;
 using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
-using SocialImporter;
 
 namespace Calrorio
 {

@@ -5,7 +5,6 @@ using System.Runtime;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using EmailMessageClass;
 
 namespace Calrorio
 {

@@ -135,6 +135,7 @@ namespace Calrorio
         public void Stop()
         {
             mediaPlayerMain.Stop();
+            IsPlaying = false;
             PositionTimer.Stop();
         }
 
@@ -236,6 +237,7 @@ namespace Calrorio
         {
 
             mediaPlayerMain.Play();
+            IsPlaying = true;
             PositionTimer.Start();
             StartUserActionTimer();
         }
@@ -254,6 +256,7 @@ namespace Calrorio
         private void mediaPlayerMain_MediaEnded(object sender, RoutedEventArgs e)
         {
             mediaPlayerMain.Stop();
+            IsPlaying = false;
             if (MediaEnded != null)
                 MediaEnded(sender, e);
         }
@@ -423,5 +426,100 @@ namespace Calrorio
             App.LogException(e.ErrorException, null);
         }
 
+        #region Members the playlist viewer uses
+        public bool IsPlaying { get; private set; }
+
+        public void Play()
+        {
+            mediaPlayerMain.Play();
+            IsPlaying = true;
+            PositionTimer.Start();
+        }
+
+        public void Pause()
+        {
+            mediaPlayerMain.Pause();
+            IsPlaying = false;
+            PositionTimer.Stop();
+        }
+
+        /// <summary>
+        /// Shown behind the video until the first frame covers it.
+        /// </summary>
+        public void SetThumbnail(ImageSource source)
+        {
+            Thumbnail.Source = source;
+        }
+
+        public delegate void VolumeChangedDelegate(double volume);
+        public event VolumeChangedDelegate VolumeChanged;
+        /// <summary>
+        /// 0 to 1, kept in step with the volume slider.
+        /// </summary>
+        public double Volume
+        {
+            get { return mediaPlayerMain.Volume; }
+            set
+            {
+                mediaPlayerMain.Volume = value;
+                sliderVolume.Value = value;
+                VolumeChanged?.Invoke(value);
+            }
+        }
+
+        public delegate void IsMutedChangedDelegate(bool IsMuted);
+        public event IsMutedChangedDelegate IsMutedChanged;
+        public bool IsMuted
+        {
+            get { return mediaPlayerMain.IsMuted; }
+            set
+            {
+                mediaPlayerMain.IsMuted = value;
+                IsMutedChanged?.Invoke(value);
+            }
+        }
+
+        /// <summary>
+        /// The viewer's activity commands show or hide the toolbar; others are ignored.
+        /// </summary>
+        public void HandleCommand(string strCommand)
+        {
+            if (strCommand == "activity")
+                ShowToolBar = true;
+            else if (strCommand == "inactivity")
+                ShowToolBar = false;
+        }
+
+        /// <summary>
+        /// Space plays or pauses, Left/Right step a second, Up/Down change the volume, M mutes.
+        /// </summary>
+        public void UserControl_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            switch (e.Key)
+            {
+                case System.Windows.Input.Key.Space:
+                    if (IsPlaying) Pause(); else Play();
+                    break;
+                case System.Windows.Input.Key.Left:
+                    btnRewind_Click(sender, null);
+                    break;
+                case System.Windows.Input.Key.Right:
+                    btnFastForward_Click(sender, null);
+                    break;
+                case System.Windows.Input.Key.Up:
+                    Volume = Math.Min(1.0, Volume + 0.1);
+                    break;
+                case System.Windows.Input.Key.Down:
+                    Volume = Math.Max(0.0, Volume - 0.1);
+                    break;
+                case System.Windows.Input.Key.M:
+                    IsMuted = !IsMuted;
+                    break;
+                default:
+                    return;
+            }
+            e.Handled = true;
+        }
+        #endregion
     }
 }

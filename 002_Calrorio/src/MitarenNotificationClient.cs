@@ -111,6 +111,7 @@ namespace Calrorio
                 // Macs may be null, so the log counts it as 0. Handlers of PeerMacsReceived still
                 // get the null list and must check it themselves.
                 App.LogEvent($"SignalR: PeerMacsReported from user {args.UserId} ({args.Macs?.Count ?? 0} MACs)");
+                PeerMacStore.Save(args);
                 PeerMacsReceived?.Invoke(args);
             });
 

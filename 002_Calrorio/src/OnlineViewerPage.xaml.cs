@@ -28,6 +28,13 @@ namespace Calrorio
             Init();
         }
 
+        private void Init()
+        {
+            InitializeComponent();
+            webBrowser.Navigating += webBrowser_Navigating;
+            webBrowser.Navigated += webBrowser_Navigated;
+        }
+
         private void webBrowser_Navigated(object sender, System.Windows.Forms.WebBrowserNavigatedEventArgs e)
         {
         }

@@ -12,7 +12,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack.Shell.Interop;
 using TelmeTo;
 using EllaFen;
 
@@ -149,7 +148,7 @@ namespace Calrorio
             var item = (e.OriginalSource as Button).DataContext as AttachmentListItem;
 
             var Editor = new VideoEditorViewModel(item.FilePath);
-            var viewer = new EditVideoPage(this, Editor , VideoEditorControl.Modes.Full);
+            var viewer = new EditVideoPage(this, Editor , VideoEditorControl.Modes.ConvertMode);
             // FadingFrameWindow is treated as showing the page until it closes, since the results
             // are read right after.
             var frame = new FadingFrameWindow(viewer as Page);
@@ -181,7 +180,7 @@ namespace Calrorio
                 return;
             }
             var Editor = new VideoEditorViewModel(item.FilePath);
-            var viewer = new EditVideoPage(this, Editor, VideoEditorControl.Modes.Trim);
+            var viewer = new EditVideoPage(this, Editor, VideoEditorControl.Modes.SplitMode);
             var frame = new FadingFrameWindow(viewer as Page);
         if (!String.IsNullOrEmpty(viewer.FirstFileToAttach))
         {

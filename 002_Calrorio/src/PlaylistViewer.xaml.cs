@@ -504,7 +504,7 @@ namespace Calrorio
             // Fallback: DownloadURL was empty — parse from URL
             if (string.IsNullOrEmpty(youTubeVideoId) && !string.IsNullOrEmpty(item.URL))
             {
-                var extractor = new SSYoutubeExtractor(item.URL);
+                var extractor = new SSYoutubeExtractor(item.URL, null);
                 youTubeVideoId = extractor.YouTubeVideoID;
             }
 

@@ -16,7 +16,6 @@ using EllaFen;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using System.Threading;
-using Windows.Web.Syndication;
 using Calrorio;
 using System.Security.Cryptography;
 
@@ -420,6 +419,57 @@ namespace Calrorio
                 chatViewModel.Error = "error in SendChatMessage: " + ex.Message;
                 return false;
             }
+        }
+
+        /// <summary>
+        /// A chat message that came over the hub, handed to the lobby as the push notification it carries
+        /// (the WCF copy of the same message has the same ID and is skipped as a duplicate).
+        /// </summary>
+        public static void HandleHubChatMessage(ChatMessageArgs args)
+        {
+            HandleHubNotification(new TelmeToPushNotification
+            {
+                ID = args.MessageId,
+                ChatRoomID = args.ChatRoomID,
+                SenderUserID = args.SenderUserID,
+                SenderEmail = args.SenderEmail,
+                SenderName = args.SenderName,
+                SenderAvatar = args.SenderAvatar,
+                SenderInstallationID = args.SenderInstallationID,
+                Message = args.Message,
+                DateCreated = args.DateCreated,
+                NotificationType = TelmeToPushNotification.NotificationTypeEnum.Chat,
+                Status = TelmeToPushNotification.StatusEnum.Unread
+            });
+        }
+
+        /// <summary>
+        /// A call request or call signal (Subject CallAccepted, WebRTCOffer, ...) that came over the hub,
+        /// handed to the lobby as the meeting notification it carries.
+        /// </summary>
+        public static void HandleHubCallNotification(CallNotificationArgs args)
+        {
+            HandleHubNotification(new TelmeToPushNotification
+            {
+                ID = args.NotificationId,
+                SenderUserID = args.SenderUserID,
+                SenderEmail = args.SenderEmail,
+                SenderName = args.SenderName,
+                SenderAvatar = args.SenderAvatar,
+                SenderInstallationID = args.SenderInstallationID,
+                Subject = args.Subject,
+                Message = args.Message,
+                DateCreated = args.DateCreated,
+                NotificationType = TelmeToPushNotification.NotificationTypeEnum.Meeting,
+                Status = TelmeToPushNotification.StatusEnum.Sent
+            });
+        }
+
+        private static void HandleHubNotification(TelmeToPushNotification pushNotification)
+        {
+            // Hub events are sent to this user only.
+            pushNotification.RecipientUserID = new string[] { App.CurrentUserID };
+            App.LobbyPage?.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => App.LobbyPage.HandleNotification(pushNotification)));
         }
 
         private static void SendChatViaSignalR(TelmeToPushNotification pushNotification)
@@ -1147,7 +1197,7 @@ public static async Task<bool> InitFirebaseOnly()
                     };
                     // The stat is sent fire-and-forget so a server failure cannot block or throw
                     // inside the lock.
-                    _ = App.ServiceClient.RecordStatAsync(stat);
+                    App.ServiceClient.RecordStatAsync(stat);
                     
                     // A file that failed to parse or validate is always removed, so the same bad
                     // payload is not reported again and again.

@@ -1,4 +1,3 @@
-using Mobile;
 using TelmeTo.ServiceReference;
 using System.Windows;
 using System.Windows.Controls;

@@ -6,11 +6,9 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 
 using Mitaren;
-using Bugsnag;
 using System.Threading;
 using System.Windows.Threading;
 
-using myXML;
 using TelmeTo;
 using System.ServiceModel;
 
@@ -18,17 +16,13 @@ using NAudio.Wave;
 using NAudio.CoreAudioApi;
 
 using EllaFen;
-using EllaFen.Meters;
-using AnimatedGif;
 using System.Drawing;
 
-using VeamChrome;
 
 using H.NotifyIcon; // H.NotifyIcon.Wpf serves the Hardcodet TaskbarIcon API under this namespace
 
 using System.Net.Mail;
 using System.Net.NetworkInformation;
-using Ookii.Dialogs.Wpf;
 using System.Security.AccessControl;
 using System.Windows.Interop;
 using System.Windows.Threading;
@@ -38,7 +32,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Windows.Documents.DocumentStructures;
 using Microsoft.Win32;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System.Windows.Controls.Primitives;
 using Microsoft.AspNetCore.SignalR.Client;
 using System.Net.Http;
@@ -54,7 +47,6 @@ using FormsScreen = System.Windows.Forms.Screen;
 using TelmeTo.ServiceReference;
 using Microsoft.AspNetCore.SignalR.Client;
 using System.Text.Json.Serialization;
-using static Calrorio.VeamscreenTemplate;
 
 namespace Calrorio
 {

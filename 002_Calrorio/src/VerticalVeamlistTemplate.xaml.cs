@@ -1,4 +1,3 @@
-using SpeechLib;
 using TelmeTo;
 using TelmeTo.ServiceReference;
 using System;

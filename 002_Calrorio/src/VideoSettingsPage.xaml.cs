@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Windows.Media.Devices;
 using RecorderLibrary;
-using RecorderLibrary.Camera;
 using Windows.Media.MediaProperties;
 using EllaFen;
 

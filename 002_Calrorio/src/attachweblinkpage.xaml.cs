@@ -16,7 +16,6 @@ using System.Web;
 using EllaFen;
 using Microsoft.Web.WebView2.Wpf;
 using Microsoft.Web.WebView2.Core;
-using EmailLibrary;
 
 namespace Calrorio
 {

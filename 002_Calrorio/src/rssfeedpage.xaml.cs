@@ -1,4 +1,6 @@
 using System;
+using System.ServiceModel.Syndication;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
@@ -28,6 +30,32 @@ namespace Calrorio
 
             // The address is shown as it was passed in, with no checking or formatting.
             txtURL.Text = strURL;
+            LoadFeed();
+        }
+
+        /// <summary>
+        /// Reads the RSS or Atom feed with the framework's SyndicationFeed and lists its item titles.
+        /// </summary>
+        async void LoadFeed()
+        {
+            try
+            {
+                SyndicationFeed feed = await Task.Run(() =>
+                {
+                    using (var reader = System.Xml.XmlReader.Create(URL))
+                        return SyndicationFeed.Load(reader);
+                });
+                rssReader_FeedLoaded(this, EventArgs.Empty);
+                foreach (SyndicationItem item in feed.Items)
+                {
+                    FeedListView.Items.Add(item.Title?.Text);
+                    rssReader_ItemAdded(this, EventArgs.Empty);
+                }
+            }
+            catch (Exception ex)
+            {
+                txtStatus.Text = ex.Message;
+            }
         }
 
         void rssReader_FeedLoaded(object sender, EventArgs e)

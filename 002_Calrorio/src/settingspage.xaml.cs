@@ -1,12 +1,10 @@
 using H.NotifyIcon; // H.NotifyIcon.Wpf serves the Hardcodet TaskbarIcon API under this namespace
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using Newtonsoft.Json;
 using RecorderLibrary;
 using TelmeTo;
 using TelmeTo.ServiceReference;
-using TelmeTo.SSManifest;
 using System;
 using System.Collections.Generic;
 using System.Deployment.Application;

@@ -201,7 +201,7 @@ namespace Calrorio.Controls
                         CurrentTextFragment = new TextFragment()
                         {
                             Text = strText,
-                            Mode = TextFragment.Modes.view
+                            Mode = TextFragment.Modes.Display
                         };
                         // The preview fades to 0.34 over 500 ms, the same length as the timer
                         // below, so the text is inserted just as the fade ends.
@@ -308,7 +308,7 @@ namespace Calrorio.Controls
             {
                 switch (mode)
                 {
-                    case Listener.Mode.listening:
+                    case Listener.Mode.NotListening:
                         txtMode.Text = "not listening";
                         txtModeAnimation.Visibility = Visibility.Collapsed;
                         txtSpeechCommand.Text = "start";
@@ -316,20 +316,20 @@ namespace Calrorio.Controls
                         // XAML.
                         MicrophoneBorder.Background = new SolidColorBrush(Color.FromArgb((byte)188, 0, 88, 0));
                         break;
-                    case Listener.Mode.active:
+                    case Listener.Mode.Listening:
                         txtMode.Text = "listening...";
                         txtModeAnimation.Visibility = Visibility.Visible;
                         txtSpeechCommand.Text = "stop";
                         MicrophoneBorder.Background = new SolidColorBrush(Color.FromArgb((byte)188, 134, 0, 0));
                         txtPlaceholder.Text = string.Empty;
                         break;
-                    case Listener.Mode.connecting:
+                    case Listener.Mode.Connecting:
                         txtMode.Text = "connecting...";
                         txtModeAnimation.Visibility = Visibility.Visible;
                         txtSpeechCommand.Text = "cancel";
                         MicrophoneBorder.Background = new SolidColorBrush(Color.FromArgb((byte)188, 134, 0, 188));
                         break;
-                    case Listener.Mode.disconnecting:
+                    case Listener.Mode.Disconnecting:
                         txtMode.Text = "disconnecting...";
                         txtModeAnimation.Visibility = Visibility.Visible;
                         txtSpeechCommand.Text = "cancel";
@@ -824,10 +824,10 @@ namespace Calrorio.Controls
             {
                 case "accept":
                     Editing = false;
-                    CurrentTextFragment = new TextFragment { Text = "", Mode = TextFragment.Modes.view };
+                    CurrentTextFragment = new TextFragment { Text = "", Mode = TextFragment.Modes.Display };
                     break;
                 case "edit":
-                    CurrentTextFragment.Mode = TextFragment.Modes.edit;
+                    CurrentTextFragment.Mode = TextFragment.Modes.Edit;
                     Editing = true;
                     break;
                 default:
@@ -836,7 +836,7 @@ namespace Calrorio.Controls
             this.Focus();
         }
 
-        private void ParagraphCollection_OnParagraphSelected(Paragraph s)
+        private void ParagraphCollection_OnParagraphSelected(SpeechLibrary.Paragraph s)
         {
         }
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Security.Cryptography;
-using MitarenClient;
 
 namespace TelmeTo
 {

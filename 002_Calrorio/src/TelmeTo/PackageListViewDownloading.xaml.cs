@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using MitarenClient;
+using Calrorio;
 
 namespace TelmeTo
 {

@@ -53,4 +53,13 @@ namespace Microsoft.Shell
 
         public delegate IntPtr MessageHandler(WM uMsg, IntPtr wParam, IntPtr lParam, out bool handled);
     }
+
+    /// <summary>
+    /// Window message numbers, as a MessageHandler receives them.
+    /// </summary>
+    internal enum WM
+    {
+        NULL = 0x0000,
+        COPYDATA = 0x004A,
+    }
 }
