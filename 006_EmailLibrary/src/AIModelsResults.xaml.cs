@@ -17,6 +17,7 @@ using System.Threading;
 using OllamaAPI;
 using OllamaAPI.UI;
 using TelmeTo;
+using EllaFen.TabbedBrowser;
 using System.Windows.Documents;
 using Forms = System.Windows.Forms;
 

@@ -57,7 +57,26 @@ namespace EmailLibrary
             {
                 // Returns null for the literal "null"; parse errors are logged and rethrown to the
                 // caller.
-                return JsonConvert.DeserializeObject<EmailAnalysisModel>(json);
+                var model = JsonConvert.DeserializeObject<EmailAnalysisModel>(json);
+                // The analyzer prompt asks for metadata/classification/content sections in
+                // snake_case; those values fill the flat fields.
+                var root = model == null ? null : Newtonsoft.Json.Linq.JToken.Parse(json) as Newtonsoft.Json.Linq.JObject;
+                if (root?["classification"] != null || root?["metadata"] != null || root?["content"] != null)
+                {
+                    var meta = root["metadata"]; var verdict = root["classification"]; var content = root["content"];
+                    model.Sender = (string)meta?["sender"] ?? model.Sender;
+                    model.SenderName = (string)meta?["sender_name"] ?? model.SenderName;
+                    model.Recipient = (string)meta?["recipient"] ?? model.Recipient;
+                    model.Subject = (string)meta?["subject"] ?? model.Subject;
+                    model.SpamScore = (int?)verdict?["spam_score"] ?? model.SpamScore;
+                    model.Importance = (int?)verdict?["importance"] ?? model.Importance;
+                    model.Urgency = (int?)verdict?["urgency"] ?? model.Urgency;
+                    model.Sentiment = (int?)verdict?["sentiment"] ?? model.Sentiment;
+                    model.Category = (string)verdict?["category"] ?? model.Category;
+                    model.Summary = (string)content?["summary"] ?? model.Summary;
+                    model.ActionItems = content?["action_items"]?.ToObject<string[]>() ?? model.ActionItems;
+                }
+                return model;
             }
             catch (Exception ex)
             {

@@ -1,5 +1,6 @@
 using MimeKit;
 using TelmeTo;
+using EllaFen.TabbedBrowser;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1398,12 +1398,12 @@ namespace EmailLibrary
                     else if (accountCount > 0)
                     {
                         // Open the first available account
-                        var account = AccountsPage.SortedAccounts.FirstOrDefault();
-                        if (account != null)
+                        var firstAccount = AccountsPage.SortedAccounts.FirstOrDefault();
+                        if (firstAccount != null)
                         {
-                            LogEvent($"EmailMasterPage: Email command - opening account {account.Email}");
-                            ShowLoadingIndicator($"Loading {account.Email}...");
-                            OpenAccount(account);
+                            LogEvent($"EmailMasterPage: Email command - opening account {firstAccount.Email}");
+                            ShowLoadingIndicator($"Loading {firstAccount.Email}...");
+                            OpenAccount(firstAccount);
                             // The loader is shown for at least 800 ms after OpenAccount. The timer
                             // stops itself on the first tick, so it fires only once.
                             var hideTimer = new System.Windows.Threading.DispatcherTimer();
@@ -1765,7 +1765,7 @@ namespace EmailLibrary
 
         private async void SearchResultsMessageList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var item = SearchResultsMessageList.SelectedItem as SSPackageListItem;
+            var item = (SearchResultsMessageList.SelectedItem as EmailAccountHomePage.EmailSearchResults)?.Package;
 
             if (item != null)
             {

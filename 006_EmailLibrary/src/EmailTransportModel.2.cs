@@ -1,6 +1,5 @@
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Gmail.v1;
-using Google.Apis.Gmail.v1.Data;
 using Google.Apis.Services;
 using Google.Apis.Util.Store;
 using System;
@@ -408,9 +407,9 @@ namespace EmailLibrary
                 // Force reauth if the account has no stored token yet
                 bool isNewAccount = string.IsNullOrEmpty(account.Credentials?.Token);
                 EmailMasterPage.LogEvent($"TestGraphApiAsync: Getting Graph token for {oauthEmail} (isNewAccount={isNewAccount})");
-                // forceReauth is set only when no token has been saved yet, so existing accounts
-                // reuse their cached sign-in. persist: true keeps the new token for later runs.
-                Token = await OutlookToken.GetAccessTokenAsync(oauthEmail, null, false, forceReauth: isNewAccount, persist: true);
+                // forceInteractive is set only when no token has been saved yet, so existing accounts
+                // reuse their cached sign-in. Graph scopes are asked for, since this tests Graph.
+                Token = await OutlookToken.GetAccessTokenAsync(oauthEmail, null, false, forceInteractive: isNewAccount, useGraphScopes: true);
 
                 if (string.IsNullOrEmpty(Token))
                 {
@@ -587,6 +586,55 @@ namespace EmailLibrary
             catch (Exception e)
             {
                 FireLogEvent($"Error marking message read status: {e.Message}");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Deletes a message on the server: Graph accounts through the provider, IMAP accounts by
+        /// moving it to the Trash folder, or, where the server names none (or it is the Trash
+        /// already), by flagging it deleted and expunging.
+        /// </summary>
+        public async Task<bool> DeleteMessage(SSPackageListItem packageListItem)
+        {
+            try
+            {
+                if (UseGraphApi && _mailProvider is GraphMailProvider graphProvider)
+                {
+                    await graphProvider.DeleteMessageAsync(packageListItem.FolderName, packageListItem.ID);
+                    return true;
+                }
+                using (MailKit.Net.Imap.ImapClient client = await ConnectImapClientAsync())
+                {
+                    if (client == null)
+                    {
+                        FireLogEvent("Failed to connect to IMAP server");
+                        return false;
+                    }
+                    MailKit.IMailFolder folder = client.GetFolder(packageListItem.FolderName);
+                    folder.Open(MailKit.FolderAccess.ReadWrite);
+                    UniqueId uid = new UniqueId(uint.Parse(packageListItem.ID));
+                    MailKit.IMailFolder trash = null;
+                    if ((client.Capabilities & (ImapCapabilities.SpecialUse | ImapCapabilities.XList)) != 0)
+                        trash = client.GetFolder(MailKit.SpecialFolder.Trash);
+                    if (trash != null && trash.FullName != folder.FullName)
+                    {
+                        folder.MoveTo(uid, trash);
+                    }
+                    else
+                    {
+                        folder.AddFlags(uid, MessageFlags.Deleted, silent: true);
+                        folder.Expunge(new[] { uid });
+                    }
+                    folder.Close();
+                    client.Disconnect(true);
+                    FireLogEvent($"Deleted message {packageListItem.ID} from {packageListItem.FolderName}");
+                    return true;
+                }
+            }
+            catch (Exception e)
+            {
+                FireLogEvent($"Error deleting message: {e.Message}");
                 return false;
             }
         }

@@ -198,5 +198,43 @@ namespace EmailLibrary
         }
 
 
+            /// <summary>
+        /// Stops this account's work: the running sync is told to cancel and IDLE is stopped.
+        /// </summary>
+        public async Task CancelSync()
+        {
+            _syncCts?.Cancel();
+            DoItAgain = false;
+            _pendingIdleSync = false;
+            await StopIdleAsync();
+        }
+
+        /// <summary>
+        /// Counts the senders and recipients of newly synced messages in the contacts list (UI
+        /// thread), then saves the list once for the whole batch.
+        /// </summary>
+        internal void UpdateContactsFromBatch(System.Collections.Generic.List<(MailboxAddress, SSPackageListItem)> batch)
+        {
+            var home = EmailMasterPage.HomePage;
+            if (home?.ContactsManager == null) return;
+            foreach (var (address, package) in batch)
+                home.AddContactToQueue(address, package, null);
+            home.ContactsManager.Flush();
+        }
+
+        /// <summary>Hands a batch of new senders to UpdateContactsFromBatch on the UI thread.</summary>
+        internal void QueueContactsFromBatch(System.Collections.Generic.List<(MailboxAddress, SSPackageListItem)> batch)
+        {
+            Application.Current?.Dispatcher?.BeginInvoke(new Action(() => UpdateContactsFromBatch(batch)));
+        }
+
+        /// <summary>Unread messages over all of this account's folders.</summary>
+        public int UnviewedCount => System.Linq.Enumerable.Sum(Folders, f => f.UnviewedCount);
+
+        /// <summary>Messages stored over all of this account's folders.</summary>
+        public int Count => System.Linq.Enumerable.Sum(Folders, f => f.Count);
+
+        /// <summary>True while the mail provider connection is up.</summary>
+        public bool IsConnected => _mailProvider?.IsConnected ?? false;
     }
 }

@@ -29,7 +29,7 @@ namespace EmailLibrary
         /// <summary>
         /// Connect to IMAP server with document verification and proper certificate handling
         /// </summary>
-        private async Task<ImapClient> ConnectImapClient()
+        private async Task<ImapClient> ConnectImapClientAsync()
         {
             // With UseGraphApi set, no IMAP client is ever built, so callers always get null here
             // whether or not the provider connection succeeded; success must be judged some other

@@ -12,7 +12,6 @@ using TelmeTo;
 using System.Xml.Serialization;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Gmail.v1;
-using Google.Apis.Gmail.v1.Data;
 using Google.Apis.Services;
 using Google.Apis.Util.Store;
 using System.Collections.Concurrent;
@@ -169,7 +168,7 @@ namespace EmailLibrary
                             // The authenticated address is read back from the helper. A
                             // custom-domain username can differ from the account that actually
                             // owns the token.
-                            Token = await OutlookToken.GetAccessTokenAsync(tokenEmail, null, cache: false, forceFresh: isNewAccount);
+                            Token = await OutlookToken.GetAccessTokenAsync(tokenEmail, null, silentOnly: false, forceInteractive: isNewAccount);
                             FireLogEvent($"OAuth token retrieved: {(!string.IsNullOrEmpty(Token) ? "SUCCESS" : "FAILED")}");
                             EmailMasterPage.LogEvent($"TestOauthImapClient: Outlook token result: {(!string.IsNullOrEmpty(Token) ? "SUCCESS" : "FAILED - Token is null/empty")}");
 

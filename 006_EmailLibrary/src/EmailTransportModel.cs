@@ -870,7 +870,7 @@ namespace EmailLibrary
 				_syncCts = new CancellationTokenSource();
 
 				// Start sync thread
-				SyncThread = new Thread(SyncImapAccountWorker);
+				SyncThread = new Thread(() => SyncImapAccountWorker().Wait());
 				// As a background thread the sync never keeps the process alive on exit.
 				SyncThread.IsBackground = true;
 				EmailMasterPage.LogEvent($"SyncImapAccount: Starting sync thread for {UserName}");

@@ -1075,7 +1075,11 @@ namespace TelmeTo
             UserChannels,
             UserChannelsWithDeactivated,
             ChannelSubscriptionsAndUserChannels,
-            SearchResults
+            SearchResults,
+            // Other names the program uses for the same sets.
+            ChannelSubscriptionsSearch = SearchResults, recent = SearchResults, UserOwnedChannels = UserChannels,
+            AllMine = ChannelSubscriptionsAndUserChannels, AllChannels = ChannelSubscriptionsAndUserChannels,
+            Default = ChannelSubscriptions, NoSpecification = ChannelSubscriptions
         }
         public enum SyncModes
         {

@@ -39,7 +39,7 @@ namespace TelmeTo
             if (!strLocalRoot.EndsWith("\\")) strLocalRoot += "\\";
             if (direction == SyncDirections.Upload) this.UploadSourceRoot = strLocalRoot;
             else this.DownloadDestinationRoot = strLocalRoot;
-            this.DownloadSourceRoot = strDownloadSourceRoot;
+            this.DownloadSourceRoot = strDownloadSourceRoot ?? S3.S3URL.GetBucketRootURL("telmeto");
             this.FireLogEvent += logevent;
             this.DownloadMediaFiles = true;
             this.MaxPackagesActivelySynchronizing = 2;

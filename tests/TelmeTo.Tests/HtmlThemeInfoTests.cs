@@ -3,6 +3,9 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
+// The theme, the settings and the service address are process-wide statics: the classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace TelmeTo.Tests
 {
     public class HtmlThemeInfoTests

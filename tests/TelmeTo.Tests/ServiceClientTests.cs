@@ -3,6 +3,7 @@ using Xunit;
 
 namespace TelmeTo.Tests
 {
+    [Collection("web service")]
     public class ServiceClientTests
     {
         [Fact]

@@ -679,7 +679,7 @@ namespace EmailLibrary.Providers
                 // Without forceRefresh only a silent token is tried; with it, an interactive
                 // prompt is allowed. If no token comes back, the old token stays in place and is
                 // returned.
-                var token = await MitarenOAuthHelper.GetOutlookTokenAsync(ConnectedEmail, silentOnly: !forceRefresh, forceRefresh: forceRefresh);
+                var token = await MitarenOAuthHelper.GetOutlookTokenAsync(ConnectedEmail, silentOnly: !forceRefresh, forceInteractive: forceRefresh);
 
                 if (!string.IsNullOrEmpty(token))
                 {

@@ -11,7 +11,6 @@ using MimeKit;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EllaFen;
-using OllamaAPI.OAuth2;
 
 namespace EmailLibrary.Providers
 {

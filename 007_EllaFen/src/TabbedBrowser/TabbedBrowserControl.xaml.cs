@@ -282,17 +282,19 @@ namespace EllaFen.TabbedBrowser
     /// <summary>
     /// Simple ICommand implementation.
     /// </summary>
-    internal class RelayCommand : System.Windows.Input.ICommand
+    public class RelayCommand : System.Windows.Input.ICommand
     {
         private readonly Action<object> _execute;
+        private readonly Predicate<object> _canExecute;
 
-        public RelayCommand(Action<object> execute)
+        public RelayCommand(Action<object> execute, Predicate<object> canExecute = null)
         {
             _execute = execute;
+            _canExecute = canExecute;
         }
 
         /// <summary>
-        /// CanExecute is always true, so this event is never raised and subscriptions are
+        /// CanExecute is never re-queried, so this event is never raised and subscriptions are
         /// discarded.
         /// </summary>
         public event EventHandler CanExecuteChanged
@@ -301,7 +303,7 @@ namespace EllaFen.TabbedBrowser
             remove { }
         }
 
-        public bool CanExecute(object parameter) => true;
+        public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
 
         public void Execute(object parameter) => _execute(parameter);
     }

@@ -20,5 +20,13 @@ namespace TelmeTo.Properties {
                 return ((string)(this["TelmeToServiceAddress"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string TelmeToS3ServiceUrl {
+            get {
+                return ((string)(this["TelmeToS3ServiceUrl"]));
+            }
+        }
     }
 }

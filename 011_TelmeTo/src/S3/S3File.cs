@@ -118,6 +118,7 @@ namespace TelmeTo.S3
 
             AmazonS3Config s3Config = new AmazonS3Config();
             s3Config.RegionEndpoint = RegionEndpoint.USEast1;
+            S3Bucket.UseServiceUrl(s3Config);
             s3Config.Timeout = TimeSpan.FromMinutes(nTimeoutMinutes);
             s3Config.ReadWriteTimeout = TimeSpan.FromMinutes(nTimeoutMinutes);
 

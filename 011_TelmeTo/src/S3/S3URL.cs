@@ -14,6 +14,15 @@ namespace TelmeTo.S3
    public class S3URL
    {
         public static string s3endpoint = "s3.amazonaws.com";
+
+        /// <summary>A local S3-compatible store used instead of AWS (setting TelmeToS3ServiceUrl); empty: AWS.</summary>
+        public static string ServiceUrl = Properties.Settings.Default.TelmeToS3ServiceUrl;
+
+        /// <summary>The bucket's objects over plain HTTP: https://bucket.s3.amazonaws.com/, or path style on the local store.</summary>
+        public static string GetBucketRootURL(string bucket)
+        {
+            return string.IsNullOrEmpty(ServiceUrl) ? "https://" + bucket + "." + s3endpoint + "/" : ServiceUrl.TrimEnd('/') + "/" + bucket + "/";
+        }
         static DateTime AmazonUtcNow(string endpoint, bool useSSL)
         {
             if (string.IsNullOrEmpty(endpoint))

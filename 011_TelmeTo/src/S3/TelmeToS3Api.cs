@@ -46,11 +46,13 @@ namespace TelmeTo.S3
                 m_credentials = credentials;
 
                 AmazonS3Config Config = new AmazonS3Config();
+                Config.RegionEndpoint = Amazon.RegionEndpoint.USEast1;
+                UseServiceUrl(Config);
 
                 // Must follow the assignment of m_credentials, because AccessKey and SecretKey
                 // read from it.
                 BasicAWSCredentials baswsCredentials = new BasicAWSCredentials(AccessKey, SecretKey);
-                s3Client = new AmazonS3Client(baswsCredentials,Amazon.RegionEndpoint.USEast1);
+                s3Client = new AmazonS3Client(baswsCredentials, Config);
 
                 BucketName = strBucketName;
                 ListBucketsResponse response = s3Client.ListBuckets();
@@ -73,6 +75,14 @@ namespace TelmeTo.S3
                 throw s3Exception;
             }
 
+        }
+
+        /// <summary>Points the config at the local store of S3URL.ServiceUrl (path style) when that is set.</summary>
+        public static void UseServiceUrl(AmazonS3Config config)
+        {
+            if (string.IsNullOrEmpty(S3URL.ServiceUrl)) return;
+            config.ServiceURL = S3URL.ServiceUrl;
+            config.ForcePathStyle = true;
         }
 
         public delegate void GetFileListCompletedEventHandler(ArrayList FileList);
