@@ -153,6 +153,18 @@ namespace Calrorio
         #endregion
 
         #region Start-up helpers
+        /// <summary>
+        /// Makes this installation's id and the date of its first start once, when the settings have none
+        /// (the web service calls and the account page read them).
+        /// </summary>
+        static void EnsureInstallationID()
+        {
+            if (!string.IsNullOrEmpty(InstallationID))
+                return;
+            InstallationID = Guid.NewGuid().ToString();
+            SaveInstallationSetting("InstallationDate", DateTime.UtcNow.ToString("o"));
+        }
+
         static void KillOrphanedFFmpegProcesses()
         {
             // ffmpeg processes started from this program's Converter folder by an earlier run
@@ -245,6 +257,37 @@ namespace Calrorio
             }
             OSKWindow.Show();
             OSKWindow.Activate();
+        }
+
+        /// <summary>
+        /// The assistant window over the main window, one at a time; a typed or spoken "ai" question
+        /// from it opens the AI window with that question.
+        /// </summary>
+        public static void ShowAskWindow()
+        {
+            if (askWindow == null)
+            {
+                askWindow = new AskWindow();
+                askWindow.SpeechCommand += (speechevent, value) =>
+                {
+                    if (speechevent == "ai" && value is string prompt)
+                        new AIWindow().RunOverWindow(MainAppWindow, "ask", "", "", prompt, prompt);
+                };
+                askWindow.Closed += (sender, e) => askWindow = null;
+            }
+            askWindow.Ask();
+        }
+
+        /// <summary>
+        /// A command the wake-word listener heard: the open assistant window takes it ("Listen"),
+        /// else the main window runs it.
+        /// </summary>
+        public static void RunVoiceCommand(string command)
+        {
+            if (askWindow != null)
+                askWindow.HandleVoiceCommand(command);
+            else
+                MainAppWindow?.RunCommand(command, null);
         }
 
         public static void SpeakAloud(string text, string voiceName, SpeechLibrary.Speaker.Callback callback, Action onCompleted = null)

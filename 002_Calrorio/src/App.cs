@@ -869,6 +869,7 @@ using Microsoft.WindowsAPICodePack.Shell;
                 };
                 LoadSettings();
                 CheckSettingsBuildNumber();                
+                EnsureInstallationID();
                 
                 ScreensaverManager = new ScreensaverManager();
                 ScreensaverManager.LoadPanelSettings();

@@ -273,6 +273,9 @@ namespace Calrorio
 
         void Attach()
         {
+            // Removing before adding stops a second Attach from raising the export handler twice.
+            VoiceRecorder.ExportFinished -= VoiceRecorder_ExportFinished;
+            VoiceRecorder.ExportFinished += VoiceRecorder_ExportFinished;
             if (VoiceRecorder.CurrentState == RecorderLibrary.AudioRecorder.VisiblityStates.RecordingState)
             {
                 VoiceRecorder.StopRecording();
@@ -312,9 +315,6 @@ namespace Calrorio
                 File.Copy(sourceAvatarPath, DestFile, true);
             }
 
-            // Removing before adding stops a second Attach from raising the export handler twice.
-            VoiceRecorder.ExportFinished -= VoiceRecorder_ExportFinished;
-            VoiceRecorder.ExportFinished += VoiceRecorder_ExportFinished;
             VoiceRecorder.StartExport();
         }
 

@@ -49,14 +49,14 @@ namespace Calrorio
         public string ConversionParameters
         {
             get { return conversionParameters; }
-            set { conversionParameters = value; SourceItem.ConversionParameters = value; OnPropertyChanged(nameof(ConversionParameters)); }
+            set { conversionParameters = value; OnPropertyChanged(nameof(ConversionParameters)); }
         }
 
         bool isConverting;
         public bool IsConverting
         {
             get { return isConverting; }
-            set { isConverting = value; SourceItem.Converting = value; OnPropertyChanged(nameof(IsConverting)); }
+            set { isConverting = value; OnPropertyChanged(nameof(IsConverting)); }
         }
 
         double conversionProgress;

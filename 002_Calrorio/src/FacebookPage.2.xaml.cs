@@ -886,7 +886,7 @@ namespace Calrorio
             // work.
             if (!String.IsNullOrEmpty(url))
             {
-                App.FacebookPage.FacebookBrowserPage.Navigate(url, altMode:true);
+                App.FacebookPage.FacebookBrowserPage.Navigate(url, true);
                 App.ShowFacebookPage();
             }
         }

@@ -1266,7 +1266,7 @@ namespace Calrorio {
                     var account = accounts?.FirstOrDefault(a => string.Equals(a.Email, item.AccountName, StringComparison.OrdinalIgnoreCase));
                     if(account != null) {
                         EmailLibrary.EmailMasterPage.CurrentAccountPage = EmailLibrary.EmailMasterPage.AccountsPage.GetAccountPage(account);
-                        EmailLibrary.EmailMasterPage.CurrentAccountPage?.ViewMessage(item, EmailLibrary.MessageViewerPage.SlideDirection.Left);
+                        EmailLibrary.EmailMasterPage.CurrentAccountPage?.ViewMessage(item, EmailLibrary.MessageViewerPage.SlideDirection.None);
                     } else {
                         App.LogEvent($"FolderPage.PlayPackage: Could not find email account for AccountName='{item.AccountName}'");
                     }

@@ -56,7 +56,8 @@ namespace Calrorio
                 foreach (var f in friends)
                 {
                     var friend = new FriendResult { id = (string)f["id"], name = (string)f["name"], email = (string)f["email"], avatar = f["picture"] as JsonObject };
-                    if (friend.avatar != null)
+                    // Contact takes its avatar from picture.data.url.
+                    if (friend.avatar?["data"] is JsonObject)
                         App.FaceBook.AddOrUpdateAddressBookEntry(new Contact(friend), false);
                 }
                 App.FaceBook.Save();

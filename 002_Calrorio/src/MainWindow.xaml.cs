@@ -275,7 +275,7 @@ namespace Calrorio
                     // System
                     case "ask":
                     case "speech":
-                        new AskWindow { Owner = this }.Show(); break;
+                        App.ShowAskWindow(); break;
                     case "tutorial": ShowSetupWizard(); break;
                     case "support": ToggleHelp(); break;
                     case "exit": App.CloseApp(true); break;
@@ -467,7 +467,7 @@ namespace Calrorio
             if (sendToContact is Contact contact)
                 page.AddEmailRecipient(contact);
             else if (sendToContact is string tag && tag.Length > 0)
-                page.txtTag.Text = tag;
+                page.Tagger.Text = tag;
             if (channel != null)
                 page.AddUserChannelPublishTo(channel);
             if (pageData != null)
@@ -756,7 +756,7 @@ namespace Calrorio
             Activate();
         }
 
-        public void Min(bool bHideToTray)
+        public void Min(bool bHideToTray = false)
         {
             WindowState = WindowState.Minimized;
             if (bHideToTray)
@@ -898,7 +898,7 @@ namespace Calrorio
                 {
                     App.WakeWordListener = new SpeechLibrary.WakeWordListener();
                     App.WakeWordListener.WakeWordRecognized += (s, phrase) => Dispatcher.BeginInvoke(new Action(() => RunCommand("ask", null)));
-                    App.WakeWordListener.CommandRecognized += (s, command) => Dispatcher.BeginInvoke(new Action(() => RunCommand(command, null)));
+                    App.WakeWordListener.CommandRecognized += (s, command) => Dispatcher.BeginInvoke(new Action(() => App.RunVoiceCommand(command)));
                     App.WakeWordListener.DebugMessage += (s, message) => App.LogEvent("[WakeWord] " + message);
                 }
                 App.WakeWordListener.SetWakePhrase(App.GetUserSetting("WakeWordPhrase", "Hey Mitaren") ?? "Hey Mitaren");

@@ -723,7 +723,7 @@ namespace Calrorio
 
             // Save email notification setting
             bool sendNotifications = chkSendEmailNotifications.IsChecked ?? false;
-            App.SaveUserSetting("SendEmailNotifications", sendNotifications);
+            App.SaveUserSetting("SendNotificationEmails", sendNotifications);
         }
 
         private void CreateStartupMenuShortCut()
@@ -1956,7 +1956,7 @@ namespace Calrorio
                     try
                     {
                         App.ShowBalloonNotification("Testing Android TV status...");
-                        statusResponse = await client.GetAsync("http://192.168.1.124:8080/status");
+                        statusResponse = await client.GetAsync("http://" + AndroidTVServer.DefaultAndroidTVAddress + ":8080/status");
                         string statusContent = await statusResponse.Content.ReadAsStringAsync();
                         App.ShowBalloonNotification($"Android TV Status OK: {statusResponse.StatusCode}");
                     }
@@ -1989,11 +1989,11 @@ namespace Calrorio
 
                         App.ShowBalloonNotification($"📡 Sending command to Android TV...");
                         App.ShowBalloonNotification($"URL: {calrorioServerUrl}");
-                        App.ShowBalloonNotification($"Target: 192.168.1.124:8080");
+                        App.ShowBalloonNotification($"Target: {AndroidTVServer.DefaultAndroidTVAddress}:8080");
 
                         if (_androidTVServer != null)
                         {
-                            if (await _androidTVServer.SendUrlToAndroidTV(calrorioServerUrl, "192.168.1.124"))
+                            if (await _androidTVServer.SendUrlToAndroidTV(calrorioServerUrl, AndroidTVServer.DefaultAndroidTVAddress))
                             {
                                 App.ShowBalloonNotification($"✅ SUCCESS! Command sent to Android TV");
                                 App.ShowBalloonNotification($"📺 TV should launch and navigate to URL now...");
@@ -2019,7 +2019,7 @@ namespace Calrorio
                     try
                     {
                         App.ShowBalloonNotification("Testing launch command...");
-                        statusResponse = await client.PostAsync("http://192.168.1.124:8080/remote/launch/mitaren", null);
+                        statusResponse = await client.PostAsync("http://" + AndroidTVServer.DefaultAndroidTVAddress + ":8080/remote/launch/mitaren", null);
                         string result = await statusResponse.Content.ReadAsStringAsync();
                         App.ShowBalloonNotification($"Launch: {statusResponse.StatusCode} - {result}");
                     }
@@ -2153,7 +2153,7 @@ namespace Calrorio
                 {
                     App.ShowBalloonNotification("Sending URL to Android TV...");
 
-                    if (await _androidTVServer.SendUrlToAndroidTV(testURL, "192.168.1.124"))
+                    if (await _androidTVServer.SendUrlToAndroidTV(testURL, AndroidTVServer.DefaultAndroidTVAddress))
                     {
                         App.ShowBalloonNotification("URL sent successfully!");
                     }

@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Calrorio.Controls
@@ -7,5 +8,22 @@ namespace Calrorio.Controls
     /// </summary>
     public class TabControlEx : TabControl
     {
+        // How far the pages slide, and the height of the sliding frame below it; the page styles set them.
+        public static readonly DependencyProperty SlidingDistanceProperty =
+            DependencyProperty.Register("SlidingDistance", typeof(double), typeof(TabControlEx), new PropertyMetadata(0.0));
+        public static readonly DependencyProperty HostedInSlidingFrameBelowProperty =
+            DependencyProperty.Register("HostedInSlidingFrameBelow", typeof(double), typeof(TabControlEx), new PropertyMetadata(0.0));
+
+        public double SlidingDistance
+        {
+            get { return (double)GetValue(SlidingDistanceProperty); }
+            set { SetValue(SlidingDistanceProperty, value); }
+        }
+
+        public double HostedInSlidingFrameBelow
+        {
+            get { return (double)GetValue(HostedInSlidingFrameBelowProperty); }
+            set { SetValue(HostedInSlidingFrameBelowProperty, value); }
+        }
     }
 }

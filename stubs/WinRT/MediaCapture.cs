@@ -112,12 +112,12 @@ namespace Windows.Media.Capture.Frames
 
 namespace Windows.Media.Devices
 {
-    public sealed class MediaDeviceControlCapabilities
+    public sealed partial class MediaDeviceControlCapabilities
     {
         public bool Supported { get; set; }
     }
 
-    public sealed class MediaDeviceControl
+    public sealed partial class MediaDeviceControl
     {
         public MediaDeviceControlCapabilities Capabilities { get; } = new MediaDeviceControlCapabilities();
     }
