@@ -496,6 +496,7 @@ namespace Calrorio
                 return;
             }
             _lastCallBalloonTime = DateTime.UtcNow;
+            CallNotificationWriter.Record(GetNotificationsFolder(), pushNotification.ID, pushNotification.SenderName, pushNotification.Message, DateTime.Now);
 
             // Incoming call invite is the highest-priority notification.
             // Dismiss the screensaver synchronously so the balloon is visible underneath.
