@@ -125,9 +125,9 @@ namespace Calrorio
                 RemoveLogonCredentials();
             CurrentUser = null;
             if (!bAutoLogon)
-                CurrentUserEmail = "";
+                CurrentUserEmail = CurrentUserID = "";
             if (bShowLogonPage && !bAutoLogon && MainAppWindow != null)
-                MainAppWindow.Dispatcher.BeginInvoke(new Action(() => MainAppWindow.ShowLogon()));
+                MainAppWindow.Dispatcher.BeginInvoke(new Action(() => { LogonListPage?.UpdateUserList(); MainAppWindow.ShowLogon(); }));
         }
 
         /// <summary>

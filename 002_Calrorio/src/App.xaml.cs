@@ -903,6 +903,7 @@ namespace Calrorio
 
             WriteToStartupLog("OnStartup: Creating StatusPage");
             StatusPage = new StatusPage();
+            StatusPage.SetupServiceClient(); // the wizard's sign-up calls the service before any logon
             WriteToStartupLog("OnStartup: StatusPage created");
 
             // Set API base URL early so web pages can call CoreAPI

@@ -113,6 +113,8 @@ namespace Calrorio
             App.LoadAddressBooks();
             App.CleanDataDir();
             App.WelcomePage.UpdateUserInfo();
+            App.SettingsPage.UpdateUserSettings();
+            App.SettingsPage.LoadSyncSettings();
             FrameNavigate(App.WelcomePage, true);
             App.DismissSplashScreen();
             if (App.GetUserSettingBool("WakeWordEnabled"))

@@ -35,6 +35,7 @@ namespace Calrorio
         readonly ObservableCollection<DiagnosticEntry> _diagnostics = new ObservableCollection<DiagnosticEntry>();
         SSChannel _syncChannel;
         bool _syncing;
+        string _logonSecret; // what the logon sent; the syncs send it again (CurrentUser.Password is blanked once saved)
 
         public static DateTime LastSyncTime = DateTime.MinValue;
         public static DateTime FirstSyncTime = DateTime.MinValue;
@@ -51,7 +52,7 @@ namespace Calrorio
             lstEvents.ItemsSource = _events;
             lstChannelEvents.ItemsSource = _channelEvents;
             lstDiagnostics.ItemsSource = _diagnostics;
-            if (App.GetInstallationSetting("SyncMode") == "manual")
+            if (App.GetInstallationSettingBool("SyncManually", true))
                 CurrentChannelSyncMode = ChannelSyncMode.WaitingForManualSync;
         }
 
@@ -149,6 +150,7 @@ namespace Calrorio
 
         void LogonResult(string email, string secret, TelmeToUser user, string error)
         {
+            _logonSecret = secret;
             if (user != null && !string.IsNullOrEmpty(user.ID))
             {
                 if (secret != null)
@@ -246,7 +248,7 @@ namespace Calrorio
             if (SyncTimer == null)
             {
                 SyncTimer = new DispatcherTimer();
-                SyncTimer.Tick += (s, e) => { if (CurrentChannelSyncMode == ChannelSyncMode.WaitingOnTimer) SyncNow(); };
+                SyncTimer.Tick += (s, e) => { if (CurrentChannelSyncMode == ChannelSyncMode.WaitingOnTimer && (App.GetInstallationSetting("SyncMode") != "schedule only" || App.ChannelManager.IsCurrentTimeInSchedule)) SyncNow(); };
             }
             SyncTimer.Interval = TimeSpan.FromMinutes(Math.Max(1, App.GetInstallationSettingInt("SyncIntervalMinutes", 5)));
             SyncTimer.Start();
@@ -275,7 +277,9 @@ namespace Calrorio
                 string error = null;
                 try
                 {
-                    var updated = App.ServiceClient.GetUserChannelUpdates(App.CurrentUserEmail, user.Password, App.InstallationID, since, DateTime.Now);
+                    var updated = App.ServiceClient.GetUserChannelUpdates(App.CurrentUserEmail, _logonSecret, App.InstallationID, since, DateTime.Now);
+                    if (string.IsNullOrEmpty(updated?.ID))
+                        throw new Exception("refused: " + (updated?.Result?.Message ?? "no answer"));
                     if (_syncChannel != null)
                         App.ChannelManager.SyncAllPackagesForChannelInNewThread(_syncChannel);
                     else

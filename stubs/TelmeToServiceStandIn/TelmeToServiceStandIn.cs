@@ -1,7 +1,7 @@
 // Local stand-in for the program's web service (it can't be had here): keeps in memory what it is given (users,
 // sign-in tokens, channels, packages, push notifications, WebRTC signals, stats) and answers from it. No mail is
-// sent: a token is valid from the start for the address and installation it was made for, and a verification
-// email is only recorded. Hosted with ServiceHost on basicHttpBinding at the address given to Start.
+// sent: a token is valid from the start for the address and installation it was made for (as a password too, raw or
+// hashed as the program saves it), and a verification email is only recorded. Hosted with ServiceHost on basicHttpBinding at the address given to Start.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -62,6 +62,13 @@ namespace TelmeToServiceStandIn
         static string NewID()
         {
             return Guid.NewGuid().ToString("N");
+        }
+
+        /// <summary>SHA-384 of the UTF-8 text in upper-case hex, the hash the program keeps a saved password or token as.</summary>
+        static string Hash(string s)
+        {
+            using (var sha = System.Security.Cryptography.SHA384.Create())
+                return string.Concat(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(s)).Select(b => b.ToString("X2")));
         }
 
         static bool Same(string a, string b)
@@ -200,7 +207,8 @@ namespace TelmeToServiceStandIn
             {
                 var user = FindUser(strEmailAddressOrID);
                 if (user == null || string.IsNullOrEmpty(strPassword)
-                    || (strPassword != user.Password && !TokenValid(strPassword, strEmailAddressOrID, null)))
+                    || (strPassword != user.Password && !TokenValid(strPassword, strEmailAddressOrID, null)
+                        && !_tokens.Keys.Any(t => Hash(t) == strPassword && TokenValid(t, strEmailAddressOrID, null))))
                     return NotRecognised();
                 return Logon(user, strInstallationID, StartTime, EndTime);
             }
