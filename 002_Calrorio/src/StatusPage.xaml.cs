@@ -276,6 +276,8 @@ namespace Calrorio
                 try
                 {
                     var updated = App.ServiceClient.GetUserChannelUpdates(App.CurrentUserEmail, user.Password, App.InstallationID, since, DateTime.Now);
+                    if (updated?.Packages != null)
+                        SyncInbox(updated);
                     if (_syncChannel != null)
                         App.ChannelManager.SyncAllPackagesForChannelInNewThread(_syncChannel);
                     else
@@ -307,6 +309,15 @@ namespace Calrorio
                     SetSyncTimeTextBoxes();
                 }));
             });
+        }
+
+        /// <summary>The packages sent to the user go into the inbox list ("In"); those not yet downloaded start downloading through the incoming manifest.</summary>
+        void SyncInbox(TelmeToUser updated)
+        {
+            var inbox = App.IncomingManifest.PackageList ?? (App.IncomingManifest.PackageList = SSPackageList.ReadPackageListFromXML(App.CurrentUserEmail, App.GetPackageStoragePath("In"), App.GetRootContactsStoragePath(), App.GetImagePath(string.Empty)));
+            inbox.UpdatePackages(updated);
+            foreach (var item in inbox.PackageListItems.Where(i => !i.FullDownload && updated.Packages.Any(p => p.ID == i.ID)).ToList())
+                App.IncomingManifest.AddInboundPackage(item, false);
         }
 
         public void SetSyncTimeTextBoxes()
@@ -361,8 +372,13 @@ namespace Calrorio
                 string packageXmlPath = SSPackage.CreateUploadPackageXML(playList, App.GetTransportStoragePath("Outgoing"), EventLogEntry);
                 var doc = new XmlDocument();
                 doc.Load(packageXmlPath);
-                // The package registers itself with the outgoing manifest.
-                new SSPackage(doc.DocumentElement, App.OutgoingManifest, EventLogEntry);
+                // The package registers itself with the outgoing manifest; the subject, recipients,
+                // channels and share options go into its description for the service.
+                var package = new SSPackage(doc.DocumentElement, App.OutgoingManifest, EventLogEntry);
+                package.Subject = playList.Subject;
+                playList.Recipients?.ForEach(r => package.AddRecipient(doc.DocumentElement, r));
+                playList.Channels?.ForEach(c => package.AddChannel(doc.DocumentElement, c));
+                playList.ShareOptions?.ForEach(o => package.AddShareOption(doc.DocumentElement, o));
                 App.OutgoingManifest.Synchronize();
                 EventLogEntry("queued for upload: " + playList.ID);
             }

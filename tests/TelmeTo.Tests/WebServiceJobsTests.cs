@@ -54,7 +54,7 @@ namespace TelmeTo.Tests
     {
         static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
 
-        static TelmeToUser SignUp(TelmeToServiceClient client, string name)
+        internal static TelmeToUser SignUp(TelmeToServiceClient client, string name)
         {
             string email = name + "-" + Guid.NewGuid().ToString("N") + "@example.org";
             client.NewUser(email, "hash-" + name, name);
@@ -133,7 +133,7 @@ namespace TelmeTo.Tests
             return sent;
         }
 
-        static SSManifest Manifest(SSManifest.SyncDirections direction, string root, TelmeToUser user)
+        internal static SSManifest Manifest(SSManifest.SyncDirections direction, string root, TelmeToUser user)
         {
             var manifest = new SSManifest(direction, root, null, s => { });
             manifest.CurrentUserID = user.ID;
@@ -202,7 +202,7 @@ namespace TelmeTo.Tests
         }
 
         /// <summary>Synchronizes the manifest's one package and waits for its sync to complete.</summary>
-        static SSPackage Synchronize(SSManifest manifest)
+        internal static SSPackage Synchronize(SSManifest manifest)
         {
             SSPackage done = null;
             var completed = new ManualResetEventSlim();
