@@ -423,7 +423,7 @@ namespace Calrorio
 				pn.SenderEmail = App.CurrentUser.EmailAddress;
 				pn.SenderName = App.CurrentUser.Name;
 				pn.RecipientUserID = new[] { _recipientUser.ID };
-				pn.NotificationType = TelmeTo.ServiceReference.TelmeToPushNotification.NotificationTypeEnum.ContactNotification;
+				pn.NotificationType = TelmeTo.ServiceReference.TelmeToPushNotification.NotificationTypeEnum.Meeting;
 				pn.Subject = "VideoCallRequest";
 				var senderName = App.CurrentUser.Name ?? App.CurrentUserEmail;
 				pn.Message = string.IsNullOrEmpty(_callReason) ? senderName + " is calling you" : senderName + " is calling you — " + _callReason;
@@ -694,7 +694,7 @@ namespace Calrorio
 					pn.SenderEmail = App.CurrentUser.EmailAddress;
 					pn.SenderName = App.CurrentUser.Name;
 					pn.RecipientUserID = new[] { recipientUserID };
-					pn.NotificationType = TelmeTo.ServiceReference.TelmeToPushNotification.NotificationTypeEnum.ContactNotification;
+					pn.NotificationType = TelmeTo.ServiceReference.TelmeToPushNotification.NotificationTypeEnum.Meeting;
 					pn.Subject = subject;
 					// Only the 32-character signal ID travels in the push. That is what makes the
 					// length-over-100 test on the receiving side tell the two paths apart.
@@ -993,7 +993,7 @@ namespace Calrorio
 			pn.SenderEmail = App.CurrentUser.EmailAddress;
 			pn.SenderName = App.CurrentUser.Name;
 			pn.RecipientUserID = new[] { callerUserID };
-			pn.NotificationType = TelmeTo.ServiceReference.TelmeToPushNotification.NotificationTypeEnum.ContactNotification;
+			pn.NotificationType = TelmeTo.ServiceReference.TelmeToPushNotification.NotificationTypeEnum.Meeting;
 			pn.Subject = "CallAccepted";
 			pn.DateCreated = DateTime.UtcNow;
 			pn.Status = TelmeTo.ServiceReference.TelmeToPushNotification.StatusEnum.Complete;
@@ -1804,7 +1804,7 @@ _emailPromptTimer = null;
 			pn.SenderEmail = App.CurrentUser.EmailAddress;
 			pn.SenderName = App.CurrentUser.Name;
 			pn.RecipientUserID = new[] { _activeCallRemoteUserID };
-			pn.NotificationType = TelmeTo.ServiceReference.TelmeToPushNotification.NotificationTypeEnum.ContactNotification;
+			pn.NotificationType = TelmeTo.ServiceReference.TelmeToPushNotification.NotificationTypeEnum.Meeting;
 			pn.Subject = "CallHangup";
 			pn.DateCreated = DateTime.UtcNow;
 			pn.Status = TelmeTo.ServiceReference.TelmeToPushNotification.StatusEnum.Complete;
@@ -1943,7 +1943,7 @@ _emailPromptTimer = null;
 					pn.SenderEmail = App.CurrentUser.EmailAddress;
 					pn.SenderName = App.CurrentUser.Name;
 					pn.RecipientUserID = new[] { vm.SenderID };
-					pn.NotificationType = TelmeTo.ServiceReference.TelmeToPushNotification.NotificationTypeEnum.ContactNotification;
+					pn.NotificationType = TelmeTo.ServiceReference.TelmeToPushNotification.NotificationTypeEnum.Meeting;
 					pn.Subject = "CallDeclined";
 					pn.DateCreated = DateTime.UtcNow;
 					pn.Status = TelmeTo.ServiceReference.TelmeToPushNotification.StatusEnum.Complete;

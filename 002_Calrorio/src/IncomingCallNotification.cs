@@ -95,7 +95,7 @@ namespace Calrorio
                         SenderEmail = App.CurrentUser.EmailAddress,
                         SenderName = App.CurrentUser.Name,
                         RecipientUserID = new string[] { PushNotification.SenderUserID },
-                        NotificationType = TelmeToPushNotification.NotificationTypeEnum.CallDeclined,
+                        NotificationType = TelmeToPushNotification.NotificationTypeEnum.Meeting,
                         Subject = "CallDeclined",
                         DateCreated = DateTime.UtcNow,
                         Status = TelmeToPushNotification.StatusEnum.PushNotificationSending

@@ -481,7 +481,7 @@ namespace Calrorio
                     {
                         // Only incoming messages are shown as bubbles straight away. Our own sends
                         // are confirmed further down through model.Sending.
-                        if (pushNotification.NotificationType == TelmeToPushNotification.NotificationTypeEnum.Chat && bToUs && !bFromUs)
+                        if (PushNotificationManager.IsChatMessage(pushNotification) && bToUs && !bFromUs)
                         {
                             // Incoming chat message — show the bubble immediately before fetching
                             var chatMsg = new ChatMessage
@@ -528,7 +528,7 @@ namespace Calrorio
 
                             // Update single item only
                             if (pushNotification.SenderUserID != App.CurrentUserID
-                                && pushNotification.NotificationType == TelmeToPushNotification.NotificationTypeEnum.Chat
+                                && PushNotificationManager.IsChatMessage(pushNotification)
                                 && pushNotification.Status == TelmeToPushNotification.StatusEnum.Unread)
                             {
                                 LogEvent("ShowNewMessageBalloon: calling for " + (lobbyListOwner?.Name ?? "null"));
@@ -551,7 +551,7 @@ namespace Calrorio
                             model.Error = pushNotification.Result?.Message;
 
                             // Chat message send confirmed by server — clear sending indicator
-                            if (pushNotification.NotificationType == TelmeToPushNotification.NotificationTypeEnum.Chat)
+                            if (PushNotificationManager.IsChatMessage(pushNotification))
                             {
                                 model.Sending = false;
                             }

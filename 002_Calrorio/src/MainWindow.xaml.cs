@@ -112,7 +112,7 @@ namespace Calrorio
         {
             App.LoadAddressBooks();
             App.CleanDataDir();
-            App.WelcomePage.UpdateUserInfo();
+            App.FoldersPage.SetupFolders(); // In, Out, People and Search, then the welcome page's user info
             FrameNavigate(App.WelcomePage, true);
             App.DismissSplashScreen();
             if (App.GetUserSettingBool("WakeWordEnabled"))

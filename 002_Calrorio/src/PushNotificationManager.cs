@@ -314,12 +314,26 @@ namespace Calrorio
         private static string SendPushNotificationMessageResult;
         private static string SendPushNotificationVeamResult;
 
+        /// <summary>
+        /// A chat message as SendMessage and SendChatMessage send it; the lobby shows it as a bubble
+        /// (IsChatMessage).
+        /// </summary>
+        public static TelmeToPushNotification NewChatMessage(string strMessage)
+        {
+            return new TelmeToPushNotification { ID = Guid.NewGuid().ToString("N"), NotificationType = TelmeToPushNotification.NotificationTypeEnum.Message, Message = strMessage };
+        }
+
+        /// <summary>Whether the lobby takes the notification as a chat message (a bubble in the sender's chat room).</summary>
+        public static bool IsChatMessage(TelmeToPushNotification pushNotification)
+        {
+            return pushNotification.NotificationType == TelmeToPushNotification.NotificationTypeEnum.Message;
+        }
+
         public static bool SendMessage(ChatRoomViewModel chatRoomViewModel, string strMessage)
         {
             try
             {
-                TelmeToPushNotification pushNotification = new TelmeToPushNotification();
-                pushNotification.ID = Guid.NewGuid().ToString("N");
+                TelmeToPushNotification pushNotification = NewChatMessage(strMessage);
                 pushNotification.ChatRoomID = chatRoomViewModel.ID;
                 pushNotification.SenderInstallationID = App.InstallationID;
                 pushNotification.SenderUserID = App.CurrentUserID;
@@ -334,8 +348,6 @@ namespace Calrorio
                 }
                 
                 pushNotification.RecipientUserID = strList.ToArray();
-                pushNotification.NotificationType = TelmeToPushNotification.NotificationTypeEnum.Message;
-                pushNotification.Message = strMessage;
 
                 // SendMessage, SendChatMessage and SendVeam each attach their own completed
                 // handler once, so every reply reaches both handlers. Each handler ignores replies
@@ -375,8 +387,7 @@ namespace Calrorio
         {
             try
             {
-                TelmeToPushNotification pushNotification = new TelmeToPushNotification();
-                pushNotification.ID = Guid.NewGuid().ToString("N");
+                TelmeToPushNotification pushNotification = NewChatMessage(strMessage);
                 pushNotification.ChatRoomID = chatViewModel.ID;
                 pushNotification.SenderInstallationID = App.InstallationID;
                 pushNotification.SenderUserID = App.CurrentUserID;
@@ -391,8 +402,6 @@ namespace Calrorio
                 }
                 
                 pushNotification.RecipientUserID = strList.ToArray();
-                pushNotification.NotificationType = TelmeToPushNotification.NotificationTypeEnum.Message;
-                pushNotification.Message = strMessage;
 
                 if (FirstMessage)
                 {
@@ -438,7 +447,7 @@ namespace Calrorio
                 SenderInstallationID = args.SenderInstallationID,
                 Message = args.Message,
                 DateCreated = args.DateCreated,
-                NotificationType = TelmeToPushNotification.NotificationTypeEnum.Chat,
+                NotificationType = TelmeToPushNotification.NotificationTypeEnum.Message,
                 Status = TelmeToPushNotification.StatusEnum.Unread
             });
         }
@@ -1237,6 +1246,7 @@ public static async Task<bool> InitFirebaseOnly()
                 switch (pushNotification.NotificationType)
             {
                 case TelmeToPushNotification.NotificationTypeEnum.Thumbnail:
+                case TelmeToPushNotification.NotificationTypeEnum.Meeting:
                     if (App.LobbyPage.LobbyList != null)
                         App.LobbyPage.HandleNotification(pushNotification);
 
@@ -1312,9 +1322,9 @@ public static async Task<bool> InitFirebaseOnly()
                             // leaves it in the drop folder.
                             AcknowledgePushNotification(pushNotification, TelmeToPushNotification.StatusEnum.PushNotificationReceived, strXMLFile);
                         }
-                        if (pushNotification.NotificationType == TelmeToPushNotification.NotificationTypeEnum.Thumbnail)
+                        if (pushNotification.NotificationType == TelmeToPushNotification.NotificationTypeEnum.Thumbnail || pushNotification.NotificationType == TelmeToPushNotification.NotificationTypeEnum.Meeting)
                         {
-                            // No file path is passed, so a thumbnail file is never moved by the
+                            // No file path is passed, so a thumbnail or call file is never moved by the
                             // acknowledgement; it was already deleted in the switch above.
                             AcknowledgePushNotification(pushNotification, TelmeToPushNotification.StatusEnum.PushNotificationReceived, null);
                         }
@@ -1364,9 +1374,9 @@ public static async Task<bool> InitFirebaseOnly()
                 foreach (TelmeToPushNotification pushNotification in pushNotifications)
                 {
                     // Each notice is queued as a file in the drop folder to be picked up later by
-                    // HandleDrop. Names built from ticks rely on the clock changing between calls,
-                    // so two notices written with the same tick would share one file.
-                    PushNotificationManager.SerializePushNotificationToXMLFile(App.GetDropDirectory() + @"\queued_" + DateTime.Now.Ticks.ToString() + ".xml", pushNotification);
+                    // HandleDrop, named by its ID, so notices written within one clock tick do not
+                    // share a file.
+                    PushNotificationManager.SerializePushNotificationToXMLFile(App.GetDropDirectory() + @"\queued_" + pushNotification.ID + ".xml", pushNotification);
                 }
                 return true;
             }

@@ -276,6 +276,11 @@ namespace Calrorio
                 try
                 {
                     var updated = App.ServiceClient.GetUserChannelUpdates(App.CurrentUserEmail, user.Password, App.InstallationID, since, DateTime.Now);
+                    // The user's contacts first (they load the lobby's list), then the pending pushes for HandleDrop.
+                    if (updated?.Contacts != null)
+                        Dispatcher.Invoke(() => App.ContactsBook?.LoadContactsFromSync(updated.Contacts));
+                    if (updated?.PushNotifications != null)
+                        PushNotificationManager.SyncNotifications(updated.PushNotifications.ToList());
                     if (_syncChannel != null)
                         App.ChannelManager.SyncAllPackagesForChannelInNewThread(_syncChannel);
                     else
@@ -451,6 +456,8 @@ namespace Calrorio
                 client.PackageReceived += args => OnUi(() => { EventLogEntry("package received " + args.PackageId); SyncNow(); });
                 client.ChannelUpdated += args => OnUi(() => { LogChannelManagerEvent("channel updated " + args.ChannelName); SyncNow(); });
                 client.TokenValidated += args => OnUi(() => App.SystemMessage("tokenvalidation"));
+                client.ChatMessageReceived += PushNotificationManager.HandleHubChatMessage;
+                client.CallNotificationReceived += PushNotificationManager.HandleHubCallNotification;
                 client.ConnectionStateChanged += connected => EventLogEntry("notification hub " + (connected ? "connected" : "disconnected"));
                 _notificationClient = client;
                 await client.ConnectAsync(App.AIApiUrl, App.CurrentUserID, App.InstallationID);

@@ -126,13 +126,28 @@ namespace TelmeToServiceStandIn
             return copy;
         }
 
-        /// <summary>The user as the service gives it out: packages sent to them in the time range and push notifications this installation has not acknowledged.</summary>
+        /// <summary>A user as the service gives out a contact.</summary>
+        static TelmeToUser ContactOf(TelmeToUser user)
+        {
+            return new TelmeToUser { ID = user.ID, EmailAddress = user.EmailAddress, Name = user.Name, Avatar = user.Avatar, InstallationID = user.InstallationID, LastLogon = user.LastLogon, Activated = user.Activated };
+        }
+
+        /// <summary>The user's contacts: everyone the user has sent a push notification to or had one from.</summary>
+        TelmeToUser[] ContactsOf(TelmeToUser user)
+        {
+            var ids = _pushes.Values.Where(n => n.SenderUserID == user.ID).SelectMany(n => (n.RecipientUserID ?? new object[0]).Cast<string>())
+                .Concat(_pushes.Values.Where(n => n.RecipientUserID != null && n.RecipientUserID.Contains(user.ID)).Select(n => n.SenderUserID));
+            return ids.Where(id => id != user.ID).Distinct().Select(FindUser).Where(u => u != null).Select(ContactOf).ToArray();
+        }
+
+        /// <summary>The user as the service gives it out: their contacts, packages sent to them in the time range and push notifications this installation has not acknowledged.</summary>
         TelmeToUser Logon(TelmeToUser user, string installationId, DateTime start, DateTime end)
         {
             user.LastLogon = DateTime.UtcNow;
             user.InstallationID = installationId;
             var copy = Copy(user);
             copy.Password = null;
+            copy.Contacts = ContactsOf(user);
             copy.Packages = _packages.Values.Where(p => p.Recipients != null && p.Recipients.Any(r => Same(r.ID, user.ID) || Same(r.EmailAddress, user.EmailAddress))
                 && p.LastUpdate >= start.ToUniversalTime() && p.LastUpdate <= end.ToUniversalTime()).Select(Copy).ToArray();
             copy.PushNotifications = _pushes.Values.Where(n => n.RecipientUserID != null && n.RecipientUserID.Contains(user.ID)
@@ -273,7 +288,9 @@ namespace TelmeToServiceStandIn
             {
                 var user = FindUser(strEmailAddress);
                 if (user == null) return new TelmeToUser { EmailAddress = strEmailAddress, Result = Result(TelmeToDBResults.ObjectNotFound, "no such contact") };
-                return new TelmeToUser { ID = user.ID, EmailAddress = user.EmailAddress, Name = user.Name, Avatar = user.Avatar, InstallationID = user.InstallationID, LastLogon = user.LastLogon, Activated = user.Activated, Result = Result(TelmeToDBResults.Success, "") };
+                var contact = ContactOf(user);
+                contact.Result = Result(TelmeToDBResults.Success, "");
+                return contact;
             }
         }
         #endregion
@@ -570,7 +587,7 @@ namespace TelmeToServiceStandIn
                 push.LastUpdate = DateTime.UtcNow;
                 _pushes[push.ID] = push;
                 var copy = Copy(push);
-                copy.Result = Result(TelmeToDBResults.Success, push.ID);
+                copy.Result = Result(TelmeToDBResults.Success, "");
                 return copy;
             }
         }
