@@ -112,7 +112,7 @@ namespace Calrorio
         {
             App.LoadAddressBooks();
             App.CleanDataDir();
-            App.WelcomePage.UpdateUserInfo();
+            App.FoldersPage.SetupFolders(); // In, Out, People and Search, then the welcome page's user info
             App.SettingsPage.UpdateUserSettings();
             App.SettingsPage.LoadSyncSettings();
             FrameNavigate(App.WelcomePage, true);
