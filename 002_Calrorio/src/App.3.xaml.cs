@@ -832,6 +832,9 @@ namespace Calrorio
                     }
                 };
 
+                // The window's own commands (downloads, files, recording, email, AI, cast, ...) go to App.4's handler.
+                BrowserWindow.OverlayEvent += new EllaFen.OverlayEventHandler(CreateBrowserEventHandler());
+
                 EllaFen.ControlBox.RegisterWindow(BrowserWindow, "BrowserWindow", "Browser", true);
 
                 return true;
@@ -1344,8 +1347,14 @@ namespace Calrorio
             return true;
         }
 
+        static CastDeviceListPage _castDeviceListPage;
+
         public static bool ShowCastPage()
         {
+            // One page, so its device searches run once.
+            if (_castDeviceListPage == null)
+                _castDeviceListPage = new CastDeviceListPage();
+            MainAppWindow.FrameNavigate(_castDeviceListPage, true);
             return true;
         }
 

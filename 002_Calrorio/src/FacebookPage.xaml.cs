@@ -33,6 +33,7 @@ namespace Calrorio
             {
                 App.LogException(ex);
             }
+            FacebookBrowserPage = new BrowserPage();
 
             if (App.FacebookID != 0)
             {

@@ -64,7 +64,7 @@ namespace Calrorio
             PathPanel.Visibility = Visibility.Collapsed;
 
             LoadCommands();
-            CastPackagePage.CurrentCastPackagePage.ShowPlaylist(true);
+            CastPackagePage.CurrentCastPackagePage?.ShowPlaylist(true);
             LoadAllApps();
             // Runs before the timer starts, so any pending cast is sent as soon as the page is
             // built.
@@ -111,7 +111,7 @@ namespace Calrorio
                 return;
             }
 
-            CastPackagePage.CurrentCastPackagePage.UpdateDevice(Device);
+            CastPackagePage.CurrentCastPackagePage?.UpdateDevice(Device);
         }
 
 

@@ -83,7 +83,8 @@ namespace RecorderLibrary
         }
 
         /// <summary>
-        /// Opens the camera in the background; IsReady and StatusChange tell when it is done.
+        /// Finds the camera at once (a missing one is in WebcamRecorder.Error when Init returns) and
+        /// opens it in the background; IsReady and StatusChange tell when it is done.
         /// </summary>
         public void Init(string videoDeviceName, string videoEncodingProperties, string audioDeviceName, int fps)
         {
@@ -93,11 +94,18 @@ namespace RecorderLibrary
             Fps = fps;
             CloseCamera();
             int request = openRequest;
+            Camera camera;
+            try { camera = FindCamera(videoDeviceName); }
+            catch (Exception ex)
+            {
+                Fail(ex);
+                return;
+            }
             Task.Run(() =>
             {
                 VideoRecorder opened = null;
                 Exception error = null;
-                try { opened = OpenCamera(videoDeviceName, fps); }
+                try { opened = OpenCamera(camera, fps); }
                 catch (Exception ex) { error = ex; }
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
@@ -108,9 +116,7 @@ namespace RecorderLibrary
                     }
                     if (error != null)
                     {
-                        EllaFen.MitarenLogger.LogEvent("[WebcamRecorderCV] Init failed: " + error.Message);
-                        WebcamRecorder.Error = error.Message;
-                        StatusChange?.Invoke("failure");
+                        Fail(error);
                         return;
                     }
                     ShowCamera(opened, fps);
@@ -119,11 +125,24 @@ namespace RecorderLibrary
             });
         }
 
-        private VideoRecorder OpenCamera(string deviceName, int fps)
+        private void Fail(Exception error)
         {
-            using (var camera = new Camera(deviceName))
+            EllaFen.MitarenLogger.LogEvent("[WebcamRecorderCV] Init failed: " + error.Message);
+            WebcamRecorder.Error = error.Message;
+            StatusChange?.Invoke("failure");
+        }
+
+        private static Camera FindCamera(string deviceName)
+        {
+            var camera = new Camera(deviceName);
+            camera.Init();
+            return camera;
+        }
+
+        private VideoRecorder OpenCamera(Camera camera, int fps)
+        {
+            using (camera)
             {
-                camera.Init();
                 // A camera that lists no usable format is asked for 1280x720, the size Camera aims for.
                 int width = camera.ResolutionWidth > 0 ? camera.ResolutionWidth : 1280;
                 int height = camera.ResolutionHeight > 0 ? camera.ResolutionHeight : 720;
@@ -166,7 +185,7 @@ namespace RecorderLibrary
                 // The frame rate is fixed when the camera opens.
                 string name = VideoSourceName;
                 CloseCamera();
-                ShowCamera(OpenCamera(name, Fps), Fps);
+                ShowCamera(OpenCamera(FindCamera(name), Fps), Fps);
             }
 
             string basePath = Path.Combine(Path.GetDirectoryName(FilePath), Path.GetFileNameWithoutExtension(FilePath));

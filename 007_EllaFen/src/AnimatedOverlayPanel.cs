@@ -68,11 +68,15 @@ namespace EllaFen
         }
 
         /// <summary>
-        /// Finds the element with this Uid in the panel's content.
+        /// Finds the element with this Uid in the panel's content, else anywhere in the window (or
+        /// tree) the panel sits in: callers also ask for parts set beside the panel.
         /// </summary>
         public UIElement GetElementByUid(string strUid)
         {
-            return FindByUid(Content as DependencyObject, strUid);
+            DependencyObject root = this;
+            while (LogicalTreeHelper.GetParent(root) != null)
+                root = LogicalTreeHelper.GetParent(root);
+            return FindByUid(Content as DependencyObject, strUid) ?? FindByUid(root, strUid);
         }
 
         static UIElement FindByUid(DependencyObject parent, string strUid)
