@@ -638,6 +638,14 @@ namespace Calrorio
                 item.SlidingWindow?.SlideDown(true);
         }
 
+        // Picking the entry already selected (a minimised window is made the selected one) changes no selection.
+        private void OpenWindowCombo_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var container = ItemsControl.ContainerFromElement(OpenWindowCombo, e.OriginalSource as DependencyObject);
+            if (container != null && OpenWindowCombo.ItemContainerGenerator.ItemFromContainer(container) == OpenWindowCombo.SelectedItem)
+                OpenWindowCombo_SelectionChanged(OpenWindowCombo, null);
+        }
+
         public void HideAllOtherWindows(SlidingFrameWindow keep)
         {
             foreach (var window in _slidingWindows.ToList())

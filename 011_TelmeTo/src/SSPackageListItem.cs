@@ -2203,7 +2203,7 @@ namespace TelmeTo
             Timeout = TimeSpan.FromMinutes(30)
         };
 
-        private const string CdnBase = "https://cdn.packages.example/";
+        private static string CdnBase { get { return S3.S3URL.GetBucketRootURL("telmeto"); } }
 
         /// <summary>
         /// Download all playlist files for this package in the background.

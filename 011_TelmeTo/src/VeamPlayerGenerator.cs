@@ -16,11 +16,12 @@ namespace TelmeTo
     public static class VeamPlayerGenerator
     {
         /// <summary>
-        /// Prefix for every CDN URL built here. Avatars go under "&lt;ownerId&gt;/userprofile/" and
+        /// Prefix for every CDN URL built here: the package store's bucket (setting TelmeToS3ServiceUrl,
+        /// path style; AWS when empty). Avatars go under "&lt;ownerId&gt;/userprofile/" and
         /// package files under "&lt;ownerId&gt;/playlists/&lt;playlistId&gt;/". The embedded player
-        /// and API scripts hard-code the same base.
+        /// and API scripts are given the same base.
         /// </summary>
-        private const string CdnBase = "https://cdn.example/";
+        private static string CdnBase { get { return S3.S3URL.GetBucketRootURL("telmeto"); } }
         /// <summary>
         /// Caches the Player2 lookup for the process. Null means not searched yet, "" means
         /// searched and not found, anything else is the folder path ending in a separator.
@@ -969,7 +970,7 @@ html[data-theme=""light""] { --bg-primary: #f0f1f6; --bg-header: linear-gradient
             return @"
 (function () {
     'use strict';
-    var CDN_BASE = 'https://cdn.example/';
+    var CDN_BASE = '" + CdnBase + @"';
     var params = new URLSearchParams(window.location.search);
     var mode = params.get('mode') || 'preview';
     var ownerid = params.get('ownerid') || params.get('userid') || '';
@@ -1684,7 +1685,7 @@ html[data-theme=""light""] { --bg-primary: #f0f1f6; --bg-header: linear-gradient
             if (fromFile != null) return fromFile;
             return @"
 window.VeamAPI = window.VeamAPI || (function () {
-    var CDN_BASE = 'https://cdn.example/';
+    var CDN_BASE = '" + CdnBase + @"';
     function httpsUrl(u) { return (u || '').replace(/^http:\/\//i, 'https://'); }
     function no() { return false; }
     function nullish() { return null; }

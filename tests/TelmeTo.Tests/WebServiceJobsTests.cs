@@ -50,7 +50,7 @@ namespace TelmeTo.Tests
     public class WebServiceCollection : ICollectionFixture<StandIns> { }
 
     [Collection("web service")]
-    public class WebServiceJobsTests
+    public partial class WebServiceJobsTests
     {
         static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
 
