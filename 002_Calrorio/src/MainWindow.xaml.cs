@@ -136,6 +136,9 @@ namespace Calrorio
                     App.LogEvent("MainWindow: running pending startup command " + command);
                     RunCommand(command, null);
                 }
+                // Files, mitaren:// links and --share go on as a second start's do; /command: and the
+                // http address were taken by OnStartup and ran above.
+                ProcessCommandLines(App.CommandLineArguments.Where(a => !a.StartsWith("/command:", StringComparison.OrdinalIgnoreCase) && !App.IsHttpUrl(a)).ToList());
             }
         }
 
@@ -794,9 +797,7 @@ namespace Calrorio
 
         public void TrayIconClicked()
         {
-            if (IsVisible && WindowState != WindowState.Minimized)
-                Min(false);
-            else
+            if (!IsVisible || WindowState == WindowState.Minimized)
                 Normal();
             SetTrayIconAlert(false);
         }
