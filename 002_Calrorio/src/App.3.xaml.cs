@@ -1349,6 +1349,50 @@ namespace Calrorio
             return true;
         }
 
+        /// <summary>
+        /// The mail library's master page, made once, with its host events on the program's own
+        /// calls (settings and log of the current user, the new-email notice, compose and commands).
+        /// </summary>
+        public static void InitEmailMasterPage()
+        {
+            if (EmailMasterPage != null)
+                return;
+            EmailMasterPage = new EmailLibrary.EmailMasterPage(GetEmailRootPath(), GetCredentialsPath(null));
+            EmailMasterPage.GetSettingRequest += (string setting, ref string value) => value = GetUserSetting(setting, value);
+            EmailMasterPage.SaveSettingRequest += (string setting, ref string value) => SaveUserSetting(setting, value);
+            EmailMasterPage.LogEventRequest += LogEvent;
+            EmailMasterPage.GetCurrentUserEmailRequest += () => CurrentUserEmail;
+            EmailMasterPage.PackageUpdated += (account, folder, strEvent, item) =>
+            {
+                if (strEvent == "New")
+                    ShowEmailMessageBalloon(account, folder, strEvent, item);
+            };
+            EmailMasterPage.MailCommandEvent += (cmd, param) =>
+            {
+                switch (cmd)
+                {
+                    case "reply":
+                    case "replyall":
+                    case "forward":
+                        var message = param as MimeKit.MimeMessage;
+                        MainAppWindow.NewPackage("Multimedia", message?.Subject).ForwardedMessage = message;
+                        break;
+                    case "compose":
+                    case "navigate":
+                    case "summary":
+                        MainAppWindow.RunCommand(cmd, param);
+                        break;
+                    case "close":
+                        EmailWindow?.Hide();
+                        break;
+                    default:
+                        // alert, restart, oauth_needs_reauth: the program has no call for them.
+                        LogEvent("EmailMasterPage: mail command not handled: " + cmd);
+                        break;
+                }
+            };
+        }
+
         public static bool ShowEmailPage(string cmd = "email")
         {
             // The email page cannot open until the master page exists.

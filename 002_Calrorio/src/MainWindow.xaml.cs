@@ -122,6 +122,7 @@ namespace Calrorio
                 _startDone = true;
                 DropDirectoryMonitor = new DropDirectoryMonitor();
                 App.RemindersPage.CheckDue(); // the page's timer shows reminders from now on
+                App.InitEmailMasterPage();
                 _ = InitPushNotifications();
                 if (!string.IsNullOrEmpty(App.PendingIncomingUrl))
                 {

@@ -1160,10 +1160,7 @@ namespace Calrorio
                 if (App.EmailMasterPage == null)
                 {
                     App.LogEvent($"StartupWizard: Initializing EmailMasterPage for {provider} setup");
-                    App.EmailMasterPage = new EmailLibrary.EmailMasterPage(
-                        App.GetEmailRootPath(),
-                        App.GetCredentialsPath(null)
-                    );
+                    App.InitEmailMasterPage();
                 }
 
                 // Navigate to email page with account addition active

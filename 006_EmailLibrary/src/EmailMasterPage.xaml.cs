@@ -1528,7 +1528,10 @@ namespace EmailLibrary
         {
             string strStatus = "logging on...";
 
-            bool blnResult = await AccountsPage.TestAccount(Credentials);
+            // OAuth accounts (Gmail, Outlook over Graph) are tested through their sign-in path.
+            bool blnResult = Credentials.ProviderType == "gmail" ? await AccountsPage.LinkGmailAccount(Credentials)
+                : Credentials.UseGraphApi ? await AccountsPage.LinkOutlookAccount(Credentials)
+                : await AccountsPage.TestAccount(Credentials);
 
             strStatus = blnResult ? "success" : "failure";
 

@@ -54,6 +54,18 @@ namespace EmailLibrary.Tests
         }
 
         [Fact]
+        public async Task ListFolders_CountsTheUnreadMessages()
+        {
+            using (var provider = await ConnectAsync())
+            {
+                int before = (await provider.ListFoldersAsync()).Single(f => f.Name == "INBOX").UnreadCount;
+                _server.Deliver("INBOX", "unread one", "x");
+                _server.Deliver("INBOX", "unread two", "x");
+                Assert.Equal(before + 2, (await provider.ListFoldersAsync()).Single(f => f.Name == "INBOX").UnreadCount);
+            }
+        }
+
+        [Fact]
         public async Task FetchInbox_ThenOneMessageWithItsBody()
         {
             _server.Deliver("INBOX", "fetch me", "the body text");

@@ -505,6 +505,8 @@ namespace EmailLibrary.Providers
                 // a non-selectable parent, leaves both counts at zero.
                 await folder.OpenAsync(FolderAccess.ReadOnly, cancellationToken);
                 totalCount = folder.Count;
+                // Opening fills in the count, not the unread count: that is asked for.
+                await folder.StatusAsync(StatusItems.Unread, cancellationToken);
                 unreadCount = folder.Unread;
                 // If the open succeeds but reading fails, CloseAsync is skipped and the folder
                 // stays open until another folder is opened.
