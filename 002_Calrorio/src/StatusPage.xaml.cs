@@ -281,7 +281,7 @@ namespace Calrorio
                     if (string.IsNullOrEmpty(updated?.ID))
                         throw new Exception("refused: " + (updated?.Result?.Message ?? "no answer"));
                     if (updated?.Packages != null)
-                        SyncInbox(updated);
+                        Dispatcher.Invoke(() => SyncInbox(updated)); // the inbox list is bound on the UI thread
                     // The user's contacts first (they load the lobby's list), then the pending pushes for HandleDrop.
                     if (updated?.Contacts != null)
                         Dispatcher.Invoke(() => App.ContactsBook?.LoadContactsFromSync(updated.Contacts));
