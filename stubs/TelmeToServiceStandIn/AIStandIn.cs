@@ -14,37 +14,12 @@ using Newtonsoft.Json.Linq;
 
 namespace TelmeToServiceStandIn
 {
-    public class AIStandIn : IDisposable
+    public class AIStandIn : ListenerStandIn
     {
-        private readonly HttpListener _listener = new HttpListener();
-
         /// <summary>Listens at the URL (e.g. http://127.0.0.1:8735/), the value of the program's AIApiUrl.</summary>
-        public AIStandIn(string url)
-        {
-            _listener.Prefixes.Add(url.EndsWith("/") ? url : url + "/");
-        }
+        public AIStandIn(string url) : base(url) { }
 
-        public void Start()
-        {
-            _listener.Start();
-            Task.Run(async () =>
-            {
-                while (_listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = await _listener.GetContextAsync(); }
-                    catch (Exception) { return; }
-                    var _ = Task.Run(() => Handle(context));
-                }
-            });
-        }
-
-        public void Dispose()
-        {
-            try { _listener.Stop(); _listener.Close(); } catch (Exception) { }
-        }
-
-        void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             var request = context.Request;
             var response = context.Response;

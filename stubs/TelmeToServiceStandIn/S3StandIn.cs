@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace TelmeToServiceStandIn
 {
-    public class S3StandIn : IDisposable
+    public class S3StandIn : ListenerStandIn
     {
         class S3Object
         {
@@ -25,35 +25,11 @@ namespace TelmeToServiceStandIn
         }
 
         private readonly object _lock = new object();
-        private readonly HttpListener _listener = new HttpListener();
         private readonly Dictionary<string, SortedDictionary<string, S3Object>> _buckets = new Dictionary<string, SortedDictionary<string, S3Object>>();
         private readonly Dictionary<string, SortedDictionary<int, byte[]>> _uploads = new Dictionary<string, SortedDictionary<int, byte[]>>();
 
         /// <summary>Listens at the URL (e.g. http://127.0.0.1:8734/), the value of the TelmeToS3ServiceUrl setting.</summary>
-        public S3StandIn(string url)
-        {
-            _listener.Prefixes.Add(url.EndsWith("/") ? url : url + "/");
-        }
-
-        public void Start()
-        {
-            _listener.Start();
-            Task.Run(async () =>
-            {
-                while (_listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = await _listener.GetContextAsync(); }
-                    catch (Exception) { return; }
-                    var _ = Task.Run(() => Handle(context));
-                }
-            });
-        }
-
-        public void Dispose()
-        {
-            try { _listener.Stop(); _listener.Close(); } catch (Exception) { }
-        }
+        public S3StandIn(string url) : base(url) { }
 
         /// <summary>The object's bytes, or null.</summary>
         public byte[] GetObject(string bucket, string key)
@@ -61,7 +37,7 @@ namespace TelmeToServiceStandIn
             lock (_lock) return _buckets.TryGetValue(bucket, out var objects) && objects.TryGetValue(key, out var o) ? o.Data : null;
         }
 
-        void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             var request = context.Request;
             var response = context.Response;
@@ -261,5 +237,38 @@ namespace TelmeToServiceStandIn
         {
             Xml(response, status, "<Error><Code>" + code + "</Code><Message>" + SecurityElement.Escape(message) + "</Message><RequestId>local</RequestId></Error>");
         }
+    }
+
+    /// <summary>An HttpListener on a loopback URL that hands each request to Handle on its own task.</summary>
+    public abstract class ListenerStandIn : IDisposable
+    {
+        private readonly HttpListener _listener = new HttpListener();
+
+        protected ListenerStandIn(string url)
+        {
+            _listener.Prefixes.Add(url.EndsWith("/") ? url : url + "/");
+        }
+
+        public void Start()
+        {
+            _listener.Start();
+            Task.Run(async () =>
+            {
+                while (_listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = await _listener.GetContextAsync(); }
+                    catch (Exception) { return; }
+                    var _ = Task.Run(() => Handle(context));
+                }
+            });
+        }
+
+        public void Dispose()
+        {
+            try { _listener.Stop(); _listener.Close(); } catch (Exception) { }
+        }
+
+        protected abstract void Handle(HttpListenerContext context);
     }
 }
