@@ -270,7 +270,6 @@ namespace Calrorio
             _syncing = true;
             var previousMode = CurrentChannelSyncMode;
             CurrentChannelSyncMode = ChannelSyncMode.Syncing;
-            var user = App.CurrentUser;
             DateTime since = LastSyncTime == DateTime.MinValue ? DateTime.Now.AddDays(-30) : LastSyncTime;
             Task.Run(() =>
             {
@@ -280,17 +279,17 @@ namespace Calrorio
                     var updated = App.ServiceClient.GetUserChannelUpdates(App.CurrentUserEmail, _logonSecret, App.InstallationID, since, DateTime.Now);
                     if (string.IsNullOrEmpty(updated?.ID))
                         throw new Exception("refused: " + (updated?.Result?.Message ?? "no answer"));
-                    if (updated?.Packages != null)
+                    if (updated.Packages != null)
                         Dispatcher.Invoke(() => SyncInbox(updated)); // the inbox list is bound on the UI thread
                     // The user's contacts first (they load the lobby's list), then the pending pushes for HandleDrop.
-                    if (updated?.Contacts != null)
+                    if (updated.Contacts != null)
                         Dispatcher.Invoke(() => App.ContactsBook?.LoadContactsFromSync(updated.Contacts));
-                    if (updated?.PushNotifications != null)
+                    if (updated.PushNotifications != null)
                         PushNotificationManager.SyncNotifications(updated.PushNotifications.ToList());
                     if (_syncChannel != null)
                         App.ChannelManager.SyncAllPackagesForChannelInNewThread(_syncChannel);
                     else
-                        App.ChannelManager.SyncChannels(updated ?? user);
+                        App.ChannelManager.SyncChannels(updated);
                     App.OutgoingManifest?.Synchronize();
                     App.IncomingManifest?.Synchronize();
                 }
