@@ -181,7 +181,10 @@ namespace Calrorio
                 {
                     // Navigation
                     case "home": FrameNavigate(App.WelcomePage, true); break;
-                    case "folders": FrameNavigate(App.FoldersPage, true); break;
+                    case "folders":
+                        FrameNavigate(App.FoldersPage.InFolderPage, true);
+                        App.FoldersPage.InFolderPage.SetOpeningPivot(); // new items, else recent ones
+                        break;
                     case "navigate":
                         if (param is string url && url.Length > 0)
                             App.NavigateURL(url);
