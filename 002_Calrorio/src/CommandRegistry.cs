@@ -212,7 +212,7 @@ namespace Calrorio
 
             // --- Recording ---
             Add("screenshot", "Take a screenshot", "Recording");
-            Add("recordscreen", "Record the screen", "Recording");
+            Add("recordscreen", "Record the screen", "Recording", new[] { "record" });
             Add("recordvideo", "Record video from webcam", "Recording");
             Add("recordaudio", "Record audio", "Recording");
 
@@ -220,7 +220,7 @@ namespace Calrorio
             Add("channels", "Show channels", "Channels");
             Add("userchannels", "Show your channels", "Channels");
             Add("discover", "Discover / subscriptions", "Channels");
-            Add("channelsync", "Trigger channel sync", "Channels");
+            Add("channelsync", "Trigger channel sync", "Channels", new[] { "sync" });
             Add("unviewedpackages", "Show unviewed items", "Channels");
 
             // --- Browser ---
@@ -229,28 +229,28 @@ namespace Calrorio
 
             // --- Social ---
             Add("facebook", "Show Facebook page", "Social");
-            Add("socialimport", "Social import page", "Social");
+            Add("socialimport", "Social import page", "Social", new[] { "import", "export" });
             Add("discussions", "Show discussions", "Social", new[] { "meetandgreet", "startdiscussion" });
             Add("recommended", "Show recommended content", "Social");
-            Add("cast", "Cast a package", "Social");
+            Add("cast", "Cast a package", "Social", new[] { "remote" });
 
             // --- Status ---
-            Add("status", "Show sync status", "Status", new[] { "syncstatus" });
+            Add("status", "Show sync status", "Status", new[] { "syncstatus", "logs" });
             Add("uploads", "Show outgoing uploads", "Status");
             Add("downloads", "Show incoming downloads", "Status");
-            Add("errorflag", "Show diagnostics", "Status");
+            Add("errorflag", "Show diagnostics", "Status", new[] { "errors", "syncerrors" });
             Add("notifications", "Show notifications / summary", "Status", new[] { "summary" });
             Add("queue", "Show queued / flagged items", "Status", new[] { "queued", "flagged" });
 
             // --- Account ---
             Add("settings", "Open settings", "Account");
-            Add("userprofile", "Edit user profile", "Account");
+            Add("userprofile", "Edit user profile", "Account", new[] { "user" });
             Add("emailsettings", "Email settings", "Account");
             Add("syncsettings", "Sync settings", "Account");
             Add("updates", "Check for updates", "Account");
             Add("about", "About Mitaren", "Account");
             Add("logoff", "Log out and restart", "Account");
-            Add("people", "Show contacts", "Account");
+            Add("people", "Show contacts", "Account", new[] { "contacts" });
             // Listed under System in help.
             Add("help", "Open feedback and support page", "System");
 

@@ -110,19 +110,21 @@ namespace Calrorio
         /// </summary>
         public void LogonComplete()
         {
+            if (DropDirectoryMonitor == null)
+                DropDirectoryMonitor = new DropDirectoryMonitor(); // the People page sweeps it as it loads its books
             App.LoadAddressBooks();
             App.CleanDataDir();
             App.FoldersPage.SetupFolders(); // In, Out, People and Search, then the welcome page's user info
             App.SettingsPage.UpdateUserSettings();
             App.SettingsPage.LoadSyncSettings();
             FrameNavigate(App.WelcomePage, true);
+            StripMenu.Visibility = btnMainLighthouse.Visibility = Visibility.Visible; // hidden by the first run page and the wizard
             App.DismissSplashScreen();
             if (App.GetUserSettingBool("WakeWordEnabled"))
                 StartWakeWordListening();
             if (!_startDone)
             {
                 _startDone = true;
-                DropDirectoryMonitor = new DropDirectoryMonitor();
                 App.RemindersPage.CheckDue(); // the page's timer shows reminders from now on
                 App.InitEmailMasterPage();
                 _ = InitPushNotifications();
@@ -201,13 +203,13 @@ namespace Calrorio
                         break;
                     case "lobby":
                     case "chat":
-                        FrameNavigate(App.LobbyPage); break;
+                        FrameNavigate(App.LobbyPage, true); break;
                     case "fileexplorer": OpenFileExplorer(param as string, null); break;
                     case "reminders": FrameNavigate(App.RemindersPage, true); break;
 
                     // Email
                     case "email": App.ShowEmailPage("email"); break;
-                    case "drafts": FrameNavigate(App.FoldersPage.GetFolderPage("Drafts"), true); break;
+                    case "drafts": ToggleDrafts(); break;
 
                     // Compose
                     case "compose":
@@ -402,6 +404,16 @@ namespace Calrorio
             }
             string folder = !string.IsNullOrEmpty(path) && Directory.Exists(path) ? path : App.GetMitarenDocumentsDirectory();
             Process.Start(new ProcessStartInfo("explorer.exe", "\"" + folder + "\"") { UseShellExecute = true });
+        }
+
+        /// <summary>Hides the draft (compose) window shown, else shows the latest one.</summary>
+        public void ToggleDrafts()
+        {
+            var w = _slidingWindows.FirstOrDefault(s => s.PackagePage != null && s.IsVisible);
+            if (w != null)
+                w.SlideUpAndHide(true);
+            else
+                SwitchToOpenWindow(_slidingWindows.LastOrDefault(s => s.PackagePage != null)?.PackagePage);
         }
 
         public void ToggleHelp()
