@@ -1378,7 +1378,7 @@ namespace Calrorio
             };
             EmailMasterPage.MailCommandEvent += (cmd, param) =>
             {
-                switch (cmd)
+                switch (cmd.ToLower())
                 {
                     case "reply":
                     case "replyall":

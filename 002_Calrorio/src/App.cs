@@ -862,7 +862,6 @@ using Microsoft.WindowsAPICodePack.Shell;
                 EnsureSingleInstance();
                 InitializeSessionLogFolder();
                 EmailMasterPage.SessionLogFolder = SessionLogFolder;                
-                EmailNotificationWriter.NotificationsFolderPath = GetNotificationsFolder();
                 EmailNotificationWriter.CountsChanged += () =>
                 {
                     WelcomePage?.RefreshEmailCount();

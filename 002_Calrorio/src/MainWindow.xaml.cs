@@ -113,6 +113,7 @@ namespace Calrorio
             App.LoadAddressBooks();
             App.CleanDataDir();
             App.FoldersPage.SetupFolders(); // In, Out, People and Search, then the welcome page's user info
+            EmailLibrary.EmailNotificationWriter.NotificationsFolderPath = App.GetNotificationsFolder(); // the user's own, where the readers look
             App.SettingsPage.UpdateUserSettings();
             App.SettingsPage.LoadSyncSettings();
             FrameNavigate(App.WelcomePage, true);

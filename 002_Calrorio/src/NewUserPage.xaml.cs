@@ -61,7 +61,9 @@ namespace Calrorio
             }
 
             MessageWindow.ShowNonModalMessage("creating new account for " + txtEmailAddress.Text, "please wait...");
+            App.DoEventsWPF();
             txtStatus.Text = App.StatusPage.NewUser(txtEmailAddress.Text, txtPassword.Password, txtName.Text);
+            MessageWindow.HideMessage();
         }
 
         public void UpdateStatus(string strStatus)

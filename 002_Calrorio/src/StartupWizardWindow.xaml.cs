@@ -1300,6 +1300,7 @@ namespace Calrorio
                 case "btnClose":
                     this.result = System.Windows.Forms.DialogResult.Cancel;
                     this.Close();
+                    App.StartupWizardWindow = null;
                     App.MainAppWindow.Close();
                     break;
                 case "btnNormal":
@@ -1695,7 +1696,7 @@ namespace Calrorio
                             var emailMasterPageType = Type.GetType("EmailLibrary.EmailMasterPage, EmailLibrary");
                             if (emailMasterPageType != null)
                             {
-                                var masterPageProperty = emailMasterPageType.GetProperty("MasterPage", 
+                                var masterPageProperty = emailMasterPageType.GetField("MasterPage", 
                                     System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
                                 
                                 if (masterPageProperty != null)
@@ -1730,7 +1731,7 @@ namespace Calrorio
                                         App.LogEvent($"OAuth Wizard: EmailMasterPage.MasterPage is null, triggering Email command to initialize");
                                         
                                         // Setting the flag to prevent auto-opening the email notifications page
-                                        var suppressProperty = emailMasterPageType.GetProperty("SuppressAutoOpenAfterConfig",
+                                        var suppressProperty = emailMasterPageType.GetField("SuppressAutoOpenAfterConfig",
                                             System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
                                         if (suppressProperty != null)
                                         {
@@ -1746,7 +1747,7 @@ namespace Calrorio
                                                 System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
                                             if (runCommandMethod != null)
                                             {
-                                                runCommandMethod.Invoke(App.MainAppWindow, new object[] { "Email" });
+                                                runCommandMethod.Invoke(App.MainAppWindow, new object[] { "Email", null });
                                                 App.LogEvent($"OAuth Wizard: Email command triggered to initialize EmailMasterPage");
 
                                                 // Wait for email account to be created (up to 30 seconds)
@@ -1759,8 +1760,8 @@ namespace Calrorio
                                                     var masterPage2 = masterPageProperty.GetValue(null);
                                                     if (masterPage2 != null)
                                                     {
-                                                        var accountsPageProperty = emailMasterPageType.GetProperty("AccountsPage", 
-                                                            System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+                                                        var accountsPageProperty = emailMasterPageType.GetField("AccountsPage", 
+                                                            System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
                                                         if (accountsPageProperty != null)
                                                         {
                                                             var accountsPage = accountsPageProperty.GetValue(masterPage2);
