@@ -14,6 +14,7 @@ namespace TelmeToServiceStandIn
         [OperationContract] TelmeToToken GenerateToken(string emailOrId, string installationId, string returnUrl);
         [OperationContract] TelmeToToken GenerateTokenForOAuthUser(string emailOrId, string installationId, string oauthProvider, string oauthToken);
         [OperationContract] bool IsTokenValid(string token, string emailOrId, string name, string installationID);
+        [OperationContract] ServiceCredentials GetServiceCredentials(string token, string emailOrId, string installationId);
         [OperationContract] string NewUser(string strEmailAddress, string strPassword, string strName);
         [OperationContract] TelmeToUser GetUser(string strEmailAddressOrID, string strPassword, string strInstallationID, DateTime StartTime, DateTime EndTime);
         [OperationContract] TelmeToUser LogonAsFacebook(string strEmailAddressOrID, string strFacebookID, string strInstallationID, DateTime StartTime, DateTime EndTime);

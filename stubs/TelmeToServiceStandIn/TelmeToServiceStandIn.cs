@@ -1,7 +1,8 @@
 // Local stand-in for the program's web service (it can't be had here): keeps in memory what it is given (users,
 // sign-in tokens, channels, packages, push notifications, WebRTC signals, stats) and answers from it. No mail is
 // sent: a token is valid from the start for the address and installation it was made for (as a password too, raw or
-// hashed as the program saves it), and a verification email is only recorded. Hosted with ServiceHost on basicHttpBinding at the address given to Start.
+// hashed as the program saves it), and a verification email is only recorded. Users it logs on get one S3 key pair,
+// made at start (its S3 part takes any signed request). Hosted with ServiceHost on basicHttpBinding at the address given to Start.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +26,7 @@ namespace TelmeToServiceStandIn
         private readonly Dictionary<string, string> _pushChannels = new Dictionary<string, string>();
         private readonly Dictionary<string, string> _signals = new Dictionary<string, string>();
         private readonly List<TelmeToStat> _stats = new List<TelmeToStat>();
+        private readonly ServiceCredentials _keys = new ServiceCredentials { AWSS3AccessKey = "LOCAL" + NewID().Substring(0, 16).ToUpperInvariant(), AWSS3SecretKey = NewID() + NewID() };
         private ServiceHost _host;
 
         /// <summary>Hosts this service on basicHttpBinding at the address (e.g. http://127.0.0.1:8733/TelmeToService.svc).</summary>
@@ -163,6 +165,14 @@ namespace TelmeToServiceStandIn
             return copy;
         }
 
+        /// <summary>The logon's check: the user's password, or a token of theirs (for the installation, if one is named), raw or hashed as the program saves it.</summary>
+        bool Recognised(TelmeToUser user, string emailOrId, string secret, string installationId)
+        {
+            return user != null && !string.IsNullOrEmpty(secret)
+                && (secret == user.Password || TokenValid(secret, emailOrId, installationId)
+                    || _tokens.Keys.Any(t => Hash(t) == secret && TokenValid(t, emailOrId, installationId)));
+        }
+
         static TelmeToUser NotRecognised()
         {
             return new TelmeToUser { Result = Result(TelmeToDBResults.NotFound, "email address or password not recognised") };
@@ -205,6 +215,13 @@ namespace TelmeToServiceStandIn
             }
         }
 
+        /// <summary>The S3 keys for a user the logon recognises (with what the logon sent); none for anyone else.</summary>
+        public ServiceCredentials GetServiceCredentials(string token, string emailOrId, string installationId)
+        {
+            lock (_lock)
+                return Recognised(FindUser(emailOrId), emailOrId, token, installationId) ? _keys : new ServiceCredentials();
+        }
+
         public string NewUser(string strEmailAddress, string strPassword, string strName)
         {
             lock (_lock)
@@ -221,9 +238,7 @@ namespace TelmeToServiceStandIn
             lock (_lock)
             {
                 var user = FindUser(strEmailAddressOrID);
-                if (user == null || string.IsNullOrEmpty(strPassword)
-                    || (strPassword != user.Password && !TokenValid(strPassword, strEmailAddressOrID, null)
-                        && !_tokens.Keys.Any(t => Hash(t) == strPassword && TokenValid(t, strEmailAddressOrID, null))))
+                if (!Recognised(user, strEmailAddressOrID, strPassword, null))
                     return NotRecognised();
                 return Logon(user, strInstallationID, StartTime, EndTime);
             }

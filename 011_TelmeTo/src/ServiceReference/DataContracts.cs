@@ -313,6 +313,12 @@ namespace TelmeTo.ServiceReference {
         public ExtensionDataObject ExtensionData { get { return this.extensionDataField; } set { this.extensionDataField = value; } }
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         protected void RaisePropertyChanged(string propertyName) { this.PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName)); }
+        [OptionalField()] private string AWSS3AccessKeyField;
+        [DataMember()]
+        public string AWSS3AccessKey { get { return this.AWSS3AccessKeyField; } set { if (object.ReferenceEquals(this.AWSS3AccessKeyField, value) != true) { this.AWSS3AccessKeyField = value; this.RaisePropertyChanged("AWSS3AccessKey"); } } }
+        [OptionalField()] private string AWSS3SecretKeyField;
+        [DataMember()]
+        public string AWSS3SecretKey { get { return this.AWSS3SecretKeyField; } set { if (object.ReferenceEquals(this.AWSS3SecretKeyField, value) != true) { this.AWSS3SecretKeyField = value; this.RaisePropertyChanged("AWSS3SecretKey"); } } }
     }
 
     [Serializable()]
