@@ -142,7 +142,18 @@ namespace Calrorio
             {
                 TelmeToUser user = null;
                 string error = null;
-                try { user = serviceLogon(); }
+                try
+                {
+                    user = serviceLogon();
+                    if (!string.IsNullOrEmpty(user?.ID))
+                    {
+                        // The S3 upload keys, asked with what the logon sent; SSCredentials reads them through AppCredentials.
+                        ServiceCredentials keys = App.ServiceClient.GetServiceCredentials(secret, email, App.InstallationID);
+                        AppCredentials.AWSS3AccessKey = keys.AWSS3AccessKey;
+                        AppCredentials.AWSS3SecretKey = keys.AWSS3SecretKey;
+                        SSCredentials.ReloadCredentials();
+                    }
+                }
                 catch (Exception ex) { error = ex.Message; }
                 Dispatcher.BeginInvoke(new Action(() => LogonResult(email, secret, user, error)));
             });

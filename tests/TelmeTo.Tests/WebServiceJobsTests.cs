@@ -179,6 +179,34 @@ namespace TelmeTo.Tests
             }
         }
 
+        // As StatusPage.Logon: after the logon, the S3 keys asked with what it sent, kept where SSCredentials reads them
+        // (AppCredentials, through GetCredential) and reloaded; then the upload. App is WPF: its settings are a dictionary here.
+        [Fact]
+        public void UploadGoesWithTheKeysTheServiceHandsOutAfterLogon()
+        {
+            var client = SSManifest.GetServiceClient();
+            var sender = SignUp(client, "sender");
+            var recipient = SignUp(client, "recipient");
+            var fixtureKeys = SSCredentials.GetCredential;
+            try
+            {
+                Assert.Null(client.GetServiceCredentials("hash-wrong", sender.EmailAddress, "inst-sender").AWSS3AccessKey);
+                ServiceCredentials keys = client.GetServiceCredentials("hash-sender", sender.EmailAddress, "inst-sender");
+                var settings = new System.Collections.Generic.Dictionary<string, string> { ["AWSS3AccessKey"] = keys.AWSS3AccessKey, ["AWSS3SecretKey"] = keys.AWSS3SecretKey };
+                SSCredentials.GetCredential = name => settings.TryGetValue(name, out var value) ? value : "";
+                SSCredentials.ReloadCredentials();
+                Assert.Equal(keys.AWSS3AccessKey, SSCredentials.AWSS3AccessKey);
+
+                using (var outgoing = new TempDir())
+                    Assert.Equal(PackageStatus.Complete, client.GetPackage(SendPackage(sender, recipient, outgoing.Path).ID).Status);
+            }
+            finally
+            {
+                SSCredentials.GetCredential = fixtureKeys;
+                SSCredentials.ReloadCredentials();
+            }
+        }
+
         [Fact]
         public void HeldBackDownloadFetchesOnlyThePlaylistAndReportsToTheService()
         {
