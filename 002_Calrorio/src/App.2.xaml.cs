@@ -346,7 +346,7 @@ namespace Calrorio
 
                     if (!string.IsNullOrEmpty(uriString))
                     {
-                        uriString = ("https://telmeTo.s3.amazonaws.com/" + strUserID + "/playlists/" + strPackageID + "/" + uriString);
+                        uriString = (TelmeTo.S3.S3URL.GetBucketRootURL("telmeto") + strUserID + "/playlists/" + strPackageID + "/" + uriString);
                     }
                     else
                     {

@@ -201,7 +201,7 @@ namespace Calrorio
         {
             String _PackageID = packagelistitem.PackageID;
 
-            String strLink = "https://telmeto.s3.amazonaws.com/" + packagelistitem.OwnerID + "/playlists/" + _PackageID + "/";
+            String strLink = TelmeTo.S3.S3URL.GetBucketRootURL("telmeto") + packagelistitem.OwnerID + "/playlists/" + _PackageID + "/";
 
             // The first time we hit the same PlayList, we have to go to the cloud.
             // Don't re-download the playlist again if we have it already, coming back from a preview.

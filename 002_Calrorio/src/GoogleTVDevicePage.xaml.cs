@@ -175,7 +175,7 @@ namespace Calrorio
 
                 // The file name is URL-encoded before it is appended to the path.
                 filename = System.Web.HttpUtility.UrlEncode(filename);
-                string fileurl = "https://telmeto.s3.amazonaws.com/" + CurrentPackageListItem.OwnerID + "/playlists/" + CurrentPackageListItem.ID + "/" + filename;
+                string fileurl = TelmeTo.S3.S3URL.GetBucketRootURL("telmeto") + CurrentPackageListItem.OwnerID + "/playlists/" + CurrentPackageListItem.ID + "/" + filename;
 
                 txtStatus.Text = "Casting...";
                 bool success = await Device.CastUrl(fileurl);

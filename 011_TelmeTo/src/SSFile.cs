@@ -777,7 +777,7 @@ namespace TelmeTo
 
                 // The avatar's file name is taken from the destination path and fetched from the
                 // user's userprofile folder, the same key UploadUserProfileFile writes to.
-                FileDownload dl = new FileDownload(@"https://telmeto.s3.amazonaws.com/" + strUserID + "/userprofile/" + info.Name, strDestinationFilePath, LogEvent);
+                FileDownload dl = new FileDownload(S3URL.GetBucketRootURL("telmeto") + strUserID + "/userprofile/" + info.Name, strDestinationFilePath, LogEvent);
                 dl.StartBackgroundDownload();
 
                 return true;
@@ -946,7 +946,7 @@ namespace TelmeTo
                         {
                             Key          = obj.Key,
                             FileName     = System.IO.Path.GetFileName(obj.Key),
-                            Url          = "https://telmeto.s3.amazonaws.com/" + obj.Key,
+                            Url          = S3URL.GetBucketRootURL("telmeto") + obj.Key,
                             Size         = obj.Size,
                             Folder       = System.IO.Path.GetDirectoryName(rel)?.Replace("\\", "/"),
                             LastModified = obj.LastModified

@@ -68,7 +68,7 @@ namespace TelmeTo
             string strPlaylistPath = this.LocalStoragePath + @"\playlist.xml";
             if (!File.Exists(strPlaylistPath))
             {
-                string link = "https://telmeto.s3.amazonaws.com/" + OwnerID + "/playlists/" + PackageID + "/playlist.xml";
+                string link = S3.S3URL.GetBucketRootURL("telmeto") + OwnerID + "/playlists/" + PackageID + "/playlist.xml";
                 return SSPlayList.DownloadPlayList(link, strPlaylistPath);
             }
             return string.Empty;
@@ -460,7 +460,7 @@ namespace TelmeTo
             this.Owner.Name = node.GetElementValue("OwnerName");
             this.Owner.EmailAddress = node.GetElementValue("OwnerEmail");
             Owner.ID = node.GetElementValue("OwnerID");
-            Owner.Avatar = "https://telmeto.s3.amazonaws.com/" + Owner.ID + "/userprofile/Avatar.jpg";
+            Owner.Avatar = S3.S3URL.GetBucketRootURL("telmeto") + Owner.ID + "/userprofile/Avatar.jpg";
 
             if (!string.IsNullOrEmpty(this.Owner.EmailAddress) && this.Owner.Name.Length == 0)
             {
@@ -803,7 +803,7 @@ namespace TelmeTo
                     }
                     else
                     {
-                        string defaultThumbnailUrl = "https://telmeTo.s3.amazonaws.com/" + OwnerID + "/playlists/" + PackageID + "/thumbnail.jpg";
+                        string defaultThumbnailUrl = S3.S3URL.GetBucketRootURL("telmeto") + OwnerID + "/playlists/" + PackageID + "/thumbnail.jpg";
 
                         if (!string.IsNullOrEmpty(ThumbnailURL))
                         {
@@ -814,7 +814,7 @@ namespace TelmeTo
                             string strThumbnailUrl = this.ThumbnailURL;
                             if (!strThumbnailUrl.ToLower().StartsWith("http"))
                             {
-                                strThumbnailUrl = "https://telmeTo.s3.amazonaws.com/" + OwnerID + "/playlists/" + PackageID + "/" + strThumbnailUrl;
+                                strThumbnailUrl = S3.S3URL.GetBucketRootURL("telmeto") + OwnerID + "/playlists/" + PackageID + "/" + strThumbnailUrl;
                             }
                             // Ensure the directory exists — it may not if the package was never
                             // fully downloaded locally.

@@ -62,7 +62,7 @@ namespace TelmeTo
                 // The changing ticks query string makes each URL unique, so a cached copy of an
                 // older order is not returned. The channel name is escaped here but not in S3Key;
                 // both must resolve to the same object key.
-                string url = "https://" + BucketName + ".s3.amazonaws.com/" + ownerID + "/channels/" + Uri.EscapeDataString(channelName) + "/" + FileName + "?ticks=" + DateTime.Now.Ticks.ToString();
+                string url = S3.S3URL.GetBucketRootURL(BucketName) + ownerID + "/channels/" + Uri.EscapeDataString(channelName) + "/" + FileName + "?ticks=" + DateTime.Now.Ticks.ToString();
                 var request = WebRequest.Create(url) as HttpWebRequest;
                 request.Timeout = 15000;
                 using (var response = request.GetResponse() as HttpWebResponse)
@@ -285,6 +285,7 @@ namespace TelmeTo
                 {
                     RegionEndpoint = Amazon.RegionEndpoint.USEast1
                 };
+                S3.S3Bucket.UseServiceUrl(configuration);
                 using (var client = new Amazon.S3.AmazonS3Client(accessKey, secret, configuration))
                 {
                     var request = new Amazon.S3.Model.PutObjectRequest
