@@ -33,6 +33,7 @@ namespace Calrorio
         public ChannelInfoPage(SSChannel channel, ChannelListPage listpage = null)
         {
             InitializeComponent();
+            PackageListBox.ItemTemplateSelector = new ChannelItemTemplateSelector();
             DataContextChanged += ChannelInfoPage_DataContextChanged;
             Title = string.Empty;
 

@@ -17,6 +17,8 @@ namespace Calrorio {
     public partial class FolderPage : System.Windows.Controls.Page, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
         public FolderPage() {
             InitializeComponent();
+            // The list styles carry no item template: the selector picks each package's tile.
+            PackageListBox.ItemTemplateSelector = new FolderItemTemplateSelector();
             // The refresh is queued through the dispatcher, so it runs after the constructor
             // returns. Passing false skips the stats pass while no manifest is bound yet.
             UpdatePackageList(false);
