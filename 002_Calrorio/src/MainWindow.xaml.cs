@@ -265,9 +265,11 @@ namespace Calrorio
                         if (param is SSChannel channel)
                             App.StatusPage.SetSyncChannel(channel);
                         break;
-                    case "downloads":
+                    case "downloads": FrameNavigate(App.StatusPage, true); break;
                     case "errorflag":
-                        FrameNavigate(App.StatusPage, true); break;
+                        FrameNavigate(App.StatusPage, true);
+                        App.StatusPage.tabDiagnostics.IsSelected = true;
+                        break;
                     case "uploads": FrameNavigate(App.FoldersPage.OutFolderPage, true); break;
                     case "notifications": FrameNavigate(App.AccountSummaryPage, true); break;
                     case "queue":

@@ -254,7 +254,7 @@ namespace Calrorio
                     App.SettingsPage.SetTabAndPageToReturnTo(App.FoldersPage);
                     break;
                 case "folders":
-                    App.MainAppWindow.FrameNavigate(App.FoldersPage, true);
+                    App.MainAppWindow.RunCommand("folders");
                     break;
                 case "leftclicktrayicon":
                 case "doubleclicktrayicon":
