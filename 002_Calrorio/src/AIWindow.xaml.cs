@@ -67,6 +67,8 @@ namespace Calrorio
 
             // A caller-supplied prompt is sent as is; only when none is given is the page text
             // wrapped into a default summary request.
+            if (pageText != null && pageText.Length > 15000)
+                pageText = pageText.Substring(0, 15000) + "\n\n[Content truncated]";
             if (string.IsNullOrEmpty(prompt))
                 prompt = $"Summarize the following web page.\n\nTitle: {title}\nURL: {url}\n\nContent:\n{pageText}";
             // Not awaited: errors are shown inside RunAIAsync, so Show returns at once while the
@@ -90,8 +92,8 @@ namespace Calrorio
                     return;
                 }
 
-                // Caps the text at 15000 characters and marks the cut. This trims pageText only; a
-                // prompt built earlier in RunOverWindow still holds the full text.
+                // Caps the text at 15000 characters and marks the cut. This trims pageText only; the
+                // default prompt is built in RunOverWindow from text already capped the same way.
                 if (pageText.Length > 15000)
                     pageText = pageText.Substring(0, 15000) + "\n\n[Content truncated]";
 
