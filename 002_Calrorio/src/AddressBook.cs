@@ -121,7 +121,7 @@ namespace Calrorio
 					this.LastTimeModified = finfo.LastWriteTime;
 
 					// HasBeenImported and LastTimeModified are set before parsing. If the load
-					// throws, they stay set while the file is deleted.
+					// throws, HasBeenImported is reset and an empty Book is created while the file is deleted.
 					Book = XDocument.Load(FileName);
 					int contactCount = Book.Root?.Elements("Contact").Count() ?? 0;
 					App.LogEvent($"AddressBook.LoadContactsFile: Loaded {contactCount} contacts from {Path.GetFileName(FileName)}");
@@ -134,6 +134,8 @@ namespace Calrorio
 				{
 					App.LogEvent($"AddressBook.LoadContactsFile: Error loading {Path.GetFileName(FileName)}: {eee.Message}");
 					// Corrupt file - delete it so it can be rebuilt
+					this.HasBeenImported = false;
+					ClearBook();
 					File.Delete(FileName);
 					return false;
 				}
@@ -459,9 +461,9 @@ namespace Calrorio
 				if (!string.IsNullOrEmpty(contact.Name))
 					contact.Name = contact.Name.Trim();
 
-				// This lookup goes through App.ContactsBook, not this instance. The first contact
+				// This lookup goes through this instance's Contacts. The first contact
 				// matching by email (ignoring case) or by equal ID is the one updated.
-				var r = from c in App.ContactsBook.Contacts where ((c.EmailAddress != null && c.EmailAddress.Equals(contact.EmailAddress, StringComparison.OrdinalIgnoreCase)) || (c.ID != null && c.ID == contact.ID)) select c;
+				var r = from c in Contacts where ((c.EmailAddress != null && c.EmailAddress.Equals(contact.EmailAddress, StringComparison.OrdinalIgnoreCase)) || (c.ID != null && c.ID == contact.ID)) select c;
 
 				if (r.Count() == 0)
 					return false;
@@ -496,6 +498,23 @@ namespace Calrorio
 				if (oldLastContact > contact.LastContact)
 					contact.LastContact = oldLastContact;
 				contactExisting.LastContact = contact.LastContact;
+				lock (_bookLock)
+				{
+					var el = Book.Root?.Elements("Contact").FirstOrDefault(x =>
+						(x.Element("EmailAddress") != null && x.Element("EmailAddress").Value.Equals(contact.EmailAddress, StringComparison.OrdinalIgnoreCase)) ||
+						(!string.IsNullOrEmpty(contact.ID) && x.Element("ID") != null && x.Element("ID").Value == contact.ID));
+					if (el != null)
+					{
+						el.SetElementValue("ID", contactExisting.ID);
+						el.SetElementValue("Name", contactExisting.Name);
+						el.SetElementValue("EmailAddress", contactExisting.EmailAddress);
+						el.SetElementValue("FacebookID", contactExisting.FacebookID);
+						el.SetElementValue("Avatar", contactExisting.Avatar);
+						el.SetElementValue("SmallAvatar", contactExisting.SmallAvatar);
+						el.SetElementValue("LargeAvatar", contactExisting.LargeAvatar);
+						el.SetElementValue("LastContact", contactExisting.LastContact);
+					}
+				}
 				Action action = delegate
 				{
 					if (ContactAddedOrUpdated != null)
