@@ -281,6 +281,7 @@ namespace Calrorio
             startupWizardWindow.Show();
             if (startupWizardWindow.ShowFolderBrowserDialog() == System.Windows.Forms.DialogResult.OK)
             {
+                folderDialog.SelectedPath = startupWizardWindow.SelectedPath;
                 WriteStringToFile(folderDialog.SelectedPath, App.GetAppDataPath() + _StorageLocationFile);
                 string mitarenWasMoved = "storage path changed.  the app will restart.  move or delete the files if you wish to retain your settings and files but leave the storagelocation.setting file if it exists";
                 MessageBox.Show(folderDialog.SelectedPath, mitarenWasMoved);
@@ -726,10 +727,7 @@ namespace Calrorio
             if (Theme != strThemeName || bSave)
             {
                 LogEvent($"LoadTheme: Loading theme {strThemeName} (current={Theme})");
-                if (MainAppWindow != null)
-                {
-                    Theme = strThemeName;
-                }
+                Theme = strThemeName;
 
                 App.Current.Resources.MergedDictionaries.Clear();
 
