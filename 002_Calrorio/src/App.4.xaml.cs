@@ -258,7 +258,7 @@ namespace Calrorio
                             return;
                         }
 
-                        App.LogEvent("Attach: Attaching to existing package - " + App.BrowserWindow.CurrentPageData.Url);
+                        App.LogEvent("Attach: Attaching to existing package - " + App.BrowserWindow.CurrentPageData?.Url);
                         // The page data is captured now, so the link attached after the slide-down
                         // animation is the page that was current when "attach" arrived.
                         WebPageData pageDataToAttach = App.BrowserWindow.CurrentPageData;
