@@ -75,7 +75,8 @@ using Microsoft.WindowsAPICodePack.Shell;
                 string UserFilePath = GetUserProfileStoragePath() + "\\user.xml";
                 DataContractSerializer dcs = new DataContractSerializer(typeof(TelmeTo.ServiceReference.TelmeToUser));
                 var u = CurrentUser;
-                EncryptAndWriteOutUserPassword();
+                if (!String.IsNullOrEmpty(u.Password))
+                    EncryptAndWriteOutUserPassword();
                     u.Password = String.Empty;
 
                     // Write to temp file first, then replace via File.Copy
