@@ -963,6 +963,7 @@ namespace Calrorio
             {
                 SplashScreen.Hide();
                 MessageBox.Show("Installation of Microsoft Edge failed.  Please contact support@vendor.example");
+                Shutdown();
                 return;
             }
 
