@@ -283,7 +283,7 @@ namespace Calrorio
         }
 
         /// <summary>
-        /// Clears the list, saves the path as the last folder, and defers the actual load by one
+        /// Clears the list if the path changed, saves the path as the last folder, and defers the actual load by one
         /// second.
         /// </summary>
         private void StartLoadTimer()
@@ -293,7 +293,8 @@ namespace Calrorio
                 {
                     LoadTimer.Stop();
                 }
-            Photos.Clear();
+            if (Photos.Path != txtPhotosPath.Text)
+                Photos.Clear();
             // Saved before the path is checked, so an invalid path is remembered too.
             App.SaveUserSetting("LastPhotosPath", txtPhotosPath.Text);
             DirectoryInfo PictureDir = new DirectoryInfo(txtPhotosPath.Text);
@@ -320,6 +321,8 @@ namespace Calrorio
              // Setting Path is what reloads the collection, so an unchanged path is not reloaded.
              if (Photos.Path != txtPhotosPath.Text)
                 Photos.Path = txtPhotosPath.Text;
+             else
+                UpdateStatus();
         }
 
         private void ToggleButton_Checked(object sender, RoutedEventArgs e)
