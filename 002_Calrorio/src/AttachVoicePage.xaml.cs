@@ -170,17 +170,11 @@ namespace Calrorio
         {
             App.PlaySound("Record");
 
-            // Empty boxes are refilled here too, because Int16.Parse throws on empty text. Text
-            // that is not a number, or lies outside -32768..32767, still throws.
+            // Empty boxes are refilled here too. The level values are not read by the recorder.
             if (String.IsNullOrEmpty(txtTargetLevel.Text)) { txtTargetLevel.Text = "92"; }
             if (String.IsNullOrEmpty(txtQuietLevel.Text)) { txtQuietLevel.Text = "2"; }
             if (String.IsNullOrEmpty(txtAmplificationRate.Text)) { txtAmplificationRate.Text = "1"; }
             if (String.IsNullOrEmpty(txtAmplificationGain.Text)) { txtAmplificationGain.Text = "100"; }
-
-            Int16 targetlevel = Int16.Parse(txtTargetLevel.Text);
-            Int16 quietlevel = Int16.Parse(txtQuietLevel.Text);
-            Int16 rate = Int16.Parse(txtAmplificationRate.Text);
-            Int16 gain = Int16.Parse(txtAmplificationGain.Text);
 
             string strGuid = App.GetNewGUID();
             // Every recording gets a new GUID, used both for the temp folder and the file name, so
