@@ -313,9 +313,9 @@ namespace Calrorio
         /// </summary>
         public static void OpenInDefaultBrowser(string url)
         {
+            string progId = null;
             try
             {
-                string progId = null;
                 // The https choice is used for every link, http included.
                 using (var key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\Shell\Associations\UrlAssociations\https\UserChoice"))
                 {
@@ -340,7 +340,7 @@ namespace Calrorio
             catch
             {
                 // Last resort — let Windows decide
-                try { Process.Start(new ProcessStartInfo(url) { UseShellExecute = true }); }
+                try { if (progId != ProgIdUrl) Process.Start(new ProcessStartInfo(url) { UseShellExecute = true }); }
                 catch { }
             }
         }
