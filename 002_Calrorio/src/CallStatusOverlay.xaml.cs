@@ -81,8 +81,8 @@ namespace Calrorio
 
         public static void Update(string caption, string status, string actionLabel, Action action)
         {
-            // Stored before any queued work runs, so it is already set when the button appears.
-            _pendingAction = action;
+            // Stored in the queued work, so it comes after any earlier queued update and is set
+            // when the button appears.
             if (_instance == null)
             {
                 Show(caption, status);
@@ -90,6 +90,7 @@ namespace Calrorio
                 // window exists.
                 App.MainAppWindow.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
+                    _pendingAction = action;
                     if (_instance != null)
                     {
                         _instance.ActionButton.Content = actionLabel;
@@ -100,6 +101,7 @@ namespace Calrorio
             }
             _instance.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
+                _pendingAction = action;
                 if (_instance == null || !_instance.IsVisible)
                 {
                     // Show only queues its work here, so _instance is usually still null when
@@ -171,8 +173,9 @@ namespace Calrorio
             // The button is hidden and the action cleared, so one offer can only run once even if
             // clicked quickly twice.
             ActionButton.Visibility = Visibility.Hidden;
-            _pendingAction?.Invoke();
+            var action = _pendingAction;
             _pendingAction = null;
+            action?.Invoke();
         }
         
         private void CancelButton_Click(object sender, RoutedEventArgs e)
