@@ -415,6 +415,17 @@ namespace Calrorio
 				// Use hint if provided, otherwise use temp identifier
 				var storageKey = string.IsNullOrEmpty(userNameHint) ? "temp_gmail_user" : userNameHint;
 				
+				// Without a hint, drop any credential left under the temp key so a new account can be picked
+				if (string.IsNullOrEmpty(userNameHint))
+				{
+					_gmailCredentialCache.Remove(storageKey);
+					var tempGmailPath = Path.Combine(App.GetDataPath(), storageKey, "gmail_token");
+					if (Directory.Exists(tempGmailPath))
+					{
+						Directory.Delete(tempGmailPath, true);
+					}
+				}
+				
 				App.LogEvent($"OAuth: Gmail authentication starting (hint: {(string.IsNullOrEmpty(userNameHint) ? "none" : userNameHint)})");
 				
 				// Check cache first
