@@ -216,6 +216,8 @@ namespace Calrorio
         private void AppsList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Selecting an entry immediately launches that app on the device by its id.
+            if (e.AddedItems.Count == 0)
+                return;
             RokuAppModel model = e.AddedItems[0] as RokuAppModel;
             Device.RunApp(model.Id.ToString());
         }
