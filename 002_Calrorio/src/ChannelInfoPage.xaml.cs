@@ -40,6 +40,12 @@ namespace Calrorio
             InfoBorder.Visibility = Visibility.Collapsed;
 
             App.IncomingManifest.PackageSyncComplete += IncomingManifest_PackageSyncComplete;
+            Unloaded += (s, e) => App.IncomingManifest.PackageSyncComplete -= IncomingManifest_PackageSyncComplete;
+            Loaded += (s, e) =>
+            {
+                App.IncomingManifest.PackageSyncComplete -= IncomingManifest_PackageSyncComplete;
+                App.IncomingManifest.PackageSyncComplete += IncomingManifest_PackageSyncComplete;
+            };
 
             App.FoldersPage.CurrentFolder = channel.Name;
             m_ChannelListPage = listpage;
@@ -523,14 +529,14 @@ namespace Calrorio
                 }
                 else
                 {
-                    // FilterPackages returns an ObservableCollection, but ToList makes the bound
-                    // context a List. Code that casts DataContext to ObservableCollection gets
-                    // null until FilterPackages is assigned to it directly again.
-                    App.CurrentPackageList = FilterPackages().ToList();
+                    // FilterPackages returns an ObservableCollection, which is bound directly so
+                    // code that casts DataContext to ObservableCollection keeps working.
+                    ObservableCollection<SSPackageListItem> filtered = FilterPackages();
+                    App.CurrentPackageList = filtered.ToList();
 
                     if (App.CurrentPackageList.Count() > 0)
                     {
-                        PackageListBox.DataContext = App.CurrentPackageList;
+                        PackageListBox.DataContext = filtered;
                         txtNoItems.Text = string.Empty;
                     }
                     else
@@ -1080,7 +1086,7 @@ namespace Calrorio
                         ShowWaitMessage("unsubscribing from " + CurrentChannel.Name);
                         // The comments box comes from the subscribe page, which only the
                         // info/settings action creates and only for non-owners.
-                        App.ChannelManager.UnsubscribeFromChannelWithComments(CurrentChannel, m_SubscribeToChannelPage.txtComments.Text);
+                        App.ChannelManager.UnsubscribeFromChannelWithComments(CurrentChannel, m_SubscribeToChannelPage?.txtComments.Text ?? string.Empty);
                         // The channel is dropped from the list page before the window closes.
                         App.FoldersPage.ChannelListPage.RemoveChannel(CurrentChannel);
 
