@@ -74,14 +74,14 @@ namespace Calrorio
 
 
         /// <summary>
-        /// Failure results are written to txtStatus on the calling thread; only the success path is
-        /// marshalled to the dispatcher.
+        /// Failure results and the success path are both marshalled to the dispatcher.
         /// </summary>
         private void ChannelManager_ChannelDataUpdated(TelmeToChannel channel)
         {
             if (channel.Result.Results != TelmeToDBResults.Success)
             {
-                txtStatus.Text = channel.Result.Message;
+                string strMessage = channel.Result.Message;
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate() { txtStatus.Text = strMessage; });
                 return;
             }
 
