@@ -355,9 +355,9 @@ namespace Calrorio
 			{
 				CallStatusOverlay.Update("Calling " + name, "Waiting for " + name + " to accept...");
 				_activeCallingPage = this;
-				// This reads the shared _recipientUser at the time the wake finishes, not at the
-				// time it started.
-				_activeCallRemoteUserID = _recipientUser.ID;
+				// This uses the user ID the wake was started for, not the shared _recipientUser
+				// at the time the wake finishes.
+				_activeCallRemoteUserID = userId;
 				VideoCall_SendCallRequest();
 			}
 			else
