@@ -53,6 +53,12 @@ namespace Calrorio
         private string FilePath => App.GetChatStoragePath(ContactID) + ContactID + ".json";
 
         /// <summary>
+        /// Set when the stored file existed but could not be read, so Save does not replace it
+        /// until the stored messages have been read back in.
+        /// </summary>
+        private bool _loadFailed;
+
+        /// <summary>
         /// Load a conversation from storage
         /// </summary>
         public static ChatConversation Load(string contactID, string contactName = null)
@@ -90,10 +96,13 @@ namespace Calrorio
                     }
                     catch (Exception ex)
                     {
-                        // A corrupt or unreadable file is logged and treated as missing, so the
-                        // chat opens empty instead of failing; the next Save then overwrites that
-                        // file.
+                        // A corrupt or unreadable file is logged, so the chat opens empty instead
+                        // of failing. A corrupt file is treated as missing and the next Save
+                        // overwrites it; a file that cannot be read now (for example held open by
+                        // another process) is kept by Save until it can be read and merged.
                         App.LogException(ex, "ChatConversation.Load");
+                        if (ex is IOException || ex is UnauthorizedAccessException)
+                            return new ChatConversation { ContactID = contactID, ContactName = contactName ?? string.Empty, _loadFailed = true };
                     }
                 }
             }
@@ -113,6 +122,14 @@ namespace Calrorio
             {
                 try
                 {
+                    if (_loadFailed)
+                    {
+                        var stored = Load(ContactID, ContactName);
+                        if (stored._loadFailed) return;
+                        Messages.InsertRange(0, stored.Messages);
+                        _loadFailed = false;
+                    }
+
                     // The directory must exist before the temp file is written, or WriteAllText
                     // throws for a first-time contact.
                     App.CreateDirectoryIfItDoesntExist(App.GetChatStoragePath(ContactID));
