@@ -852,6 +852,9 @@ namespace Calrorio
                 Page = values[2] as Page;
             }
 
+            if (Contact == null)
+                return false;
+
             // Setting Page shifts the previous page into the contact's last-page slot, so each
             // conversion affects ReverseLastSelection.
             Contact.Page = Page;
