@@ -132,12 +132,12 @@ namespace Calrorio
                     // A null Data marks the end of the stream.
                     if (e.Data != null)
                     {
-                        outputBuilder.AppendLine(e.Data);
+                        lock (outputBuilder) { outputBuilder.AppendLine(e.Data); }
                         // Output events arrive on a worker thread, so the UI update is marshalled.
                         // Each line refreshes the whole accumulated text.
                         this.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            txtOutput.Text = outputBuilder.ToString();
+                            lock (outputBuilder) { txtOutput.Text = outputBuilder.ToString(); }
                         }));
                     }
                 };
