@@ -227,9 +227,8 @@ namespace Calrorio
 
             _skew.BeginAnimation(SkewTransform.AngleXProperty, _skewAnimation);
             _scale.BeginAnimation(ScaleTransform.ScaleYProperty, _scaleAnimation);
-            // The X scale is driven by the translate animation (100→0); _translate itself is never
-            // animated.
-            _scale.BeginAnimation(ScaleTransform.ScaleXProperty, _translateXAnimation);
+            // The X offset is driven by the translate animation (100→0).
+            _translate.BeginAnimation(TranslateTransform.XProperty, _translateXAnimation);
         }
 
         private void Da_Completed(object sender, EventArgs e)
@@ -706,7 +705,7 @@ namespace Calrorio
                 var items = new List<SSPlayListItem>();
                 foreach (AttachmentListItem attachmentListItem in AttachmentList)
                 {
-                    SSPlayListItem item = GetPlayListItem(attachmentListItem);
+                    SSPlayListItem item = attachmentListItem.SourceItem ?? GetPlayListItem(attachmentListItem);
                     items.Add(item);
                 }
                 Playlist.ReplacePlayListItemsWithSortedOnes(items);
