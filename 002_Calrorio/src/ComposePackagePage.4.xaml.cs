@@ -644,7 +644,7 @@ namespace Calrorio
                 // instead; the loop breaks at once because the collection has changed.
                 if (!SharedParties.Remove(contact))
                 {
-                    foreach (TelmeToUser user_ in SharedParties)
+                    foreach (TelmeToUser user_ in SharedParties.OfType<TelmeToUser>())
                     {
                         if (user_.EmailAddress == contact.EmailAddress)
                         {
