@@ -549,7 +549,7 @@ namespace Calrorio
 
         private void txtFacebookFilter_TextChanged(object sender, TextChangedEventArgs e)
         {
-            CurrentList.DataContext = CurrentBook.GetContacts(txtFacebookFilter.Text);
+            FaceBookContactsList.DataContext = FaceBook.GetContacts(txtFacebookFilter.Text);
         }
 
 
