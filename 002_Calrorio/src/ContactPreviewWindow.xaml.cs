@@ -93,6 +93,10 @@ namespace Calrorio
         {
             get
             {
+                if (_previewWindow == null)
+                {
+                    _previewWindow = new ContactPreviewWindow();
+                }
                 return _previewWindow;
             }
         }
