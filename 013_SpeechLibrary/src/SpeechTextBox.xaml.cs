@@ -23,6 +23,7 @@ namespace SpeechLibrary
     public partial class SpeechTextBox : UserControl, INotifyPropertyChanged
     {
         private bool _isSyncing = false;
+        private int _pendingInsertGeneration;
 
         public SpeechTextBox()
         {
@@ -93,6 +94,10 @@ namespace SpeechLibrary
             {
                 LogException(ex);
             }
+            Listener.OnLogEvent -= Listener_LogEvent;
+            Listener.ModeChanged -= Listener_ModeChanged;
+            Listener.CurrentTextChanged -= Listener_CurrentTextChanged;
+            Listener.IntermediateTextChanged -= Listener_IntermediateTextChanged;
         }
 
         private void LogException(Exception ex)
@@ -141,12 +146,10 @@ namespace SpeechLibrary
         {
 
 
-            if (SpeechPanel.Visibility != Visibility.Visible)
-                return;
-
-
             Dispatcher.Invoke(new Action(() =>
             {
+                if (SpeechPanel.Visibility != Visibility.Visible)
+                    return;
 
                 SetFocus();
 
@@ -156,15 +159,12 @@ namespace SpeechLibrary
 
         private void Listener_CurrentTextChanged(string strText)
         {
-            //control not visible so ignore it
-
-
-            if (SpeechPanel.Visibility != Visibility.Visible)
-                return;
-
-
             Dispatcher.Invoke(new Action(() =>
                 {                    
+                    //control not visible so ignore it
+                    if (SpeechPanel.Visibility != Visibility.Visible)
+                        return;
+
                     if (string.IsNullOrEmpty(strText))
                         return;
 
@@ -183,10 +183,11 @@ namespace SpeechLibrary
 
                     //wait 2000ms then add it to the list and scroll
 
+                    int generation = _pendingInsertGeneration;
                     var timer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(2) };
                     timer.Tick += (s, e) =>
                     {
-                        if (!string.IsNullOrEmpty(strText))
+                        if (!string.IsNullOrEmpty(strText) && generation == _pendingInsertGeneration)
                         {
                             if (Text == DefaultTag)
                                 Text = strText;
@@ -406,6 +407,7 @@ namespace SpeechLibrary
         private void txtText_LostFocus(object sender, RoutedEventArgs e)
         {
             Text += CurrentText;
+            _pendingInsertGeneration++;
 
             //on pad, a final speech text sometimes does not show up as default return or enter does not register as a leave text field
 

@@ -22,6 +22,7 @@ namespace Calrorio.Controls
         /// nulling it cancels a hide that is already queued.
         /// </summary>
         private DispatcherTimer _textPreviewHideTimer;
+        private int _pendingInsertGeneration;
         private double _lineSpacing = 46;
         private Brush _originalBackground;
         public double unexpandedHeight = 66;
@@ -56,7 +57,7 @@ namespace Calrorio.Controls
         public Tagger()
         {
             InitializeComponent();
-            txtTag.Height = ExpandedHeight;
+            txtTag.Height = UnexpandedHeight;
             txtTag.TextWrapping = TextWrapping.Wrap;
             txtTag.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
             txtTag.AcceptsReturn = true;
@@ -114,6 +115,10 @@ namespace Calrorio.Controls
                 // A failure to stop is logged and swallowed so that unloading still completes.
                 App.LogException(exc, null);
             }
+            Listener.OnLogEvent -= Listener_LogEvent;
+            Listener.ModeChanged -= Listener_ModeChanged;
+            Listener.CurrentTextChanged -= Listener_CurrentTextChanged;
+            Listener.IntermediateTextChanged -= Listener_IntermediateTextChanged;
         }
         private void Tagger_Loaded(object sender, RoutedEventArgs e)
         {
@@ -141,14 +146,14 @@ namespace Calrorio.Controls
             // The Listener is shared by every Tagger, so speech events are ignored unless this
             // instance's speech panel is showing. The panel is visible only while the control
             // holds focus.
-            if (SpeechPanel.Visibility != Visibility.Visible)
-            {
-                return;
-            }
             // Listener events may arrive off the UI thread, so all UI work is marshalled through
             // the Dispatcher.
             Dispatcher.Invoke(() =>
             {
+                if (SpeechPanel.Visibility != Visibility.Visible)
+                {
+                    return;
+                }
                 // A new partial phrase cancels any pending hide, so the preview stays up while
                 // speech is still coming in. Setting the field to null is also what the hide tick
                 // checks.
@@ -173,12 +178,12 @@ namespace Calrorio.Controls
 
         private void Listener_CurrentTextChanged(string strText)
         {
-            if (SpeechPanel.Visibility != Visibility.Visible)
-            {
-                return;
-            }
             Dispatcher.Invoke(() =>
             {
+                if (SpeechPanel.Visibility != Visibility.Visible)
+                {
+                    return;
+                }
                 if (!String.IsNullOrEmpty(strText))
                 {
                     if (Editing)
@@ -208,10 +213,11 @@ namespace Calrorio.Controls
                         var da = new DoubleAnimation(1, 0.34, new Duration(TimeSpan.FromMilliseconds(500)));
                         TextElementEditor.BeginAnimation(OpacityProperty, da);
                         
+                        int generation = _pendingInsertGeneration;
                         var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(500) };
                         timer.Tick += (s, e) =>
                         {                            
-                            if (!String.IsNullOrEmpty(strText))
+                            if (!String.IsNullOrEmpty(strText) && generation == _pendingInsertGeneration)
                             {
                                 // When the field still shows the default tag, the phrase replaces
                                 // it entirely rather than being inserted next to it.
@@ -497,6 +503,7 @@ namespace Calrorio.Controls
             // Any pending recognised and partial speech is merged into Text before the Listener is
             // cleared, so nothing is lost on blur.
             Text = Text + CurrentText;
+            _pendingInsertGeneration++;
             if (!string.IsNullOrEmpty(Listener.IntermediateText))
             {
                 Text += " " + Listener.IntermediateText;
