@@ -35,7 +35,7 @@ public class CachedImageConverter : IValueConverter
             // separator.
             string strStorage = App.GetCachedImagesStoragePath("");
             if (File.Exists(strImageLink))
-                return ImageURL;
+                return new BitmapImage(ImageURL);
             else
             {
                 string strName = Path.GetFileName(ImageURL.AbsolutePath);
