@@ -23,6 +23,7 @@ namespace Calrorio
         private ComposePackagePage _composePage;
         private string _packageDirectory;
         private string _selectedImagePath;
+        private string _storedImageFileName;
         private bool _updatingPreview;
         private SSPlayListItem _editingItem;   // non-null => editing an existing text slide
         private bool _isHtmlMode;
@@ -109,8 +110,7 @@ namespace Calrorio
                                 string srcPath = img["sourcePath"]?.ToString();
                                 // The recorded path is a copy in the temp folder made when saving.
                                 // If it has been deleted, _selectedImagePath stays null, and
-                                // saving again writes the image object with no fileName or
-                                // sourcePath.
+                                // saving again keeps only the stored fileName.
                                 if (!string.IsNullOrEmpty(srcPath) && File.Exists(srcPath))
                                 {
                                     _selectedImagePath = srcPath;
@@ -119,6 +119,7 @@ namespace Calrorio
                                 else
                                 {
                                     string fileName = img["fileName"]?.ToString();
+                                    _storedImageFileName = fileName;
                                     txtImagePath.Text = fileName ?? "Image not found";
                                 }
                                 string display = img["display"]?.ToString() ?? "cover";
@@ -576,6 +577,10 @@ namespace Calrorio
                         File.Copy(_selectedImagePath, destPath, true);
                         img["fileName"] = bgName;
                         img["sourcePath"] = destPath;
+                    }
+                    else if (!string.IsNullOrEmpty(_storedImageFileName))
+                    {
+                        img["fileName"] = _storedImageFileName;
                     }
 
                     bg["image"] = img;
