@@ -102,6 +102,7 @@ namespace Calrorio
                 txtSkipAd.Visibility = System.Windows.Visibility.Hidden;
             else
                 txtSkipAd.Visibility = System.Windows.Visibility.Visible;
+            StopAdTimer();
             AdTimer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(4) };
             AdTimer.Tick += (object sender, EventArgs args) =>
             {
@@ -111,7 +112,7 @@ namespace Calrorio
                     VideoPlayer_MediaEnded(null, null);
                 else
                     this.VideoPlayer.PlayMedia(strURI);
-                AdTimer.Stop();
+                ((DispatcherTimer)sender).Stop();
             };
             AdTimer.Start();
         }
@@ -136,6 +137,12 @@ namespace Calrorio
 
         public void SetupAdPlayer()
         {
+            if (VideoPlayer != null)
+            {
+                VideoPlayer.MediaEnded -= VideoPlayer_MediaEnded;
+                VideoPlayer.Stop();
+                VideoPlayerPanel.Children.Remove(VideoPlayer);
+            }
             VideoPlayer = new MediaPlayer();
             VideoPlayer.ShowToolBar = false;
             VideoPlayer.MediaEnded += VideoPlayer_MediaEnded;
