@@ -108,14 +108,14 @@ namespace Calrorio
             BitmapSource bmp = _workingBitmap;
             int width = bmp.PixelWidth;
             int height = bmp.PixelHeight;
-            // Four bytes per pixel matches Bgra32 and Bgr32, the only formats copied directly.
+            // Four bytes per pixel matches Bgra32, the only format copied directly.
             // Every other format is converted to Bgra32 first so the stride holds.
             int stride = width * 4;
             byte[] pixels = new byte[stride * height];
 
-            // Bgr32 is copied as is and then written out as Bgra32, so its fourth byte becomes
+            // Bgr32 is converted as well, so its padding byte is replaced by an opaque
             // alpha.
-            if (bmp.Format != PixelFormats.Bgra32 && bmp.Format != PixelFormats.Bgr32)
+            if (bmp.Format != PixelFormats.Bgra32)
             {
                 var converted = new FormatConvertedBitmap(bmp, PixelFormats.Bgra32, null, 0);
                 converted.Freeze();
@@ -485,7 +485,7 @@ namespace Calrorio
                     int stride = width * 4;
                     byte[] pixels = new byte[stride * height];
 
-                    if (_workingBitmap.Format != PixelFormats.Bgra32 && _workingBitmap.Format != PixelFormats.Bgr32)
+                    if (_workingBitmap.Format != PixelFormats.Bgra32)
                     {
                         var converted = new FormatConvertedBitmap(_workingBitmap, PixelFormats.Bgra32, null, 0);
                         converted.Freeze();
