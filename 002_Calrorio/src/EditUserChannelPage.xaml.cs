@@ -466,6 +466,7 @@ namespace Calrorio
             else
             {
                 ShowStatusMesssage(channel.Result.Message, true);
+                SaveButton.IsEnabled = true;
                 App.Beep();
             }
         }
@@ -758,8 +759,8 @@ namespace Calrorio
 
                 HorizontalBannerImage.Source = logo;
                 // The published URL is built from the channel name at the time of selection, with
-                // the name HTML-encoded.
-                m_ChannelBeingEdited.HorizontalBanner = "https://storage.example/" + m_ChannelBeingEdited.OwnerID + "/channels/" + System.Web.HttpUtility.HtmlEncode(m_ChannelBeingEdited.Name) + "/HorizontalBanner.jpg";
+                // the name URL-escaped.
+                m_ChannelBeingEdited.HorizontalBanner = "https://storage.example/" + App.CurrentUser.ID + "/channels/" + Uri.EscapeDataString(txtName.Text.Trim()) + "/HorizontalBanner.jpg";
             }
             catch
             {
@@ -795,8 +796,8 @@ namespace Calrorio
 
                 VerticalBannerImage.Source = logo;
                 // The published URL is built from the channel name at the time of selection, with
-                // the name HTML-encoded.
-                m_ChannelBeingEdited.VerticalBanner = "https://storage.example/" + m_ChannelBeingEdited.OwnerID + "/channels/" + System.Web.HttpUtility.HtmlEncode(m_ChannelBeingEdited.Name) + "/VerticalBanner.jpg";
+                // the name URL-escaped.
+                m_ChannelBeingEdited.VerticalBanner = "https://storage.example/" + App.CurrentUser.ID + "/channels/" + Uri.EscapeDataString(txtName.Text.Trim()) + "/VerticalBanner.jpg";
             }
             catch
             {
