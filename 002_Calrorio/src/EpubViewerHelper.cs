@@ -67,8 +67,8 @@ namespace Calrorio
         /// rendition.on('keydown'), because key presses inside the book's iframe do not reach the
         /// outer document. Toggling the TOC panel calls rendition.resize() because the viewer's
         /// width changes. The TOC shows only two levels; deeper subitems are dropped. If loadEpub
-        /// is called again, the new book is rendered into the same viewer without destroying the
-        /// old rendition.
+        /// is called again, the old book and its rendition are destroyed before the new book is
+        /// rendered into the same viewer.
         /// </summary>
         private static string BuildHtml(string jszipJs, string epubJs)
         {
@@ -317,6 +317,7 @@ body.light #toc-panel li:hover {
             var arr = new Uint8Array(raw.length);
             for (var i = 0; i < raw.length; i++) arr[i] = raw.charCodeAt(i);
 
+            if (book) { book.destroy(); book = null; rendition = null; }
             book = ePub(arr.buffer);
 
             book.ready.then(function() {
