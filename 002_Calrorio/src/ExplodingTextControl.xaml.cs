@@ -89,7 +89,7 @@ namespace Calrorio
 
         private void RecreateStoryboardsIfDirty()
         {
-            if (deferredPropertyChanged)
+            if (deferredPropertyChanged || implodeStoryboard == null || explodeStoryboard == null)
             {
                 CreateStoryboardsFromText();
             }
