@@ -765,6 +765,10 @@ namespace Calrorio
 
                 case "syncnow":
                     string name = txtFacebookPageName.Text;
+                    if (null == App.FaceBook.FacebookPages)
+                    {
+                        break;
+                    }
                     // Page names are compared ignoring case, and only the first match is synced.
                     // The return skips the URL step at the end.
                     foreach (PageResult page in App.FaceBook.FacebookPages)
@@ -782,9 +786,8 @@ namespace Calrorio
                     string strPageToLaunch = txtFacebookPageName.Text;
                     string strPageIDToLaunch = txtFacebookPageID.Text;
 
-                    // A button inside a page row carries its PageResult, and that name replaces
-                    // the text box value. The page ID text box is still used as a second way to
-                    // match.
+                    // A button inside a page row carries its PageResult, and its name and ID
+                    // replace the text box values.
                     Button btnFacebook = sender as Button;
                     if (null != btnFacebook)
                     {
@@ -792,6 +795,7 @@ namespace Calrorio
                         if (null != pageResult)
                         {
                             strPageToLaunch = pageResult.Name;
+                            strPageIDToLaunch = pageResult.ID;
                         }
                     }
 
@@ -1134,7 +1138,7 @@ namespace Calrorio
 
                     string strResult = RemovePost(txtFacebookPageID.Text, post);
 
-                    if (strResult.Contains("error"))
+                    if (strResult.Contains("error") || strResult.Contains("can not remove"))
                     {
                         button.IsEnabled = true;
                     }
