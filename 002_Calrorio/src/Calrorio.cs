@@ -55,7 +55,7 @@ namespace Calrorio
                 {
 
                     LastPostUpdate = DateTime.Now;
-                    _Posts = App.FacebookPage.LoadPagePosts(ID);
+                    _Posts = App.FacebookPage.LoadPagePosts(ID) ?? _Posts;
 
 
 

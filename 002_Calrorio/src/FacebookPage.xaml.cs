@@ -455,8 +455,8 @@ namespace Calrorio
         }
 
         /// <summary>
-        /// Appends to FacebookAccounts without clearing it, so repeated calls add the accounts
-        /// again. Lookups return the first match, which comes from the earliest load.
+        /// Appends to FacebookAccounts without clearing it; the posting cycle clears the list
+        /// before each reload.
         /// </summary>
         private void LoadFacebookAccounts()
         {
@@ -578,6 +578,7 @@ namespace Calrorio
                 {
                     // Reloads page accounts at the start of each posting cycle so page tokens are
                     // available for "page" options.
+                    FacebookAccounts.Clear();
                     LoadFacebookAccounts();
                     
                     for (int i = this.PackagesToPost.Count - 1; i >= 0; i--)
@@ -803,10 +804,10 @@ namespace Calrorio
                         {
                             bool bFoundPageChannel = false;
 
-                            // A channel with no share options ends the whole loop, so channels
-                            // after it in the sequence are not processed this cycle.
+                            // A channel with no share options is skipped, and channels after it
+                            // in the sequence are still processed this cycle.
                             if (userchannel.ShareOptions == null)
-                                break;
+                                continue;
 
                             foreach (string strOption in userchannel.ShareOptions)
                             {
@@ -1044,6 +1045,12 @@ namespace Calrorio
 
             List<PostResult> posts = LoadPagePosts(strFacebookPageID);
 
+            if (posts == null)
+            {
+                PostLogEntry("page posts could not be loaded for page:" + strFacebookPageID, false);
+                return false;
+            }
+
             PostLogEntry("begin sync" + ChannelBeingEdited.Name + " " + posts.Count().ToString() + " posts",true);
 
             string strMessageHeader = "channel:" + ChannelBeingEdited.Name + "\r\n\r\n" + "channel sync with page\r\n\r\n";
@@ -1123,8 +1130,10 @@ namespace Calrorio
 
                     PostLogEntry("sync complete " +nPosted.ToString()+ " posts " +nError.ToString() + " errors",false);
                 }
-                catch (Exception)
-                { }
+                catch (Exception ex)
+                {
+                    PostLogEntry("sync stopped " + nPosted.ToString() + " posts " + nError.ToString() + " errors: " + ex.Message, false);
+                }
             })).Start();
 
             // Always returns false. The sync runs on its own thread and may still be in progress
@@ -1232,6 +1241,12 @@ namespace Calrorio
                 if (exc.Message.ToLower().Contains("session has expired"))
                 {
                     Reset();
+                }
+                else
+                {
+                    App.FacebookUserPage.AllPagesPostsLogEntry(PostEntryType.ErrorEntry, "error in LoadPagePosts: " + exc.Message);
+                    App.LogException(exc);
+                    return null;
                 }
             }
 
@@ -1731,9 +1746,9 @@ namespace Calrorio
 
             App.FacebookUserPage.AllPagesPostsLogEntry(PostEntryType.ErrorEntry, "resetting facebook session"); // force the facebook page to reload...
 
-            // The standard completion handler is passed as LogonComplete and also attached inside
-            // InitializeFacebookSession, so it runs twice on each completion after a reset.
-            this.InitializeFacebookSession(false, FacebookLogonPage_LogonComplete);
+            // The standard completion handler is attached inside InitializeFacebookSession, so
+            // it runs once on each completion after a reset.
+            this.InitializeFacebookSession(false);
         }
         
 
