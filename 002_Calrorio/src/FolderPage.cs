@@ -2044,7 +2044,7 @@ namespace Calrorio {
                     string strChannel = string.Empty;
                     // A share uses the item's first channel. An empty or missing channel list
                     // passes an empty string.
-                    if(packagelistitem.Channels != null && packagelistitem.Channels[0] != null) {
+                    if(packagelistitem.Channels != null && packagelistitem.Channels.Length > 0 && packagelistitem.Channels[0] != null) {
                         strChannel = packagelistitem.Channels[0];
                     }
                     var PG = new PackageOptionsPage(packagelistitem.PackageID, packagelistitem.OwnerID, strChannel, packagelistitem);
@@ -2158,7 +2158,7 @@ namespace Calrorio {
         /// user's new message ids.
         /// </summary>
         internal void SyncLocalFlags() {
-            var flaggedIds = App.CurrentUser.NewMessageIds;
+            var flaggedIds = App.CurrentUser.NewMessageIds ?? new string[0];
             if(App.CurrentPackageList == null) {
                 return;
             }
