@@ -130,7 +130,7 @@ namespace Calrorio
                 txtProvider.Text = provider;
                 await StreamResponseAsync(apiUrl, apiKey, provider, prompt, ct);
             }
-            catch (OperationCanceledException) { }
+            catch (OperationCanceledException) when (ct.IsCancellationRequested) { }
             catch (Exception ex)
             {
                 txtSummary.Text = $"Error: {ex.Message}";
@@ -165,11 +165,12 @@ namespace Calrorio
             {
                 var sb = new StringBuilder();
 
-                while (!reader.EndOfStream)
+                while (true)
                 {
                     // Checked before each read so closing the window stops the loop between lines.
                     ct.ThrowIfCancellationRequested();
                     var line = await reader.ReadLineAsync();
+                    if (line == null) break;
 
                     if (string.IsNullOrEmpty(line)) continue;
                     if (!line.StartsWith("data: ")) continue;

@@ -136,7 +136,7 @@ namespace Calrorio
                     _conversationHistory.Add(new ChatMessageEntry { role = "assistant", content = fullResponse });
                 }
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (ct.IsCancellationRequested)
             {
                 // Silently ignore cancelled requests
             }
@@ -150,8 +150,8 @@ namespace Calrorio
             catch (Exception ex)
             {
                 // Timeouts from the 120-second client limit usually show up as
-                // TaskCanceledException. That type derives from OperationCanceledException, so the
-                // first catch swallows them and no done message is sent.
+                // TaskCanceledException. That type derives from OperationCanceledException, but the
+                // first catch only takes it when this request's token was cancelled, so it ends here.
                 SendDone(requestId, null, "AI request failed: " + ex.Message);
             }
         }
@@ -268,11 +268,12 @@ namespace Calrorio
             {
                 object usage = null;
 
-                while (!reader.EndOfStream)
+                while (true)
                 {
                     ct.ThrowIfCancellationRequested();
 
                     string line = await reader.ReadLineAsync();
+                    if (line == null) break;
                     if (string.IsNullOrEmpty(line)) continue;
 
                     // SSE format: "data: {json}" or "data: [DONE]"

@@ -637,12 +637,13 @@ namespace Calrorio
                     using (var stream = await response.Content.ReadAsStreamAsync())
                     using (var reader = new System.IO.StreamReader(stream))
                     {
-                        while (!reader.EndOfStream)
+                        while (true)
                         {
                             // Checked between lines because the read below is not passed the
                             // token.
                             cts.Token.ThrowIfCancellationRequested();
                             string line = await reader.ReadLineAsync();
+                            if (line == null) break;
                             // Only server-sent-event data lines matter; blank separators and other
                             // fields are skipped.
                             if (string.IsNullOrEmpty(line) || !line.StartsWith("data: ")) continue;
