@@ -237,6 +237,8 @@ namespace Calrorio
             frame.Navigate(new MessagePage(this.txtMessage.Text));
 
             this.TopTab.SelectedItem = this.tabMessage;
+
+            e.Handled = true;
         }
 
         void SearchResultFrame_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
