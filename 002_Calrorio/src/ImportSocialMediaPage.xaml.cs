@@ -173,7 +173,10 @@ namespace Calrorio
             _matchedImporter = null;
             foreach (var importer in _importers)
             {
-                if (importer.CanHandle(_archivePath))
+                bool handles;
+                try { handles = importer.CanHandle(_archivePath); }
+                catch { handles = false; }
+                if (handles)
                 {
                     _matchedImporter = importer;
                     break;
@@ -345,8 +348,11 @@ namespace Calrorio
             }
             catch (OperationCanceledException)
             {
-                // Cancelling returns to the waiting panel. _archivePath is kept, so a later
-                // download is still ignored while this archive is set.
+                // Cancelling returns to the waiting panel. _archivePath is cleared, so a new file
+                // can be chosen or downloaded.
+                WaitingExplanation.Text = "Import cancelled.";
+                WaitingButtons.Visibility = Visibility.Visible;
+                _archivePath = null;
                 ShowPanel("Waiting");
             }
             catch (Exception ex)
