@@ -1164,7 +1164,7 @@ namespace Calrorio
             CloseSettings();
         }
         /// <summary>
-        /// This assumes a chat page is open; the checkbox handlers call this on every change.
+        /// This scrolls the open chat page, if any; the checkbox handlers call this on every change.
         /// </summary>
         public void CloseSettings()
         {
@@ -1173,7 +1173,7 @@ namespace Calrorio
             SettingsPanel.Visibility = Visibility.Collapsed;
 
             // ensure tab reflects current state of list 
-            CurrentChatRoomPage.ScrollToBottomOfList();
+            CurrentChatRoomPage?.ScrollToBottomOfList();
         }
 
         /// <summary>
