@@ -102,8 +102,8 @@ namespace Calrorio
             get
             {
                 // Playing versus paused is inferred from movement: if Position has not changed
-                // since LastPosition the state reads as paused. LastPosition is never assigned
-                // here, so it stays zero and only a position of exactly zero reads as paused.
+                // since LastPosition the state reads as paused. LastPosition holds the position
+                // from the previous tick, so the state reflects movement over the last second.
                 return ((Position - LastPosition) == new TimeSpan(0) ? State.paused : State.playing);
             }
         }
@@ -117,6 +117,7 @@ namespace Calrorio
 
         private void PositionTimer_Tick(object sender, EventArgs e)
         {
+            LastPosition = Position;
             Position = mediaPlayerMain.Position;
             sliderTimeElapsed.Value = Position.TotalMilliseconds;
             // While the user holds focus on the seek slider, its value is left alone so the drag
@@ -226,10 +227,15 @@ namespace Calrorio
             }
 
             // Play starts from the element's Loaded event, so playback begins only once the
-            // MediaElement is loaded. The handler is added on every call and never removed, so
+            // MediaElement is loaded; if it is already loaded, playback starts at once. The
+            // handler is added on every call and never removed, so
             // each assignment adds another handler if Loaded fires again.
             mediaPlayerMain.Loaded += MediaPlayerMain_Loaded;
             mediaPlayerMain.Source = new System.Uri(strURI);
+            if (mediaPlayerMain.IsLoaded)
+            {
+                MediaPlayerMain_Loaded(mediaPlayerMain, new RoutedEventArgs());
+            }
 
         }
 
