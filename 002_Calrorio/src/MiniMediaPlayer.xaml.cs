@@ -306,7 +306,7 @@ namespace Calrorio
 
         private void btnStop_Click(object sender, RoutedEventArgs e)
         {
-            mediaPlayerMain.Stop();
+            this.Stop();
         }
 
         private void btnPause_Click(object sender, RoutedEventArgs e)
