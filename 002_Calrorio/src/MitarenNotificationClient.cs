@@ -59,9 +59,9 @@ namespace Calrorio
 
             var hubUrl = $"{apiUrl.TrimEnd('/')}/notificationHub";
 
-            // Each call builds a fresh connection and replaces any earlier one without stopping or
-            // disposing it. A second ConnectAsync therefore leaves the first connection and its
-            // handlers alive.
+            // Each call builds a fresh connection and disposes any earlier one first, so its
+            // handlers stop firing.
+            if (_connection != null) { try { await _connection.DisposeAsync(); } catch (Exception) { } }
             _connection = new HubConnectionBuilder()
                 .WithUrl(hubUrl)
                 .WithAutomaticReconnect(new[] { TimeSpan.Zero, TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(5),
@@ -172,6 +172,7 @@ namespace Calrorio
 
             // This builds a separate connection that handles only TokenValidated. It is used for
             // activation before a user id exists, so _userId is left untouched.
+            if (_connection != null) { try { await _connection.DisposeAsync(); } catch (Exception) { } }
             _connection = new HubConnectionBuilder()
                 .WithUrl(hubUrl)
                 .WithAutomaticReconnect(new[] { TimeSpan.Zero, TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(5),
