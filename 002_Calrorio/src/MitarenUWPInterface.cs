@@ -13,7 +13,7 @@ namespace Calrorio
         {
             // The returned bool is the launcher's result: false when the link could not be handed
             // off.
-            return await Windows.System.Launcher.LaunchUriAsync(new Uri("mitarenuwp://navigate?url=" + strURL + "&title= " + strTitle));
+            return await Windows.System.Launcher.LaunchUriAsync(new Uri("mitarenuwp://navigate?url=" + Uri.EscapeDataString(strURL ?? string.Empty) + "&title=" + Uri.EscapeDataString(strTitle ?? string.Empty)));
         }
 
         public async void InitPushNotifications()
