@@ -85,11 +85,11 @@ namespace Calrorio
             btnNext.DataContext = viewer.btnNext.DataContext;
             btnPrevious.DataContext = viewer.btnPrevious.DataContext;
             btnNextChannel.DataContext = viewer.btnNextChannel.DataContext;
-            // A missing neighbour channel collapses its button, and nothing here makes it visible
-            // again, so it stays hidden for later items too.
-            if (btnNextChannel.DataContext == null) btnNextChannel.Visibility = Visibility.Collapsed;
+            // A missing neighbour channel collapses its button; it is shown again once a later
+            // item has one.
+            btnNextChannel.Visibility = btnNextChannel.DataContext == null ? Visibility.Collapsed : Visibility.Visible;
             btnPreviousChannel.DataContext = viewer.btnPreviousChannel.DataContext;
-            if (btnPreviousChannel.DataContext == null) btnPreviousChannel.Visibility = Visibility.Collapsed;
+            btnPreviousChannel.Visibility = btnPreviousChannel.DataContext == null ? Visibility.Collapsed : Visibility.Visible;
             
             SetChannelInfo();
             // Only the plain viewer supplies a thumbnail; the HTML overload leaves the previous
@@ -134,9 +134,9 @@ namespace Calrorio
             btnNext.DataContext = viewer.btnNext.DataContext;
             btnPrevious.DataContext = viewer.btnPrevious.DataContext;
             btnNextChannel.DataContext = viewer.btnNextChannel.DataContext;
-            if (btnNextChannel.DataContext == null) btnNextChannel.Visibility = Visibility.Collapsed;
+            btnNextChannel.Visibility = btnNextChannel.DataContext == null ? Visibility.Collapsed : Visibility.Visible;
             btnPreviousChannel.DataContext = viewer.btnPreviousChannel.DataContext;
-            if (btnPreviousChannel.DataContext == null) btnPreviousChannel.Visibility = Visibility.Collapsed;
+            btnPreviousChannel.Visibility = btnPreviousChannel.DataContext == null ? Visibility.Collapsed : Visibility.Visible;
 
             SetChannelInfo();
 
