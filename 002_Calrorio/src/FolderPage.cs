@@ -1297,6 +1297,7 @@ namespace Calrorio {
         System.Windows.Threading.DispatcherTimer MouseOverTimer = new System.Windows.Threading.DispatcherTimer();
         
         private void ContactButton_Click(object sender, RoutedEventArgs e) {
+            this.MouseOverControl = sender as Control;
             MouseOverTimer_Tick(sender, e);
         }
         

@@ -155,9 +155,9 @@ namespace Calrorio
 
         private void ContactButton_Click(object sender, RoutedEventArgs e)
         {
-            // A click shows the preview at once by calling the tick handler directly. It reads
-            // MouseOverControl, not the clicked sender, so it relies on MouseEnter having already
-            // set that field.
+            // A click shows the preview at once by calling the tick handler directly. It first
+            // sets MouseOverControl to the clicked button, so it does not rely on MouseEnter.
+            MouseOverControl = sender as Control;
             MouseOverTimer_Tick(sender, e);
         }
 
