@@ -167,8 +167,8 @@ namespace Calrorio
         private void ContactButton_Click(object sender, RoutedEventArgs e)
         {
             // A click skips the one-second hover delay by calling the tick handler at once;
-            // MouseOverControl must already be set by MouseEnter, or the tick handler dereferences
-            // null.
+            // MouseOverControl is taken from the clicked control first.
+            MouseOverControl = sender as Control;
             MouseOverTimer_Tick(sender, e);
         }
 
