@@ -32,8 +32,9 @@ namespace Calrorio
         //MOUSE EVENT FOR PROFILE
         private void ContactButton_Click(object sender, RoutedEventArgs e)
         {
-            // Calls the tick handler directly so a click previews without waiting; it relies on
-            // MouseEnter having set MouseOverControl.
+            // Calls the tick handler directly so a click previews without waiting; the clicked
+            // control becomes MouseOverControl first.
+            MouseOverControl = sender as Control;
             MouseOverTimer_Tick(sender, e);
         }
 
