@@ -148,10 +148,11 @@ namespace Calrorio
         }
         /// <summary>
         /// A click skips the one-second hover delay and opens the preview at once, using the
-        /// control stored by the last mouse enter.
+        /// clicked control.
         /// </summary>
         private void ContactButton_Click(object sender, RoutedEventArgs e)
         {
+            MouseOverControl = sender as Control;
             MouseOverTimer_Tick(sender, e);
         }
 
