@@ -111,7 +111,7 @@ namespace Calrorio
             else
             {
                 // When no list item is passed, the details are loaded asynchronously. This page
-                // subscribes to the shared client event and never unsubscribes.
+                // subscribes to the shared client event and unsubscribes when the result arrives.
                 App.ServiceClient.GetPackageCompleted += new EventHandler<TelmeTo.ServiceReference.GetPackageCompletedEventArgs>(ServiceClient_GetPackageCompleted);
                 App.ServiceClient.GetPackageAsync(strPackageID);
             }
@@ -325,7 +325,7 @@ namespace Calrorio
             {
                 _platformShareUrl = template
                     .Replace("{LINK}",    encodedLink)
-                    .Replace("{RAWLINK}", link)
+                    .Replace("{RAWLINK}", encodedLink)
                     .Replace("{SUBJECT}", encodedSubject);
                 string displayName = PlatformDisplayNames.TryGetValue(platform, out var dn) ? dn : platform;
                 btnOpenPlatform.Content = "Post on " + displayName;
@@ -569,6 +569,7 @@ namespace Calrorio
 
         void ServiceClient_GetPackageCompleted(object sender, TelmeTo.ServiceReference.GetPackageCompletedEventArgs e)
         {
+            App.ServiceClient.GetPackageCompleted -= ServiceClient_GetPackageCompleted;
             if (e.Error != null)
             {
                 txtStatus.Text = "error: " + e.Error.Message;
@@ -595,9 +596,9 @@ namespace Calrorio
 
             string avatarUrl = "https://files.example/" + result.OwnerID + "/userprofile/Avatar.jpg";
             SenderAvatarImage.Source = new BitmapImage(new Uri(avatarUrl));
-            // new Uri throws if ThumbnailURL is null or not absolute, and this happens inside the
-            // completion handler.
-            ThumbnailImage.Source = new BitmapImage(new Uri(result.ThumbnailURL));
+            // The thumbnail is shown only when ThumbnailURL is an absolute URI.
+            if (Uri.TryCreate(result.ThumbnailURL, UriKind.Absolute, out var thumbUri))
+                ThumbnailImage.Source = new BitmapImage(thumbUri);
             PopulatedDataPanel.Visibility = Visibility.Visible;
             // Until this callback succeeds, _packagelistitem stays null, so Attach to Veam and
             // Cache Veam get a null item if pressed earlier.
