@@ -30,6 +30,8 @@ namespace Calrorio
                 // "C:\Pkg\thumb.jpg".
                 if (Thumbnail.ToLower().StartsWith("http"))
                     return Thumbnail;
+                else if (this.PackagePath == null && this.BaseURL != null)
+                    return this.BaseURL.TrimEnd('/') + "/" + Thumbnail.TrimStart('/');
                 else
                     return Path.Combine(this.PackagePath, Thumbnail);
             }
@@ -155,12 +157,12 @@ namespace Calrorio
         }
 
         /// <summary>
-        /// Drops every character that Path.GetInvalidPathChars lists and keeps all others in order;
+        /// Drops every character that Path.GetInvalidFileNameChars lists and keeps all others in order;
         /// an empty name returns an empty string.
         /// </summary>
         public static string CleanBadCharsFromFileName(string strName)
         {
-            string strBadChars = new string(Path.GetInvalidPathChars());
+            string strBadChars = new string(Path.GetInvalidFileNameChars());
             string strNewName = "";
 
             foreach (char ch in strName)
