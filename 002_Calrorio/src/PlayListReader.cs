@@ -423,7 +423,7 @@ namespace Calrorio
                     return System.Windows.Media.Colors.Purple;
                 }
 
-                String fn = PlayListItems[0].FileName;
+                String fn = PlayListItems[0].FileName ?? PlayListItems[0].URL;
                 String fileType = fn.Substring(fn.Length - 4).ToLower();
 
                 switch (fileType)
