@@ -299,6 +299,7 @@ namespace Calrorio
                         TheTimer.Stop();
                     };
                     TheTimer.Start();
+                    return;
                 }
                 else
                 {
@@ -365,7 +366,7 @@ namespace Calrorio
                     }
                     else
                     {
-                        ShowFile(item.URL);
+                        ShowFile(item.URL ?? strFilename);
                     }
                     HideAllPanels();
                     break;
@@ -428,7 +429,7 @@ namespace Calrorio
                     }
                     else
                     {
-                        ShowFile(item.URL);
+                        ShowFile(item.URL ?? strFilename);
                         HideAllPanels();
 
                         //set the image URL
@@ -474,16 +475,28 @@ namespace Calrorio
         {
             ShowPanel("Email");
 
-            // Load email content directly in the WebView2 control
-            var message = MimeKit.MimeMessage.Load(item.FileName);
-            // GetTextBody returns null when the message has no HTML part.
-            string htmlBody = message.GetTextBody(MimeKit.Text.TextFormat.Html);
+            try
+            {
+                string strEmailPath = item.FileName;
+                if (!Path.IsPathRooted(strEmailPath))
+                {
+                    strEmailPath = m_PlayListReader.PackagePath + "\\" + item.FileName;
+                }
+                // Load email content directly in the WebView2 control
+                var message = MimeKit.MimeMessage.Load(strEmailPath);
+                // GetTextBody returns null when the message has no HTML part.
+                string htmlBody = message.GetTextBody(MimeKit.Text.TextFormat.Html);
 
-            var environment = await EllaFen.WebView2EnvironmentHelper.GetSharedEnvironmentAsync();
-            // EnsureCoreWebView2Async runs on every email; after the first call it returns without
-            // creating a new core.
-            await emailWebView.EnsureCoreWebView2Async(environment);
-            emailWebView.NavigateToString(htmlBody);
+                var environment = await EllaFen.WebView2EnvironmentHelper.GetSharedEnvironmentAsync();
+                // EnsureCoreWebView2Async runs on every email; after the first call it returns without
+                // creating a new core.
+                await emailWebView.EnsureCoreWebView2Async(environment);
+                emailWebView.NavigateToString(htmlBody ?? string.Empty);
+            }
+            catch (Exception ex)
+            {
+                App.LogException(ex, "PlaylistViewer:ShowEmail");
+            }
         }
 
         private string ExtractYoutubeVideoId(PlayListItem item)
@@ -1746,7 +1759,7 @@ namespace Calrorio
                             // served from the package's storage folder.
                             string strFilenameOnly = strThumbnailFilename;
 
-                            if (strThumbnailFilename.Contains("\\") || strThumbnailFilename.Contains("/"))
+                            if (!string.IsNullOrEmpty(strThumbnailFilename) && (strThumbnailFilename.Contains("\\") || strThumbnailFilename.Contains("/")))
                             {
                                 strFilenameOnly = Path.GetFileName(strThumbnailFilename);
                             }
@@ -1794,10 +1807,17 @@ namespace Calrorio
             // IsBackground keeps it from holding the process open at exit.
             new Thread(new ThreadStart(() =>
             {
-                TelmeToDBResult result = App.ServiceClient.IncrementPackageClientViews(strPackageID, App.CurrentUserID);
-                if (result.Results != TelmeToDBResults.Success)
+                try
                 {
-                    App.LogEvent("IncrementPackageClientViews failed: " + result.Message);
+                    TelmeToDBResult result = App.ServiceClient.IncrementPackageClientViews(strPackageID, App.CurrentUserID);
+                    if (result.Results != TelmeToDBResults.Success)
+                    {
+                        App.LogEvent("IncrementPackageClientViews failed: " + result.Message);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    App.LogEvent("IncrementPackageClientViews failed: " + ex.Message);
                 }
             })) { IsBackground = true }.Start();
         }
@@ -2315,8 +2335,10 @@ namespace Calrorio
             public int Compare(SSPackageListItem first, SSPackageListItem second)
             {
                 if (first.DateReceived < second.DateReceived)
-                    return 0;
-                return 1;
+                    return 1;
+                if (first.DateReceived > second.DateReceived)
+                    return -1;
+                return 0;
             }
 
             #endregion IComparer<CommunitySharingItem> Members
@@ -2357,7 +2379,7 @@ namespace Calrorio
         private void ThreadButton_Initialized(object sender, EventArgs e)
         {
             Button btnSender = sender as Button;
-            if ((btnSender.DataContext as PlayListReader).ID == this.m_PlayListReader.ID) // Thumb of the current List is outlined
+            if ((btnSender.DataContext as SSPackageListItem).PackageID == this.m_PlayListReader.ID) // Thumb of the current List is outlined
             {
                 btnSender.BorderThickness = new System.Windows.Thickness(5, 10, 15, 20);
             }
