@@ -174,7 +174,7 @@ namespace Calrorio
                 }
 
                 // The file name is URL-encoded before it is appended to the path.
-                filename = System.Web.HttpUtility.UrlEncode(filename);
+                filename = Uri.EscapeDataString(filename);
                 string fileurl = TelmeTo.S3.S3URL.GetBucketRootURL("telmeto") + CurrentPackageListItem.OwnerID + "/playlists/" + CurrentPackageListItem.ID + "/" + filename;
 
                 txtStatus.Text = "Casting...";

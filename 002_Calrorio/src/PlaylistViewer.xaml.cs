@@ -312,7 +312,7 @@ namespace Calrorio
                     if (m_PackageListItem != null)
                     {
                         // not found... try downloading from server
-                        strFilename = "http://storage.example/" + m_PackageListItem.OwnerID + "/playlists/" + m_PackageListItem.PackageID + "/" + System.Web.HttpUtility.UrlEncode(fiFile.Name);
+                        strFilename = "http://storage.example/" + m_PackageListItem.OwnerID + "/playlists/" + m_PackageListItem.PackageID + "/" + Uri.EscapeDataString(fiFile.Name);
                     }
                     else
                     {

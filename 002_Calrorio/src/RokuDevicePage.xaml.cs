@@ -144,7 +144,7 @@ namespace Calrorio
 
             // The file name is URL-encoded alone, so spaces or slashes in it cannot break the
             // owner/playlists/id path segments.
-            filename = System.Web.HttpUtility.UrlEncode(filename);
+            filename = Uri.EscapeDataString(filename);
 
             string url = "https://media-storage.example/" + CurrentPackageListItem.OwnerID + "/playlists/" + CurrentPackageListItem.ID + "/" + filename;
             Device.CastUrl(url);
