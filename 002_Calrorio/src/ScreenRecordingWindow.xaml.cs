@@ -463,16 +463,17 @@ namespace Calrorio
             // Convert to screen coordinates
             Point p = new Point(left, top);
             // PointToScreen converts window-relative coordinates to physical screen pixels, which
-            // gdigrab needs for its offset. Width and height are not converted, so they stay in
-            // WPF units.
+            // gdigrab needs for its offset. Width and height are taken from the converted opposite
+            // corner, so they are in physical pixels too.
             Point screenPoint = this.PointToScreen(p);
+            Point screenEndPoint = this.PointToScreen(new Point(left + width, top + height));
 
             RecordLeft = (int)screenPoint.X;
             RecordTop = (int)screenPoint.Y;
-            ScreenWidth = (int)width;
+            ScreenWidth = (int)(screenEndPoint.X - screenPoint.X);
             // Ensure even width
             if (ScreenWidth % 2 != 0) ScreenWidth--;
-            ScreenHeight = (int)height;
+            ScreenHeight = (int)(screenEndPoint.Y - screenPoint.Y);
             // Ensure even height
             if (ScreenHeight % 2 != 0) ScreenHeight--;
 
@@ -1807,6 +1808,7 @@ namespace Calrorio
                     RedirectStandardError = true
                 }))
                 {
+                    await extractProcess.StandardError.ReadToEndAsync();
                     extractProcess.WaitForExit(30000);
                     LogToFile($"Audio extraction exit code: {extractProcess.ExitCode}");
                 }

@@ -883,18 +883,18 @@ namespace ScreenRecorderLibrary
             // Convert window-relative logical coordinates to physical screen pixels.
             // PointToScreen also applies device-scale (DPI) transformation.
             var canvasPoint = new Point(x, y);
-            // Only the origin goes through PointToScreen. The width and height below stay in
-            // logical units, so on a scaled display the captured size differs from the area shown
-            // on screen.
+            // The width and height are taken from the converted opposite corner, so they are in
+            // physical pixels too.
             var screenPoint = PointToScreen(canvasPoint);
+            var screenEndPoint = PointToScreen(new Point(x + width, y + height));
             RecordLeft = (int)screenPoint.X;
             RecordTop = (int)screenPoint.Y;
 
-            ScreenWidth = (int)width;
+            ScreenWidth = (int)(screenEndPoint.X - screenPoint.X);
             // H.264 with yuv420p needs even dimensions, so an odd size is rounded down; for
             // example 801x601 becomes 800x600.
             if (ScreenWidth % 2 != 0) ScreenWidth--;
-            ScreenHeight = (int)height;
+            ScreenHeight = (int)(screenEndPoint.Y - screenPoint.Y);
             if (ScreenHeight % 2 != 0) ScreenHeight--;
 
             // Remove the temporary rectangle
@@ -1009,12 +1009,13 @@ namespace ScreenRecorderLibrary
             // Update recording dimensions
             var canvasPoint = new Point(left, top);
             var screenPoint = PointToScreen(canvasPoint);
+            var screenEndPoint = PointToScreen(new Point(left + width, top + height));
             RecordLeft = (int)screenPoint.X;
             RecordTop = (int)screenPoint.Y;
 
-            ScreenWidth = (int)width;
+            ScreenWidth = (int)(screenEndPoint.X - screenPoint.X);
             if (ScreenWidth % 2 != 0) ScreenWidth--;
-            ScreenHeight = (int)height;
+            ScreenHeight = (int)(screenEndPoint.Y - screenPoint.Y);
             if (ScreenHeight % 2 != 0) ScreenHeight--;
         }
 
@@ -2947,6 +2948,7 @@ namespace ScreenRecorderLibrary
                 {
                     // The 30-second wait is not checked, so an extraction still running after it
                     // falls through to the file check.
+                    await process.StandardError.ReadToEndAsync();
                     process.WaitForExit(30000);
                     LogToFile($"Audio extraction exit code: {process.ExitCode}");
                 }
