@@ -7,6 +7,8 @@ namespace Calrorio
     {
         [DllImport("KERNEL32.DLL", EntryPoint = "SetProcessWorkingSetSize", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
         internal static extern bool SetProcessWorkingSetSize(IntPtr pProcess, int dwMinimumWorkingSetSize, int dwMaximumWorkingSetSize);
+        [DllImport("KERNEL32.DLL", EntryPoint = "SetProcessWorkingSetSize", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+        private static extern bool SetProcessWorkingSetSizePtr(IntPtr pProcess, IntPtr dwMinimumWorkingSetSize, IntPtr dwMaximumWorkingSetSize);
         [DllImport("KERNEL32.DLL", EntryPoint = "GetCurrentProcess", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
         internal static extern IntPtr GetCurrentProcess();
 
@@ -18,7 +20,7 @@ namespace Calrorio
             try
             {
                 // setting -1, -1 trims the process working set
-                SetProcessWorkingSetSize(GetCurrentProcess(), -1, -1);
+                SetProcessWorkingSetSizePtr(GetCurrentProcess(), new IntPtr(-1), new IntPtr(-1));
                 return true;
             }
             catch (Exception e)
