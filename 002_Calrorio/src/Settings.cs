@@ -517,7 +517,8 @@ public class Settings
     private static void WaitForMutex( Mutex m )
     {
         // WaitOne blocks with no timeout. An abandoned mutex, left by an owner that exited without
-        // releasing, raises AbandonedMutexException; the loop pauses 100 ms and waits again.
+        // releasing, raises AbandonedMutexException; ownership is then already granted, so the
+        // loop pauses 100 ms and ends without waiting again.
         bool bWaitForMutex = true;
         while( bWaitForMutex )
         {
@@ -528,9 +529,9 @@ public class Settings
             }
             catch( AbandonedMutexException )
             {
-                // event missed, just wait again
+                // ownership was granted along with the exception, so do not wait again
                 System.Threading.Thread.Sleep( 100 );
-                bWaitForMutex = true;
+                bWaitForMutex = false;
             }
         }
     }
