@@ -113,7 +113,7 @@ namespace Calrorio
             AppendField(sb, "CreatedByEmail", App.CurrentUserEmail);
             AppendField(sb, "CreatedByName", App.CurrentUserName);
             AppendField(sb, "MachineName", Environment.MachineName);
-            sb.Append("\"CopiedAt\":\"" + DateTime.UtcNow.ToString("o") + "\"");
+            sb.Append(",\"CopiedAt\":\"" + DateTime.UtcNow.ToString("o") + "\"");
             sb.Append("}");
             return sb.ToString();
         }
