@@ -213,7 +213,8 @@ namespace Calrorio
                 // Every key starting with "utm_", in any case, is dropped from the base, not only
                 // the four read above; null keys (bare values) are dropped too.
                 if (key != null && !key.StartsWith("utm_", StringComparison.OrdinalIgnoreCase))
-                    baseParts.Add(key + "=" + HttpUtility.UrlEncode(query[key]));
+                    foreach (string value in query.GetValues(key))
+                        baseParts.Add(HttpUtility.UrlEncode(key) + "=" + HttpUtility.UrlEncode(value));
             }
 
             // GetLeftPart(Path) drops the original query and fragment; the kept parameters are

@@ -129,4 +129,25 @@ namespace Calrorio.Tests
             Assert.NotEmpty(Directory.GetFiles(Root + "export/Thumbnails", "thumbnail*.jpg"));
         }
     }
+
+    // The share-link editor (ShareLinkPanel, PackageOptionsPage): a pasted address keeps its own
+    // parameters as they were, and its utm tags become the selections.
+    public class ShareLinkTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "calrorio-share-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
+        }
+
+        [Fact]
+        public void PastedAddressKeepsARepeatedParameter()
+        {
+            var vm = new ShareLinkViewModel(new UtmHistory(_dir), "");
+            vm.SetBaseUrl("https://example.org/list?tag=a&tag=b&utm_source=mail");
+            Assert.Equal("https://example.org/list?tag=a&tag=b", vm.BaseUrl);
+            Assert.Equal("mail", vm.SelectedSource);
+        }
+    }
 }
