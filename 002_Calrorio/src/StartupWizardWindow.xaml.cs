@@ -767,6 +767,7 @@ namespace Calrorio
 
             // Unsubscribe from service events
             App.ServiceClient.GenerateTokenForOAuthUserCompleted -= ServiceClient_GenerateTokenForOAuthUserCompleted;
+            App.ServiceClient.GenerateTokenForOAuthUserCompleted -= ServiceClient_GenerateTokenForYahooUserCompleted;
 
             HideProcessingOverlay();
 
@@ -775,6 +776,7 @@ namespace Calrorio
             {
                 if (SelectAuthProviderPage != null)
                     SelectAuthProviderPage.SetStatus("Connection timed out - please try again");
+                EnableYahooButtons();
 
                 System.Windows.MessageBox.Show(
                     "The server did not respond in time.\n\n" +
@@ -946,6 +948,7 @@ namespace Calrorio
                 App.LogException(ex, "Yahoo Login: ContinueYahooLoginFlow");
                 HideProcessingOverlay();
                 YahooLoginPage?.SetStatus($"Error: {ex.Message}");
+                EnableYahooButtons();
             }
         }
 
@@ -965,6 +968,7 @@ namespace Calrorio
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         YahooLoginPage?.SetStatus($"Error generating token: {e.Error.Message}");
+                        EnableYahooButtons();
                     }));
                     return;
                 }
@@ -975,6 +979,7 @@ namespace Calrorio
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         YahooLoginPage?.SetStatus("Token generation cancelled");
+                        EnableYahooButtons();
                     }));
                     return;
                 }
@@ -989,6 +994,7 @@ namespace Calrorio
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         YahooLoginPage?.SetStatus($"Error: {errorMsg}");
+                        EnableYahooButtons();
                     }));
                     return;
                 }
@@ -1027,8 +1033,16 @@ namespace Calrorio
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     YahooLoginPage?.SetStatus($"Error: {ex.Message}");
+                    EnableYahooButtons();
                 }));
             }
+        }
+
+        private void EnableYahooButtons()
+        {
+            if (YahooLoginPage == null) return;
+            YahooLoginPage.OKButton.IsEnabled = true;
+            YahooLoginPage.BackButton.IsEnabled = true;
         }
 
         void SyncSettingsPage_ButtonClick(string strCommand)
