@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.IO;
 using System.Drawing.Imaging;
+using System.Windows.Threading;
 
 namespace Calrorio
 {
@@ -24,9 +25,15 @@ namespace Calrorio
         /// <param name="strOutputFile"></param>
         public static void CreateThumbnailFile(string strInputFile, string strOutputFile)
         {
-            // The player is opened and drawn at once, with no wait for the media to load.
+            // The player is opened and drawn only after the media has loaded.
             System.Windows.Media.MediaPlayer viMediaPlayer = new System.Windows.Media.MediaPlayer();
+            viMediaPlayer.ScrubbingEnabled = true;
+            DispatcherFrame viOpenFrame = new DispatcherFrame();
+            viMediaPlayer.MediaOpened += delegate { viOpenFrame.Continue = false; };
+            viMediaPlayer.MediaFailed += delegate { viOpenFrame.Continue = false; };
             viMediaPlayer.Open(new Uri(strInputFile));
+            viMediaPlayer.Pause();
+            Dispatcher.PushFrame(viOpenFrame);
 
             // The thumbnail size is fixed at 320 x 240, and the video is stretched into that
             // rectangle below.
