@@ -230,7 +230,7 @@ namespace Calrorio
                 Timer2.Tick += (sender2, e2) =>
                 {
                     ShareToolbarOverlay_OverlayEvent("open", null);
-                    Timer2.Stop();
+                    ((DispatcherTimer)sender2).Stop();
                 };
                 Timer2.Start();
 
