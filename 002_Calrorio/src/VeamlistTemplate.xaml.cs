@@ -112,7 +112,7 @@ namespace Calrorio
 
                 // The timer stops even when no package matched, so a package that appears in the
                 // manifest later is never hooked up.
-                this.Timer.Stop();
+                ((DispatcherTimer)sender).Stop();
             });
 
             Timer.Start();
