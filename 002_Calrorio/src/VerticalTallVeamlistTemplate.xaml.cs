@@ -131,7 +131,7 @@ namespace Calrorio {
          // field, and a new double-click replaces it.
          if (!e.ClickCount.Equals(2)) return;
          Timer2 = new DispatcherTimer {Interval = new TimeSpan(0, 0, 0, 0, 188)};
-         Timer2.Tick += (sender2, e2) => Timer2.Stop();
+         Timer2.Tick += (sender2, e2) => ((DispatcherTimer)sender2).Stop();
          Timer2.Start();
       }
 

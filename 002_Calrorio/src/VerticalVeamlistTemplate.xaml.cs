@@ -277,7 +277,7 @@ namespace Calrorio
                 {
                     ShareToolbarOverlay_OverlayEvent("open", null);
 
-                    Timer2.Stop();
+                    ((DispatcherTimer)sender2).Stop();
 
                 });
                 Timer2.Start();
