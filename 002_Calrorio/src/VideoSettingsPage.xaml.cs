@@ -122,13 +122,17 @@ namespace Calrorio
                         audioCapDevices.IsEnabled = true;
                         string savedAudioDevice = webcamRecorder.AudioSourceName;
                         App.LogVideoRecorderEvent($"VideoSettingsPage.SetSource - looking for audio device '{savedAudioDevice}'");
-                        bool audioDeviceMatched = false;
+                        bool audioDeviceMatched = audioCapDevices.Items.Contains(savedAudioDevice);
+                        if (audioDeviceMatched)
+                        {
+                            audioCapDevices.SelectedItem = savedAudioDevice;
+                        }
                         foreach (var item in audioCapDevices.Items)
                         {
                             string itemName = item.ToString();
                             // The exact match is tried first; the loose match can pick the first
                             // device that only shares part of its name.
-                            if (itemName == savedAudioDevice || IsAudioDeviceMatch(itemName, savedAudioDevice))
+                            if (!audioDeviceMatched && (itemName == savedAudioDevice || IsAudioDeviceMatch(itemName, savedAudioDevice)))
                             {
                                 audioCapDevices.SelectedItem = item;
                                 audioDeviceMatched = true;
@@ -623,11 +627,15 @@ namespace Calrorio
                         // Set the combo box selection based on the current source name
                         string currentAudioName = webcamRecorder.AudioSourceName;
                         App.LogVideoRecorderEvent($"VideoSettingsPage.SetSource - looking for audio device '{currentAudioName}'");
-                        bool audioDeviceMatched = false;
+                        bool audioDeviceMatched = audioCapDevices.Items.Contains(currentAudioName);
+                        if (audioDeviceMatched)
+                        {
+                            audioCapDevices.SelectedItem = currentAudioName;
+                        }
                         foreach (var item in audioCapDevices.Items)
                         {
                             string itemName = item.ToString();
-                            if (itemName == currentAudioName || IsAudioDeviceMatch(itemName, currentAudioName))
+                            if (!audioDeviceMatched && (itemName == currentAudioName || IsAudioDeviceMatch(itemName, currentAudioName)))
                             {
                                 audioCapDevices.SelectedItem = item;
                                 audioDeviceMatched = true;
