@@ -11,8 +11,9 @@ namespace Calrorio
         {
             this.InitializeComponent();
 
-            // The list passed in is changed in place, so the caller's list gets the placeholder
-            // added and is reversed.
+            // Work on a copy, so the caller's list does not get the placeholder
+            // added and is not reversed.
+            Log = new List<string>(Log);
             if (Log.Count == 0)
                 Log.Add("There are no log entries for this packagelistitem at this time.");
 
