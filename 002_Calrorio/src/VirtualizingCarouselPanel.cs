@@ -175,6 +175,9 @@ namespace Calrorio
                 }
             }
 
+            // Containers outside the realized window are removed so the children stay contiguous.
+            CleanUpItems(firstIndex, lastIndex);
+
             return availableSize;
         }
 
@@ -226,6 +229,8 @@ namespace Calrorio
 
                 int startPosition = owningListBox.SelectedIndex;
                 int childCount = this.Children.Count;
+                if (childCount == 0)
+                    return base.ArrangeOverride(finalSize);
                 int zOrder = 10000;
 
                 double topOffset = (finalSize.Height - PanelHeight) / 2;
@@ -270,7 +275,7 @@ namespace Calrorio
                 {
                     int itemIndex = generator.IndexFromGeneratorPosition(new GeneratorPosition(i, 0));
 
-                    double thisX = x + (i - startPosition) * Spacing + Spacing;
+                    double thisX = x + (itemIndex - startPosition) * Spacing + Spacing;
                     Rect rect = new Rect(thisX, topOffset, PanelWidth, PanelHeight);
                     this.InternalChildren[i].Arrange(rect);
 
