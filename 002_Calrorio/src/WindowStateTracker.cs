@@ -142,7 +142,8 @@ namespace Calrorio
             {
                 Name = name ?? window.Name ?? window.GetType().Name,
                 Title = window.Title ?? string.Empty,
-                Size = new WindowSize(window.Width, window.Height),
+                Size = new WindowSize(double.IsNaN(window.Width) ? window.ActualWidth : window.Width,
+                    double.IsNaN(window.Height) ? window.ActualHeight : window.Height),
                 Position = new WindowPosition(window.Left, window.Top),
                 IsVisible = window.IsVisible,
                 LastUpdated = DateTime.Now
