@@ -126,9 +126,9 @@ namespace Calrorio
                 // No WebPageData provided, but we have a URL - ProcessNextStep will fetch it
                 txtUrl.Text = initialUrl;
                 SetMode(Modes.EnterUrl);
-                // Started without waiting so the constructor can return; ProcessNextStep reports
-                // errors only through its log and the status text.
-                _ = ProcessNextStep();
+                // Started without waiting so the constructor can return; RunCommand reports
+                // errors through the status text.
+                _ = RunCommand("next");
             }
             else
             {
@@ -523,7 +523,7 @@ namespace Calrorio
                 int numYouTubeLinks = 0;
 
                 // If webPageData is already loaded from the browser window, skip loading and show preview
-                if (webPageData != null && !autoAdvance)
+                if (webPageData != null && !autoAdvance && webPageData.Url == txtUrl.Text)
                 {
                     Log($"ProcessNextStep: WebPageData already provided from browser, showing preview mode");
                     SetMode(Modes.PagePreview);
@@ -916,6 +916,7 @@ namespace Calrorio
                 if (webPageData != null && webPageData.IsDisposed)
                 {
                     Log($"CoreWebView2_NavigationCompleted: WebPageData is disposed, skipping, EXITING");
+                    navigationCompletedTask?.TrySetCanceled();
                     return;
                 }
 
