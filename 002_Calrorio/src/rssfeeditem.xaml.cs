@@ -168,8 +168,8 @@ namespace Calrorio
             {
                 string html = e.NewValue as string;
 
-                // A null value skips filtering and is passed straight to NavigateToString. Any
-                // other string, including an empty one, goes through the converter first.
+                // A null value skips filtering. Any other string, including an empty one, goes
+                // through the converter first.
                 if (html != null)
                 {
                     // FilterHtml lets the callback decide each tag's output. FilterComments drops
@@ -183,6 +183,11 @@ namespace Calrorio
 
                     html = converter.Convert(html);
                 }
+
+                // NavigateToString does not accept null or empty text, so an empty page is shown
+                // instead.
+                if (string.IsNullOrEmpty(html))
+                    html = "<html></html>";
 
                 // The filtered markup is shown in place of whatever the browser held before.
                 browser.NavigateToString(html);
@@ -203,11 +208,19 @@ namespace Calrorio
                 ctx.TagId == HtmlTagId.Embed || ctx.TagId == HtmlTagId.Applet ||
                 ctx.TagId == HtmlTagId.IFrame || ctx.TagId == HtmlTagId.Frame ||
                 ctx.TagId == HtmlTagId.FrameSet || ctx.TagId == HtmlTagId.Meta ||
-                ctx.TagId == HtmlTagId.Base)
+                ctx.TagId == HtmlTagId.Base || ctx.TagId == HtmlTagId.Style)
             {
                 ctx.DeleteTag = true;
                 ctx.DeleteEndTag = true;
                 ctx.SuppressInnerContent = true;
+                return;
+            }
+
+            // A stylesheet link has no end tag, so suppressing its inner content would drop the
+            // rest of the feed; only the tag goes.
+            if (ctx.TagId == HtmlTagId.Link)
+            {
+                ctx.DeleteTag = true;
                 return;
             }
 
