@@ -160,13 +160,13 @@ namespace Calrorio
                 }
 
                 // Clear file viewers
-                if (this.PlaylistViewer != null)
+                if (this.IsPlayerWindow && this.PlaylistViewer != null)
                 {
                     this.PlaylistViewer.CleanUp();
                     this.PlaylistViewer = null;
                 }
 
-                if (this.HtmlPlaylistViewer != null)
+                if (this.IsPlayerWindow && this.HtmlPlaylistViewer != null)
                 {
                     this.HtmlPlaylistViewer.CleanUp();
                     this.HtmlPlaylistViewer = null;
@@ -610,13 +610,13 @@ namespace Calrorio
                     App.BrowserWindow.Stop();
                 }
                 // Stop all media if this is a file viewer
-                if (this.PlaylistViewer != null)
+                if (this.IsPlayerWindow && this.PlaylistViewer != null)
                 {
                     this.PlaylistViewer.CleanUp();
                     this.PlaylistViewer = null;
                 }
 
-                if (this.HtmlPlaylistViewer != null)
+                if (this.IsPlayerWindow && this.HtmlPlaylistViewer != null)
                 {
                     this.HtmlPlaylistViewer.CleanUp();
                     this.HtmlPlaylistViewer = null;
@@ -774,7 +774,7 @@ namespace Calrorio
                         if (this.IsPlayerWindow)
                         {
                             // get the screen the window has now been dragged to
-                            WpfScreen screen = EllaFen.WpfScreen.GetScreenFrom(this.PointToScreen(ptPostDrag));
+                            WpfScreen screen = EllaFen.WpfScreen.GetScreenFrom(this);
 
                             // store its name to use the next time this player app is opened
                             App.SaveUserSetting("PlayerScreenDeviceName", screen.DeviceName);
@@ -1501,8 +1501,11 @@ namespace Calrorio
                 Timer.Interval = new TimeSpan(0, 0, 3);
                 Timer.Tick += (sender, e) =>
                 {
-                    int xmiddle = Convert.ToInt32(PageFrame.ActualWidth / 2);
-                    int ymiddle = Convert.ToInt32(PageFrame.ActualHeight / 2);
+                    Point ptMiddle = new Point(PageFrame.ActualWidth / 2, PageFrame.ActualHeight / 2);
+                    if (PresentationSource.FromVisual(PageFrame) != null)
+                        ptMiddle = PageFrame.PointToScreen(ptMiddle);
+                    int xmiddle = Convert.ToInt32(ptMiddle.X);
+                    int ymiddle = Convert.ToInt32(ptMiddle.Y);
 
                     if (bFirstTime)
                     {
