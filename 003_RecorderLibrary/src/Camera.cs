@@ -213,6 +213,7 @@ namespace RecorderLibrary
                 var tempConverts = new List<Resolution>();
 
                 var v = new VideoInfoHeader();
+                var v2 = new VideoInfoHeader2();
 
                 pin.EnumMediaTypes(out mediaTypeEnum);
 
@@ -224,7 +225,15 @@ namespace RecorderLibrary
 
                 while (mediaTypes[0] != null)
                 {
-                    Marshal.PtrToStructure(mediaTypes[0].formatPtr, v);
+                    if (mediaTypes[0].formatType == FormatType.VideoInfo2)
+                    {
+                        Marshal.PtrToStructure(mediaTypes[0].formatPtr, v2);
+                        v.BmiHeader = v2.BmiHeader;
+                    }
+                    else
+                    {
+                        Marshal.PtrToStructure(mediaTypes[0].formatPtr, v);
+                    }
 
                     // Entries with an empty bitmap header or zero bit count carry no usable size
                     // and are skipped.

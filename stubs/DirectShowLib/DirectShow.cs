@@ -71,8 +71,14 @@ namespace DirectShowLib
         public static IPin ByCategory(IBaseFilter vSource, Guid pinCategory, int iIndex) => null;
     }
 
+    public static class FormatType
+    {
+        public static readonly Guid VideoInfo2 = new Guid("f72a76a0-eb0a-11d0-ace4-0000c0cc16ba");
+    }
+
     public class AMMediaType
     {
+        public Guid formatType;
         public IntPtr formatPtr;
     }
 
@@ -100,6 +106,23 @@ namespace DirectShowLib
         public int BitRate;
         public int BitErrorRate;
         public long AvgTimePerFrame;
+        public BitmapInfoHeader BmiHeader;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public class VideoInfoHeader2
+    {
+        public RECT SrcRect;
+        public RECT TargetRect;
+        public int BitRate;
+        public int BitErrorRate;
+        public long AvgTimePerFrame;
+        public int InterlaceFlags;
+        public int CopyProtectFlags;
+        public int PictAspectRatioX;
+        public int PictAspectRatioY;
+        public int ControlFlags;
+        public int Reserved2;
         public BitmapInfoHeader BmiHeader;
     }
 
