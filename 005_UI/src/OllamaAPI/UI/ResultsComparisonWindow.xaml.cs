@@ -75,7 +75,7 @@ namespace OllamaAPI.UI
 
                     if (message.IsUser)
                     {
-                        if (!promptMap.ContainsKey(message.Content))
+                        if (!promptMap.TryGetValue(message.Content, out var existingPrompt))
                         {
                             var promptComp = new ComparisonDetails
                             {
@@ -85,11 +85,18 @@ namespace OllamaAPI.UI
 
                             // Map writes and collection adds run on the UI thread so bound views
                             // see the change; the duplicate check above runs before this, so
-                            // repeated prompt text keeps only its first, earliest entry.
+                            // repeated prompt text keeps one entry, restamped to its latest send.
                             Application.Current.Dispatcher.Invoke(() =>
                             {
                                 promptMap[message.Content] = promptComp;
                                 _prompts.Add(promptComp);
+                            });
+                        }
+                        else
+                        {
+                            Application.Current.Dispatcher.Invoke(() =>
+                            {
+                                existingPrompt.Timestamp = message.Timestamp;
                             });
                         }
                     }
