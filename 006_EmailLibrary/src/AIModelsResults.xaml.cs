@@ -418,7 +418,13 @@ namespace EmailLibrary
                 ollamaApiClient = new OllamaApiClient();
 
                 // Send the request directly 
-                var generateResponse = await ollamaApiClient.GenerateAIResponseAsync(prompt, modelName, null, null);
+                var generateTask = ollamaApiClient.GenerateAIResponseAsync(prompt, modelName, null, null);
+                var completedTask = await Task.WhenAny(generateTask, Task.Delay(Timeout.Infinite, cancellationToken));
+                if (completedTask != generateTask)
+                {
+                    cancellationToken.ThrowIfCancellationRequested();
+                }
+                var generateResponse = await generateTask;
 
                 stopwatch.Stop();
                 // Both a null response and an empty Text are treated as an error. The RawResponse
