@@ -308,12 +308,13 @@ namespace EmailLibrary
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 if (ms != null)
                     ms.Close();
 
-                File.Delete(filePath);
+                if (ex is SerializationException)
+                    File.Delete(filePath);
 
                 return null;
             }
