@@ -139,7 +139,11 @@ namespace EmailLibrary
                     emailMessage.TextBody :
                     emailMessage.HtmlBody ?? string.Empty;
 
-                return GetPrompt(content);
+                if (string.IsNullOrEmpty(content))
+                    throw new ArgumentNullException(nameof(content));
+
+                // The body is already separated from the headers, so it is not split again.
+                return _promptTemplate.Replace("{email_with_headers}", StripHtmlAndCss(content));
             }
             catch (Exception exception)
             {

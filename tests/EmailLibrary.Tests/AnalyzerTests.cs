@@ -18,6 +18,20 @@ namespace EmailLibrary.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task PromptFromFile_KeepsTheFirstParagraphOfTheBody()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            try
+            {
+                System.IO.File.WriteAllText(file, "From: Ann <ann@example.com>\r\nSubject: Lunch\r\n\r\nShall we meet at noon?\r\n\r\nBest, Ann\r\n");
+                string prompt = await EmailAnalyzerPrompt.GetPromptFromFile(file);
+                Assert.Contains("Shall we meet at noon?", prompt);
+                Assert.Contains("Best, Ann", prompt);
+            }
+            finally { System.IO.File.Delete(file); }
+        }
+
+        [Fact]
         public void Verdict_InThePromptsShape_IsRead()
         {
             var verdict = EmailAnalysisModel.FromJson(@"{
