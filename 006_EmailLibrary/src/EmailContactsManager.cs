@@ -78,7 +78,7 @@ namespace EmailLibrary
                 Directory.CreateDirectory(ContactListFolderPath);
             }
             // This replaces the empty store created by the field initializer. If the file is
-            // unreadable, it is deleted and an empty store is used instead.
+            // unreadable, it is moved aside to a .bak copy and an empty store is used instead.
             ContactsData = LoadContactsFromFile(ContactListFolderPath);
             QueuedContacts = new ObservableCollection<EmailContact>();
             SortByNameCommand = new RelayCommand(param => SortByName(), null);
@@ -245,7 +245,7 @@ namespace EmailLibrary
             lock (lockObject)
             {
                 // FileMode.Create truncates the existing file before writing. If serialization
-                // throws partway through, the file is left partial, and the next load deletes it.
+                // throws partway through, the file is left partial, and the next load moves it aside.
                 using (var stream = new FileStream(strXMLFilePath, FileMode.Create, FileAccess.Write, FileShare.Read))
                 {
                     DataContractSerializer obj = new DataContractSerializer(typeof(ContactsDataStore));
@@ -298,11 +298,18 @@ namespace EmailLibrary
             {
                 if (fileStream != null)
                     fileStream.Close();
-                // Any read or parse failure deletes contacts.xml, and loading continues with an
-                // empty store. Deserialization can also return null if the root is not a
-                // ContactsDataStore. In that case the null is returned as is, and the Contacts
-                // getter falls back to an empty list.
-                File.Delete(path);
+                // Any read or parse failure copies contacts.xml to contacts.xml.bak before removing
+                // it, and loading continues with an empty store. Deserialization can also return
+                // null if the root is not a ContactsDataStore. In that case the null is returned as
+                // is, and the Contacts getter falls back to an empty list.
+                try
+                {
+                    File.Copy(path, path + ".bak", true);
+                    File.Delete(path);
+                }
+                catch (Exception)
+                {
+                }
             }
             if (fileStream != null)
                 fileStream.Close();
@@ -352,12 +359,16 @@ namespace EmailLibrary
             string strEmailAddress = mailboxAddress.Address;
             EmailContact? existingContact = null;
 
-            // Contacts is read again for the lock, the lookup and the Add. When a filter is
-            // active, each read builds a fresh filtered copy, so a new contact added here goes
-            // into that throwaway copy.
-            lock (Contacts)
+            // The stored collection is used for the lock, the lookup and the Add, so an active
+            // filter does not affect where the contact goes.
+            if (ContactsData == null)
+                ContactsData = new ContactsDataStore();
+            if (ContactsData.Contacts == null)
+                ContactsData.Contacts = new ObservableCollection<EmailContact>();
+            var allContacts = ContactsData.Contacts;
+            lock (allContacts)
             {
-                existingContact = Contacts.FirstOrDefault(c => c != null && 
+                existingContact = allContacts.FirstOrDefault(c => c != null && 
                     !string.IsNullOrEmpty(c.EmailAddress) && 
                     c.EmailAddress.Equals(strEmailAddress, StringComparison.OrdinalIgnoreCase));
 
@@ -375,7 +386,7 @@ namespace EmailLibrary
                     else if (emailContact.FirstContact > packagelistItem.DateCreated)
                         emailContact.FirstContact = packagelistItem.DateCreated;
 
-                    Contacts.Add(emailContact);
+                    allContacts.Add(emailContact);
                     OnLogEvent?.Invoke("New contact added: " + emailContact.Name + " (" + emailContact.EmailAddress + ")");
                 }
                 else
@@ -475,10 +486,9 @@ namespace EmailLibrary
                             // Stopping here makes the timer one-shot, so it does not tick again
                             // every 300 ms.
                             _filterDebounceTimer.Stop();
-                            // The tick only sets the dirty flag and raises notifications.
-                            // RecentContacts itself is rebuilt only by RefreshRecentContacts or
-                            // LoadRecentContacts.
+                            // The tick rebuilds RecentContacts and raises notifications.
                             _recentContactsDirty = true;
+                            RefreshRecentContacts();
                             OnPropertyChanged(nameof(RecentContacts));
                             OnPropertyChanged(nameof(RecentContactsCount));
                             OnPropertyChanged(nameof(RecentContactsDescription));
@@ -517,6 +527,7 @@ namespace EmailLibrary
                     OnPropertyChanged(nameof(CategoryFilter));
                     OnPropertyChanged(nameof(CategoryLabel));
                     _recentContactsDirty = true;
+                    RefreshRecentContacts();
                     OnPropertyChanged(nameof(RecentContacts));
                     OnPropertyChanged(nameof(RecentContactsCount));
                     OnPropertyChanged(nameof(RecentContactsDescription));
@@ -549,6 +560,7 @@ namespace EmailLibrary
                 {
                     _showUnreadOnly = value;
                     _recentContactsDirty = true;
+                    RefreshRecentContacts();
                     OnPropertyChanged(nameof(ShowUnreadOnly));
                     OnPropertyChanged(nameof(RecentContacts));
                     OnPropertyChanged(nameof(RecentContactsCount));
@@ -595,11 +607,9 @@ namespace EmailLibrary
             List<EmailContact>? contactsList = null;
             var cutoffDate = GetTimeFrameCutoff();
 
-            // Contacts is evaluated on every use here. With no filter it returns the stored
-            // collection, so the lock and the query share one object. With a filter set, each read
-            // builds a new filtered copy, so the lock object and the collection being queried are
-            // different instances.
-            lock (Contacts)
+            // The lock is on the stored collection, the one AddContactToQueue locks. Contacts is
+            // evaluated on every use here; with a filter set, each read builds a new filtered copy.
+            lock (ContactsData.Contacts)
             {
                 if (Contacts != null && Contacts.Count > 0)
                 {
@@ -937,7 +947,9 @@ namespace EmailLibrary
         {
             if (providerContact == null || string.IsNullOrEmpty(providerContact.EmailAddress)) return;
 
-            var existing = Contacts.FirstOrDefault(c => c != null && !string.IsNullOrEmpty(c.EmailAddress) &&
+            // The stored collection is used, so an active filter does not affect the lookup or the Add.
+            var allContacts = ContactsData.Contacts;
+            var existing = allContacts.FirstOrDefault(c => c != null && !string.IsNullOrEmpty(c.EmailAddress) &&
                 c.EmailAddress.Equals(providerContact.EmailAddress, StringComparison.OrdinalIgnoreCase));
             if (existing != null)
             {
@@ -952,9 +964,9 @@ namespace EmailLibrary
             emailContact.FirstContact = DateTime.Now;
             emailContact.LastContact = DateTime.Now;
 
-            lock (Contacts)
+            lock (allContacts)
             {
-                Contacts.Add(emailContact);
+                allContacts.Add(emailContact);
             }
             providerContact.IsImported = true;
             // Imports are written to disk at once, while contacts added from mail are saved only
