@@ -1719,12 +1719,18 @@ namespace EmailLibrary
                         case HtmlTagId.IFrame:
                         case HtmlTagId.Frame:
                         case HtmlTagId.FrameSet:
+                        case HtmlTagId.Style:
                             // Deleting the start and end tag alone would still emit the text
                             // between them, such as inline script source. SuppressInnerContent
                             // discards that text as well.
                             ctx.DeleteTag = true;
                             ctx.DeleteEndTag = true;
                             ctx.SuppressInnerContent = true;
+                            return;
+                        case HtmlTagId.Meta:
+                        case HtmlTagId.Base:
+                        case HtmlTagId.Link:
+                            ctx.DeleteTag = true;
                             return;
                     }
 
@@ -1751,7 +1757,14 @@ namespace EmailLibrary
                         // kept.
                         string value = attribute.Value?.Trim() ?? "";
                         if (value.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase) ||
-                            value.StartsWith("vbscript:", StringComparison.OrdinalIgnoreCase))
+                            value.StartsWith("vbscript:", StringComparison.OrdinalIgnoreCase) ||
+                            (value.StartsWith("data:", StringComparison.OrdinalIgnoreCase) &&
+                             (!value.StartsWith("data:image/", StringComparison.OrdinalIgnoreCase) ||
+                              value.StartsWith("data:image/svg", StringComparison.OrdinalIgnoreCase))))
+                            continue;
+                        if (attribute.Name.Equals("style", StringComparison.OrdinalIgnoreCase) &&
+                            (value.IndexOf("expression", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                             value.IndexOf("javascript:", StringComparison.OrdinalIgnoreCase) >= 0))
                             continue;
                         writer.WriteAttribute(attribute);
                     }
@@ -2123,8 +2136,9 @@ namespace EmailLibrary
                     // filtered set. This keeps bindings to it, such as the count and description
                     // properties raised below, consistent with the list shown.
                     var recentSnapshot = ContactsManager.RecentContacts;
-                    recentSnapshot.Clear();
-                    if (capturedFiltered != null)
+                    if (!ReferenceEquals(recentSnapshot, capturedFiltered))
+                        recentSnapshot.Clear();
+                    if (capturedFiltered != null && !ReferenceEquals(recentSnapshot, capturedFiltered))
                     {
                         foreach (var c in capturedFiltered) recentSnapshot.Add(c);
                     }
