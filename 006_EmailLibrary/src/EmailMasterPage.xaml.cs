@@ -1631,10 +1631,11 @@ namespace EmailLibrary
                string keywordsText = txtKeywords.Text;
                 List<EmailAccountHomePage.EmailSearchResults> results = new List<EmailAccountHomePage.EmailSearchResults>();
 
+                var accountItems = AccountsPage.AccountList.Items.Cast<object>().ToList();
                 // Run search on background thread to keep UI responsive
                 await Task.Run(async () =>
                 {
-                    foreach (var item in AccountsPage.AccountList.Items)
+                    foreach (var item in accountItems)
                     {
                         var accountVM = item as AccountViewModel;
                         EmailAccountHomePage accountPage = null;
@@ -1751,6 +1752,8 @@ namespace EmailLibrary
         public async void NotificationEvent(AccountViewModel account, EmailFolderViewModel folderViewModel, string strEvent, SSPackageListItem packageListItem)
         {
             OpenAccount(account);
+            if (CurrentAccountPage == null)
+                return;
             await CurrentAccountPage.ViewMessage(packageListItem, MessageViewerPage.SlideDirection.None);
 
         }
