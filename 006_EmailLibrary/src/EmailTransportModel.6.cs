@@ -54,6 +54,7 @@ namespace EmailLibrary
                     FireTransportEvent("login_success");
 
                     IReadOnlyList<MailFolder> folders;
+                    bool folderCountsFresh = false;
                     bool folderListExpired = DateTime.Now - _folderListLastRefreshTime > FolderListRefreshInterval;
                     if (_cachedFolderList != null && !folderListExpired)
                     {
@@ -67,6 +68,7 @@ namespace EmailLibrary
                         // between refreshes the cached list is reused, so server-side counts on
                         // each MailFolder may lag by up to that interval.
                         folders = await _mailProvider.ListFoldersAsync(cancellationToken);
+                        folderCountsFresh = true;
                         _cachedFolderList = folders;
                         _folderListLastRefreshTime = DateTime.Now;
                         EmailMasterPage.LogEvent(string.Format("SyncWithGraphApiAsync: Fetched {0} folders from Graph API (cache refreshed)", folders.Count));
@@ -141,18 +143,17 @@ namespace EmailLibrary
                                 folderViewModel.AccountFolderPath = FolderPath;
                         }
 
+                        // IsSyncing guards against a second overlapping sync of the same
+                        // folder. The check sits outside the try, so skipping does not run the
+                        // finally below and does not clear the first sync's flag.
+                        if (folderViewModel.IsSyncing)
+                        {
+                            EmailMasterPage.LogEvent("SyncWithGraphApiAsync: Skipping '" + graphFolder.Name + "' - already syncing");
+                            continue;
+                        }
+
                         try
                         {
-                            // IsSyncing guards against a second overlapping sync of the same
-                            // folder. The continue still runs the finally below, which clears the
-                            // flag, so an overlapping caller can reset it while the first sync is
-                            // still running.
-                            if (folderViewModel.IsSyncing)
-                            {
-                                EmailMasterPage.LogEvent("SyncWithGraphApiAsync: Skipping '" + graphFolder.Name + "' - already syncing");
-                                continue;
-                            }
-
                             folderViewModel.IsSyncing = true;
                             folderViewModel.Syncing = true;
 
@@ -479,11 +480,12 @@ namespace EmailLibrary
                                     int localUnread = emailItems.Count(p => !p.EmailViewed);
                                     int totalCount = folderViewModel.PackageList.PackageListItems.Count;
                                     int serverUnread = graphFolder.UnreadCount;
-                                    // The local unread count is corrected only when the cycle
-                                    // changed nothing and the server reports fewer unread. Only a
+                                    // The local unread count is corrected only when the folder
+                                    // counts were just fetched, the cycle changed nothing and the
+                                    // server reports fewer unread. Only a
                                     // server count of zero marks local items read, because the
                                     // server does not say which items were read otherwise.
-                                    if (newCount == 0 && updatedCount == 0 && deletedCount == 0 && serverUnread < localUnread)
+                                    if (folderCountsFresh && newCount == 0 && updatedCount == 0 && deletedCount == 0 && serverUnread < localUnread)
                                     {
                                         if (serverUnread == 0)
                                         {
