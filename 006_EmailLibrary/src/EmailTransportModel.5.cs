@@ -473,7 +473,7 @@ namespace EmailLibrary
 
                         // A folder that is still yielding after its pass has more messages to
                         // fetch, so another cycle is requested.
-                        var yieldingFolders = Folders.Where(f => f.Status.ToLower().StartsWith("yielding")).ToList();
+                        var yieldingFolders = EmailMasterPage.MasterPage.Dispatcher.Invoke(() => Folders.Where(f => f.Status.ToLower().StartsWith("yielding")).ToList());
                         if (yieldingFolders.Any())
                         {
                             FireLogEvent($"Cycle {SyncCycleCount} complete (total: {TotalCyclesCompleted}, duration: {CurrentSyncDuration}): {yieldingFolders.Count} folders yielding: {string.Join(", ", yieldingFolders.Select(f => f.Name))}");

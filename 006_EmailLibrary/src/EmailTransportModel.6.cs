@@ -108,7 +108,7 @@ namespace EmailLibrary
                         // later on the dispatcher; without it a folder created in an earlier pass,
                         // but not yet added to the UI collection, would be created twice.
                         if (!_syncFolderCache.TryGetValue(graphFolder.Name, out folderViewModel))
-                            folderViewModel = Folders.FirstOrDefault(f => f.Name == graphFolder.Name);
+                            folderViewModel = EmailMasterPage.MasterPage.Dispatcher.Invoke(() => Folders.FirstOrDefault(f => f.Name == graphFolder.Name));
 
                         if (folderViewModel == null)
                         {

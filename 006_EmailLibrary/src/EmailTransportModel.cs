@@ -667,7 +667,7 @@ namespace EmailLibrary
 			if (folder == null) return;
 			
 			// Find the matching EmailFolderViewModel
-			var emailFolder = Folders.Where(f => f.Name == folder.Name).FirstOrDefault();
+			var emailFolder = EmailMasterPage.MasterPage.Dispatcher.Invoke(() => Folders.Where(f => f.Name == folder.Name).FirstOrDefault());
 			if (emailFolder == null)
 			{
 				EmailMasterPage.LogEvent($"QuickSyncInbox: folder '{folder.Name}' not found in Folders collection — not initialized yet");
@@ -718,7 +718,7 @@ namespace EmailLibrary
 			// dispatcher.
 			if (!_syncFolderCache.TryGetValue(folder.Name, out emailFolder))
 			{
-				emailFolder = Folders.Where(f => f.Name == folder.Name).FirstOrDefault();
+				emailFolder = EmailMasterPage.MasterPage.Dispatcher.Invoke(() => Folders.Where(f => f.Name == folder.Name).FirstOrDefault());
 			}
 
 			if (emailFolder == null)
