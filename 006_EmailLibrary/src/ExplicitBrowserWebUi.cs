@@ -88,9 +88,11 @@ namespace EmailLibrary
                 try
                 {
                     // Only the first request to the prefix is taken and returned as the redirect.
-                    // The cancellation token is never checked, so this wait ends only when a
-                    // request arrives or the listener stops.
-                    HttpListenerContext context = await listener.GetContextAsync();
+                    // Cancelling the token stops the listener, which ends this wait.
+                    HttpListenerContext context;
+                    using (cancellationToken.Register(() => listener.Stop()))
+                        context = await listener.GetContextAsync();
+                    cancellationToken.ThrowIfCancellationRequested();
                     string responseUrl = context.Request.Url.ToString();
 
                     Log($"Received callback: {responseUrl}");
@@ -121,6 +123,7 @@ namespace EmailLibrary
                 catch (Exception ex)
                 {
                     Log($"ERROR: Failed to receive callback: {ex.Message}");
+                    cancellationToken.ThrowIfCancellationRequested();
                     throw;
                 }
                 finally
