@@ -89,6 +89,7 @@ namespace EmailLibrary
         private MimeMessage mimeMessage;
         private bool messageLoaded = false;
         private bool isLoadingMessage = false;
+        private CancellationTokenSource _loadingMessageCts;
         private bool htmlContentLoaded = false;
         private bool _textMessageLoaded = false;
 
@@ -768,6 +769,8 @@ namespace EmailLibrary
                 // Cancelling keeps the message document in place rather than replacing it with the
                 // linked page.
                 e.Cancel = true;
+                if (!e.IsUserInitiated)
+                    return;
                 if (LinkClicked != null)
                     LinkClicked(strLink, e);
                 else
@@ -1160,20 +1163,23 @@ namespace EmailLibrary
         /// </summary>
         private async Task LoadMessage()
         {
+            var loadCts = _loadCancellationTokenSource;
+
             // Check cancellation early
-            if (_loadCancellationTokenSource?.IsCancellationRequested == true)
+            if (loadCts?.IsCancellationRequested == true)
             {
                 EmailMasterPage.LogEvent("LoadMessage: Cancelled before start");
                 return;
             }
 
             // Prevent concurrent LoadMessage calls for the same message
-            if (isLoadingMessage)
+            if (isLoadingMessage && _loadingMessageCts == loadCts)
             {
                 EmailMasterPage.LogEvent("LoadMessage: Already loading, ignoring re-entry");
                 return;
             }
             isLoadingMessage = true;
+            _loadingMessageCts = loadCts;
 
             try
             {
@@ -1284,15 +1290,16 @@ namespace EmailLibrary
                     EmailMasterPage.LogEvent("LoadMessage: Loading MIME message from file");
                     try
                     {
-                        mimeMessage = await EmailFileHelper.LoadMimeMessageAsync(messageFilePath);
+                        var loadedMessage = await EmailFileHelper.LoadMimeMessageAsync(messageFilePath);
 
                         // Check cancellation after potentially slow file read
-                        if (_loadCancellationTokenSource?.IsCancellationRequested == true)
+                        if (loadCts?.IsCancellationRequested == true)
                         {
                             EmailMasterPage.LogEvent("LoadMessage: Cancelled after MIME load");
                             return;
                         }
 
+                        mimeMessage = loadedMessage;
                         messageLoaded = true;
                         EmailMasterPage.LogEvent("LoadMessage: MIME message loaded successfully");
 
@@ -1350,11 +1357,12 @@ namespace EmailLibrary
             {
                 // The flag is cleared before the tab loaders run, so the guard covers only the
                 // file read and download, not the per-tab work below.
-                isLoadingMessage = false;
+                if (_loadingMessageCts == loadCts)
+                    isLoadingMessage = false;
             }
 
             // Check cancellation before loading tab content
-            if (_loadCancellationTokenSource?.IsCancellationRequested == true)
+            if (loadCts?.IsCancellationRequested == true)
             {
                 EmailMasterPage.LogEvent("LoadMessage: Cancelled before tab loading");
                 return;
@@ -2132,6 +2140,19 @@ namespace EmailLibrary
                 {
                     filePath = System.IO.Path.Combine(tempFolder, $"{baseName} ({counter}){extension}");
                     counter++;
+                }
+
+                // Program and shortcut types can run code, so the user confirms before they open
+                string[] runnableTypes = { ".exe", ".com", ".bat", ".cmd", ".scr", ".pif", ".msi", ".msp", ".vbs", ".vbe", ".js", ".jse", ".wsf", ".wsh", ".ps1", ".lnk", ".url", ".hta", ".cpl", ".jar", ".reg", ".scf", ".msc", ".dll", ".chm", ".inf", ".application", ".appref-ms", ".settingcontent-ms" };
+                string checkedExtension = System.IO.Path.GetExtension(fileName.TrimEnd('.', ' '));
+                if (runnableTypes.Contains(checkedExtension, StringComparer.OrdinalIgnoreCase) &&
+                    System.Windows.MessageBox.Show(
+                        "This attachment is a program or shortcut that can run on this computer:\n" + fileName + "\n\nOpen it anyway?",
+                        "Open Attachment",
+                        MessageBoxButton.YesNo,
+                        MessageBoxImage.Warning) != MessageBoxResult.Yes)
+                {
+                    return;
                 }
 
                 // Save the attachment
