@@ -533,7 +533,7 @@ namespace EmailLibrary.Providers
                     body = new
                     {
                         contentType = string.IsNullOrEmpty(message.HtmlBody) ? "text" : "html",
-                        content = message.HtmlBody ?? message.TextBody
+                        content = string.IsNullOrEmpty(message.HtmlBody) ? message.TextBody : message.HtmlBody
                     },
                     toRecipients = message.To.Select(t => new
                     {
