@@ -187,7 +187,7 @@ namespace EmailLibrary.Providers
             if (string.IsNullOrWhiteSpace(address))
                 return null;
 
-            var match = Regex.Match(address.Trim(), @"^(?:""?([^""<>]+)""?\s*)?<?([^<>\s]+@[^<>\s]+)>?$");
+            var match = Regex.Match(address.Trim(), @"^(?:""?([^""<>]*)""?\s*<)?([^<>\s]+@[^<>\s]+)>?$");
             if (match.Success)
             {
                 return new MailAddress
