@@ -106,9 +106,14 @@ namespace EmailLibrary.Providers
         {
             try
             {
-                // A new client is created on every call and replaces the old one without
-                // disconnecting or disposing it. The previous client's Disconnected handler stays
-                // attached.
+                // A new client is created on every call. The old one is detached, disconnected
+                // and disposed first.
+                if (_imapClient != null)
+                {
+                    _imapClient.Disconnected -= OnImapDisconnected;
+                    try { if (_imapClient.IsConnected) await _imapClient.DisconnectAsync(true, cancellationToken); } catch { }
+                    _imapClient.Dispose();
+                }
                 _imapClient = new ImapClient();
                 _imapClient.Timeout = _config.TimeoutSeconds * 1000;
                 
@@ -143,7 +148,7 @@ namespace EmailLibrary.Providers
             }
         }
 
-        private void OnImapDisconnected(object sender, DisconnectedEventArgs e)
+        protected void OnImapDisconnected(object sender, DisconnectedEventArgs e)
         {
             OnConnectionStateChanged(false, e.IsRequested ? "Disconnected by request" : "Connection lost");
         }
@@ -322,6 +327,10 @@ namespace EmailLibrary.Providers
                     await _smtpClient.ConnectAsync(_config.SmtpHost, _config.SmtpPort, 
                         SecureSocketOptions.StartTls, cancellationToken);
                     
+                }
+
+                if (!_smtpClient.IsAuthenticated)
+                {
                     var oauth2 = new SaslMechanismOAuth2(ConnectedEmail, _currentToken);
                     await _smtpClient.AuthenticateAsync(oauth2, cancellationToken);
                 }

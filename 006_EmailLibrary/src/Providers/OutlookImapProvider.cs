@@ -107,8 +107,14 @@ namespace EmailLibrary.Providers
             // event and turns into a false return. Callers never see the exception from here.
             try
             {
-                // A new client is built on every call. Any client assigned before this is replaced
-                // without being disconnected here.
+                // A new client is built on every call. The old one is detached, disconnected
+                // and disposed first.
+                if (_imapClient != null)
+                {
+                    _imapClient.Disconnected -= OnImapDisconnected;
+                    try { if (_imapClient.IsConnected) await _imapClient.DisconnectAsync(true, cancellationToken); } catch { }
+                    _imapClient.Dispose();
+                }
                 _imapClient = new ImapClient();
                 // TimeoutSeconds is converted to the milliseconds MailKit expects, so 30 becomes
                 // 30000.
@@ -116,10 +122,7 @@ namespace EmailLibrary.Providers
 
                 // The handler is attached before connecting so that a drop at any later point
                 // raises the state event.
-                _imapClient.Disconnected += (s, e) =>
-                {
-                    OnConnectionStateChanged(false, e.IsRequested ? "Disconnected by request" : "Connection lost");
-                };
+                _imapClient.Disconnected += OnImapDisconnected;
 
                 // UseSsl = false means StartTls, which fails if the server does not offer
                 // STARTTLS. It never falls back to plain text.
