@@ -534,7 +534,7 @@ namespace EmailLibrary.Providers
                 TotalCount = totalCount,
                 UnreadCount = unreadCount,
                 FolderType = GetFolderType(folder),
-                IsSelectable = folder.Exists
+                IsSelectable = folder.Exists && !folder.Attributes.HasFlag(FolderAttributes.NoSelect)
             };
         }
 

@@ -123,7 +123,7 @@ namespace EmailLibrary.Providers
                 FullName = folder.FullName,
                 TotalCount = folder.Count,
                 UnreadCount = folder.Unread,
-                IsSelectable = folder.Exists,
+                IsSelectable = folder.Exists && !folder.Attributes.HasFlag(global::MailKit.FolderAttributes.NoSelect),
                 FolderType = DetectFolderType(folder)
             };
         }
