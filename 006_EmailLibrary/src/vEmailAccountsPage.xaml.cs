@@ -490,6 +490,7 @@ namespace EmailLibrary
             OpenAccountPages.RemoveAll(a => a.Account.Email == account.Email);
             account.Remove();
             accounts.RemoveAll(a => a.Email == account.Email);
+            AccountList.DataContext = null;
             AccountList.DataContext = Accounts;
         }
 
