@@ -15,6 +15,7 @@ namespace EllaFen
         public ObservableCollection<SavedCredential> Credentials { get; private set; }
         public string XMLFilePath { get; private set; }
         private object lockObject = new object();
+        private bool keepExistingFile = false;
        
         public BrowserCredentialManager(string userDataDir)
         {
@@ -65,11 +66,23 @@ namespace EllaFen
             catch (Exception)
             {
                 Credentials = new ObservableCollection<SavedCredential>();
+                try
+                {
+                    File.Copy(XMLFilePath, XMLFilePath + "." + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak", true);
+                }
+                catch (Exception)
+                {
+                    keepExistingFile = true;
+                }
             }
         }
         
         public void Save()
         {
+            if (keepExistingFile)
+            {
+                return;
+            }
             try
             {
                 lock (lockObject)

@@ -55,6 +55,23 @@ namespace EllaFen.Tests
         }
 
         [Fact]
+        public void Credentials_UnreadableFileIsKeptWhenTheNextSaveWrites()
+        {
+            var manager = new BrowserCredentialManager(dir);
+            manager.AddOrUpdateCredential(new SavedCredential { Domain = "example.org", Username = "ann", Password = "one" });
+            string stored = File.ReadAllText(manager.XMLFilePath);
+            string partial = stored.Substring(0, stored.Length / 2);
+            File.WriteAllText(manager.XMLFilePath, partial);
+
+            var reloaded = new BrowserCredentialManager(dir);
+            reloaded.AddOrUpdateCredential(new SavedCredential { Domain = "example.net", Username = "bob", Password = "two" });
+
+            var kept = Directory.GetFiles(Path.GetDirectoryName(manager.XMLFilePath), "credentials.xml.*.bak");
+            Assert.Single(kept);
+            Assert.Equal(partial, File.ReadAllText(kept[0]));
+        }
+
+        [Fact]
         public void Credentials_DomainLookupTriesWithAndWithoutWww()
         {
             var manager = new BrowserCredentialManager(dir);
