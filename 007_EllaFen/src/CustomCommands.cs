@@ -104,8 +104,8 @@ namespace EllaFen
           );
         public static readonly RoutedUICommand Delete = new RoutedUICommand
         (
-                "Info",
-                "Info",
+                "Delete",
+                "Delete",
                 typeof(CustomCommands),
                 new InputGestureCollection()
                 {
