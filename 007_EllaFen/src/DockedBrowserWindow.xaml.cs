@@ -14,12 +14,14 @@ namespace EllaFen
         private bool _isPinned = true;
         private readonly WebPageData _pageData;
         private readonly MitarenBrowserPage _browserPage;
+        private readonly Window _mainAppWindow;
 
         public DockedBrowserWindow(Window mainAppWindow, WebPageData pageData, MitarenBrowserPage browserPage)
         {
             InitializeComponent();
             _pageData = pageData;
             _browserPage = browserPage;
+            _mainAppWindow = mainAppWindow;
             DataContext = pageData;
 
             // The back-reference lets the closed handler confirm this window still owns the page
@@ -101,9 +103,9 @@ namespace EllaFen
             {
                 try
                 {
-                    // Assigning the same owner has no effect; unpinning sets it to null, so
-                    // re-pinning leaves the window unowned.
-                    this.Owner = this.Owner; // Keep existing owner (no change needed)
+                    // Unpinning sets the owner to null, so re-pinning restores the main window
+                    // as owner.
+                    this.Owner = _mainAppWindow;
                 }
                 catch (Exception)
                 {
