@@ -53,6 +53,7 @@ namespace EllaFen
         private bool m_bDragging = false;
         private State _stateBeforeDrag;
         private DispatcherTimer Timer;
+        private RoutedEventHandler _loadedHandler; // Loaded handler for the current source
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -373,7 +374,9 @@ namespace EllaFen
             this._playPending = true;
             this.mediaPlayerMain.Source = new Uri(strURI);
             // Once the element is loaded, adjust orientation for local files and play if nothing is pending.
-            mediaPlayerMain.Loaded += (s, e) =>
+            if (_loadedHandler != null)
+                mediaPlayerMain.Loaded -= _loadedHandler;
+            _loadedHandler = (s, e) =>
             {
                 if (System.IO.Path.IsPathRooted(strURI))
                 {
@@ -423,6 +426,9 @@ namespace EllaFen
                     this.PositionTimer.Start();
                 }
             };
+            mediaPlayerMain.Loaded += _loadedHandler;
+            if (mediaPlayerMain.IsLoaded)
+                _loadedHandler(mediaPlayerMain, null);
         }
 
         /// <summary>
@@ -494,18 +500,18 @@ namespace EllaFen
                 // Seeking and volume are enabled only once the element reports itself loaded.
                 this.sliderTime.IsEnabled = this.mediaPlayerMain.IsLoaded;
                 packageToolBar.sliderVolume.IsEnabled = this.mediaPlayerMain.IsLoaded;
-
-                // Autoplay the newly opened media.
-                if (this._playPending)
-                {
-                    this._playPending = false;
-                    this.Play();
-                    this.PositionTimer.Start();
-                }
             }
             catch (Exception x)
             {
                 this.txtStatus.Text = x.Message;
+            }
+
+            // Autoplay the newly opened media.
+            if (this._playPending)
+            {
+                this._playPending = false;
+                this.Play();
+                this.PositionTimer.Start();
             }
         }
 
