@@ -628,8 +628,8 @@ namespace EllaFen
                 }
 
                 // Page data is fetched only for real URLs; a blank page has nothing to read.
-                if (url != "about:blank")
-                    await CurrentPageData.GetPageData();
+                if (url != "about:blank" && pageData != null)
+                    await pageData.GetPageData();
             }));
         }
     }
