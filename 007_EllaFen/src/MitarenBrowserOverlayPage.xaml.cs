@@ -495,6 +495,7 @@ namespace EllaFen
                     if (webView.IsReady && webView.CoreWebView2 != null
                         && (webView.Source?.ToString()?.ToLower().Contains("ratingsandcomments") == true))
                     {
+                        _navGenWhenNavigated = _navGeneration;
                         webView.CoreWebView2.Reload();
                     }
                     else
@@ -747,17 +748,18 @@ namespace EllaFen
             }
 
             string url = e.Uri.ToLower();
-            if (url.Contains("localhost"))
+            string host = Uri.TryCreate(url, UriKind.Absolute, out Uri navUri) ? navUri.Host : string.Empty;
+            if (host == "localhost")
             {
                 MitarenBrowserLog.LogEntry("  → allowed (localhost)");
                 return;
             }
-            if (url.Contains("ryzen"))
+            if (host.Contains("ryzen"))
             {
                 MitarenBrowserLog.LogEntry("  → allowed (ryzen)");
                 return;
             }
-            if (url.Contains("mitaren"))
+            if (IsMitarenHost(host))
             {
                 if (FilterMitarenUrl(url))
                 {
@@ -768,7 +770,7 @@ namespace EllaFen
                 MitarenBrowserLog.LogEntry("  → allowed (mitaren, no applink)");
                 return;
             }
-            if (url.Contains("duckduckgo.com"))
+            if (host == "duckduckgo.com" || host.EndsWith(".duckduckgo.com"))
             {
                 MitarenBrowserLog.LogEntry("  → allowed (duckduckgo)");
                 return;
@@ -791,6 +793,12 @@ namespace EllaFen
         private void Beep()
         {
             Console.Beep();
+        }
+
+        private static bool IsMitarenHost(string host)
+        {
+            string[] labels = host.Split('.');
+            return labels.Length >= 2 && labels[labels.Length - 2] == "mitaren";
         }
 
         private void txtUrl_KeyUp(object sender, KeyEventArgs e)
