@@ -531,7 +531,7 @@ namespace EllaFen
             if (!(url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase)))
             {
                 bool urlOK = await IsValidURLAsync(url);
-                bool WellFormed = Uri.IsWellFormedUriString(url, UriKind.RelativeOrAbsolute);
+                bool WellFormed = Uri.IsWellFormedUriString(url, UriKind.Absolute);
                 bool FileExists = File.Exists(url);
                 bool DirExists = Directory.Exists(url);
 
@@ -750,7 +750,7 @@ h1 {{ font-size: 28px; font-weight: 600; margin-bottom: 8px; color: {theme.Headi
 <h1>You're Offline</h1>
 <p class=""subtitle"">Unable to reach {System.Net.WebUtility.HtmlEncode(host)}</p>
 <div class=""buttons"">
-  <button class=""btn btn-primary"" onclick=""window.location.href={jsonUrl}"">Try Again</button>
+  <button class=""btn btn-primary"" onclick=""window.location.href={System.Net.WebUtility.HtmlEncode(jsonUrl)}"">Try Again</button>
   <a class=""btn btn-secondary"" href=""https://browser-home.example/Games/index.html"">Play Games</a>
 </div>
 </body></html>";
@@ -899,7 +899,7 @@ h1 {{ font-size: 28px; font-weight: 600; margin-bottom: 8px; color: {theme.Headi
                         CurrentWebView.CoreWebView2.GoBack();
                     }
                     else if (!string.IsNullOrEmpty(CurrentPageData?.BackUrl))
-                        Navigate(CurrentPageData.BackUrl, true);
+                        Navigate(CurrentPageData.BackUrl, false);
                     break;
                 case "goforward":
                     if (CurrentWebView?.CoreWebView2?.CanGoForward == true)
@@ -908,7 +908,7 @@ h1 {{ font-size: 28px; font-weight: 600; margin-bottom: 8px; color: {theme.Headi
                         CurrentWebView.CoreWebView2.GoForward();
                     }
                     else if (!string.IsNullOrEmpty(CurrentPageData?.ForwardUrl))
-                        Navigate(CurrentPageData.ForwardUrl, true);
+                        Navigate(CurrentPageData.ForwardUrl, false);
                     break;
                 case "reload":
                     if (CurrentWebView?.CoreWebView2 != null)
@@ -1041,8 +1041,8 @@ h1 {{ font-size: 28px; font-weight: 600; margin-bottom: 8px; color: {theme.Headi
                     Pinned = false;
                     break;
                 case "closesharepanel":
-                    GrowPanel(SharePanel);
-                    PinShareButton.IsChecked = false;
+                    SharePanelPinned = false;
+                    ShrinkPanel(SharePanel);
                     break;
 
                 case "shareemail":
