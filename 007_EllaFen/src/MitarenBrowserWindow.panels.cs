@@ -112,8 +112,10 @@ namespace EllaFen
                     DownloadProgressTrack.Visibility = System.Windows.Visibility.Collapsed;
 
 
-                    // A fresh timer is created for each completion. The Tick handler stops it, so
-                    // each timer hides the panel only once, 5 seconds after completion.
+                    // A fresh timer is created for each completion, after stopping the earlier one.
+                    // The Tick handler stops it, so the panel is hidden once, 5 seconds after
+                    // the last completion.
+                    _downloadAutoHideTimer?.Stop();
                     _downloadAutoHideTimer = new System.Windows.Threading.DispatcherTimer();
                     _downloadAutoHideTimer.Interval = System.TimeSpan.FromSeconds(5);
                     _downloadAutoHideTimer.Tick += (s, e) =>
@@ -151,6 +153,7 @@ namespace EllaFen
                     DownloadOpenFolderButton.Visibility = System.Windows.Visibility.Collapsed;
 
 
+                    _downloadAutoHideTimer?.Stop();
                     _downloadAutoHideTimer = new System.Windows.Threading.DispatcherTimer();
                     // The panel stays up for 4 seconds after a failure, one second less than after
                     // a completion.
