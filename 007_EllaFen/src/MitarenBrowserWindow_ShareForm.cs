@@ -201,7 +201,7 @@ namespace EllaFen
             {
                 SetYouTubeThumbnail(ShareFormThumbnailImage, videoId);
                 // The stored thumbnail is replaced with the YouTube image URL so later code sees
-                // the same image the form shows; the refresh path does not do this.
+                // the same image the form shows; the refresh path stores the same URL.
                 thumbnailUrl = $"https://i.ytimg.com/vi/{videoId}/maxresdefault.jpg";
             }
             else
@@ -229,6 +229,9 @@ namespace EllaFen
                     ShareFormThumbnailImage.Source = null;
                 }
             }
+
+            if (pageData != null)
+                pageData.ThumbnailUrl = thumbnailUrl;
 
             // Reset clipboard-per-page state
             _shareFormPdfPath = null;
@@ -456,6 +459,9 @@ namespace EllaFen
                     ShareFormThumbnailImage.Source = null;
                 }
             }
+
+            if (pageData != null)
+                pageData.ThumbnailUrl = !string.IsNullOrEmpty(videoId) ? $"https://i.ytimg.com/vi/{videoId}/maxresdefault.jpg" : thumbnailUrl;
 
             // Reset link picker for the new URL
             ShareFormLinkPickerSection.Visibility = Visibility.Collapsed;
