@@ -200,13 +200,20 @@ namespace EllaFen
 
         private void OnMouseUpHandler(object sender, MouseButtonEventArgs e)
         {
+            bool wasPressed = _isPressed;
             _isPressed = false;
             ReleaseMouseCapture();
 
-            // Mouse-up also arrives for a press that began elsewhere; this flag drops a second
-            // release while a click is still waiting, so one press raises at most one Click.
+            // Mouse-up also arrives for a press that began elsewhere; that release is ignored. This
+            // flag drops a second release while a click is still waiting, so one press raises at
+            // most one Click.
+            if (!wasPressed) return;
             if (_clickPending) return;
             _clickPending = true;
+
+            Point upPoint = e.GetPosition(this);
+            bool releasedInside = upPoint.X >= 0 && upPoint.Y >= 0 &&
+                upPoint.X <= ActualWidth && upPoint.Y <= ActualHeight;
 
             StopPressedPulse();
 
@@ -248,7 +255,8 @@ namespace EllaFen
             {
                 clickTimer.Stop();
                 _clickPending = false;
-                Click?.Invoke(this, new RoutedEventArgs());
+                if (releasedInside)
+                    Click?.Invoke(this, new RoutedEventArgs());
             };
             clickTimer.Start();
         }
