@@ -67,22 +67,26 @@ namespace EllaFen
             switch( strCommand )
             {
                 case "activity":
+                    this.Cursor = null;
                     this.Visibility = Visibility.Visible;
                     break;
                 case "inactivity":
-                    // Hides the cursor on inactivity. No case here restores it.
+                    // Hides the cursor on inactivity. The cases that show the panel restore it.
                     this.Cursor = Cursors.None;
                     this.Visibility = Visibility.Collapsed;
                     break;
                 case "ended":
+                    this.Cursor = null;
                     this.Visibility = Visibility.Visible;
                     break;
                 case "paused":
+                    this.Cursor = null;
                     this.Visibility = Visibility.Visible;
                     break;
                 case "deactivateinactivity":
                     // Clears the panel's inactivity animation so it stops hiding itself.
                     ExpandedPanel.InactivityAnimation = null;
+                    this.Cursor = null;
                     this.Visibility = Visibility.Visible;
                     break;
                 default:
