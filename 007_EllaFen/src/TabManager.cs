@@ -229,7 +229,7 @@ namespace EllaFen
                         // it. Example: closing index 2 of 3 leaves 2 pages, so index 1 is shown.
                         // An index of -1 picks index 0 through the first branch's failed bound and
                         // the final fallback.
-                        if (closingTabIndex < updatedSortedPages.Count)
+                        if (closingTabIndex >= 0 && closingTabIndex < updatedSortedPages.Count)
                         {
                             nextPage = updatedSortedPages[closingTabIndex];
                         }
