@@ -82,11 +82,17 @@ namespace EllaFen
         }
 
         /// <summary>
-        /// Used by the data contract serializer. It leaves Id and ModeType null.
+        /// Creates an empty set. It leaves Id and ModeType null.
         /// </summary>
         public TabSet()
         {
             RawPages = new ObservableCollection<WebPageData>();
+            SortedPages = new ObservableCollection<WebPageData>();
+        }
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
             SortedPages = new ObservableCollection<WebPageData>();
         }
 
