@@ -236,7 +236,7 @@ namespace EllaFen.TabbedBrowser
         public Page ContentPage
         {
             get => _contentPage;
-            set => SetField(ref _contentPage, value);
+            set { if (SetField(ref _contentPage, value)) OnPropertyChanged(nameof(DisplayPage)); }
         }
 
         /// <summary>The Page currently shown for this tab. Prefer ContentPage, otherwise owned BrowserPage.</summary>
