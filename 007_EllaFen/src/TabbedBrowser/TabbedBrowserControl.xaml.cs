@@ -29,8 +29,16 @@ namespace EllaFen.TabbedBrowser
             // be able to take focus.
             this.Focusable = true;
 
-            // Cleanup runs on every Unloaded, disposing all tabs through the collection.
-            this.Unloaded += (s, e) => Cleanup();
+            // Cleanup runs when the hosting window closes, disposing all tabs through the collection.
+            this.Loaded += (s, e) =>
+            {
+                var window = Window.GetWindow(this);
+                if (window != null)
+                {
+                    window.Closed -= OnHostWindowClosed;
+                    window.Closed += OnHostWindowClosed;
+                }
+            };
         }
 
         #region Properties
@@ -179,6 +187,12 @@ namespace EllaFen.TabbedBrowser
             {
                 AddTab(NewTabUrl);
             }
+        }
+
+        private void OnHostWindowClosed(object sender, EventArgs e)
+        {
+            ((Window)sender).Closed -= OnHostWindowClosed;
+            Cleanup();
         }
 
         private void TabStrip_TabPinToggled(object sender, BrowserTab tab)
