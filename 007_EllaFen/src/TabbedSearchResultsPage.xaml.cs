@@ -240,14 +240,14 @@ namespace EllaFen
         }
 
         /// <summary>
-        /// The first navigation after a tab switch records its path as the results path; later
-        /// navigations to that same path stay in place (e.g. a new query on the same results page),
-        /// all others are cancelled and opened in the system browser. If the path was never
-        /// recorded, every later navigation leaves.
+        /// The first navigation after a tab switch, and any server redirect of an allowed
+        /// navigation, records its path as the results path; later navigations to that same path
+        /// stay in place (e.g. a new query on the same results page), all others are cancelled and
+        /// opened in the system browser. If the path was never recorded, every later navigation leaves.
         /// </summary>
         private void CoreWebView2_NavigationStarting(object sender, CoreWebView2NavigationStartingEventArgs e)
         {
-            if (_isTabNavigation)
+            if (_isTabNavigation || e.IsRedirected)
             {
                 _isTabNavigation = false;
                 try { _searchBasePath = new Uri(e.Uri).AbsolutePath; }
