@@ -170,9 +170,9 @@ namespace EllaFen
 
         void converter_ConversionFinished(Boolean bSuccess, String strOutput, TimeSpan Duration)
         {
-            FFMPEGUtilsWrapper.GenerateThumbnail(strOutput, null, 3);
-            // Logs the converter's output text after the thumbnail call has been made on that same
-            // text. On success this text is not the converted file path; that path comes from
+            FFMPEGUtilsWrapper.GenerateThumbnail(ConvertedFilePath, null, 3);
+            // Logs the converter's output text after the thumbnail call has been made on the
+            // converted file. On success this text is not the converted file path; that path comes from
             // ConvertedFilePath.
             LogEntry(strOutput);
             LogEntry(Duration.ToString());
