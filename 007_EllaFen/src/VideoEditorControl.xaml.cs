@@ -184,6 +184,7 @@ namespace EllaFen
             ShowDirectoryAndFileSelector(false);
             ShowFileInfo(false);
             ShowOptions(false);
+            ShowLink(false);
             // With bExceptPlayer the player is made visible without starting playback; otherwise
             // it is stopped and hidden.
             ShowPlayer(bExceptPlayer, false);
