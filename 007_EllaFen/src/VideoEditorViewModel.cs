@@ -145,12 +145,13 @@ namespace EllaFen
             {
                 return strFilePath;
             }
-            // Only the path string changes; fileInfo and directoryInfo still describe the file
-            // given to the constructor, so FileName, FolderPath and FileSize keep the old file's
-            // values after the notifications fire.
+            // fileInfo and directoryInfo are rebuilt from the new path, so FileName, FolderPath
+            // and FileSize report the new file's values when the notifications fire.
             set
             {
                 strFilePath = value;
+                fileInfo = new System.IO.FileInfo(strFilePath);
+                directoryInfo = fileInfo.Directory;
                 OnPropertyChanged("FileName");
                 OnPropertyChanged("FilePath");
                 OnPropertyChanged("FolderPath");
