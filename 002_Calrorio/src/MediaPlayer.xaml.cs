@@ -176,8 +176,9 @@ namespace Calrorio
         private static int SecondsSinceLastUserAction = 5;
         private void StartUserActionTimer()
         {
-            // A new timer is created on each call and earlier ones are not stopped, so repeated
-            // loads leave several timers ticking the shared counter.
+            // A new timer is created on each call; the earlier one is stopped first.
+            if (UserActionTimer != null)
+                UserActionTimer.Stop();
             UserActionTimer = new DispatcherTimer();
             UserActionTimer.Interval = new TimeSpan(0, 0, 1);
             UserActionTimer.Tick += delegate
@@ -231,7 +232,7 @@ namespace Calrorio
             // handler is added on every call and never removed, so
             // each assignment adds another handler if Loaded fires again.
             mediaPlayerMain.Loaded += MediaPlayerMain_Loaded;
-            mediaPlayerMain.Source = new System.Uri(strURI);
+            mediaPlayerMain.Source = new System.Uri(System.IO.Path.GetFullPath(strURI));
             if (mediaPlayerMain.IsLoaded)
             {
                 MediaPlayerMain_Loaded(mediaPlayerMain, new RoutedEventArgs());

@@ -267,7 +267,7 @@ namespace Calrorio
             // unchanged.
             if (System.IO.File.Exists(strURI))
             {
-                mediaPlayerMain.Source = new Uri(strURI);
+                mediaPlayerMain.Source = new Uri(System.IO.Path.GetFullPath(strURI));
                 PositionTimer.Start();
             }
         }

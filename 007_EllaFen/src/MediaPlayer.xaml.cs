@@ -372,7 +372,7 @@ namespace EllaFen
 
             // Defer Play() to MediaOpened so the newly-loaded media is confirmed ready before autoplay.
             this._playPending = true;
-            this.mediaPlayerMain.Source = new Uri(strURI);
+            this.mediaPlayerMain.Source = new Uri(File.Exists(strURI) ? System.IO.Path.GetFullPath(strURI) : strURI);
             // Once the element is loaded, adjust orientation for local files and play if nothing is pending.
             if (_loadedHandler != null)
                 mediaPlayerMain.Loaded -= _loadedHandler;

@@ -59,6 +59,12 @@ namespace EllaFen
 			PositionTimer = new DispatcherTimer();
 			PositionTimer.Interval = new TimeSpan(0, 0, 0, 0, 250);
 			PositionTimer.Tick += new EventHandler(PositionTimer_Tick);
+			Closed += delegate(object s, EventArgs a)
+			{
+				if (UserActionTimer != null)
+					UserActionTimer.Stop();
+				PositionTimer.Stop();
+			};
 
 			packageToolBar.ButtonClicked += new PackageToolBar.ButtonEventHandler(packageToolBar_ButtonClicked);
 		}
@@ -87,8 +93,8 @@ namespace EllaFen
 		}
 
 		/// <summary>
-		/// Derived, not stored: it reads paused when Position equals LastPosition, and LastPosition
-		/// is never assigned here, so in practice it compares against zero.
+		/// Derived, not stored: it reads paused when Position equals LastPosition, the position
+		/// seen by the previous poll.
 		/// </summary>
 		public State CurrentState
 		{
@@ -109,6 +115,7 @@ namespace EllaFen
 
 		private void PositionTimer_Tick(object sender, EventArgs e)
 		{
+			LastPosition = Position;
 			Position = mediaPlayerMain.Position;
 			// While the thumb is being dragged the sliders are left alone so the user's drag
 			// position is not overwritten by playback.
@@ -176,6 +183,7 @@ namespace EllaFen
 		{
             mediaPlayerMain.Pause();
             PositionTimer.Stop();
+            LastPosition = Position;
 		}
 
 		public void Stop()
@@ -207,10 +215,12 @@ namespace EllaFen
 		DispatcherTimer UserActionTimer;
 		/// <summary>
 		/// Each call creates and starts a new timer; PlayMedia calls this on every play, and
-		/// earlier timers are not stopped.
+		/// the earlier timer is stopped first.
 		/// </summary>
 		private void StartUserActionTimer()
 		{
+			if (UserActionTimer != null)
+				UserActionTimer.Stop();
 			UserActionTimer = new DispatcherTimer();
 			UserActionTimer.Interval = new TimeSpan(0,0,1);
 			UserActionTimer.Tick += new EventHandler(delegate(object s, EventArgs a)
@@ -253,7 +263,7 @@ namespace EllaFen
 			// before a first valid source.
 			StartUserActionTimer();
 
-			mediaPlayerMain.Source = new Uri(strURI);
+			mediaPlayerMain.Source = new Uri(Path.GetFullPath(strURI));
 			mediaPlayerMain.Play();
 			PositionTimer.Start();
 		}
@@ -271,7 +281,7 @@ namespace EllaFen
             _uc = uc;
             _uc.Width = this.Width;
             _uc.Height = this.Height;
-            _uc.SizeChanged += new SizeChangedEventHandler(W_SizeChanged);
+            this.SizeChanged += new SizeChangedEventHandler(W_SizeChanged);
         }
 
         private void W_SizeChanged(object sender, SizeChangedEventArgs e)
