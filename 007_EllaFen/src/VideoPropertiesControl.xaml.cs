@@ -14,11 +14,20 @@ namespace EllaFen
     public partial class VideoPropertiesControl : UserControl
     {
         /// <summary>
-        /// Registered without metadata, so the default is null and no change callback exists;
-        /// setting the property through a binding skips the setter's work.
+        /// Registered with a null default and a change callback, so setting the property through
+        /// a binding or directly fills the path and reads the file details.
         /// </summary>
         public static readonly DependencyProperty VideoSourceProperty =
-            DependencyProperty.Register("VideoSource", typeof(string), typeof(VideoPropertiesControl));
+            DependencyProperty.Register("VideoSource", typeof(string), typeof(VideoPropertiesControl),
+                new PropertyMetadata(null, OnVideoSourceChanged));
+
+        private static void OnVideoSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            VideoPropertiesControl control = (VideoPropertiesControl)d;
+            string value = e.NewValue as string;
+            control.txtSourceFilePath.Text = value;
+            control.GetFileInfo(value);
+        }
 
         public VideoPropertiesControl()
         {
@@ -33,11 +42,12 @@ namespace EllaFen
             }
             set
             {
-                // The CLR setter itself fills the path and reads the file details, so only direct
-                // assignment refreshes the panel.
+                // The change callback fills the path and reads the file details. Setting the same
+                // path again raises no callback, so the details are re-read here (the file may
+                // have been rewritten, as after a conversion).
+                if (VideoSource == value)
+                    GetFileInfo(value);
                 SetValue(VideoSourceProperty, value);
-                txtSourceFilePath.Text = value;
-                GetFileInfo(value);
             }
         }
 
