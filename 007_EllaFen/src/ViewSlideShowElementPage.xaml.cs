@@ -46,8 +46,9 @@ namespace EllaFen
 
         void Thumbnail()
         {
-            var path = @"D:\Video Projects\Zuckerberg\tits.jpg";
-            ThumbnailImage.Source = new BitmapImage(new Uri(path));
+            var first = _Elements?.FirstOrDefault(el => !String.IsNullOrEmpty(el.ImageFileName));
+            var path = (first == null || String.IsNullOrEmpty(MediaPath)) ? null : System.IO.Path.Combine(MediaPath, first.ImageFileName);
+            ThumbnailImage.Source = (path != null && System.IO.File.Exists(path)) ? new BitmapImage(new Uri(path)) : null;
         }
         void FlashText(string s)
         {
@@ -130,6 +131,7 @@ namespace EllaFen
             if (button.Uid == "cancel")
             {
                 toolbar.StopCountdown();
+                player.Stop();
                 if (_slideTimer != null)
                 {
                     _slideTimer.Stop();
@@ -277,7 +279,8 @@ namespace EllaFen
                             string e = "Video Path not found: " + CurrentElement.VideoFileName;
                             errorText = e;
                             LogEvent(e);
-                            var timer = new DispatcherTimer();
+                            _slideTimer?.Stop();
+                            var timer = _slideTimer = new DispatcherTimer();
                             timer.Interval = new TimeSpan(0, 0, 0, 0, 8800);
                             timer.Tick += (sender2, e2) =>
                             {
@@ -302,7 +305,8 @@ namespace EllaFen
                             string e = "Image Path not found: " + CurrentElement.ImageFileName;
                             errorText = e;
                             LogEvent(e);
-                            var timer = new DispatcherTimer();
+                            _slideTimer?.Stop();
+                            var timer = _slideTimer = new DispatcherTimer();
                             timer.Interval = new TimeSpan(0, 0, 0, 0, 8800);
                             timer.Tick += (sender2, e2) =>
                             {
@@ -385,6 +389,7 @@ namespace EllaFen
 
         private void player_MediaEnded(object sender, EventArgs e)
         {
+            if (_paused) return;
             LogEvent("player.MediaEnded...element " + CurrentElementIndex.ToString() + " calling PlayElement");
             PlayElement();
 			HideAlert();
