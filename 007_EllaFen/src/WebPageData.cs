@@ -153,10 +153,12 @@ namespace EllaFen
             {
                 // With OnLoad caching, the whole file is read into memory when the image loads, so
                 // the bitmap does not hold thumbnail.jpg open afterwards.
-                return new BitmapImage(new Uri(ThumbnailPath, UriKind.Absolute))
-                {
-                    CacheOption = BitmapCacheOption.OnLoad
-                };
+                var image = new BitmapImage();
+                image.BeginInit();
+                image.CacheOption = BitmapCacheOption.OnLoad;
+                image.UriSource = new Uri(ThumbnailPath, UriKind.Absolute);
+                image.EndInit();
+                return image;
             }
         }
 
@@ -834,10 +836,10 @@ namespace EllaFen
                 {
                     var changed = value != _ThumbnailUrl;
 
-                    // Values equal to the default or to the directory thumbnail are not stored, so
+                    // Values equal to the default or to a set directory thumbnail are not stored, so
                     // the existing URL is kept. The change check still compares against the old
                     // field, so listeners may be notified even though nothing was stored.
-                    if (value != defaultThumbnail && value != DirectoryThumbnail)
+                    if (value == null || (value != defaultThumbnail && value != DirectoryThumbnail))
                     {
                         // Don't set to default or directory and overwrite any existing thumbnail
                         _ThumbnailUrl = value;
@@ -1500,11 +1502,11 @@ namespace EllaFen
                                     }
                                     else if (href.StartsWith("/"))
                                     {
-                                        absoluteUrl = baseUrl + href;
+                                        absoluteUrl = new Uri(pageUri, href).AbsoluteUri;
                                     }
                                     else if (!href.StartsWith("#") && !href.StartsWith("javascript:") && !href.StartsWith("mailto:"))
                                     {
-                                        absoluteUrl = baseUrl + "/" + href;
+                                        absoluteUrl = new Uri(pageUri, href).AbsoluteUri;
                                     }
                                     else
                                     {
@@ -1586,7 +1588,7 @@ namespace EllaFen
             try
             {
                 // Create debug file
-                string debugPath = Path.Combine(@"C:\Repos\TelmeTo\EllaFen", "youtube_parse_results.txt");
+                string debugPath = Path.Combine(Path.GetTempPath(), "youtube_parse_results.txt");
                 StreamWriter debugWriter = new StreamWriter(debugPath, false);
 
                 debugWriter.WriteLine("YouTube Video Parsing Results");
