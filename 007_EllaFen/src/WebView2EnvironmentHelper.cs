@@ -32,14 +32,17 @@ namespace EllaFen
             if (_sharedEnvironment != null)
                 return Task.FromResult(_sharedEnvironment);
 
+            Task<CoreWebView2Environment> task;
             lock (_lock)
             {
                 // Only one creation task is started, however many callers arrive before it
                 // finishes.
-                _initTask ??= CreateEnvironmentAsync();
+                task = _initTask ??= CreateEnvironmentAsync();
+                if (task.IsFaulted)
+                    _initTask = null;
             }
 
-            return _initTask;
+            return task;
         }
 
         private static async Task<CoreWebView2Environment> CreateEnvironmentAsync()

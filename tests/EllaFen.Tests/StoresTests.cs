@@ -83,5 +83,14 @@ namespace EllaFen.Tests
             Assert.Null(manager.GetCredentialForDomain("example.com"));
             Assert.Null(manager.GetCredentialForDomain(""));
         }
+
+        [Fact]
+        public void SharedWebViewEnvironment_FailedCreationIsRetriedOnTheNextCall()
+        {
+            // No WebView2 runtime here, so creation fails before its first real await.
+            var first = WebView2EnvironmentHelper.GetSharedEnvironmentAsync();
+            Assert.True(first.IsFaulted);
+            Assert.NotSame(first, WebView2EnvironmentHelper.GetSharedEnvironmentAsync());
+        }
     }
 }
