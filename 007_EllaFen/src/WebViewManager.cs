@@ -239,7 +239,7 @@ namespace EllaFen
             {
                 lock (_lock)
                 {
-                    return Entries.Sum(e => e.MemoryUsageBytes);
+                    return Entries.GroupBy(e => e.ProcessId).Sum(g => g.Max(e => e.MemoryUsageBytes));
                 }
             }
         }
