@@ -160,10 +160,15 @@ namespace EllaFen
                 var windowHandle = new System.Windows.Interop.WindowInteropHelper(window).Handle;
                 // The window's centre picks the monitor, so a window spanning two screens
                 // maximises onto the one holding more of its middle.
-                var windowCenter = new System.Drawing.Point((int)(window.Left + window.Width / 2), (int)(window.Top + window.Height / 2));
+                // The centre is turned into physical pixels for Screen, and the pixel working area
+                // back into device-independent units for the window.
+                var target = PresentationSource.FromVisual(window).CompositionTarget;
+                var center = target.TransformToDevice.Transform(new System.Windows.Point(window.Left + window.Width / 2, window.Top + window.Height / 2));
+                var windowCenter = new System.Drawing.Point((int)center.X, (int)center.Y);
 
                 var currentScreen = System.Windows.Forms.Screen.FromPoint(windowCenter);
-                var workingArea = currentScreen.WorkingArea;
+                var pixelArea = currentScreen.WorkingArea;
+                var workingArea = new Rect(target.TransformFromDevice.Transform(new System.Windows.Point(pixelArea.Left, pixelArea.Top)), target.TransformFromDevice.Transform(new System.Windows.Point(pixelArea.Right, pixelArea.Bottom)));
 
                 // The window is first set to Normal so the Left/Top/Width/Height assignments that
                 // follow apply to the normal bounds.
@@ -265,7 +270,7 @@ namespace EllaFen
 
         private void HideSnapPopup()
         {
-            var animation = new DoubleAnimation(1, 0, TimeSpan.FromMilliseconds(150));
+            var animation = new DoubleAnimation(0, TimeSpan.FromMilliseconds(150));
             // Hit testing is switched off only once the fade-out ends, so the hidden panel stops
             // catching clicks.
             animation.Completed += (s, e) => SnapLayoutPopup.IsHitTestVisible = false;
@@ -333,9 +338,13 @@ namespace EllaFen
             try
             {
                 var window = WindowToSetStateOn;
-                var windowCenter = new System.Drawing.Point((int)(window.Left + window.Width / 2), (int)(window.Top + window.Height / 2));
+                var target = PresentationSource.FromVisual(window).CompositionTarget;
+                var center = target.TransformToDevice.Transform(new System.Windows.Point(window.Left + window.Width / 2, window.Top + window.Height / 2));
+                var windowCenter = new System.Drawing.Point((int)center.X, (int)center.Y);
                 var currentScreen = System.Windows.Forms.Screen.FromPoint(windowCenter);
-                var workingArea = currentScreen.WorkingArea;
+                var pixelArea = currentScreen.WorkingArea;
+                var fromDevice = target.TransformFromDevice;
+                var workingArea = new Rect(fromDevice.Transform(new System.Windows.Point(pixelArea.Left, pixelArea.Top)), fromDevice.Transform(new System.Windows.Point(pixelArea.Right, pixelArea.Bottom)));
 
                 // Store normal state before snapping
                 if (window.WindowState == System.Windows.WindowState.Normal)
@@ -366,9 +375,8 @@ namespace EllaFen
                     case "lefthalf":
                         window.Left = workingArea.Left;
                         window.Top = workingArea.Top;
-                        // WorkingArea is an integer rectangle, so halves and thirds truncate: a
-                        // width of 1921 gives 960 per half, leaving one column uncovered on the
-                        // right.
+                        // The working area is in device-independent units, so halves and thirds
+                        // may be fractional.
                         window.Width = workingArea.Width / 2;
                         window.Height = workingArea.Height;
                         break;
