@@ -75,7 +75,7 @@ namespace EllaFen
                     return "1";
                 // Non-primary screens use _displayIndex, so their number depends on the index the
                 // creator passed.
-                return (_displayIndex + 1).ToString();
+                return _displayIndex.ToString();
             }
         }
 
@@ -310,12 +310,13 @@ namespace EllaFen
         /// <returns></returns>
         public static WpfScreen GetScreenFrom(System.Windows.Point point)
         {
-            // WPF coordinates are rounded to whole pixels and passed unscaled to Screen.FromPoint,
-            // which expects physical pixels.
+            // WPF coordinates are matched against each screen's device-independent bounds; when no
+            // screen contains the point, they are rounded and passed to Screen.FromPoint.
             int x = (int)Math.Round(point.X);
             int y = (int)Math.Round(point.Y);
 
-            var screen = WinForms.Screen.FromPoint(new System.Drawing.Point(x, y));
+            var screen = WinForms.Screen.AllScreens.FirstOrDefault(s => new WpfScreen(s).DeviceBounds.Contains(point))
+                ?? WinForms.Screen.FromPoint(new System.Drawing.Point(x, y));
             var screens = WinForms.Screen.AllScreens;
             var displayIndex = 1;
             if (!screen.Primary)
