@@ -132,14 +132,14 @@ namespace EllaFen
 
             SearchResult = this.DataContext as resultEntry;
 
-            // PropertyChanged is invoked directly here, so this throws if nothing has subscribed;
+            // NotifyPropertyChanged raises nothing if nothing has subscribed;
             // the element bindings in the XAML normally subscribe first.
-            PropertyChanged(this, new PropertyChangedEventArgs("HiResThumbnail"));
-            PropertyChanged(this, new PropertyChangedEventArgs("LoResThumbnail"));
-            PropertyChanged(this, new PropertyChangedEventArgs("Title"));
-            PropertyChanged(this, new PropertyChangedEventArgs("Desc"));
-            PropertyChanged(this, new PropertyChangedEventArgs("Duration"));
-            PropertyChanged(this, new PropertyChangedEventArgs("PublishDate"));
+            NotifyPropertyChanged("HiResThumbnail");
+            NotifyPropertyChanged("LoResThumbnail");
+            NotifyPropertyChanged("Title");
+            NotifyPropertyChanged("Desc");
+            NotifyPropertyChanged("Duration");
+            NotifyPropertyChanged("PublishDate");
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
