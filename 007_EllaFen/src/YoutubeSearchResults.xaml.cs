@@ -85,13 +85,13 @@ namespace EllaFen
                 if (!fileInfo.Exists)
                     return false;
 
-                StartLoadCachedFileThread(strCacheFile);
-
                 // Age is measured from the file's last write time. Anything over 24 hours returns
                 // false, so the caller goes on to start a live search.
                 TimeSpan tsAge = DateTime.Now - fileInfo.LastWriteTime;
                 if (tsAge.TotalHours > 24)
                     return false;
+
+                StartLoadCachedFileThread(strCacheFile);
 
                 SearchResults.SetKeywords(SearchTerms);
 				return true;
@@ -110,20 +110,25 @@ namespace EllaFen
             Thread newThread = new Thread(
                 ()=>
                 {
-                    FileStream file = new FileStream(strFileName, FileMode.Open);
+                    FileStream file = null;
                     DataContractSerializer serializer =
                         new DataContractSerializer(
                             typeof(ObservableCollection<
                                 YoutubeSearchV3.resultEntry>));
+                    lock(lockobject)
+                    {
                     try
-                    {	ListData = serializer.ReadObject( file ) as ObservableCollection<YoutubeSearchV3.resultEntry>;
+                    {	file = new FileStream(strFileName, FileMode.Open);
+                        ListData = serializer.ReadObject( file ) as ObservableCollection<YoutubeSearchV3.resultEntry>;
                         file.Close();
                     }
                     catch( Exception )
-                    {	file.Close();
+                    {	if( file != null )
+                            file.Close();
                         // A file that fails to deserialize is deleted, so later searches for the
                         // same term don't hit it again.
                         File.Delete(strFileName);
+                    }
                     }
 
                     Action continueSearch = new Action(()=>
