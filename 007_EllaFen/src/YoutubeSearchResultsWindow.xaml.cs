@@ -144,6 +144,7 @@ namespace EllaFen
         public void GetFeaturedResults(string strFeatureString, string strParams, string strKeywords)
         {
             SearchResults.ClearList();
+            CurrentSearchTerms = null;
             TextBlock feature = TopOverlay.GetElementByUid("txtFeatureString") as TextBlock;
             feature.Text = strFeatureString;
 
@@ -429,6 +430,7 @@ namespace EllaFen
         private void ClearResults_Click(object sender, RoutedEventArgs e)
         {
             SearchResults.ClearList();
+            CurrentSearchTerms = null;
             TextBox textbox = TopOverlay.GetElementByUid("txtSearchTerms") as TextBox;
             textbox.Text = "";
             TextBlock results = TopOverlay.GetElementByUid("txtResults") as TextBlock;
