@@ -26,8 +26,10 @@ namespace EllaFen
 
             public resultEntry(Google.Apis.YouTube.v3.Data.SearchResult searchResult)
             {
-                title = System.Web.HttpUtility.UrlDecode(searchResult.Snippet.Title);
-                mediaDescription = System.Web.HttpUtility.UrlDecode(searchResult.Snippet.Description);
+                // Kept as the API sends it (HTML-encoded); YoutubeSearchResults.AddDataToListData
+                // decodes each entry once.
+                title = searchResult.Snippet.Title;
+                mediaDescription = searchResult.Snippet.Description;
                 id = searchResult.Id.VideoId;
                 published = DateTime.Parse(searchResult.Snippet.PublishedAt.ToString());
                 duration = DurationTimeSpan.ToString("g");

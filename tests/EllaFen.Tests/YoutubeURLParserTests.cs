@@ -33,5 +33,24 @@ namespace EllaFen.Tests
             parser.XMLDataLink = "http://gdata.youtube.com/feeds/api/videos/vid2";
             Assert.Equal("vid2", parser.YouTubeVideoID);
         }
+
+        [Fact]
+        public void SearchResult_TitleAndDescriptionKeepPlusAndPercentSigns()
+        {
+            var results = new YoutubeSearchV3.youTubeSearchResults();
+            results.AddResult(new Google.Apis.YouTube.v3.Data.SearchResult
+            {
+                Id = new Google.Apis.YouTube.v3.Data.ResourceId { VideoId = "vid3" },
+                Snippet = new Google.Apis.YouTube.v3.Data.SearchResultSnippet
+                {
+                    Title = "C++ tips: 100% faster",
+                    Description = "1+1 and 50%25 off",
+                    PublishedAt = "2024-01-02T03:04:05Z",
+                    Thumbnails = new Google.Apis.YouTube.v3.Data.ThumbnailDetails()
+                }
+            });
+            Assert.Equal("C++ tips: 100% faster", results.results[0].title);
+            Assert.Equal("1+1 and 50%25 off", results.results[0].mediaDescription);
+        }
     }
 }
