@@ -175,7 +175,7 @@ namespace FFMpegUtils
         {
             BackgroundWorker bw = new BackgroundWorker();
             bw.DoWork += new DoWorkEventHandler(DoMultipleThumbnailGeneration);
-            bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bw_RunGeneratorWorkerCompleted);
+            bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bw_RunMultipleGeneratorWorkerCompleted);
             bw.RunWorkerAsync();
         }
 
@@ -380,13 +380,20 @@ namespace FFMpegUtils
 
         private void bw_RunGeneratorWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // This is raised for both the single and the multiple async runs, but it always checks
-            // the single OutputFile, not the thumbnail directory.
+            // This is raised for the single async run and checks the single OutputFile.
             if (ThumbnailGeneratorFinished != null)
             {
 
                 ThumbnailGeneratorFinished(File.Exists(OutputFile));
 
+            }
+        }
+
+        private void bw_RunMultipleGeneratorWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (GenerateMultipleThumbnailsCompleted != null)
+            {
+                GenerateMultipleThumbnailsCompleted();
             }
         }
     }

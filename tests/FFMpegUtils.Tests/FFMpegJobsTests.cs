@@ -106,6 +106,20 @@ namespace FFMpegUtils.Tests
         }
 
         [Fact]
+        public void GenerateMultipleThumbnailAsync_RaisesCompletedWithTheFrames()
+        {
+            string folder = Path.Combine(clip.Dir, "thumbsAsync");
+            var generator = new ThumbnailGenerator(clip.Video, folder) { FFMpegEXEPath = ClipFixture.FFMpeg };
+            using (var done = new ManualResetEvent(false))
+            {
+                generator.GenerateMultipleThumbnailsCompleted += () => done.Set();
+                generator.GenerateMultipleThumbnailAsync();
+                Assert.True(done.WaitOne(60000));
+            }
+            Assert.Equal(3, Directory.GetFiles(folder, "thumbnail*.jpg").Length);
+        }
+
+        [Fact]
         public void VideoAudioMerge_FallsBackToLibx264WithAacAudio()
         {
             string output = Path.Combine(clip.Dir, "merged.mp4");
