@@ -42,6 +42,7 @@ namespace FFMpegUtils
         // and tried first on the next merge.
         private static string _workingVideoEncoder = null;
         private volatile bool _cancelled = false;
+        private volatile bool _mergeSucceeded = false;
 
         public VideoAudioMerge(string strVideoInputFile, string strAudioInputFile, string strOutputFile)
         {
@@ -113,6 +114,7 @@ namespace FFMpegUtils
         /// </summary>
         private void DoMerge(object sender, DoWorkEventArgs e)
         {
+            _mergeSucceeded = false;
             if (VideoAlreadyH264)
             {
                 if (RunMerge("copy"))
@@ -213,7 +215,8 @@ namespace FFMpegUtils
                 // Exit code 0 alone is not trusted; the output must exist and be non-empty before
                 // the encoder counts as working and gets cached.
                 var fileInfo = new FileInfo(OutputFile);
-                return fileInfo.Exists && fileInfo.Length > 0;
+                _mergeSucceeded = fileInfo.Exists && fileInfo.Length > 0;
+                return _mergeSucceeded;
             }
             catch
             {
@@ -265,9 +268,9 @@ namespace FFMpegUtils
         {
             if (ThumbnailGeneratorFinished != null)
             {
-                // Success is reported only from whether the output file exists, so a file from an
-                // earlier run or a failed attempt also counts.
-                ThumbnailGeneratorFinished(System.IO.File.Exists(OutputFile));
+                // Success is reported only when an attempt in this merge exited cleanly and left a
+                // non-empty output file.
+                ThumbnailGeneratorFinished(_mergeSucceeded);
             }
         }
     }

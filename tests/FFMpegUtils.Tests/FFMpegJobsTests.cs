@@ -120,6 +120,23 @@ namespace FFMpegUtils.Tests
         }
 
         [Fact]
+        public void VideoAudioMerge_FailedMergeOverAnEarlierOutputIsReportedFailed()
+        {
+            string output = Path.Combine(clip.Dir, "remerged.mp4");
+            File.Copy(clip.Video, output);
+            // The audio file is gone, so every encoder fails; the earlier output stays.
+            var merge = new VideoAudioMerge(clip.Video, Path.Combine(clip.Dir, "missing.wav"), output) { FFMpegEXEPath = ClipFixture.FFMpeg };
+            bool? success = null;
+            using (var done = new ManualResetEvent(false))
+            {
+                merge.ThumbnailGeneratorFinished += ok => { success = ok; done.Set(); };
+                merge.DoMergeAsync();
+                Assert.True(done.WaitOne(120000));
+            }
+            Assert.False(success);
+        }
+
+        [Fact]
         public void VideoAudioMerge_FallsBackToLibx264WithAacAudio()
         {
             string output = Path.Combine(clip.Dir, "merged.mp4");
