@@ -51,10 +51,11 @@ namespace FFMpegUtils
             ManualConversionParameters = strConversionParameters;
             InputFile = strInputFile;
             OutputFile = strOutputFile;
+            m_bDeriveOutputFileName = string.IsNullOrEmpty(strOutputFile);
 
-            // With no output path, LogFile stays null, and the File.AppendAllText call in
-            // DoConversion then throws.
-            if (!string.IsNullOrEmpty(OutputFile))
+            // With no output path, the output name is derived from InputFile, and LogFile is set
+            // when DoConversion runs.
+            if (!string.IsNullOrEmpty(strOutputFile))
             {
                 LogFile = DeriveLogFile();
             }
@@ -151,7 +152,7 @@ namespace FFMpegUtils
                 strResult = strResult + " -r " + FrameRate.ToString();
                 // The height of -2 keeps the aspect ratio and rounds it to an even number, which
                 // libx264 requires.
-                strResult += " -vf \"scale=768:-2\"";
+                strResult += " -vf \"scale=" + VideoResolution.Split('x')[0] + ":-2\"";
                 strResult = strResult + " -f " + VideoFormat;
                 strResult += " -vcodec libx264 -crf 23 ";
             }
@@ -361,7 +362,14 @@ namespace FFMpegUtils
             try
             {
                 StartTime = DateTime.Now;
-                if (File.Exists(OutputFile))
+                bool bExitedCleanly = false;
+                if (LogFile == null)
+                {
+                    LogFile = DeriveLogFile();
+                }
+                // A derived name equals InputFile when the input already has the VideoFormat
+                // extension; that file is the input and is not deleted.
+                if (File.Exists(OutputFile) && OutputFile != InputFile)
                 {
                     // Any existing output file is deleted first. Otherwise, success would be
                     // judged on an old file left from an earlier run.
@@ -437,6 +445,7 @@ namespace FFMpegUtils
                         {
                             // Process completed. Check process.ExitCode here.
                             output.AppendLine("Exit code:" + process.ExitCode.ToString());
+                            bExitedCleanly = process.ExitCode == 0;
                         }
                         else
                         {
@@ -480,10 +489,9 @@ namespace FFMpegUtils
                 Duration = (EndTime - StartTime);
                 if (ConversionFinished != null)
                 {
-                    // Success means only that the output file exists. The exit code is not
-                    // checked, so a killed or failed run that leaves a partial file still counts
-                    // as success.
-                    ConversionFinished(fi.Exists, fi.Name, Duration);
+                    // Success means the tool finished in time with exit code 0 and the output
+                    // file exists.
+                    ConversionFinished(fi.Exists && bExitedCleanly, fi.Name, Duration);
                 }
             }
             catch (Exception Ex)

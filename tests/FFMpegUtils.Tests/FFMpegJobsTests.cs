@@ -52,9 +52,10 @@ namespace FFMpegUtils.Tests
             Assert.Null(new VideoConverter(clip.Video).GetInputFileInfo());
         }
 
-        bool Convert(string output, string parameters)
+        bool Convert(string output, string parameters, Action<VideoConverter> setup = null)
         {
             var converter = new VideoConverter(clip.Video, output, parameters) { FFMpegEXEPath = ClipFixture.FFMpeg };
+            setup?.Invoke(converter);
             bool success = false;
             using (var done = new ManualResetEvent(false))
             {
@@ -74,6 +75,25 @@ namespace FFMpegUtils.Tests
             Assert.Equal(768, info.Width);
             Assert.Equal(576, info.Height);
             Assert.True(File.Exists(Path.Combine(clip.Dir, "converted.log")));
+        }
+
+        [Fact]
+        public void Convert_ScalesToTheSetVideoResolutionWidth()
+        {
+            string output = Path.Combine(clip.Dir, "converted320.mp4");
+            Assert.True(Convert(output, null, c => c.VideoResolution = "320x240"));
+            Assert.Equal(320, clip.Info(output).Width);
+        }
+
+        [Fact]
+        public void Convert_CancelledRunWithPartialOutputIsReportedFailed()
+        {
+            // The realtime filter keeps the run going for the clip's 8.5 s, so it is cancelled
+            // after it has started writing the output file.
+            string output = Path.Combine(clip.Dir, "cancelled.mp4");
+            Assert.False(Convert(output, "-vf realtime -c:v libx264", c =>
+                c.ConversionProgress += line => { if (line.Contains("time=00:00:01")) c.Cancel(); }));
+            Assert.True(File.Exists(output));
         }
 
         [Fact]
