@@ -75,7 +75,7 @@ namespace TelmeTo.Controls
                     {
                         ButtonClick("open", channel);
                     }
-                    Timer2.Stop();
+                    (sender2 as DispatcherTimer).Stop();
                 });
                 Timer2.Start();
             }
@@ -178,11 +178,15 @@ namespace TelmeTo.Controls
         }
 
         /// <summary>
-        /// Keeps a selection in one list at a time. The list that raised the event keeps its own
-        /// selection, and the other two are cleared.
+        /// Keeps a selection in one list at a time. When a list gains a selection it keeps it, and
+        /// the other two are cleared.
         /// </summary>
         private void List_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (e.AddedItems.Count == 0)
+            {
+                return;
+            }
             ListBox currentbox = sender as ListBox;
             this.ClearListSelection(this.SubscriptionChannelList, currentbox);
             this.ClearListSelection(this.UserChannelList, currentbox);
