@@ -119,6 +119,7 @@ namespace TelmeTo.Controls
             }
 
             this.Stats += this.ssfile.Error;
+            this.OnPropertyChanged(new PropertyChangedEventArgs("Stats"));
         }
 
         protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
