@@ -299,9 +299,9 @@ namespace TelmeTo.Controls
                             {
                                 treeDataItem.BorderBrushBaseColor = Colors.Yellow;
                                 // Progress is stored as a fraction and shown multiplied by 100.
-                                // Setting 97.5f here would give 9750, while UpdateFile assigns
-                                // PercentComplete to the same property.
-                                treeDataItem.Progress = 97.5f;
+                                // Setting 0.975f here gives 97.5, the same scale as the
+                                // PercentComplete that UpdateFile assigns to this property.
+                                treeDataItem.Progress = 0.975f;
                                 // The Status setter raises no change notification. The new text
                                 // reaches the UI only because the BorderBrushBaseColor setter
                                 // above already raised "Status".
@@ -311,7 +311,7 @@ namespace TelmeTo.Controls
                             else if ( package.SyncSuccessful )
                             {
                                 treeDataItem.BorderBrushBaseColor = Colors.LightGreen;
-                                treeDataItem.Progress = 97.5f;
+                                treeDataItem.Progress = 0.975f;
                                 treeDataItem.Status = "sync successful";
                                 return;
                             }
@@ -350,7 +350,7 @@ namespace TelmeTo.Controls
                                     // as it was and only the colour and progress change.
                                     treeDataItem.Status = "share options not fully posted";
                                 }
-                                treeDataItem.Progress = 97.5f;
+                                treeDataItem.Progress = 0.975f;
                                 return;
                             }
                             else if ( package.ErrorState )
