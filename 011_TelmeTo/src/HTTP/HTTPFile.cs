@@ -103,6 +103,7 @@ namespace TelmeTo.HTTP
                     if (strDestinationFilePath.EndsWith("tmp"))
                         return false;// signal caller we have failed
                 }
+                return false;
             }
             finally
             {
@@ -199,6 +200,8 @@ namespace TelmeTo.HTTP
                 SSFile.BytesDownloaded = 0;
                 try { if (wex.Response != null) wex.Response.Close(); } catch { }
 
+                try
+                {
                 var request416 = (HttpWebRequest)WebRequest.Create(strURL);
                 request416.Timeout = 30000;
                 // no AddRange — fetch the whole file
@@ -223,6 +226,11 @@ namespace TelmeTo.HTTP
                     }
                     if (SSFile.DownloadCanceled) { SSFile.Stopped = true; break; }
                 } while (numBytesRead416 > 0);
+                }
+                catch (Exception e416)
+                {
+                    SSFile.Error = e416.Message;
+                }
             }
             catch (Exception e)
             {
