@@ -123,6 +123,7 @@ namespace EllaFen
             string AudioInputFile = null;
             string OutputFile = null;
             string LogFile = null;
+            bool MergeSucceeded = false;
 
             public delegate void ThumbnailGeneratorFinishedEventHandler( bool bSuccess );
             public event ThumbnailGeneratorFinishedEventHandler ThumbnailGeneratorFinished;
@@ -164,7 +165,7 @@ namespace EllaFen
                 // -loop 1 repeats the photo and -shortest stops at the end of the audio. The crop
                 // trims width and height down to even numbers, e.g. 1001x751 becomes 1000x750, as
                 // yuv420p needs even dimensions.
-                string prmts = $@"-loop 1 -i ""{PhotoInputFile}"" -i ""{AudioInputFile}"" " +
+                string prmts = $@"-y -loop 1 -i ""{PhotoInputFile}"" -i ""{AudioInputFile}"" " +
                                $@"-c:v libx264 -tune stillimage -c:a aac -b:a 192k " +
                                $@"-pix_fmt yuv420p -shortest " +
                                $@"-vf ""crop=trunc(iw/2)*2:trunc(ih/2)*2"" ""{OutputFile}""";
@@ -173,7 +174,7 @@ namespace EllaFen
 
             /// <summary>
             /// Runs the merge on a worker thread and raises ThumbnailGeneratorFinished when done,
-            /// with true only if the output file exists.
+            /// with true only if the encoder exited cleanly and the output file exists.
             /// </summary>
             public void DoMergeAsync()
             {
@@ -184,17 +185,17 @@ namespace EllaFen
             }
 
             /// <summary>
-            /// Success is judged only by the output file existing, so a file left by an earlier run
-            /// also counts.
+            /// Success needs a clean exit of the encoder and the output file.
             /// </summary>
             public bool MergeFiles()    // create the file synchronously
             {
                 DoMerge( null, null );
-                return File.Exists( OutputFile );
+                return MergeSucceeded && File.Exists( OutputFile );
             }
 
             private void DoMerge( object sender, DoWorkEventArgs e )
             {
+                MergeSucceeded = false;
                 ProcessStartInfo psi = new ProcessStartInfo( FFMpegEXEPath );
                 psi.UseShellExecute = false;
                 psi.CreateNoWindow = true;
@@ -229,6 +230,8 @@ namespace EllaFen
 
                         }
                     }
+                    else
+                        MergeSucceeded = proc.ExitCode == 0;
                 }
             }
 
@@ -257,7 +260,7 @@ namespace EllaFen
             void bw_RunGeneratorWorkerCompleted( object sender, RunWorkerCompletedEventArgs e )
             {
                 if( ThumbnailGeneratorFinished != null )
-                    ThumbnailGeneratorFinished( File.Exists( OutputFile ) );
+                    ThumbnailGeneratorFinished( MergeSucceeded && File.Exists( OutputFile ) );
             }
 
             public void LaunchLogFile()

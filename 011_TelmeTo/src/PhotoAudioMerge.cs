@@ -11,6 +11,7 @@ namespace TelmeTo
         private string AudioInputFile;
         private string OutputFile;
         private string LogFile;
+        private bool _mergeSucceeded;
         public PhotoAudioMerge(string strPhotoInputFile, string strAudioInputFile, string strOutputFile)
         {
             PhotoInputFile = strPhotoInputFile;
@@ -42,24 +43,25 @@ namespace TelmeTo
         {
             // ffmpeg -loop 1 -i image.jpg -i audio.mp3 -c:v libx264 -tune stillimage -c:a aac -b:a 192k -pix_fmt yuv420p -shortest output.mp4
             // ffmpeg -loop 1 -i image.jpg -i audio.mp3 -c:v libx264 -tune stillimage -c:a aac -b:a 192k -pix_fmt yuv420p -shortest -vf "crop=trunc(iw/2)*2:trunc(ih/2)*2" output.mp4
-            String Args = "-loop 1 -i " + QuoteArgument(PhotoInputFile) + " -i " + QuoteArgument(AudioInputFile) + " -c:v libx264 -tune stillimage -c:a aac -b:a 192k -pix_fmt yuv420p -shortest -vf \"crop=trunc(iw/2)*2:trunc(ih/2)*2\" " + QuoteArgument(OutputFile);
+            String Args = "-y -loop 1 -i " + QuoteArgument(PhotoInputFile) + " -i " + QuoteArgument(AudioInputFile) + " -c:v libx264 -tune stillimage -c:a aac -b:a 192k -pix_fmt yuv420p -shortest -vf \"crop=trunc(iw/2)*2:trunc(ih/2)*2\" " + QuoteArgument(OutputFile);
             // -loop 1 repeats the still image without end, so -shortest stops the video when the
             // audio ends. The crop trims width and height down to even numbers, which yuv420p
             // requires; for example 1001x751 becomes 1000x750.
             return Args;
         }
         /// <summary>
-        /// Runs the encoder synchronously on the calling thread. Success is judged only by whether
-        /// the output file exists afterwards.
+        /// Runs the encoder synchronously on the calling thread. Success needs a clean exit and the
+        /// output file afterwards.
         /// </summary>
         public bool MergeFiles()
         {
             DoMerge(null, null);
-            return File.Exists(OutputFile);
+            return _mergeSucceeded && File.Exists(OutputFile);
          }
 
         private void DoMerge(object sender, DoWorkEventArgs e)
         {
+            _mergeSucceeded = false;
            
 
             var ffInfo = new ProcessStartInfo(FFMpegEXEPath);
@@ -104,6 +106,7 @@ namespace TelmeTo
                     }
                     
                 }
+                _mergeSucceeded = ff.ExitCode == 0;
             }
         }
 

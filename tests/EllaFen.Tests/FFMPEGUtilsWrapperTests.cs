@@ -78,6 +78,16 @@ namespace EllaFen.Tests
         }
 
         [Fact]
+        public void PhotoAudioMerge_FailedMergeOverAnEarlierOutputIsReportedFailed()
+        {
+            string photo = Path.Combine(dir, "photo2.png"), output = Path.Combine(dir, "earlier.mp4");
+            Run("-f lavfi -i testsrc=size=64x48 -frames:v 1 \"" + photo + "\"");
+            File.WriteAllText(output, "earlier run");
+            var merge = new FFMPEGUtilsWrapper.PhotoAudioMerge(photo, Path.Combine(dir, "missing.wav"), output) { FFMpegEXEPath = FFMpeg };
+            Assert.False(merge.MergeFiles());
+        }
+
+        [Fact]
         public void ConvertWebPToPng_WritesPng()
         {
             string webp = Path.Combine(dir, "image.webp"), png = Path.Combine(dir, "image.png");
