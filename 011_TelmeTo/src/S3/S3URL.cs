@@ -155,7 +155,7 @@ namespace TelmeTo.S3
         public static string GetBucketNameFromURL(string strURL)
         {
             strURL = strURL.Substring(7); // cut off http://
-            int nPeriodOffset = strURL.IndexOf('.');
+            int nPeriodOffset = strURL.IndexOf("." + s3endpoint, StringComparison.Ordinal);
             return strURL.Substring(0, nPeriodOffset);
         }
         public static string GetKeyFromURL(string strURL)
