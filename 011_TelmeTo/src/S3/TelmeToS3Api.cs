@@ -113,7 +113,7 @@ namespace TelmeTo.S3
                 request.Prefix = prefix;
                 Response = s3Client.ListObjects(request);
             }
-            catch { }
+            catch { Response = null; }
         }
 
         private void bwUpload_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -121,6 +121,7 @@ namespace TelmeTo.S3
             ArrayList FileList = new ArrayList();
             // Reads the Response field written by CallListObjects on the worker thread. It holds
             // the result of the most recent listing.
+            if (Response != null)
             foreach (S3Object obj in Response.S3Objects)
             {
                 FileList.Add(obj.Key);
