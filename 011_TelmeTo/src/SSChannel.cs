@@ -586,9 +586,9 @@ namespace TelmeTo
                 // Union relies on the package type's equality, so the same package fetched twice
                 // can survive it. The group-by-ID step below collapses those, and entries already
                 // in this channel win over ones from currentChannel. If this channel has no
-                // packages yet, Union throws and the catch leaves Packages unchanged.
+                // packages yet, the incoming packages are taken on their own.
                 this.Packages =
-                    (from p in this.Packages.Union(currentChannel.Packages) as IEnumerable<ServiceReference.TelmeToPackage>
+                    (from p in (this.Packages ?? Enumerable.Empty<ServiceReference.TelmeToPackage>()).Union(currentChannel.Packages) as IEnumerable<ServiceReference.TelmeToPackage>
                         select p).ToArray();
                 if(this.Packages == null)
                 {
