@@ -782,10 +782,10 @@ namespace Calrorio
             }
             set
             {
-                // The setter toggles: it ignores the assigned value and flips the current state.
-                bool bApply = !Selected;
+                // The assigned value is stored as the state for this page.
+                bool bApply = value;
 
-                // With no Page, the toggle goes to _selected, which the getter never reads, so
+                // With no Page, the value goes to _selected, which the getter never reads, so
                 // Selected stays false.
                 if (Page == null)
                     _selected = bApply;

@@ -356,10 +356,9 @@ namespace TelmeTo
             set
             {
                 {
-                    // The assigned value is ignored: every set flips the current state for this
-                    // page, so setting true twice selects and then deselects.
-                    bool current = !Selected;
-                    // With no page the toggle lands in _selected, which the getter never reads, so
+                    // The assigned value is stored as the state for this page.
+                    bool current = value;
+                    // With no page the value lands in _selected, which the getter never reads, so
                     // Selected stays false.
                     if (Page == null)
                         _selected = current;
