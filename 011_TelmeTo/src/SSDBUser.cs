@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using static System.Net.Mime.MediaTypeNames;
 using System.IO;
+using System.Globalization;
 using TelmeTo.S3;
 using System.Net;
 
@@ -56,9 +57,10 @@ namespace TelmeTo
                 foreach (Amazon.SimpleDB.Model.Attribute att in item.Attributes) {
 
                     if (att.Name == "DateAdded") {
-                        // DateTime.Parse uses the current culture, so a date written under another
-                        // culture may fail to parse here.
-                        DateAdded = DateTime.Parse(att.Value);
+                        // Tries the current culture first, then the invariant culture. A date that
+                        // neither accepts leaves DateAdded at its default value.
+                        if (!DateTime.TryParse(att.Value, out DateAdded))
+                            DateTime.TryParse(att.Value, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateAdded);
                         LogEvent("Date Added:" + DateAdded.ToString());
                     }
                     else {
