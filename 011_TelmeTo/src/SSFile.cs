@@ -818,11 +818,11 @@ namespace TelmeTo
                 try
                 {
                     string strDownloadDestinationTmpPath = DownloadDestinationPath + "_tmp";
-                    // An existing temp file is taken to mean another download to the same path is
-                    // running or was left behind, so this one exits without downloading; a stale
-                    // temp file blocks all later downloads to that path until removed.
+                    // An existing temp file left behind by an earlier attempt is removed first; if
+                    // another download to the same path still holds it open, the delete throws and
+                    // this one ends without downloading.
                     if (System.IO.File.Exists(strDownloadDestinationTmpPath))
-                        return;
+                        System.IO.File.Delete(strDownloadDestinationTmpPath);
                     if (HTTPFile.Download(this.URL, strDownloadDestinationTmpPath, LogEvent))
                     {
                         //just in case a previous backup still exists
