@@ -37,8 +37,8 @@ namespace TelmeTo
                 if (System.IO.File.Exists(strXMLFilePath))
                 {
                     xmlDoc.Load(strXMLFilePath);
-                    // Skip the first child (e.g. the XML declaration) and clone the node after it.
-                    m_node = xmlDoc.FirstChild.NextSibling.Clone();
+                    // Clone the root element, whether or not an XML declaration precedes it.
+                    m_node = xmlDoc.DocumentElement.Clone();
                 }
                 else
                     m_node = xmlDoc.CreateElement("SSNode");
