@@ -1058,6 +1058,13 @@ namespace TelmeTo
                         SSPlayList playlist = SSPlayList.LoadPlaylistFromFile(this.DownloadDestinationPath + "playlist.xml");
                         if (playlist == null || !String.IsNullOrEmpty(playlist.Error))
                         {
+                            this.Synchronizing = false;
+                            this.ErrorMessage = "Failed to load playlist for package " + this.ID;
+                            this.ErrorState = true;
+                            if (this.PackageSyncComplete != null)
+                            {
+                                this.PackageSyncComplete(this);
+                            }
                             if (playlist == null)
                             {
                                 this.LogEvent("error in SSPlayList.LoadPlaylistFromFile: playlist is null");
@@ -2279,21 +2286,21 @@ namespace TelmeTo
             PackageXMLNode.InsertAfter(SourcePath, PackageXMLNode.FirstChild);
 
             XmlNode Subject = doc.CreateElement("Subject");
-            Subject.InnerXml = Package.Subject;
+            Subject.InnerText = Package.Subject;
             PackageXMLNode.InsertAfter(Subject, PackageXMLNode.FirstChild);
 
             XmlNode ThumbnailURL = doc.CreateElement("ThumbnailURL");
-            ThumbnailURL.InnerXml = Package.ThumbnailURL;
+            ThumbnailURL.InnerText = Package.ThumbnailURL;
             PackageXMLNode.InsertAfter(ThumbnailURL, PackageXMLNode.FirstChild);
 
             //insert our own name and email into package.. we need it when we write out received package XML
             XmlNode OwnerName = doc.CreateElement("OwnerName");
-            OwnerName.InnerXml = Package.OwnerName;
+            OwnerName.InnerText = Package.OwnerName;
             PackageXMLNode.InsertAfter(OwnerName, PackageXMLNode.FirstChild);
 
 
             XmlNode OwnerEmail = doc.CreateElement("OwnerEmail");
-            OwnerEmail.InnerXml = Package.OwnerEmail;
+            OwnerEmail.InnerText = Package.OwnerEmail;
             PackageXMLNode.InsertAfter(OwnerEmail, PackageXMLNode.FirstChild);
 
             return PackageXMLNode;
@@ -2376,7 +2383,7 @@ namespace TelmeTo
 
                     XmlNode URL = doc.CreateElement("URL");
                     String strURL = Reference.GetElementValue("URL");
-                    URL.InnerXml = strURL;
+                    URL.InnerText = strURL;
                     fileNode.InsertAfter(URL, fileNode.FirstChild);
 
 
@@ -2653,7 +2660,7 @@ namespace TelmeTo
             }
             // 2. write out recipients
             // RECIPIENTS 
-            if (Package.ThreadPackages != null)
+            if (Package.Recipients != null)
             {
                 XmlDocument doc = new XmlDocument();
 
@@ -2811,7 +2818,7 @@ namespace TelmeTo
         {
             double total = 0;
             double downloadedTotal = 0;
-            if (this.Files.Count > 1)
+            if (this.Files.Count > 0)
             {
                 foreach (SSFile file in this.Files)
                 {
