@@ -678,9 +678,9 @@ namespace TelmeTo
                 }
                 catch (Exception Ex)
                 {
-                    // Any failure while reading, including a malformed file, deletes the file and
-                    // returns an empty list, so the saved items are lost instead of the error
-                    // being raised.
+                    // Any failure while reading, including a malformed file, keeps the file beside
+                    // as .bad and returns an empty list.
+                    File.Copy(strXMLFilePath, strXMLFilePath + ".bad", true);
                     File.Delete(strXMLFilePath);
                     return new SSPackageList();
                 }
@@ -734,6 +734,7 @@ namespace TelmeTo
                 }
                 catch (Exception Ex)
                 {
+                    File.Copy(strXMLFilePath, strXMLFilePath + ".bad", true);
                     File.Delete(strXMLFilePath);
                     return new SSPackageList(strCurrentUserEmail, strLocalStoragePath, strRootContactsStoragePath, strRootImagePath);
                 }
@@ -750,7 +751,7 @@ namespace TelmeTo
 
         /// <summary>
         /// Writes under the same lock as the readers. FileMode.Create truncates the existing file,
-        /// so a failure mid-write leaves a partial file that the next read will delete. Exceptions
+        /// so a failure mid-write leaves a partial file that the next read keeps beside as .bad. Exceptions
         /// are rethrown; the only failure mode raised here is not getting the lock three times.
         /// </summary>
         private static void WritePackageListXML(SSPackageList packagelist, string strXMLFilePath)
@@ -857,6 +858,7 @@ namespace TelmeTo
             {
                 PackageListItems.Add(package);
             }
+            _packageItemsById = null;
             if (bSaveFile)
             {
                 SaveToXML();
@@ -911,6 +913,7 @@ namespace TelmeTo
                     PackageListItems.Add(item);
                     LogEvent("( add  ) PackageListUpdateOrAddPackage:" + package.ID + " " + package.Subject + " " + package.Flags + " " + package.LastUpdate.ToString("s"));
                 }
+                _packageItemsById = null;
                 if (bSaveFile)
                 {
                     this.SaveToXML();
@@ -985,9 +988,7 @@ namespace TelmeTo
         {
             LogEvent("UpdatePackages: " + user.EmailAddress);
             User = user;
-            // ToList throws when user.Packages is null, so the null check below never applies to
-            // that case.
-            List<ServiceReference.TelmeToPackage> packages = user.Packages.ToList();
+            List<ServiceReference.TelmeToPackage> packages = user.Packages?.ToList();
             int nNewItemCount = 0;
             if (packages == null)
             {
@@ -1059,23 +1060,23 @@ namespace TelmeTo
         }
 
         /// <summary>
-        /// The loop stops before index 0, so the first item is never matched and returns null. A
-        /// match at the last index returns item 0, and any other match returns the item before it.
+        /// Matches by ID and wraps the first item to the last; null when CurrentItem's ID is not in
+        /// the list.
         /// </summary>
         public SSPackageListItem GetPreviousPackageToPlayFromPackages(SSPackageListItem CurrentItem, List<SSPackageListItem> packages)
         {
-            for (int i = packages.Count() - 1; i > 0; i--)
+            for (int i = packages.Count() - 1; i >= 0; i--)
 
             {
                 if (packages[i].ID == CurrentItem.ID)
                 {
-                    if (i < packages.Count - 1)
+                    if (i > 0)
                     {
                         return packages[i - 1];
                     }
                     else
                     {
-                        return packages[0];
+                        return packages[packages.Count - 1];
                     }
 
                 }
@@ -1180,6 +1181,7 @@ namespace TelmeTo
         /// </summary>
         public bool AddItemToThreadsList(string strThread)
         {
+            if (strThread == null) return false;
             foreach (string str in ThreadsList)
             {
                 if (str == SSPackageList.MassageThreadString(strThread))
@@ -1282,6 +1284,7 @@ namespace TelmeTo
         public void RemoveItem(SSPackageListItem item)
         {
             PackageListItems.Remove(item);
+            _packageItemsById = null;
         }
 
         public SSPackageListItem GetPackageListItem(string uid)
@@ -1298,8 +1301,8 @@ namespace TelmeTo
         private Dictionary<string, SSPackageListItem> _packageItemsById;
 
         /// <summary>
-        /// Built lazily once and never refreshed, so items added through other methods are missing
-        /// from the index. The first item wins when IDs repeat.
+        /// Built lazily and rebuilt after the update and remove methods clear it. The first item
+        /// wins when IDs repeat.
         /// </summary>
         public void EnsurePackageIndex()
         {
@@ -1323,13 +1326,12 @@ namespace TelmeTo
         }
 
         /// <summary>
-        /// Unlike the batch method, this does not build the index from existing items first, so an
-        /// ID already in the list can be added again when the index is empty.
+        /// Like the batch method, this builds the index from existing items first, so an ID
+        /// already in the list is not added again.
         /// </summary>
         public void AddNewPackage(SSPackageListItem package)
         {
-            if (_packageItemsById == null)
-                _packageItemsById = new Dictionary<string, SSPackageListItem>();
+            EnsurePackageIndex();
             if (_packageItemsById.ContainsKey(package.ID)) return;
             _packageItemsById[package.ID] = package;
             PackageListItems.Add(package);
@@ -1356,7 +1358,9 @@ namespace TelmeTo
         public DateTime GetMostRecentPackageDate()
         {
             var recentpackage = PackageListItems.OrderByDescending(p => p.DateCreated).FirstOrDefault();
-            // Throws on an empty list, because FirstOrDefault returns null there.
+            // An empty list gives the default DateTime, as LatestItemUpdateTime does.
+            if (recentpackage == null)
+                return new DateTime();
             return recentpackage.DateCreated.ToUniversalTime(); ;
         }
 
@@ -1386,7 +1390,7 @@ namespace TelmeTo
             {
                 textSize = value;
                 // Needs to go through the package list and reset text size on each message too.
-                foreach (SSPackageListItem packagelistitem in CurrentPackageList)
+                foreach (SSPackageListItem packagelistitem in PackageListItems)
                 {
                     packagelistitem.TextSize = textSize;
                 }

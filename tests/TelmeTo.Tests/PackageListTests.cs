@@ -21,6 +21,7 @@ namespace TelmeTo.Tests
 
                 Assert.Empty(read.PackageListItems);
                 Assert.False(File.Exists(file));
+                Assert.Equal("<SSPackageList", File.ReadAllText(file + ".bad"));
             }
         }
 
