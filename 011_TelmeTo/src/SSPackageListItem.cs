@@ -96,7 +96,7 @@ namespace TelmeTo
 
         public void SetFlag(string strFlag, bool value)
         {
-            _LocalFlags.SetFlag(strFlag, value);
+            LocalFlags.SetFlag(strFlag, value);
             // After the local flag is written it is merged back into Flags, using LastUpdate, so
             // the bound Flags value shows the change.
             this.Flags = _LocalFlags.SyncFlags(this.Flags, this.LastUpdate);
@@ -118,7 +118,7 @@ namespace TelmeTo
 
         public bool GetFlag(string strFlagName)
         {
-            return _LocalFlags.GetFlag(strFlagName);
+            return LocalFlags.GetFlag(strFlagName);
         }
 
         private object lockobject = new object();
@@ -580,8 +580,8 @@ namespace TelmeTo
                 SSPackageListItem pli = new SSPackageListItem(new SSNode(nd));
                 pli.Recipients = Recipients;
                 // The thread file's path is used to mark the package that opened the thread. This
-                // is a substring test, so an empty PackageID would mark every item.
-                if (strThreadXMLFile.Contains(pli.PackageID))
+                // is a substring test; an item without a PackageID is not marked.
+                if (!string.IsNullOrEmpty(pli.PackageID) && strThreadXMLFile.Contains(pli.PackageID))
                     pli.Selected = true;
                 threadpackages.Add(pli);
 
@@ -1381,11 +1381,11 @@ namespace TelmeTo
 
                 // Unlike LastAccessTime, this list leaves out the last-viewed time. The prefix
                 // letters sort items that are downloaded and unviewed first, for example "AA",
-                // ahead of "BB". The date part uses the current culture's format, so it sorts as
-                // text, not in time order.
+                // ahead of "BB". The date part uses the sortable "s" format, so as text it sorts
+                // in time order.
                 List<DateTime> lstDates = new List<DateTime>() {completeTime, flaggedTime, approvedTime, queuedTime,fileLastAccessTime };
                 DateTime _latest = lstDates.Max();
-                return strOrder + _latest.ToString();
+                return strOrder + _latest.ToString("s");
 
                 
 
