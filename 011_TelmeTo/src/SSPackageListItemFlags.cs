@@ -307,10 +307,14 @@ namespace TelmeTo
 
 
 						//
-						//      if the string being sent in is empty, don't bother with anything else...
+						//      if the string being sent in is empty, treat it as having no flags set;
+						//              with no marks set here either, there is nothing to sync...
 						//
-						if (string.IsNullOrEmpty (strFlags))
-								return (string.Empty);
+						if (string.IsNullOrEmpty (strFlags)) {
+								if (!Viewed && !Archived && !Followup)
+										return (string.Empty);
+								strFlags = string.Empty;
+						}
 
 						// LastFlagUpdate gives default(DateTime) when neither the flag file nor
 						// its NOT file exists, so any real remote LastUpdate wins for a mark never
