@@ -19,9 +19,11 @@ namespace TelmeTo
         private const string BucketName = "telmeto";
         private const string FileName = "packageorder.xml";
         private static readonly object m_PushLock = new object();
-        // A second save while one is already uploading just overwrites the pending value
-        // instead of starting another thread, and the in-flight push loops once more at the end.
+        // A second save for the same channel while one is already uploading just overwrites the
+        // pending value (a pending order for another channel is queued first) instead of starting
+        // another thread, and the in-flight push loops once more at the end.
         private static bool m_PushInFlight = false;
+        private static readonly Queue<string[]> m_PendingQueue = new Queue<string[]>();
         private static string m_PendingXml = null;
         private static string m_PendingOwnerID = null;
         private static string m_PendingChannelName = null;
@@ -206,6 +208,10 @@ namespace TelmeTo
             {
                 // Serializing inside the lock fixes the ID list at call time, so later changes the
                 // caller makes to packageIDs are not uploaded.
+                if (m_PendingXml != null && (m_PendingOwnerID != ownerID || m_PendingChannelName != channelName))
+                {
+                    m_PendingQueue.Enqueue(new[] { m_PendingOwnerID, m_PendingChannelName, m_PendingXml });
+                }
                 m_PendingXml = Serialize(packageIDs);
                 m_PendingOwnerID = ownerID;
                 m_PendingChannelName = channelName;
@@ -239,17 +245,27 @@ namespace TelmeTo
                     // A null pending value means nothing was saved since the last upload, so the
                     // flag is cleared under the same lock. Otherwise a save arriving just then
                     // could see the flag set and be dropped.
-                    if (m_PendingXml == null)
+                    if (m_PendingXml == null && m_PendingQueue.Count == 0)
                     {
                         m_PushInFlight = false;
                         break;
                     }
-                    xml = m_PendingXml;
-                    pendingOwnerID = m_PendingOwnerID;
-                    pendingChannelName = m_PendingChannelName;
-                    // Clearing the pending value before uploading lets a save made during Put set
-                    // it again, so the loop runs once more with the newest order.
-                    m_PendingXml = null;
+                    if (m_PendingQueue.Count > 0)
+                    {
+                        string[] queued = m_PendingQueue.Dequeue();
+                        pendingOwnerID = queued[0];
+                        pendingChannelName = queued[1];
+                        xml = queued[2];
+                    }
+                    else
+                    {
+                        xml = m_PendingXml;
+                        pendingOwnerID = m_PendingOwnerID;
+                        pendingChannelName = m_PendingChannelName;
+                        // Clearing the pending value before uploading lets a save made during Put set
+                        // it again, so the loop runs once more with the newest order.
+                        m_PendingXml = null;
+                    }
                 }
                 string error = Put(pendingOwnerID, pendingChannelName, xml);
                 if (error != null)
