@@ -449,6 +449,8 @@ namespace TelmeTo
         bool CopyFile(string strSource, string strDestination)
         {
             LogEvent("Copying " + strSource + " to " + strDestination);
+            if (string.Equals(Path.GetFullPath(strSource), Path.GetFullPath(strDestination), StringComparison.OrdinalIgnoreCase))
+                return true;
             // Any existing destination is overwritten. The Normal attribute then clears ReadOnly
             // that File.Copy carried over from the source, so a later overwrite or
             // Directory.Delete of the package does not fail. The method never returns false;
@@ -549,7 +551,8 @@ namespace TelmeTo
                 try
                 {
                     // Delete first to avoid bug with playing back some of the old files
-                    if (Directory.Exists(PackageDirectory))
+                    if (Directory.Exists(PackageDirectory)
+                        && !PlayListItems.Any(i => !string.IsNullOrEmpty(i.FilePath) && IsInsidePackageDirectory(i.FilePath)))
                         Directory.Delete(PackageDirectory, true);
                 }
                 catch (Exception) { }

@@ -92,6 +92,22 @@ namespace TelmeTo.Tests
         }
 
         [Fact]
+        public void ConvertingKeepsItemsThatAreAlreadyInThePackage()
+        {
+            using (var dir = new TempDir())
+            {
+                // As a playlist loaded from its package folder: the item points into that folder.
+                var pl = new SSPlayList("p1", dir.Path, "u1", null, s => { });
+                File.WriteAllText(pl.PackageDirectory + "note.txt", "see you");
+                Assert.True(pl.AddItemToPlayList(new SSPlayListItem { Name = "note.txt", FilePath = pl.PackageDirectory + "note.txt" }));
+
+                Assert.True(pl.ConvertFiles(), pl.Error);
+
+                Assert.Equal("see you", File.ReadAllText(pl.PackageDirectory + "note.txt"));
+            }
+        }
+
+        [Fact]
         public void ReaderRejectsFileWithoutPlayListItemsRoot()
         {
             using (var dir = new TempDir())
