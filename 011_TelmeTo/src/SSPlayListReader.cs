@@ -211,9 +211,9 @@ namespace TelmeTo
                     if (item.Element("FileType") != null)
                         mediafile.FileType = item.Element("FileType").Value;
 
-                    // A thumbnail entry ends the loop with break, so no items after it are loaded.
+                    // A thumbnail entry is skipped with continue, so items after it are still loaded.
                     if (mediafile.FileName != null && (mediafile.FileName.EndsWith("_thumbnail.jpg"))) {
-                        break;
+                        continue;
                     }
                     else {
 
@@ -253,8 +253,8 @@ namespace TelmeTo
                     return Colors.Purple;
                 }
                 // Path.GetExtension returns "" for a name without an extension, which falls to
-                // default. A null FileName returns null, and ToLower then throws.
-                switch (Path.GetExtension(this.PlayListItems[0].FileName).ToLower()) {
+                // default. A null FileName returns null, which is treated as "" and also falls to default.
+                switch ((Path.GetExtension(this.PlayListItems[0].FileName) ?? "").ToLower()) {
                     case ".mp4":
                     case ".mpg":
                     case ".wmv":

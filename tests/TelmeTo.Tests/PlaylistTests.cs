@@ -92,6 +92,22 @@ namespace TelmeTo.Tests
         }
 
         [Fact]
+        public void ThumbnailListedFirstDoesNotHideTheItemsAfterIt()
+        {
+            using (var dir = new TempDir())
+            {
+                var pl = NewPlaylist(dir.Path);
+                pl.PlayListItems.Insert(0, new SSPlayListItem { Name = "clip.mp4_thumbnail.jpg", FilePath = dir.Path + "clip.mp4_thumbnail.jpg" });
+                Assert.True(pl.SavePlaylist());
+
+                var reader = ReadFromWeb(dir.Path + "\\playlist.xml");
+
+                Assert.Null(reader.Error);
+                Assert.Equal("http://files.example/u1/playlists/p1/clip.mp4", reader.PlayListItems.Single().URL);
+            }
+        }
+
+        [Fact]
         public void ConvertingKeepsItemsThatAreAlreadyInThePackage()
         {
             using (var dir = new TempDir())
