@@ -180,7 +180,7 @@ namespace TelmeTo
                 String strURL = playlistitem.URL;
                 this.YouTubePageURL = strURL;
                 if (YouTubeVideoID != null) {
-                    videoInfos = DownloadUrlResolver.GetDownloadUrls(strURL, true);
+                    videoInfos = DownloadUrlResolver.GetDownloadUrls(this.YouTubePageURL, true);
                     try {
                         try {
                             // First throws when nothing matches. The catch only logs, so
@@ -250,8 +250,7 @@ namespace TelmeTo
         }
 
         /// <summary>
-        /// On success URLResolved fires with true, and then with false as well, because the final
-        /// call is unconditional.
+        /// On success URLResolved fires with true only. On failure it fires with false.
         /// </summary>
         public void ResolveURL()
         {
@@ -259,9 +258,9 @@ namespace TelmeTo
              
                 videoInfos = DownloadUrlResolver.GetDownloadUrls(this.YouTubePageURL, true);
                
-                    // Without a 720p stream, First throws, so the 360p fallback below is reached
-                    // only through the exception path and never here.
-                    m_videoinfo = Enumerable.First(
+                    // Without a 720p stream, FirstOrDefault gives null and the 360p fallback below
+                    // is tried.
+                    m_videoinfo = Enumerable.FirstOrDefault(
                                     videoInfos,
                                     info => info.VideoType == VideoType.Mp4 && info.Resolution == 720);
                     if (m_videoinfo == null) { 
@@ -275,6 +274,7 @@ namespace TelmeTo
                     if (URLResolved != null) {
                         URLResolved(true);
                     }
+                    return;
             }
             catch (Exception e) {
                 if (e.Message.ToLower().Contains("no match")) {
@@ -630,11 +630,13 @@ namespace TelmeTo
         private void WriteOutCompletionFlag(string strErrorLogEntry = "")
         {
             //otherwise we have a minor bug where a thread can override it since the last progress changed object call
+            bool bLocked = false;
             try {
                 if (!Monitor.TryEnter(lockobj, 1000)) {
                     LogEvent("failed to lock completion file upon write");
                     return;
                 }
+                bLocked = true;
 
                 if (string.IsNullOrEmpty(strErrorLogEntry)) {
                     String strStatus = "Completed " + DateTime.Now.ToString();
@@ -649,11 +651,14 @@ namespace TelmeTo
                         WriteStringToFile(strStatus, ReasonForNotDownloadingFlagPath);
                     }
                 }
-                // When a write throws, the catch runs before this Exit, so the lock stays held and
-                // later calls time out after a second.
+                // When a write throws, the catch releases the lock instead of this Exit.
                 Monitor.Exit(lockobj);
+                bLocked = false;
             }
             catch (Exception ex) {
+                if (bLocked) {
+                    Monitor.Exit(lockobj);
+                }
                 LogEvent("error in WriteOutCompletionFlag:" + ex.Message);
             }
         }
