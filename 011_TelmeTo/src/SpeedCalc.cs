@@ -49,9 +49,9 @@ namespace TelmeTo
                     {
                         return 0;
                     }
-                    // Averages the stored deltas, then divides by five; deltas of 1000 and 2000
-                    // give 1500 / 5 = 300.
-                    return (nAverage / nCount) / nSecondsToAverage;
+                    // Sums the stored deltas, then divides by five; deltas of 1000 and 2000
+                    // give 3000 / 5 = 600.
+                    return nAverage / nSecondsToAverage;
                 }
                 catch
                 {
