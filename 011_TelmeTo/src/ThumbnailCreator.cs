@@ -6,6 +6,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 using Rectangle = System.Windows.Shapes.Rectangle;
 
 namespace TelmeTo
@@ -31,7 +32,7 @@ namespace TelmeTo
 
                 // Get Desired bitmap from Video
                 // Animation Thumbnail Image
-                System.Threading.Thread.Sleep(1000);
+                WaitWhilePumping(TimeSpan.FromSeconds(1));
                 int RenderWidth = 1028;           // just Initialize
                 int RenderHeight = 768;           // just Initialize
 
@@ -76,7 +77,7 @@ namespace TelmeTo
 
                 // Get Desired bitmap from Video
                 // Animation Thumbnail Image
-                System.Threading.Thread.Sleep(3000);
+                WaitWhilePumping(TimeSpan.FromSeconds(3));
                 int RenderWidth = 1028;           // just Initialize
                 int RenderHeight = 768;           // just Initialize
 
@@ -168,6 +169,16 @@ namespace TelmeTo
         }
         
        
+
+        private static void WaitWhilePumping(TimeSpan delay)
+        {
+            DispatcherFrame frame = new DispatcherFrame();
+            DispatcherTimer timer = new DispatcherTimer();
+            timer.Interval = delay;
+            timer.Tick += (s, e) => { timer.Stop(); frame.Continue = false; };
+            timer.Start();
+            Dispatcher.PushFrame(frame);
+        }
 
         /// <summary>
         /// quality is the JPEG encoder quality on the 0-100 scale.
