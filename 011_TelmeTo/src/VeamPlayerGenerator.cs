@@ -1057,7 +1057,7 @@ html[data-theme=""light""] { --bg-primary: #f0f1f6; --bg-header: linear-gradient
         root.style.setProperty('--link-color', rgba(c, 0.9));
     };
 
-    function esc(s) { var d = document.createElement('div'); d.textContent = s || ''; return d.innerHTML; }
+    function esc(s) { var d = document.createElement('div'); d.textContent = s || ''; return d.innerHTML.replace(/""/g, '&quot;'); }
 
     function hasPlayableItem() { return PlayerData.items.length > 0 && (PlayerData.items[0].type === 'video' || PlayerData.items[0].type === 'audio'); }
     function needsCoverPage() { return PlayerData.items.length > 1 || (PlayerData.items.length === 1 && hasPlayableItem()); }
@@ -1161,7 +1161,7 @@ html[data-theme=""light""] { --bg-primary: #f0f1f6; --bg-header: linear-gradient
                         VeamEngine.PanelManager.hideAll();
                     }
                     try { if (window.chrome && window.chrome.webview) window.chrome.webview.postMessage(JSON.stringify({ type: 'playlistEnd' })); } catch (ex) {}
-                    if (needsCoverPage()) { showEndingPage(); }
+                    showEndingPage();
                 });
             } else { setTimeout(wire, 50); }
         };
@@ -1344,7 +1344,7 @@ html[data-theme=""light""] { --bg-primary: #f0f1f6; --bg-header: linear-gradient
         _hide: function () { if (this._viewport) this._viewport.style.display = 'none'; var c = document.getElementById('cover-page'); if (c) c.style.display = ''; var i = document.getElementById('info-btn'); if (i) i.style.display = ''; }
     };
 
-    function esc(s) { var d = document.createElement('div'); d.textContent = s || ''; return d.innerHTML; }
+    function esc(s) { var d = document.createElement('div'); d.textContent = s || ''; return d.innerHTML.replace(/""/g, '&quot;'); }
     function formatBytes(b) { if (!b || isNaN(b)) return ''; b = parseInt(b,10); if (b < 1024) return b + ' B'; if (b < 1048576) return (b/1024).toFixed(1) + ' KB'; return (b/1048576).toFixed(1) + ' MB'; }
 
     // === Templates ===
