@@ -65,10 +65,12 @@ namespace Calrorio
                 this.Top = sl.Top;
             }));
 
-            // A caller-supplied prompt is sent as is; only when none is given is the page text
-            // wrapped into a default summary request.
+            // Caps the text at 15000 characters and marks the cut, before the default prompt is
+            // built from it.
             if (pageText != null && pageText.Length > 15000)
                 pageText = pageText.Substring(0, 15000) + "\n\n[Content truncated]";
+            // A caller-supplied prompt is sent as is; only when none is given is the page text
+            // wrapped into a default summary request.
             if (string.IsNullOrEmpty(prompt))
                 prompt = $"Summarize the following web page.\n\nTitle: {title}\nURL: {url}\n\nContent:\n{pageText}";
             // Not awaited: errors are shown inside RunAIAsync, so Show returns at once while the
@@ -91,11 +93,6 @@ namespace Calrorio
                     txtStatus.Text = "";
                     return;
                 }
-
-                // Caps the text at 15000 characters and marks the cut. This trims pageText only; the
-                // default prompt is built in RunOverWindow from text already capped the same way.
-                if (pageText.Length > 15000)
-                    pageText = pageText.Substring(0, 15000) + "\n\n[Content truncated]";
 
                 string apiUrl = App.AIApiUrl;
                 string apiKey = AppCredentials.OpenAIApiKey;

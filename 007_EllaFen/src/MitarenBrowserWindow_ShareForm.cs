@@ -433,6 +433,7 @@ namespace EllaFen
             if (!string.IsNullOrEmpty(videoId))
             {
                 SetYouTubeThumbnail(ShareFormThumbnailImage, videoId);
+                thumbnailUrl = $"https://i.ytimg.com/vi/{videoId}/maxresdefault.jpg";
             }
             else
             {
@@ -461,7 +462,7 @@ namespace EllaFen
             }
 
             if (pageData != null)
-                pageData.ThumbnailUrl = !string.IsNullOrEmpty(videoId) ? $"https://i.ytimg.com/vi/{videoId}/maxresdefault.jpg" : thumbnailUrl;
+                pageData.ThumbnailUrl = thumbnailUrl;
 
             // Reset link picker for the new URL
             ShareFormLinkPickerSection.Visibility = Visibility.Collapsed;

@@ -160,15 +160,7 @@ namespace EllaFen
                 var windowHandle = new System.Windows.Interop.WindowInteropHelper(window).Handle;
                 // The window's centre picks the monitor, so a window spanning two screens
                 // maximises onto the one holding more of its middle.
-                // The centre is turned into physical pixels for Screen, and the pixel working area
-                // back into device-independent units for the window.
-                var target = PresentationSource.FromVisual(window).CompositionTarget;
-                var center = target.TransformToDevice.Transform(new System.Windows.Point(window.Left + window.Width / 2, window.Top + window.Height / 2));
-                var windowCenter = new System.Drawing.Point((int)center.X, (int)center.Y);
-
-                var currentScreen = System.Windows.Forms.Screen.FromPoint(windowCenter);
-                var pixelArea = currentScreen.WorkingArea;
-                var workingArea = new Rect(target.TransformFromDevice.Transform(new System.Windows.Point(pixelArea.Left, pixelArea.Top)), target.TransformFromDevice.Transform(new System.Windows.Point(pixelArea.Right, pixelArea.Bottom)));
+                var workingArea = GetWorkingAreaAtCenter(window);
 
                 // The window is first set to Normal so the Left/Top/Width/Height assignments that
                 // follow apply to the normal bounds.
@@ -187,6 +179,20 @@ namespace EllaFen
             }
         }
 
+
+        /// <summary>
+        /// The working area of the monitor under the window's centre, in device-independent
+        /// units. The centre is turned into physical pixels for Screen, and the pixel working area
+        /// back into device-independent units for the window.
+        /// </summary>
+        private static Rect GetWorkingAreaAtCenter(System.Windows.Window window)
+        {
+            var target = PresentationSource.FromVisual(window).CompositionTarget;
+            var center = target.TransformToDevice.Transform(new System.Windows.Point(window.Left + window.Width / 2, window.Top + window.Height / 2));
+            var pixelArea = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point((int)center.X, (int)center.Y)).WorkingArea;
+            var fromDevice = target.TransformFromDevice;
+            return new Rect(fromDevice.Transform(new System.Windows.Point(pixelArea.Left, pixelArea.Top)), fromDevice.Transform(new System.Windows.Point(pixelArea.Right, pixelArea.Bottom)));
+        }
 
         private void RestoreWindow(System.Windows.Window window)
         {
@@ -338,13 +344,7 @@ namespace EllaFen
             try
             {
                 var window = WindowToSetStateOn;
-                var target = PresentationSource.FromVisual(window).CompositionTarget;
-                var center = target.TransformToDevice.Transform(new System.Windows.Point(window.Left + window.Width / 2, window.Top + window.Height / 2));
-                var windowCenter = new System.Drawing.Point((int)center.X, (int)center.Y);
-                var currentScreen = System.Windows.Forms.Screen.FromPoint(windowCenter);
-                var pixelArea = currentScreen.WorkingArea;
-                var fromDevice = target.TransformFromDevice;
-                var workingArea = new Rect(fromDevice.Transform(new System.Windows.Point(pixelArea.Left, pixelArea.Top)), fromDevice.Transform(new System.Windows.Point(pixelArea.Right, pixelArea.Bottom)));
+                var workingArea = GetWorkingAreaAtCenter(window);
 
                 // Store normal state before snapping
                 if (window.WindowState == System.Windows.WindowState.Normal)

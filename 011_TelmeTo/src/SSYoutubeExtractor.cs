@@ -651,15 +651,15 @@ namespace TelmeTo
                         WriteStringToFile(strStatus, ReasonForNotDownloadingFlagPath);
                     }
                 }
-                // When a write throws, the catch releases the lock instead of this Exit.
-                Monitor.Exit(lockobj);
-                bLocked = false;
             }
             catch (Exception ex) {
+                LogEvent("error in WriteOutCompletionFlag:" + ex.Message);
+            }
+            finally {
+                // Released here, so a write that throws does not leave the lock held.
                 if (bLocked) {
                     Monitor.Exit(lockobj);
                 }
-                LogEvent("error in WriteOutCompletionFlag:" + ex.Message);
             }
         }
     }

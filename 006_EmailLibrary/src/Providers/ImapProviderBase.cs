@@ -108,12 +108,7 @@ namespace EmailLibrary.Providers
             {
                 // A new client is created on every call. The old one is detached, disconnected
                 // and disposed first.
-                if (_imapClient != null)
-                {
-                    _imapClient.Disconnected -= OnImapDisconnected;
-                    try { if (_imapClient.IsConnected) await _imapClient.DisconnectAsync(true, cancellationToken); } catch { }
-                    _imapClient.Dispose();
-                }
+                await ReleaseImapClientAsync(cancellationToken);
                 _imapClient = new ImapClient();
                 _imapClient.Timeout = _config.TimeoutSeconds * 1000;
                 
@@ -146,6 +141,18 @@ namespace EmailLibrary.Providers
                 OnConnectionStateChanged(false, ex.Message);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Detaches, disconnects and disposes the current client, if any, before a new one
+        /// replaces it.
+        /// </summary>
+        protected async Task ReleaseImapClientAsync(CancellationToken cancellationToken)
+        {
+            if (_imapClient == null) return;
+            _imapClient.Disconnected -= OnImapDisconnected;
+            try { if (_imapClient.IsConnected) await _imapClient.DisconnectAsync(true, cancellationToken); } catch { }
+            _imapClient.Dispose();
         }
 
         protected void OnImapDisconnected(object sender, DisconnectedEventArgs e)

@@ -109,12 +109,7 @@ namespace EmailLibrary.Providers
             {
                 // A new client is built on every call. The old one is detached, disconnected
                 // and disposed first.
-                if (_imapClient != null)
-                {
-                    _imapClient.Disconnected -= OnImapDisconnected;
-                    try { if (_imapClient.IsConnected) await _imapClient.DisconnectAsync(true, cancellationToken); } catch { }
-                    _imapClient.Dispose();
-                }
+                await ReleaseImapClientAsync(cancellationToken);
                 _imapClient = new ImapClient();
                 // TimeoutSeconds is converted to the milliseconds MailKit expects, so 30 becomes
                 // 30000.
