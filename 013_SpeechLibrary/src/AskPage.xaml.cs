@@ -322,6 +322,7 @@ namespace SpeechLibrary
                     SetFaceForAction("speak");
                     Listener.Stop();
                     VoiceSelectionPanel.Visibility = Visibility.Visible;
+                    start = 0;
                     if (!string.IsNullOrEmpty(speechTextBox.Text))
                     {
                         _isSpeaking = true;
@@ -776,10 +777,13 @@ namespace SpeechLibrary
                     if(string.IsNullOrEmpty(s.Trim())) 
                         return;
 
-                    start = speechTextBox.Text.IndexOf(s,start);
-                    int end = start + s.Length;
-                    HighlightWord(start, s.Length);
-                    Listener_LogEvent("WordSpoken: " + s + " start: " + start.ToString() + " end: " + end.ToString());
+                    int found = speechTextBox.Text.IndexOf(s, start);
+                    if (found < 0)
+                        found = speechTextBox.Text.IndexOf(s);
+                    int end = found + s.Length;
+                    HighlightWord(found, s.Length);
+                    start = found < 0 ? 0 : end;
+                    Listener_LogEvent("WordSpoken: " + s + " start: " + found.ToString() + " end: " + end.ToString());
 
                 }
                 catch (Exception e)

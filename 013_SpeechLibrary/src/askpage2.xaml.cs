@@ -321,6 +321,7 @@ namespace SpeechLibrary
 
                     SetFaceForAction("speak");
                     Listener.Stop();
+                    start = 0;
 
                     Speak(speechTextBox.Text);
                     return;
@@ -625,14 +626,16 @@ namespace SpeechLibrary
                     if (string.IsNullOrEmpty(s.Trim()))
                         return;
 
-                    // start carries over between calls so the search continues from the last
-                    // match. When a search fails, start becomes -1, and the next IndexOf throws;
-                    // the catch then resets the search to the beginning.
-                    start = speechTextBox.Text.IndexOf(s, start);
-                    int end = start + s.Length;
+                    // start carries over between calls so the search continues after the last
+                    // match. When a search fails, it is tried again from the beginning.
+                    int found = speechTextBox.Text.IndexOf(s, start);
+                    if (found < 0)
+                        found = speechTextBox.Text.IndexOf(s);
+                    int end = found + s.Length;
                     // convert to snippets
-                    HighlightWord(start, s.Length);
-                    Listener_LogEvent("WordSpoken: " + s + " start: " + start + " end: " + end);
+                    HighlightWord(found, s.Length);
+                    start = found < 0 ? 0 : end;
+                    Listener_LogEvent("WordSpoken: " + s + " start: " + found + " end: " + end);
                 }catch(Exception)
                 {
                     // reset
