@@ -142,9 +142,9 @@ namespace SpeechLibrary
                 var fadeOut = new DoubleAnimation(1, 0, duration);
                 fadeOut.Completed += (s, e) =>
                 {
-                    // Opacity is set back to 1 here, but the fade-out still holds its final value
-                    // of 0. That held value stays in force until another BeginAnimation replaces
-                    // it on this face.
+                    // The fade-out is removed first so its held final value of 0 no longer
+                    // overrides the local opacity of 1 set here.
+                    oldFace.BeginAnimation(OpacityProperty, null);
                     oldFace.Visibility = Visibility.Collapsed;
                     oldFace.Opacity = 1.0;
                 };
