@@ -373,20 +373,20 @@ namespace SpeechLibrary
 		private void StopListening()
 		{
 			SetMode(Mode.Disconnecting);
-			// The field starts as null, so before the first start this does nothing. TrySetResult
+			// The fields start as null, so before the first start this does nothing. TrySetResult
 			// tolerates a source that session events have already completed.
-			if (stopBaseRecognitionTaskCompletionSource != null) // if we started a session
+			if (stopBaseRecognitionTaskCompletionSource != null || stopCustomRecognitionTaskCompletionSource != null) // if we started a session
 			{
 				// Signal to tasks that we want to stop continuous recognition startListening and wait for final result
 				// Multiple threads can potentially set the result, so attempt to set without
 				// causing an exception if already set.
 				if (UseBaseModel || UseBaseAndCustomModels)
 				{
-					stopBaseRecognitionTaskCompletionSource.TrySetResult(0);
+					stopBaseRecognitionTaskCompletionSource?.TrySetResult(0);
 				}
 				if (UseCustomModel || UseBaseAndCustomModels)
 				{
-					stopCustomRecognitionTaskCompletionSource.TrySetResult(0);
+					stopCustomRecognitionTaskCompletionSource?.TrySetResult(0);
 				}
 			}
 		}
