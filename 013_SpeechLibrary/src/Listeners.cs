@@ -62,8 +62,12 @@ namespace SpeechLibrary
                 // outlives the block and is disposed in StopListeningAsync.
                 using (var audioConfig = AudioConfig.FromDefaultMicrophoneInput())
                 {
-                    // Calling this method twice replaces the recognizer without stopping or
-                    // disposing the earlier one, and the earlier one keeps its handlers.
+                    // Calling this method twice stops and disposes the earlier recognizer before
+                    // replacing it.
+                    if (recognizer != null)
+                    {
+                        await StopListeningAsync();
+                    }
                     recognizer = new SpeechRecognizer(speechConfig, audioConfig);
 
                     // Set up grammar with priority on brand name variations
@@ -296,6 +300,7 @@ namespace SpeechLibrary
     public class KeywordListener
     {
         private AzureSpeechListener azureSpeechListener; // Only using Azure Speech Services
+        private Task azureOperation = Task.CompletedTask;
         private bool isListening = false;
         private string[] currentKeywords;
         public event EventHandler<string> KeywordRecognized;
@@ -391,9 +396,11 @@ namespace SpeechLibrary
                 }
 
                 // Start Azure Speech Services
-                _ = Task.Run(async () => {
+                var previousOperation = azureOperation;
+                azureOperation = Task.Run(async () => {
                     try
                     {
+                        await previousOperation;
                         LogDebug("Initializing Azure Speech Services...");
                         var success = await azureSpeechListener.StartListeningAsync(keywords);
                         if (success)
@@ -461,14 +468,19 @@ namespace SpeechLibrary
             LogDebug("StopListening called");
             try
             {
-                // The inner IsListening flag is set only after the asynchronous start completes. A
-                // stop issued before that point skips the inner listener.
-                if (azureSpeechListener != null && azureSpeechListener.IsListening)
+                // The stop is queued behind any pending start, so a start still in progress is
+                // stopped once it completes.
+                if (azureSpeechListener != null)
                 {
                     LogDebug("Stopping Azure Speech listener...");
-                    // The stop is not awaited, so a StartListening call that follows right away
-                    // can start again before this stop has finished.
-                    _ = Task.Run(async () => await azureSpeechListener.StopListeningAsync());
+                    // The stop is not awaited, but a StartListening call that follows right away
+                    // runs only after this stop has finished.
+                    var previousOperation = azureOperation;
+                    azureOperation = Task.Run(async () => {
+                        await previousOperation;
+                        await azureSpeechListener.StopListeningAsync();
+                        isListening = false;
+                    });
                 }
 
                 // This flag is cleared immediately, before the background stop completes.

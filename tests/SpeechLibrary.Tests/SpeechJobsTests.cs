@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.CognitiveServices.Speech;
 using SpeechLibrary;
@@ -63,6 +64,28 @@ namespace SpeechLibrary.Tests
             await listener.StopListeningAsync();
 
             Assert.Equal(0, events);
+        }
+
+        [Fact]
+        public void KeywordListener_StopRightAfterStart_StopsOnceStartCompletes()
+        {
+            var listener = new KeywordListener();
+            listener.SetAzureCredentials("0123456789abcdef0123456789abcdef", "eastus");
+            var stopCalled = new ManualResetEventSlim();
+            var innerStopped = new ManualResetEventSlim();
+            listener.DebugMessage += (s, m) =>
+            {
+                // Hold the start back until the stop is issued, as a real connection takes a while.
+                if (m.EndsWith("Initializing Azure Speech Services...")) stopCalled.Wait(5000);
+                if (m.EndsWith("Azure Speech recognition stopped successfully")) innerStopped.Set();
+            };
+
+            listener.StartListening(new[] { "Mitaren" });
+            listener.StopListening();
+            stopCalled.Set();
+
+            Assert.True(innerStopped.Wait(5000));
+            Assert.True(SpinWait.SpinUntil(() => !listener.IsListening, 5000));
         }
 
         [Fact]
