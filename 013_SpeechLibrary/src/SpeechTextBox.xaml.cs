@@ -624,6 +624,8 @@ namespace SpeechLibrary
 
                 DoubleAnimation da = new DoubleAnimation(ExpandedHeight, EditorHeight, new Duration(new TimeSpan(0, 0, 0, 0, 500)));
                 da.Completed += Da_Completed;
+                da.FillBehavior = FillBehavior.Stop;
+                Editor.BeginAnimation(HeightProperty, da);
 
                 //toggle editor and panel positions
 
@@ -636,6 +638,7 @@ namespace SpeechLibrary
 
         private void Da_Completed(object sender, EventArgs e)
         {
+            if (DoneButton.Visibility == Visibility.Visible) return; // editor reopened during the animation
             Editor.Visibility = Visibility.Hidden;
         }
 
