@@ -161,10 +161,15 @@ namespace SpeechLibrary
 
         /// <summary>
         /// LostFocus bubbles, so this also runs when focus moves between children inside this
-        /// control, not only when it leaves the control.
+        /// control, so it returns while keyboard focus is still inside.
         /// </summary>
         private void UserControl_LostFocus(object sender, RoutedEventArgs e)
         {
+            if (IsKeyboardFocusWithin)
+            {
+                return;
+            }
+
             TextFragment? fragment = GetTextFragment();
             if (fragment != null)
             {
