@@ -141,6 +141,9 @@ namespace SpeechLibrary
                 // registration.
                 if (_liveInstance == this)
                     _liveInstance = null;
+                Listener.OnLogEvent -= Listener_LogEvent;
+                Listener.ModeChanged -= Listener_ModeChanged;
+                Listener.CurrentTextChanged -= Listener_CurrentTextChanged;
             };
 
       
