@@ -768,6 +768,19 @@ namespace SpeechLibrary
             speechTextBox.SelectionLength = length;
         }
 
+        /// <summary>
+        /// Finds the spoken word after the last match, or from the beginning when it is not found
+        /// there, and moves start past it; start goes back to 0 when the word is not in the text.
+        /// </summary>
+        internal static int FindSpokenWord(string text, string word, ref int start)
+        {
+            int found = text.IndexOf(word, start);
+            if (found < 0)
+                found = text.IndexOf(word);
+            start = found < 0 ? 0 : found + word.Length;
+            return found;
+        }
+
         public void WordSpoken(string s)
         {
             Dispatcher.BeginInvoke(() =>
@@ -777,12 +790,9 @@ namespace SpeechLibrary
                     if(string.IsNullOrEmpty(s.Trim())) 
                         return;
 
-                    int found = speechTextBox.Text.IndexOf(s, start);
-                    if (found < 0)
-                        found = speechTextBox.Text.IndexOf(s);
+                    int found = FindSpokenWord(speechTextBox.Text, s, ref start);
                     int end = found + s.Length;
                     HighlightWord(found, s.Length);
-                    start = found < 0 ? 0 : end;
                     Listener_LogEvent("WordSpoken: " + s + " start: " + found.ToString() + " end: " + end.ToString());
 
                 }

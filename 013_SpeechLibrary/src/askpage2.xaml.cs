@@ -630,14 +630,11 @@ namespace SpeechLibrary
                         return;
 
                     // start carries over between calls so the search continues after the last
-                    // match. When a search fails, it is tried again from the beginning.
-                    int found = speechTextBox.Text.IndexOf(s, start);
-                    if (found < 0)
-                        found = speechTextBox.Text.IndexOf(s);
+                    // match.
+                    int found = AskPage.FindSpokenWord(speechTextBox.Text, s, ref start);
                     int end = found + s.Length;
                     // convert to snippets
                     HighlightWord(found, s.Length);
-                    start = found < 0 ? 0 : end;
                     Listener_LogEvent("WordSpoken: " + s + " start: " + found + " end: " + end);
                 }catch(Exception)
                 {
