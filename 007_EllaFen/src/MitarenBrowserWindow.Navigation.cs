@@ -867,7 +867,7 @@ h1 {{ font-size: 28px; font-weight: 600; margin-bottom: 8px; color: {theme.Headi
             }
         }
 
-#if USES_OTHER_PRODUCT // repeat of RunCommand in MitarenBrowserWindow.3.cs (the fuller one); it uses another product's types, so it stays out of the build
+#if USES_OTHER_PRODUCT // repeat of RunCommand in MitarenBrowserWindow.Commands.cs (the fuller one); it uses another product's types, so it stays out of the build
         public async void RunCommand(string command, object param = null)
         {
             MitarenLogger.LogEvent($"[Browser][Nav] RunCommand — command='{command}', param='{param}', thread={System.Threading.Thread.CurrentThread.ManagedThreadId}");
