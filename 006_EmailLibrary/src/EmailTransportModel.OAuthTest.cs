@@ -64,25 +64,25 @@ namespace EmailLibrary
                     await _oauthImapClient.ConnectAsync(ServerDomain, 993, SecureSocketOptions.SslOnConnect);
                     EmailMasterPage.LogEvent($"TestOauthImapClient: Connected successfully to {ServerDomain}");
                 }
-                catch (ImapCommandException x)
+                catch (ImapCommandException ex)
                 {
-                    FireLogEvent($"Error trying to connect: {x.Message}");
-                    EmailMasterPage.LogEvent($"TestOauthImapClient: IMAP command error connecting to {ServerDomain}: {x.Message}");
-                    EmailMasterPage.LastOAuthError = $"IMAP Command Error: {x.Message}";
-                    if (x.InnerException != null)
+                    FireLogEvent($"Error trying to connect: {ex.Message}");
+                    EmailMasterPage.LogEvent($"TestOauthImapClient: IMAP command error connecting to {ServerDomain}: {ex.Message}");
+                    EmailMasterPage.LastOAuthError = $"IMAP Command Error: {ex.Message}";
+                    if (ex.InnerException != null)
                     {
-                        EmailMasterPage.LastOAuthError += $"\n\nDetails: {x.InnerException.Message}";
+                        EmailMasterPage.LastOAuthError += $"\n\nDetails: {ex.InnerException.Message}";
                     }
                     return null;
                 }
-                catch (ImapProtocolException x2)
+                catch (ImapProtocolException ex)
                 {
-                    FireLogEvent($"Protocol error while trying to connect:{x2.Message}");
-                    EmailMasterPage.LogEvent($"TestOauthImapClient: IMAP protocol error connecting to {ServerDomain}: {x2.Message}");
-                    EmailMasterPage.LastOAuthError = $"IMAP Protocol Error: {x2.Message}";
-                    if (x2.InnerException != null)
+                    FireLogEvent($"Protocol error while trying to connect:{ex.Message}");
+                    EmailMasterPage.LogEvent($"TestOauthImapClient: IMAP protocol error connecting to {ServerDomain}: {ex.Message}");
+                    EmailMasterPage.LastOAuthError = $"IMAP Protocol Error: {ex.Message}";
+                    if (ex.InnerException != null)
                     {
-                        EmailMasterPage.LastOAuthError += $"\n\nDetails: {x2.InnerException.Message}";
+                        EmailMasterPage.LastOAuthError += $"\n\nDetails: {ex.InnerException.Message}";
                     }
                     return null;
                 }
@@ -268,27 +268,27 @@ namespace EmailLibrary
                         }
                     }
                 }
-                catch (AuthenticationException ex3)
+                catch (AuthenticationException ex)
                 {
                     // This runs for every provider, including the password branch, where Token
                     // keeps whatever value it already held. The save happens before the prompt
                     // below, so a retry starts from the stored state.
                     account.Credentials.Token = Token;
                     account.Credentials.Save();
-                    FireLogEvent("OAuth failure. " + ex3.Message);
+                    FireLogEvent("OAuth failure. " + ex.Message);
                     FireLogEvent("Is your username correct?  " + UserName);
 
                     // Enhanced error logging for authentication failures
-                    EmailMasterPage.LogEvent($"TestOauthImapClient: Authentication failed for {UserName}: {ex3.Message}");
-                    if (ex3.InnerException != null)
+                    EmailMasterPage.LogEvent($"TestOauthImapClient: Authentication failed for {UserName}: {ex.Message}");
+                    if (ex.InnerException != null)
                     {
-                        EmailMasterPage.LogEvent($"TestOauthImapClient: Inner exception: {ex3.InnerException.Message}");
-                        if (ex3.InnerException.InnerException != null)
+                        EmailMasterPage.LogEvent($"TestOauthImapClient: Inner exception: {ex.InnerException.Message}");
+                        if (ex.InnerException.InnerException != null)
                         {
-                            EmailMasterPage.LogEvent($"TestOauthImapClient: Inner inner exception: {ex3.InnerException.InnerException.Message}");
+                            EmailMasterPage.LogEvent($"TestOauthImapClient: Inner inner exception: {ex.InnerException.InnerException.Message}");
                         }
                     }
-                    EmailMasterPage.LogEvent($"TestOauthImapClient: Stack trace: {ex3.StackTrace}");
+                    EmailMasterPage.LogEvent($"TestOauthImapClient: Stack trace: {ex.StackTrace}");
 
                     // For Microsoft/Outlook: if auth fails and username is a non-Microsoft email (custom domain),
                     // prompt user for their associated Microsoft account email
@@ -365,59 +365,59 @@ namespace EmailLibrary
 
                     // The user-facing text adds only one level of inner exception. Deeper causes
                     // appear only in the log above.
-                    EmailMasterPage.LastOAuthError = $"Authentication Failed: {ex3.Message}";
-                    if (ex3.InnerException != null)
+                    EmailMasterPage.LastOAuthError = $"Authentication Failed: {ex.Message}";
+                    if (ex.InnerException != null)
                     {
-                        EmailMasterPage.LastOAuthError += $"\n\nDetails: {ex3.InnerException.Message}";
+                        EmailMasterPage.LastOAuthError += $"\n\nDetails: {ex.InnerException.Message}";
                     }
                     return null;
                 }
-                catch (ImapCommandException x3)
+                catch (ImapCommandException ex)
                 {
-                    FireLogEvent($"Error trying to authenticate: {x3.Message}");
-                    FireLogEvent($"StatusText: {x3.Message}");
-                    EmailMasterPage.LogEvent($"TestOauthImapClient: IMAP command error during authentication for {UserName}: {x3.Message}");
-                    if (x3.InnerException != null)
+                    FireLogEvent($"Error trying to authenticate: {ex.Message}");
+                    FireLogEvent($"StatusText: {ex.Message}");
+                    EmailMasterPage.LogEvent($"TestOauthImapClient: IMAP command error during authentication for {UserName}: {ex.Message}");
+                    if (ex.InnerException != null)
                     {
-                        EmailMasterPage.LogEvent($"TestOauthImapClient: Inner exception: {x3.InnerException.Message}");
+                        EmailMasterPage.LogEvent($"TestOauthImapClient: Inner exception: {ex.InnerException.Message}");
                     }
-                    EmailMasterPage.LogEvent($"TestOauthImapClient: Stack trace: {x3.StackTrace}");
-                    EmailMasterPage.LastOAuthError = $"IMAP Command Error During Authentication: {x3.Message}";
-                    if (x3.InnerException != null)
+                    EmailMasterPage.LogEvent($"TestOauthImapClient: Stack trace: {ex.StackTrace}");
+                    EmailMasterPage.LastOAuthError = $"IMAP Command Error During Authentication: {ex.Message}";
+                    if (ex.InnerException != null)
                     {
-                        EmailMasterPage.LastOAuthError += $"\n\nDetails: {x3.InnerException.Message}";
+                        EmailMasterPage.LastOAuthError += $"\n\nDetails: {ex.InnerException.Message}";
                     }
                     return null;
                 }
-                catch (ImapProtocolException x4)
+                catch (ImapProtocolException ex)
                 {
-                    FireLogEvent($"Protocol error while trying to authenticate: {x4.Message}");
-                    EmailMasterPage.LogEvent($"TestOauthImapClient: IMAP protocol error during authentication for {UserName}: {x4.Message}");
-                    if (x4.InnerException != null)
+                    FireLogEvent($"Protocol error while trying to authenticate: {ex.Message}");
+                    EmailMasterPage.LogEvent($"TestOauthImapClient: IMAP protocol error during authentication for {UserName}: {ex.Message}");
+                    if (ex.InnerException != null)
                     {
-                        EmailMasterPage.LogEvent($"TestOauthImapClient: Inner exception: {x4.InnerException.Message}");
+                        EmailMasterPage.LogEvent($"TestOauthImapClient: Inner exception: {ex.InnerException.Message}");
                     }
-                    EmailMasterPage.LogEvent($"TestOauthImapClient: Stack trace: {x4.StackTrace}");
-                    EmailMasterPage.LastOAuthError = $"IMAP Protocol Error During Authentication: {x4.Message}";
-                    if (x4.InnerException != null)
+                    EmailMasterPage.LogEvent($"TestOauthImapClient: Stack trace: {ex.StackTrace}");
+                    EmailMasterPage.LastOAuthError = $"IMAP Protocol Error During Authentication: {ex.Message}";
+                    if (ex.InnerException != null)
                     {
-                        EmailMasterPage.LastOAuthError += $"\n\nDetails: {x4.InnerException.Message}";
+                        EmailMasterPage.LastOAuthError += $"\n\nDetails: {ex.InnerException.Message}";
                     }
                     return null;
                 }
-                catch (Exception ex5)
+                catch (Exception ex)
                 {
-                    FireLogEvent($"General Exception while trying to authenticate: {ex5.Message}");
-                    EmailMasterPage.LogEvent($"TestOauthImapClient: General exception during authentication for {UserName}: {ex5.Message}");
-                    if (ex5.InnerException != null)
+                    FireLogEvent($"General Exception while trying to authenticate: {ex.Message}");
+                    EmailMasterPage.LogEvent($"TestOauthImapClient: General exception during authentication for {UserName}: {ex.Message}");
+                    if (ex.InnerException != null)
                     {
-                        EmailMasterPage.LogEvent($"TestOauthImapClient: Inner exception: {ex5.InnerException.Message}");
+                        EmailMasterPage.LogEvent($"TestOauthImapClient: Inner exception: {ex.InnerException.Message}");
                     }
-                    EmailMasterPage.LogEvent($"TestOauthImapClient: Stack trace: {ex5.StackTrace}");
-                    EmailMasterPage.LastOAuthError = $"Authentication Error: {ex5.Message}";
-                    if (ex5.InnerException != null)
+                    EmailMasterPage.LogEvent($"TestOauthImapClient: Stack trace: {ex.StackTrace}");
+                    EmailMasterPage.LastOAuthError = $"Authentication Error: {ex.Message}";
+                    if (ex.InnerException != null)
                     {
-                        EmailMasterPage.LastOAuthError += $"\n\nDetails: {ex5.InnerException.Message}";
+                        EmailMasterPage.LastOAuthError += $"\n\nDetails: {ex.InnerException.Message}";
                     }
                     return null;
                 }
