@@ -110,8 +110,8 @@ namespace EmailLibrary
                             // below.
                             Token = await GmailToken.GetAccessTokenAsync(UserName);
                             FireLogEvent($"OAuth token retrieved: {(!string.IsNullOrEmpty(Token) ? "SUCCESS" : "FAILED")}");
-                            SaslMechanismOAuth2 saslMechanism2 = new SaslMechanismOAuth2(UserName, Token);
-                            await _oauthImapClient.AuthenticateAsync(saslMechanism2);
+                            SaslMechanismOAuth2 saslMechanism = new SaslMechanismOAuth2(UserName, Token);
+                            await _oauthImapClient.AuthenticateAsync(saslMechanism);
                             account.Email = UserName;
                             account.Token = Token;
                             account.Credentials.UserName = UserName;
@@ -220,8 +220,8 @@ namespace EmailLibrary
                                 try
                                 {
                                     EmailMasterPage.LogEvent($"TestOauthImapClient: Trying SASL auth with email={emailToTry}");
-                                    SaslMechanismOAuth2 saslMechanism3 = new SaslMechanismOAuth2(emailToTry, Token);
-                                    await _oauthImapClient.AuthenticateAsync(saslMechanism3);
+                                    SaslMechanismOAuth2 saslMechanism = new SaslMechanismOAuth2(emailToTry, Token);
+                                    await _oauthImapClient.AuthenticateAsync(saslMechanism);
                                     EmailMasterPage.LogEvent($"TestOauthImapClient: ✓ IMAP authentication successful with {emailToTry}");
                                     authSuccess = true;
                                     // Notify admin about successful email login
