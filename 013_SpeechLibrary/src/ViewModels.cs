@@ -83,15 +83,13 @@ namespace SpeechLibrary
                 // Takes the last two characters of the locale, so "en-US" gives "US"; this code
                 // names the country and the flag file, and a locale shorter than two characters
                 // throws.
-                string language = voiceInfo.Locale.Substring(voiceInfo.Locale.Length - 2);
-                return language;
+                return voiceInfo.Locale.Substring(voiceInfo.Locale.Length - 2);
             }
         }
         public string Flag {
             get {
                 // With FlagPath "flags", a locale of "en-GB" gives "flags\GB.png".
-                string path = Path.Combine( FlagPath, Language + ".png");
-                return path;
+                return Path.Combine( FlagPath, Language + ".png");
             }
         }
         public string Locale {
