@@ -295,9 +295,9 @@ namespace SpeechLibrary
             }));
         }
 
-        private void LogEntry(string v, string strEvent)
+        private void LogEntry(string source, string strEvent)
         {
-            string newEntry = v + " : " + strEvent;
+            string newEntry = source + " : " + strEvent;
 
             Dispatcher.Invoke(new Action(() =>
             {
@@ -610,9 +610,9 @@ namespace SpeechLibrary
             Console.Beep();
         }
 
-        private void ShowEditor(bool v = true)
+        private void ShowEditor(bool show = true)
         {
-            if (v)
+            if (show)
             {
                 Editor.Visibility = Visibility.Visible;
 
