@@ -786,13 +786,13 @@ namespace EmailLibrary
 
         //================================================================
 
-        public void ShowLoader(bool b)
+        public void ShowLoader(bool show)
         {
-            EmailMasterPage.LogEvent($"ShowLoader: Called with b={b}, Buttons.Visibility={Buttons.Visibility}");
+            EmailMasterPage.LogEvent($"ShowLoader: Called with show={show}, Buttons.Visibility={Buttons.Visibility}");
 
             // Showing the loader also restarts the envelope animation. A new storyboard is begun
             // on each call.
-            if (b)
+            if (show)
             {
                 Loader.Visibility = Visibility.Visible;
                 // Also show the envelope placeholder
