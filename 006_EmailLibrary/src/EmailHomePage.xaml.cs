@@ -2397,11 +2397,10 @@ namespace EmailLibrary
                     return result.OrderByDescending(a => a.FilteredEmailCount).ToList();
                 });
 
-                var filteredAccounts2 = filteredAccounts;
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     if (FilteredAccountsList != null)
-                        FilteredAccountsList.ItemsSource = filteredAccounts2;
+                        FilteredAccountsList.ItemsSource = filteredAccounts;
                 }), System.Windows.Threading.DispatcherPriority.Normal);
             }
             catch (Exception ex)
