@@ -2121,28 +2121,24 @@ namespace EmailLibrary
                 var filteredContacts = result.Item1;
                 int totalContactCount = result.Item2;
 
-                // Capture for lambda closure
-                ObservableCollection<EmailContact>? capturedFiltered = filteredContacts;
-                int capturedTotal = totalContactCount;
-
                 // UI updates are queued back to the dispatcher, because the code after the
                 // Task.Run is not relied on to resume on the UI thread.
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     // Update UI on main thread
-                    RecentContactsList.ItemsSource = capturedFiltered;
+                    RecentContactsList.ItemsSource = filteredContacts;
 
                     // The manager's RecentContacts collection is emptied and refilled with the
                     // filtered set. This keeps bindings to it, such as the count and description
                     // properties raised below, consistent with the list shown.
                     var recentSnapshot = ContactsManager.RecentContacts;
-                    if (!ReferenceEquals(recentSnapshot, capturedFiltered))
+                    if (!ReferenceEquals(recentSnapshot, filteredContacts))
                         recentSnapshot.Clear();
-                    if (capturedFiltered != null && !ReferenceEquals(recentSnapshot, capturedFiltered))
+                    if (filteredContacts != null && !ReferenceEquals(recentSnapshot, filteredContacts))
                     {
-                        foreach (var c in capturedFiltered) recentSnapshot.Add(c);
+                        foreach (var c in filteredContacts) recentSnapshot.Add(c);
                     }
-                    int filteredCount = capturedFiltered?.Count ?? 0;
+                    int filteredCount = filteredContacts?.Count ?? 0;
 
 
                     // Update total count display
@@ -2151,9 +2147,9 @@ namespace EmailLibrary
                         // The total is shown only when filtering hid something. For example, 50
                         // loaded and 12 shown gives "of 50 total"; if all 50 are shown, the text
                         // is cleared.
-                        if (capturedTotal > filteredCount)
+                        if (totalContactCount > filteredCount)
                         {
-                            txtTotalContactCount.Text = $"of {capturedTotal} total";
+                            txtTotalContactCount.Text = $"of {totalContactCount} total";
                         }
                         else
                         {
@@ -2162,7 +2158,7 @@ namespace EmailLibrary
                     }
 
                     // Check if we got results
-                    bool hasResults = capturedFiltered != null && capturedFiltered.Count > 0;
+                    bool hasResults = filteredContacts != null && filteredContacts.Count > 0;
 
                     if (hasResults)
                     {
@@ -2178,7 +2174,7 @@ namespace EmailLibrary
                         // Stop any slow retry timer
                         _contactsSlowRetryTimer?.Stop();
                         _contactsSlowRetryTimer = null;
-                        EmailMasterPage.LogEvent($"Recent contacts loaded: {capturedFiltered.Count} contacts");
+                        EmailMasterPage.LogEvent($"Recent contacts loaded: {filteredContacts.Count} contacts");
                     }
                     else if (_contactsRetryCount < MaxContactsRetries)
                     {
@@ -2238,7 +2234,7 @@ namespace EmailLibrary
                     {
                         // The accounts list is rebuilt only when contacts are shown. After an
                         // empty result, it keeps whatever it showed before.
-                        UpdateFilteredAccountsAsync(capturedFiltered);
+                        UpdateFilteredAccountsAsync(filteredContacts);
                     }
                 }), System.Windows.Threading.DispatcherPriority.Normal);
             }
