@@ -947,10 +947,9 @@ namespace SpeechLibrary
 
         public static void BufferRecognizedSpeech(string text, bool isKeywordMatch = false)
         {
-            string entry = text;
             lock (_bufferLock)
             {
-                _wakeWordBuffer.Add(entry);
+                _wakeWordBuffer.Add(text);
                 if (_wakeWordBuffer.Count > 50)
                     _wakeWordBuffer.RemoveAt(0);
             }
@@ -959,7 +958,7 @@ namespace SpeechLibrary
             {
                 instance.Dispatcher.BeginInvoke(() =>
                 {
-                    instance.lstRecognizedSpeech.Items.Insert(0, entry);
+                    instance.lstRecognizedSpeech.Items.Insert(0, text);
                     while (instance.lstRecognizedSpeech.Items.Count > 50)
                         instance.lstRecognizedSpeech.Items.RemoveAt(instance.lstRecognizedSpeech.Items.Count - 1);
 
