@@ -304,18 +304,17 @@ namespace EmailLibrary
             // Switch to the Results tab
             tabControl.SelectedItem = tabResults;
 
-            // This variable holds the file path, not the email body. The path is what the
-            // existence check tests.
-            string emailContent = EmailPath;
+            // The path is what the existence check tests.
+            string emailPath = EmailPath;
             try
             {
                 // Clear previous results
                 Results.Clear();
                 LogMessages.Clear();
-                EmailPath = emailContent;
+                EmailPath = emailPath;
                 IsAnalyzing = true;
 
-                if (string.IsNullOrEmpty(emailContent) || !File.Exists(emailContent))
+                if (string.IsNullOrEmpty(emailPath) || !File.Exists(emailPath))
                 {
                     AddLogMessage("Error: Email file not found or path is invalid.", isError: true);
                     MessageBox.Show("Email file not found or path is invalid.",
