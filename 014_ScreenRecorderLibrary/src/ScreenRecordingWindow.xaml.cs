@@ -351,8 +351,8 @@ namespace ScreenRecorderLibrary
         /// </summary>
         private void SetScreen()
         {
-            ScreenWidth = Convert.ToInt32(ScreenRecorderHost.ScreenWidth);
-            ScreenHeight = Convert.ToInt32(ScreenRecorderHost.ScreenHeight);
+            RecordWidth = Convert.ToInt32(ScreenRecorderHost.ScreenWidth);
+            RecordHeight = Convert.ToInt32(ScreenRecorderHost.ScreenHeight);
         }
         #endregion
 
@@ -890,12 +890,12 @@ namespace ScreenRecorderLibrary
             RecordLeft = (int)screenPoint.X;
             RecordTop = (int)screenPoint.Y;
 
-            ScreenWidth = (int)(screenEndPoint.X - screenPoint.X);
+            RecordWidth = (int)(screenEndPoint.X - screenPoint.X);
             // H.264 with yuv420p needs even dimensions, so an odd size is rounded down; for
             // example 801x601 becomes 800x600.
-            if (ScreenWidth % 2 != 0) ScreenWidth--;
-            ScreenHeight = (int)(screenEndPoint.Y - screenPoint.Y);
-            if (ScreenHeight % 2 != 0) ScreenHeight--;
+            if (RecordWidth % 2 != 0) RecordWidth--;
+            RecordHeight = (int)(screenEndPoint.Y - screenPoint.Y);
+            if (RecordHeight % 2 != 0) RecordHeight--;
 
             // Remove the temporary rectangle
             if (rect != null)
@@ -1013,10 +1013,10 @@ namespace ScreenRecorderLibrary
             RecordLeft = (int)screenPoint.X;
             RecordTop = (int)screenPoint.Y;
 
-            ScreenWidth = (int)(screenEndPoint.X - screenPoint.X);
-            if (ScreenWidth % 2 != 0) ScreenWidth--;
-            ScreenHeight = (int)(screenEndPoint.Y - screenPoint.Y);
-            if (ScreenHeight % 2 != 0) ScreenHeight--;
+            RecordWidth = (int)(screenEndPoint.X - screenPoint.X);
+            if (RecordWidth % 2 != 0) RecordWidth--;
+            RecordHeight = (int)(screenEndPoint.Y - screenPoint.Y);
+            if (RecordHeight % 2 != 0) RecordHeight--;
         }
 
         #region Resize / Move Handles
@@ -2285,10 +2285,10 @@ namespace ScreenRecorderLibrary
 
                 // Are we about to capture the entirety of the selected screen?
                 bool isFullScreen = _selectedScreen != null
-                    && ScreenWidth >= _selectedScreen.Bounds.Width - 4
-                    && ScreenHeight >= _selectedScreen.Bounds.Height - 4;
+                    && RecordWidth >= _selectedScreen.Bounds.Width - 4
+                    && RecordHeight >= _selectedScreen.Bounds.Height - 4;
 
-                LogToFile($"FFmpeg geometry: offset=({RecordLeft},{RecordTop}) size={ScreenWidth}x{ScreenHeight} " +
+                LogToFile($"FFmpeg geometry: offset=({RecordLeft},{RecordTop}) size={RecordWidth}x{RecordHeight} " +
                           $"dpiScale={dpiScaleX:0.###} fullScreen={isFullScreen} " +
                           $"selectedScreenBounds=({_selectedScreen?.Bounds.Left},{_selectedScreen?.Bounds.Top}," +
                           $"{_selectedScreen?.Bounds.Width}x{_selectedScreen?.Bounds.Height}) ffmpegExists={File.Exists(ffmpegPath)}");
@@ -2305,7 +2305,7 @@ namespace ScreenRecorderLibrary
                     string quotedDevice = audioDevice.Replace("\"", "\\\"");
                     ffmpegArgs =
                         $"-f gdigrab -framerate 15 -offset_x {RecordLeft} -offset_y {RecordTop} " +
-                        $"-video_size {ScreenWidth}x{ScreenHeight} -i desktop " +
+                        $"-video_size {RecordWidth}x{RecordHeight} -i desktop " +
                         $"-f dshow -i audio=\"{quotedDevice}\" " +
                         $"-c:v libx264 -preset ultrafast -crf 28 -c:a aac -b:a 128k " +
                         $"-pix_fmt yuv420p -y \"{VideoFilePath}\"";
@@ -2315,7 +2315,7 @@ namespace ScreenRecorderLibrary
                     LogToFile("No audio device found, recording video only");
                     ffmpegArgs =
                         $"-f gdigrab -framerate 15 -offset_x {RecordLeft} -offset_y {RecordTop} " +
-                        $"-video_size {ScreenWidth}x{ScreenHeight} -i desktop " +
+                        $"-video_size {RecordWidth}x{RecordHeight} -i desktop " +
                         $"-c:v libx264 -preset ultrafast -crf 28 -pix_fmt yuv420p " +
                         $"-y \"{VideoFilePath}\"";
                 }
@@ -3249,8 +3249,8 @@ namespace ScreenRecorderLibrary
             {
                 int left = RecordLeft;
                 int top = RecordTop;
-                int width = ScreenWidth;
-                int height = ScreenHeight;
+                int width = RecordWidth;
+                int height = RecordHeight;
 
                 // Guards against an area that was never confirmed or has no size.
                 if (width <= 0 || height <= 0)
@@ -3620,11 +3620,11 @@ namespace ScreenRecorderLibrary
         private bool _canStartSelection = true;
         private bool isSelecting = true;
         /// <summary>
-        /// Despite the name, this is the capture width and height, kept even, not the monitor size;
+        /// The capture width and height, kept even, not the monitor size;
         /// 800x600 applies only until SetScreen runs.
         /// </summary>
-        private int ScreenWidth = 800;
-        private int ScreenHeight = 600;
+        private int RecordWidth = 800;
+        private int RecordHeight = 600;
         /// <summary>
         /// Finished segment files in recording order, which is the order they are joined in.
         /// </summary>
