@@ -592,12 +592,12 @@ namespace ScreenRecorderLibrary
             rect = new Rectangle
             {
                 Stroke = Brushes.Yellow,
-                StrokeThickness = 3,
+                StrokeThickness = SelectionStrokeThickness,
                 Width = 0,
                 Height = 0
             };
             canvas.Children.Add(rect);
-            PositionOuterBorder(rect, startPoint.X, startPoint.Y, 0, 0, 3);
+            PositionOuterBorder(rect, startPoint.X, startPoint.Y, 0, 0, SelectionStrokeThickness);
 
             _firstPointSet = true;
             // Capture keeps MouseMove and MouseUp coming even if the pointer leaves the window
@@ -624,7 +624,7 @@ namespace ScreenRecorderLibrary
             double width = Math.Abs(currentPoint.X - startPoint.X);
             double height = Math.Abs(currentPoint.Y - startPoint.Y);
 
-            PositionOuterBorder(rect, x, y, width, height, 3);
+            PositionOuterBorder(rect, x, y, width, height, SelectionStrokeThickness);
         }
 
         /// <summary>
