@@ -109,9 +109,7 @@ namespace EmailLibrary
                 System.Console.WriteLine($"LoadAccountFromFolder: Registered email mapping {credentials.UserName} -> {credentials.MicrosoftAccountEmail}");
             }
 
-            var account = new AccountViewModel(credentials.UserName, credentials);
-
-            return account;
+            return new AccountViewModel(credentials.UserName, credentials);
         }
 
         private void AccountList_SelectionChanged(object sender, SelectionChangedEventArgs e)
