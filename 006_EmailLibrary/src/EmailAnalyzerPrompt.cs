@@ -78,9 +78,7 @@ namespace EmailLibrary
 
             // Headers are dropped, even though the template placeholder is named for email with
             // headers.
-            string body = parts[1];
-
-            return body;
+            return parts[1];
         }
 
         private static string StripHtml(string html)
