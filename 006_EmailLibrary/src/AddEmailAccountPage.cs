@@ -27,11 +27,11 @@ namespace EmailLibrary
         public AddEmailAccountPage()
         {
             var providers = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 0, 0, 12) };
-            foreach (var p in new[] { "gmail", "outlook", "yahoo", "aol", "other" })
+            foreach (var provider in new[] { "gmail", "outlook", "yahoo", "aol", "other" })
             {
-                var b = new Button { Content = p, Padding = new Thickness(10, 4, 10, 4), Margin = new Thickness(0, 0, 6, 0) };
-                b.Click += async (s, e) => await runCommand(p);
-                providers.Children.Add(b);
+                var button = new Button { Content = provider, Padding = new Thickness(10, 4, 10, 4), Margin = new Thickness(0, 0, 6, 0) };
+                button.Click += async (s, e) => await runCommand(provider);
+                providers.Children.Add(button);
             }
             var add = new Button { Content = "Add account", Padding = new Thickness(12, 4, 12, 4), HorizontalAlignment = HorizontalAlignment.Left };
             add.Click += async (s, e) => await SubmitAsync();
