@@ -479,7 +479,7 @@ namespace Calrorio
             return "\r\n                                window.__mitaren = { mode: 'desktop', provider: '" + provider + "', hasKey: " + (hasKey ? "true" : "false") + " };\r\n                                window.dispatchEvent(new CustomEvent('mitaren-config'));\r\n                            ";
         }
 
-#if REPEATED_HANDLE_AI_REQUEST // left out: App.3.xaml.cs holds the HandleAIRequestAsync the browser events call; this repeat clashed with it
+#if REPEATED_HANDLE_AI_REQUEST // left out: App.LogsAndBrowserWindow.cs holds the HandleAIRequestAsync the browser events call; this repeat clashed with it
         private static async Task HandleAIRequestAsync(Dictionary<string, object> message)
         {
             try

@@ -832,7 +832,7 @@ namespace Calrorio
                     }
                 };
 
-                // The window's own commands (downloads, files, recording, email, AI, cast, ...) go to App.4's handler.
+                // The window's own commands (downloads, files, recording, email, AI, cast, ...) go to the handler in App.BrowserEvents.cs.
                 BrowserWindow.OverlayEvent += new EllaFen.OverlayEventHandler(CreateBrowserEventHandler());
 
                 EllaFen.ControlBox.RegisterWindow(BrowserWindow, "BrowserWindow", "Browser", true);
