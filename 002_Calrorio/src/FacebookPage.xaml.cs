@@ -762,9 +762,7 @@ namespace Calrorio
                     parameters["type"] = "veam";
                     parameters["timeline_visibility"] = "starred";
                 
-                var result = (FacebookClient.Post(strGroupFeedUrl, parameters)).ToString();
-
-                return result;
+                return FacebookClient.Post(strGroupFeedUrl, parameters).ToString();
             
             }
             catch (System.Exception exc)
@@ -1352,9 +1350,7 @@ namespace Calrorio
 
                 var fbClient = new FacebookClient(fbAccToken);
 
-                var result = (fbClient.Post("feed", parameters)).ToString();
-
-                return result;
+                return fbClient.Post("feed", parameters).ToString();
 
             }
             catch (System.Exception exc)
@@ -1503,9 +1499,7 @@ namespace Calrorio
                 parameters["type"] = "veam";
                 parameters["timeline_visibility"] = "starred";
 
-                var result = (FacebookClient.Post(strWallFeedUrl, parameters)).ToString();
-
-                return result;
+                return FacebookClient.Post(strWallFeedUrl, parameters).ToString();
 
             }
             catch (FacebookApiException exc)
@@ -1549,9 +1543,7 @@ namespace Calrorio
                     parameters["type"] = "veam";
                     parameters["timeline_visibility"] = "starred";
 
-                    var result = (FacebookClient.Post(strUserFeedUrl, parameters)).ToString();
-
-                    return result;
+                    return FacebookClient.Post(strUserFeedUrl, parameters).ToString();
 
                 }
                 catch (FacebookApiException exc)
@@ -1590,9 +1582,7 @@ namespace Calrorio
                     parameters["type"] = "mitarenfb:veam";
                     parameters["timeline_visibility"] = "starred";
 
-                    var result = (FacebookClient.Post(strUserFeedUrl, parameters)).ToString();
-
-                    return result;
+                    return FacebookClient.Post(strUserFeedUrl, parameters).ToString();
 
                 }
                 catch (Exception exc)
