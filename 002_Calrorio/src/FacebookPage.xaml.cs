@@ -1453,7 +1453,7 @@ namespace Calrorio
 
                 // Only the new post id is returned. PostPackages and SyncChannelWithPage check it
                 // contains the page id.
-                string strResult = ((object)result["id"]).ToString();
+                string strResult = result["id"].ToString();
 
                 return strResult;
 
