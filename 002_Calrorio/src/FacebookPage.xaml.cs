@@ -1448,14 +1448,10 @@ namespace Calrorio
                 // The post uses a client built from the page's own access token on the "feed" edge
                 // of that token, not the user's client.
                 JsonObject result = (JsonObject)fbClient.Post("feed", parameters);
-                
-                var i = result.ToString();
 
                 // Only the new post id is returned. PostPackages and SyncChannelWithPage check it
                 // contains the page id.
-                string strResult = result["id"].ToString();
-
-                return strResult;
+                return result["id"].ToString();
 
             }
             catch (System.Exception exc)
