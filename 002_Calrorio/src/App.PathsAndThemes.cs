@@ -208,8 +208,7 @@ namespace Calrorio
         public static bool IsRunningAsUwp()
         {
             DesktopBridge.Helpers helpers = new DesktopBridge.Helpers();
-            bool bIsRunningAsUWP = helpers.IsRunningAsUwp();
-            return bIsRunningAsUWP;
+            return helpers.IsRunningAsUwp();
         }
         public static string GetDataPath()
         {

@@ -573,8 +573,7 @@ using Microsoft.WindowsAPICodePack.Shell;
         {
             get 
              {
-                string sCachedPasswordDat = LoadFileIntoString(GetUserProfileStoragePath() + "\\cred.dat");
-                return sCachedPasswordDat;
+                return LoadFileIntoString(GetUserProfileStoragePath() + "\\cred.dat");
             }
         }
         public static string PasswordEntered
