@@ -892,8 +892,8 @@ namespace Calrorio
                 // 0.75, and the page is scaled to 0.5. Returns true only when it actually shrank.
                 if (w < 0 || h < 0) return false;
 
-                double w2 = w / ((Page)page).MinWidth;
-                double h2 = h / ((Page)page).MinHeight;
+                double w2 = w / page.MinWidth;
+                double h2 = h / page.MinHeight;
                 if (w2 > 1.0) w2 = 1.0;
                 if (h2 > 1.0) h2 = 1.0;
                 double dRatio = Math.Min(w2, h2);
