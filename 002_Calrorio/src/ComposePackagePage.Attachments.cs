@@ -917,7 +917,7 @@ namespace Calrorio
                     {
                         try
                         {
-                            var _thumbSource = ((ShellFile)ShellFile.FromFilePath(strAttachmentFile)).Thumbnail.ExtraLargeBitmapSource;
+                            var _thumbSource = ShellFile.FromFilePath(strAttachmentFile).Thumbnail.ExtraLargeBitmapSource;
                             if (_thumbSource != null)
                             {
                                 PngBitmapEncoder encoder = new PngBitmapEncoder();
