@@ -32,7 +32,7 @@ using TelmeTo;
 namespace Calrorio
 {
     /// <summary>
-    /// Interaction logic for ComposePackage.xaml
+    /// Interaction logic for ComposePackagePage.xaml
     /// </summary>
     public partial class ComposePackagePage : System.Windows.Controls.Page
     {
