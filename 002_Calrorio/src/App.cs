@@ -61,9 +61,9 @@ using Microsoft.WindowsAPICodePack.Shell;
         }
         public static void EncryptAndWriteOutUserPassword()
         {
-            string enHP = HashString(CurrentUser.Password);
+            string hashedPassword = HashString(CurrentUser.Password);
             string IDFilePath = GetUserProfileStoragePath() + "\\cred.dat";
-            WriteStringToFile(enHP, IDFilePath);
+            WriteStringToFile(hashedPassword, IDFilePath);
         }
 
         public static bool WriteCurrentUserToFile()
