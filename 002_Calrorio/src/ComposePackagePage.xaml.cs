@@ -323,8 +323,8 @@ namespace Calrorio
                                 // Builds the candidate list including this description; it is only
                                 // accepted if it still fits, so descriptions are never cut
                                 // mid-word except the first.
-                                string sep = i == 0 ? descriptions[i] : truncatedList + ", " + descriptions[i];
-                                if (sep.Length > availableForList)
+                                string candidateList = i == 0 ? descriptions[i] : truncatedList + ", " + descriptions[i];
+                                if (candidateList.Length > availableForList)
                                 {
                                     // First description itself too long — truncate it with "..."
                                     if (i == 0)
@@ -341,7 +341,7 @@ namespace Calrorio
                                     suffix = ", and " + remaining + " other" + (remaining > 1 ? "s" : "") + ")";
                                     break;
                                 }
-                                truncatedList = sep;
+                                truncatedList = candidateList;
                             }
                             titleText = prefix + truncatedList + suffix;
                         }
