@@ -505,14 +505,14 @@ namespace Calrorio
 			{
 				// With only -i and no output, ffmpeg prints the stream info, including the
 				// "Duration:" line, to stderr. The exit code is ignored; only that text is used.
-				var infoInfo = new System.Diagnostics.ProcessStartInfo(ffmpegPath)
+				var infoStartInfo = new System.Diagnostics.ProcessStartInfo(ffmpegPath)
 				{
 					UseShellExecute = false,
 					CreateNoWindow = true,
 					Arguments = $"-i \"{videoPath}\"",
 					RedirectStandardError = true
 				};
-				using (var infoProc = System.Diagnostics.Process.Start(infoInfo))
+				using (var infoProc = System.Diagnostics.Process.Start(infoStartInfo))
 				{
 					// Stderr is read to the end before waiting, so a full pipe cannot block ffmpeg
 					// while this thread waits for it to exit.
