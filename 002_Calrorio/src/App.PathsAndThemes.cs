@@ -104,7 +104,7 @@ namespace Calrorio
             }
         }
 
-        public static string BuildInfoX
+        public static string AssemblyNameAndVersion
         {
             get
             {
