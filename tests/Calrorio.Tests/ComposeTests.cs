@@ -16,7 +16,7 @@ namespace Calrorio.Tests
     // maps them for Mono, as .ci/run sets it); ffmpeg is called through a script that maps them too.
     public class ComposeTests : IDisposable
     {
-        const string Debian = "/usr/bin/ffmpeg";
+        const string DebianFFMpeg = "/usr/bin/ffmpeg";
         readonly string Root = Path.Combine(Path.GetTempPath(), "compose-" + Guid.NewGuid().ToString("N")) + "/";
         readonly string FFMpeg;
 
@@ -24,14 +24,14 @@ namespace Calrorio.Tests
         {
             Directory.CreateDirectory(Root);
             FFMpeg = Root + "ffmpeg";
-            File.WriteAllText(FFMpeg, "#!/bin/bash\nargs=(); for a in \"$@\"; do args+=(\"${a//\\\\//}\"); done; exec " + Debian + " \"${args[@]}\"\n");
+            File.WriteAllText(FFMpeg, "#!/bin/bash\nargs=(); for a in \"$@\"; do args+=(\"${a//\\\\//}\"); done; exec " + DebianFFMpeg + " \"${args[@]}\"\n");
             Process.Start("chmod", "+x " + FFMpeg).WaitForExit();
         }
         public void Dispose() { Directory.Delete(Root, true); }
 
         static void FFMpegRun(string args)
         {
-            using (var p = Process.Start(new ProcessStartInfo(Debian, "-hide_banner -loglevel error -y " + args) { UseShellExecute = false }))
+            using (var p = Process.Start(new ProcessStartInfo(DebianFFMpeg, "-hide_banner -loglevel error -y " + args) { UseShellExecute = false }))
                 p.WaitForExit();
         }
 
@@ -51,7 +51,7 @@ namespace Calrorio.Tests
 
         static string Streams(string file)
         {
-            var info = new ProcessStartInfo(Debian, "-hide_banner -i \"" + file.Replace('\\', '/') + "\"") { UseShellExecute = false, RedirectStandardError = true };
+            var info = new ProcessStartInfo(DebianFFMpeg, "-hide_banner -i \"" + file.Replace('\\', '/') + "\"") { UseShellExecute = false, RedirectStandardError = true };
             using (var p = Process.Start(info))
             {
                 string text = p.StandardError.ReadToEnd();
