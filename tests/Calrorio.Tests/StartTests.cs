@@ -13,7 +13,7 @@ namespace Calrorio.Tests
     // 001's reader) and the call summary the account summary page shows and clears. App's settings start
     // (LoadSettings, CheckSettingsBuildNumber), SingleInstance<App>, App.OnStartup's and MainWindow's command-line
     // handling and the two data providers reach App (a WPF Application) or 007's browser window, which do not
-    // load under Mono, so they are not tested here; CommandRegistry's lookups are tested in SettingsTests.cs.
+    // load under Mono, so they are not tested here; CommandRegistry's lookups are tested in RemindersCommandsImportTests.cs.
     public class ScreensaverDataFileTests : IDisposable
     {
         // Under Mono, LocalApplicationData is $XDG_DATA_HOME; it is set before either side builds its path.
