@@ -80,21 +80,21 @@ namespace RokuRemoteLib
 
         void Log(string entry) => LogEntry?.Invoke(FriendlyName + ": " + entry);
 
-        static string Q(string value) => Uri.EscapeDataString(value ?? string.Empty);
+        static string Escape(string value) => Uri.EscapeDataString(value ?? string.Empty);
 
-        public Task<bool> KeyPress(string key) => PostAsync("keypress/" + Q(key));
+        public Task<bool> KeyPress(string key) => PostAsync("keypress/" + Escape(key));
 
-        public Task<bool> RunApp(string appId) => PostAsync("launch/" + Q(appId));
+        public Task<bool> RunApp(string appId) => PostAsync("launch/" + Escape(appId));
 
-        public Task<bool> CastUrl(string url) => PostAsync("input/" + MediaPlayerAppId + "?t=v&u=" + Q(url) + "&videoFormat=mp4");
+        public Task<bool> CastUrl(string url) => PostAsync("input/" + MediaPlayerAppId + "?t=v&u=" + Escape(url) + "&videoFormat=mp4");
 
-        public Task<bool> CastYoutube(string youtubeId) => PostAsync("launch/" + YoutubeAppId + "?contentId=" + Q(youtubeId) + "&mediaType=movie");
+        public Task<bool> CastYoutube(string youtubeId) => PostAsync("launch/" + YoutubeAppId + "?contentId=" + Escape(youtubeId) + "&mediaType=movie");
 
         public Task<bool> CastPackage(string packageId, string ownerId) =>
-            PostAsync("launch/" + MitarenAppId + "?contentId=" + Q(packageId) + "&mediaType=shortFormVideo&packageId=" + Q(packageId) + "&ownerid=" + Q(ownerId));
+            PostAsync("launch/" + MitarenAppId + "?contentId=" + Escape(packageId) + "&mediaType=shortFormVideo&packageId=" + Escape(packageId) + "&ownerid=" + Escape(ownerId));
 
         public Task<bool> CastChannel(string channelName) =>
-            PostAsync("launch/" + MitarenAppId + "?contentId=" + Q(channelName) + "&mediaType=shortFormVideo&channelName=" + Q(channelName));
+            PostAsync("launch/" + MitarenAppId + "?contentId=" + Escape(channelName) + "&mediaType=shortFormVideo&channelName=" + Escape(channelName));
 
         public Task<bool> CastHome() => PostAsync("launch/" + MitarenAppId);
 
@@ -125,7 +125,7 @@ namespace RokuRemoteLib
             var app = RokuAppModel.FromXml(doc?.Root?.Element("app"));
             if (app != null && !string.IsNullOrEmpty(app.Id))
             {
-                try { app.AppImage = await Client.GetByteArrayAsync(CommandUri("query/icon/" + Q(app.Id))).ConfigureAwait(false); }
+                try { app.AppImage = await Client.GetByteArrayAsync(CommandUri("query/icon/" + Escape(app.Id))).ConfigureAwait(false); }
                 catch (Exception ex) { Log("icon of " + app.Id + " failed: " + ex.Message); }
             }
             return app;
