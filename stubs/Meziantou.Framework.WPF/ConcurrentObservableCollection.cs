@@ -31,16 +31,16 @@ namespace Meziantou.Framework.WPF.Collections
         public T this[int index]
         {
             get { lock (sync) return items[index]; }
-            set { lock (sync) items[index] = value; Reset(); }
+            set { lock (sync) items[index] = value; NotifyReset(); }
         }
 
-        public void Add(T item) { lock (sync) items.Add(item); Reset(); }
-        public void AddRange(IEnumerable<T> collection) { var list = collection.ToList(); lock (sync) items.AddRange(list); Reset(); }
-        public void Insert(int index, T item) { lock (sync) items.Insert(index, item); Reset(); }
-        public bool Remove(T item) { bool removed; lock (sync) removed = items.Remove(item); if (removed) Reset(); return removed; }
-        public void RemoveAt(int index) { lock (sync) items.RemoveAt(index); Reset(); }
-        public void Clear() { lock (sync) items.Clear(); Reset(); }
-        public void Sort(IComparer<T> comparer) { lock (sync) items.Sort(comparer); Reset(); }
+        public void Add(T item) { lock (sync) items.Add(item); NotifyReset(); }
+        public void AddRange(IEnumerable<T> collection) { var list = collection.ToList(); lock (sync) items.AddRange(list); NotifyReset(); }
+        public void Insert(int index, T item) { lock (sync) items.Insert(index, item); NotifyReset(); }
+        public bool Remove(T item) { bool removed; lock (sync) removed = items.Remove(item); if (removed) NotifyReset(); return removed; }
+        public void RemoveAt(int index) { lock (sync) items.RemoveAt(index); NotifyReset(); }
+        public void Clear() { lock (sync) items.Clear(); NotifyReset(); }
+        public void Sort(IComparer<T> comparer) { lock (sync) items.Sort(comparer); NotifyReset(); }
         public bool Contains(T item) { lock (sync) return items.Contains(item); }
         public int IndexOf(T item) { lock (sync) return items.IndexOf(item); }
         public void CopyTo(T[] array, int arrayIndex) { lock (sync) items.CopyTo(array, arrayIndex); }
@@ -54,7 +54,7 @@ namespace Meziantou.Framework.WPF.Collections
 
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
-        private void Reset()
+        private void NotifyReset()
         {
             Action raise = () =>
             {
@@ -71,7 +71,7 @@ namespace Meziantou.Framework.WPF.Collections
         bool IList.IsFixedSize { get { return false; } }
         bool ICollection.IsSynchronized { get { return true; } }
         object ICollection.SyncRoot { get { return sync; } }
-        int IList.Add(object value) { lock (sync) { items.Add((T)value); } Reset(); return Count - 1; }
+        int IList.Add(object value) { lock (sync) { items.Add((T)value); } NotifyReset(); return Count - 1; }
         bool IList.Contains(object value) { return value is T t && Contains(t); }
         int IList.IndexOf(object value) { return value is T t ? IndexOf(t) : -1; }
         void IList.Insert(int index, object value) { Insert(index, (T)value); }
