@@ -774,17 +774,17 @@ namespace Calrorio
             // Content is used only when Tag is empty. For buttons whose content is not text,
             // ToString returns the element's type name, and that name would then become the
             // action.
-            string temp = btn.Content.ToString().ToLower();
+            string contentAction = btn.Content.ToString().ToLower();
             if (CurrentChannel == null)
             {
                 CurrentChannel = btn.DataContext as SSChannel;
             }
 
-            string strstr = strAction;
-            if (string.IsNullOrEmpty(strstr))
-                strstr = temp;
+            string actionToRun = strAction;
+            if (string.IsNullOrEmpty(actionToRun))
+                actionToRun = contentAction;
 
-            RunAction(strstr, btn.DataContext as SSPackageListItem);
+            RunAction(actionToRun, btn.DataContext as SSPackageListItem);
             e.Handled = true;
         }
         #endregion
@@ -1031,8 +1031,8 @@ namespace Calrorio
                         txtTilesNotReady.Visibility = Visibility.Collapsed;
                         // Owners get the user-channel styles, which carry the owner controls.
                         // Everyone else gets the plain styles.
-                        bool isTestChecked1 = CurrentChannel != null && CurrentChannel.IsUserOwned(App.CurrentUser);
-                        PackageListBox.Style = (isTestChecked1)
+                        bool ownsChannelForTiles = CurrentChannel != null && CurrentChannel.IsUserOwned(App.CurrentUser);
+                        PackageListBox.Style = (ownsChannelForTiles)
                         ?  this.FindResource("HorizontalUserChannelTileListStyle") as Style
                         : this.FindResource("HorizontalTileListStyle") as Style;
                         App.SaveUserSetting("channellistmode", "tiles");
@@ -1041,8 +1041,8 @@ namespace Calrorio
 
                     case "verticallist":
                     case "verticalstack":
-                        bool isTestChecked2 = CurrentChannel != null && CurrentChannel.IsUserOwned(App.CurrentUser);
-                        PackageListBox.Style = (isTestChecked2)
+                        bool ownsChannelForList = CurrentChannel != null && CurrentChannel.IsUserOwned(App.CurrentUser);
+                        PackageListBox.Style = (ownsChannelForList)
                         ? this.FindResource("VerticalUserChannelListStyle") as Style
                         : this.FindResource("VerticalChannelListStyle") as Style;
                         App.SaveUserSetting("channellistmode", "verticallist");
@@ -1051,8 +1051,8 @@ namespace Calrorio
 
                     case "datalist":
                     {
-                            bool isTestChecked3 = CurrentChannel != null && CurrentChannel.IsUserOwned(App.CurrentUser);
-                            PackageListBox.Style = (isTestChecked3)
+                            bool ownsChannelForDataList = CurrentChannel != null && CurrentChannel.IsUserOwned(App.CurrentUser);
+                            PackageListBox.Style = (ownsChannelForDataList)
                             ? this.FindResource("DataListUserChannelStyle") as Style
                             : this.FindResource("DataListChannelStyle") as Style;
                             App.SaveUserSetting("channellistmode", "datalist");
@@ -1216,16 +1216,16 @@ namespace Calrorio
                         }
                     case "testsync":
                     case "sync":
-                        SSChannel channel2 = this.DataContext as SSChannel;
+                        SSChannel syncChannel = this.DataContext as SSChannel;
                         // Syncing runs on its own thread, and the status page is pointed at this
                         // channel.
                         App.MainAppWindow.RunCommand("channelsync");
-                        App.ChannelManager.SyncAllPackagesForChannelInNewThread(channel2);
-                        App.StatusPage.SetSyncChannel(channel2);
+                        App.ChannelManager.SyncAllPackagesForChannelInNewThread(syncChannel);
+                        App.StatusPage.SetSyncChannel(syncChannel);
                         return;
                     case "syncstatus":
-                        SSChannel channel3 = this.DataContext as SSChannel;
-                        App.MainAppWindow.RunCommand("status", channel3);
+                        SSChannel statusChannel = this.DataContext as SSChannel;
+                        App.MainAppWindow.RunCommand("status", statusChannel);
                         return;
                     case "channeldropdown":
                         if (CurrentChannel.IsUserOwned(App.CurrentUser))
