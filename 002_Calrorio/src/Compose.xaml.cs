@@ -286,17 +286,17 @@ namespace Calrorio
         {
             foreach (var v in SharedParties)
             {
-                Contact v1 = v as Contact;
-                if (v1 != null)
+                Contact existingContact = v as Contact;
+                if (existingContact != null)
                 {
                     // A match needs both email and name equal; '&' evaluates both sides but gives
                     // the same result as '&&' here.
-                    if ((v1.EmailAddress == contact.EmailAddress) &
-                        (v1.Name == contact.Name))
+                    if ((existingContact.EmailAddress == contact.EmailAddress) &
+                        (existingContact.Name == contact.Name))
                     {
                         // The method returns right after Remove, so the foreach is never resumed
                         // over the changed collection.
-                        SharedParties.Remove(v1);
+                        SharedParties.Remove(existingContact);
                         UpdateHeaders();
                         return;
                     }
@@ -375,27 +375,27 @@ namespace Calrorio
         {
             foreach (var v in SharedParties)
             {
-                var v1 = v as ShareOption;
-                if (v1 != null)
+                var existingOption = v as ShareOption;
+                if (existingOption != null)
                 {
                     // Duplicates are matched on friend, group or page ID and only when that ID is
                     // set; only one "wall" option can be added.
-                    if (!string.IsNullOrEmpty(option.FriendID) && (option.FriendID == v1.FriendID))
+                    if (!string.IsNullOrEmpty(option.FriendID) && (option.FriendID == existingOption.FriendID))
                     {
                         App.Beep();
                         return;
                     }
-                    if (!string.IsNullOrEmpty(option.GroupID) && (option.GroupID == v1.GroupID))
+                    if (!string.IsNullOrEmpty(option.GroupID) && (option.GroupID == existingOption.GroupID))
                     {
                         App.Beep();
                         return;
                     }
-                    if (!string.IsNullOrEmpty(option.PageID) && (option.PageID == v1.PageID))
+                    if (!string.IsNullOrEmpty(option.PageID) && (option.PageID == existingOption.PageID))
                     {
                         App.Beep();
                         return;
                     }
-                    if ((option.ServiceDesc == "wall") && (v1.ServiceDesc == "wall"))
+                    if ((option.ServiceDesc == "wall") && (existingOption.ServiceDesc == "wall"))
                     {
                         App.Beep();
                         return;
@@ -420,12 +420,12 @@ namespace Calrorio
         {
             foreach (var v in SharedParties)
             {
-                TelmeToChannel v1 = v as TelmeToChannel;
-                if (v1 != null)
+                TelmeToChannel existingChannel = v as TelmeToChannel;
+                if (existingChannel != null)
                 {
                     // Channels are treated as duplicates by name only; headers refresh whether or
                     // not the channel was added.
-                    if (v1.Name == channel.Name)
+                    if (existingChannel.Name == channel.Name)
                     {
                         return true;
                     }
@@ -466,12 +466,12 @@ namespace Calrorio
         {
             foreach (var v in SharedParties)
             {
-                Contact v1 = v as Contact;
-                if (v1 != null)
+                Contact existingContact = v as Contact;
+                if (existingContact != null)
                 {
                     // Email duplicates are matched on address alone, unlike removal, which also
                     // compares the name.
-                    if (v1.EmailAddress == user.EmailAddress) return true;
+                    if (existingContact.EmailAddress == user.EmailAddress) return true;
                 }
             }
             return false;
