@@ -349,8 +349,7 @@ namespace Calrorio {
             // The ScrollViewer is cached in a field so RestoreVerticalPosition can use it later
             // without walking the tree again.
             VerticalScrollBar = bd.Child as ScrollViewer;
-            double v = VerticalScrollBar.VerticalOffset;
-            return v;
+            return VerticalScrollBar.VerticalOffset;
         }
 
         void RestoreVerticalPosition(double vertical) {
