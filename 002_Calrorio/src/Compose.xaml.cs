@@ -998,15 +998,15 @@ namespace Calrorio
             CloseShareOptionsFrame();
 
             Duration duration = new Duration(TimeSpan.FromMilliseconds(500));
-            DoubleAnimation daa = new DoubleAnimation(200, duration);
-            LeftPanel.BeginAnimation(FrameworkElement.WidthProperty, daa);
+            DoubleAnimation leftPanelAnimation = new DoubleAnimation(200, duration);
+            LeftPanel.BeginAnimation(FrameworkElement.WidthProperty, leftPanelAnimation);
 
-            double d = AttachmentFrameHeight;
-            App.LogEvent("AttachmentFrameHeight:" + d.ToString());
-            DoubleAnimation daa35 = new DoubleAnimation(0, d - 25, duration);
+            double frameHeight = AttachmentFrameHeight;
+            App.LogEvent("AttachmentFrameHeight:" + frameHeight.ToString());
+            DoubleAnimation itemsFrameAnimation = new DoubleAnimation(0, frameHeight - 25, duration);
             // When the animation ends, the height animation is cleared so the local Height set
             // next takes effect; otherwise the held animated value would override it.
-            daa35.Completed += (s, ea) =>
+            itemsFrameAnimation.Completed += (s, ea) =>
             {
                 ItemsFrame.BeginAnimation(FrameworkElement.HeightProperty, null);
                 double height = AttachmentFrameHeight;
@@ -1017,13 +1017,13 @@ namespace Calrorio
                 }
                 ItemsFrame.Height = height;
             };
-            ItemsFrame.BeginAnimation(FrameworkElement.HeightProperty, daa35);
+            ItemsFrame.BeginAnimation(FrameworkElement.HeightProperty, itemsFrameAnimation);
 
-            DoubleAnimation daa4 = new DoubleAnimation(0, 200, duration);
-            RightPanel.BeginAnimation(FrameworkElement.WidthProperty, daa4);
+            DoubleAnimation rightPanelAnimation = new DoubleAnimation(0, 200, duration);
+            RightPanel.BeginAnimation(FrameworkElement.WidthProperty, rightPanelAnimation);
 
-            DoubleAnimation daa45 = new DoubleAnimation(0, 1.0, duration);
-            this.BeginAnimation(UIElement.OpacityProperty, daa45);
+            DoubleAnimation fadeInAnimation = new DoubleAnimation(0, 1.0, duration);
+            this.BeginAnimation(UIElement.OpacityProperty, fadeInAnimation);
 
             AnimateCloseAttachmentFrame();
 
