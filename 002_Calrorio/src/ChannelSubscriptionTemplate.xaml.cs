@@ -73,12 +73,12 @@ namespace Calrorio
             // that null.
             SSChannel myChannel = btn.DataContext as SSChannel;
 
-            string mystring = strAction;
-            if (string.IsNullOrEmpty(mystring))
+            string actionToRun = strAction;
+            if (string.IsNullOrEmpty(actionToRun))
             {
-                mystring = strText;
+                actionToRun = strText;
             }
-            switch (mystring)
+            switch (actionToRun)
             {
                 case "subscribe":
 
@@ -103,7 +103,7 @@ namespace Calrorio
                     break;
 
                 default:
-                    MessageWindow.ShowMessageWindow(mystring, "not implemented yet");
+                    MessageWindow.ShowMessageWindow(actionToRun, "not implemented yet");
 
                     break;
             }
