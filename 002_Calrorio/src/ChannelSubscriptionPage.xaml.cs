@@ -543,8 +543,7 @@ namespace Calrorio
 
                 if( value is bool)
                 {
-                    bool myvalue = (bool)value;
-                    result = myvalue;
+                    result = (bool)value;
                 }
                 else
                 {
