@@ -296,8 +296,7 @@ namespace Calrorio
             try
             {
                 Browser.Focus();
-                double fltValue = e.NewValue;
-                BrowserZoom((int)fltValue);
+                BrowserZoom((int)e.NewValue);
 
             }
             catch (Exception zx)
