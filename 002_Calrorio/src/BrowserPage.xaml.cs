@@ -299,9 +299,9 @@ namespace Calrorio
                 BrowserZoom((int)e.NewValue);
 
             }
-            catch (Exception zx)
+            catch (Exception ex)
             {
-                App.LogException(zx, null);
+                App.LogException(ex, null);
                 throw;
             }
         }
