@@ -157,9 +157,9 @@ namespace Calrorio
                 }
                 // The list is materialised once so the same snapshot is written to the cache and
                 // bound to the view.
-                var xxx = thechannels.ToList();
-                SaveChannelCache(strSet, xxx);
-                ChannelListView.DataContext = xxx;
+                var channelList = thechannels.ToList();
+                SaveChannelCache(strSet, channelList);
+                ChannelListView.DataContext = channelList;
             });
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
         }
