@@ -56,13 +56,12 @@ namespace Calrorio
             Show();
 
             // Force position after show to override WPF DPI adjustment
-            var sl = sourceWindow;
             // Re-applies Left and Top once layout has run, because the position set before Show
             // can be moved by DPI scaling.
             Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() =>
             {
-                this.Left = sl.Left;
-                this.Top = sl.Top;
+                this.Left = sourceWindow.Left;
+                this.Top = sourceWindow.Top;
             }));
 
             // Caps the text at 15000 characters and marks the cut, before the default prompt is
