@@ -224,14 +224,14 @@ namespace Calrorio
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // The Apps button toggles the Shit grid between Visible and Hidden.
-            if (this.Shit.Visibility == Visibility.Visible)
+            // The Apps button toggles the AppsPanel grid between Visible and Hidden.
+            if (this.AppsPanel.Visibility == Visibility.Visible)
             {
-                this.Shit.Visibility = Visibility.Hidden;
+                this.AppsPanel.Visibility = Visibility.Hidden;
                 return;
             }
 
-            this.Shit.Visibility = Visibility.Visible;
+            this.AppsPanel.Visibility = Visibility.Visible;
 
 
         }
