@@ -262,7 +262,7 @@ namespace Calrorio {
         public TelmeTo.SSPackageListItem GetPreviousPackage(TelmeTo.SSPackageListItem CurrentItem) {
             int index = PackageListBox.Items.Count;
             for (int i = 0; i < PackageListBox.Items.Count; i++) {
-                if (PackageListBox.Items[i] == (object)CurrentItem) {
+                if (PackageListBox.Items[i] == CurrentItem) {
                     index = i;
                     break;
                 }
@@ -281,7 +281,7 @@ namespace Calrorio {
         public TelmeTo.SSPackageListItem GetNextPackage(TelmeTo.SSPackageListItem CurrentItem) {
             int index = -1;
             for (int i = 0; i < PackageListBox.Items.Count; i++) {
-                if (PackageListBox.Items[i] == (object)CurrentItem) {
+                if (PackageListBox.Items[i] == CurrentItem) {
                     index = i;
                     break;
                 }
