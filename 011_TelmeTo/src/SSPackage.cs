@@ -2785,9 +2785,9 @@ namespace TelmeTo
                     node.InnerXml = System.Web.HttpUtility.HtmlEncode(ThreadPackage.DateCreated.ToString());
                     ThreadPackageNode.InsertAfter(node, ThreadPackageNode.FirstChild);
 
-                    XmlNode thod = doc.CreateElement("Subject");
-                    thod.InnerXml = System.Web.HttpUtility.HtmlEncode(ThreadPackage.Subject);
-                    ThreadPackageNode.InsertAfter(thod, ThreadPackageNode.FirstChild);
+                    XmlNode SubjectNode = doc.CreateElement("Subject");
+                    SubjectNode.InnerXml = System.Web.HttpUtility.HtmlEncode(ThreadPackage.Subject);
+                    ThreadPackageNode.InsertAfter(SubjectNode, ThreadPackageNode.FirstChild);
 
                     ThreadPackagesNode.InsertAfter(ThreadPackageNode, ThreadPackagesNode.FirstChild);
 
