@@ -172,8 +172,7 @@ namespace TelmeTo
         {
             // The second OrderBy replaces the first, so LastFacebookAutoPost alone decides the
             // order; ThenBy would be needed for a secondary key.
-            SSPackageListItem item = UnarchivedPackageListItems.OrderBy(p => p.LastFacebookPostAttempt).OrderBy(p => p.LastFacebookAutoPost).FirstOrDefault();
-            return item;
+            return UnarchivedPackageListItems.OrderBy(p => p.LastFacebookPostAttempt).OrderBy(p => p.LastFacebookAutoPost).FirstOrDefault();
         }
 
         public IEnumerable<SSPackageListItem> GetAllItems(int nLimit = 0)
@@ -469,8 +468,7 @@ namespace TelmeTo
         {
             get
             {
-                int nCount = PackageListItems.Count();
-                return nCount;
+                return PackageListItems.Count();
             }
         }
         public int UnarchivedPackageCount
@@ -486,8 +484,7 @@ namespace TelmeTo
             {
                 try
                 {
-                    int count = GetUnviewedPersonalItems().Count();
-                    return count;
+                    return GetUnviewedPersonalItems().Count();
                 }
                 catch (Exception Ex)
                 {
@@ -502,8 +499,7 @@ namespace TelmeTo
             {
                 try
                 {
-                    int count = PackageListItems.Count();
-                    return count;
+                    return PackageListItems.Count();
                 }
                 catch (Exception Ex)
                 {
@@ -518,8 +514,7 @@ namespace TelmeTo
             {
                 try
                 {
-                    int count = GetFlaggedItems().Count();
-                    return count;
+                    return GetFlaggedItems().Count();
                 }
                 catch (Exception Ex)
                 {
@@ -534,8 +529,7 @@ namespace TelmeTo
             {
                 try
                 {
-                    int count = GetPersonalItems().Count();
-                    return count;
+                    return GetPersonalItems().Count();
                 }
                 catch (Exception Ex)
                 {
@@ -550,8 +544,7 @@ namespace TelmeTo
             {
                 try
                 {
-                    int count = GetQueuedItems().Count();
-                    return count;
+                    return GetQueuedItems().Count();
                 }
                 catch (Exception Ex)
                 {
@@ -667,8 +660,7 @@ namespace TelmeTo
                             // Set before ReadObject, so code run during deserialization can see
                             // the storage path before the list's own LocalStoragePath is set.
                             LocalStoragePathHack = LocalStoragePath;
-                            SSPackageList pl = ser.ReadObject(fs) as SSPackageList;
-                            return pl;
+                            return ser.ReadObject(fs) as SSPackageList;
                         }
                     }
                     else
