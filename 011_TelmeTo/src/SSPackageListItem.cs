@@ -1410,8 +1410,7 @@ namespace TelmeTo
 
 
                 List<DateTime> lstDates = new List<DateTime>() {lastViewedTime, completeTime, flaggedTime, approvedTime, queuedTime, fileLastAccessTime };
-                DateTime _latest = lstDates.Max();
-                return _latest;
+                return lstDates.Max();
 
             }
         }
