@@ -96,19 +96,19 @@ namespace TelmeTo
         /// </summary>
         public ArrayList GetElementValueAsArrayList(string strElement)
         {
-            ArrayList ral = new ArrayList();
+            ArrayList values = new ArrayList();
             if (m_node == null)
-                return ral;
+                return values;
 
             for (int i = 0; i < m_node.ChildNodes.Count; i++)
             {
                 if (m_node.ChildNodes.Item(i).Name == strElement)
                 {
-                    ral.Add(m_node.ChildNodes.Item(i).InnerText);
+                    values.Add(m_node.ChildNodes.Item(i).InnerText);
 
                 }
             }
-            return ral;
+            return values;
         }
 
         /// <summary>
