@@ -56,7 +56,7 @@ namespace TelmeTo.Controls
             }
         }
 
-        private DispatcherTimer Timer2;
+        private DispatcherTimer DoubleClickTimer;
         /// <summary>
         /// A double click on a row raises "open" from a one-shot timer tick 188 ms later, not
         /// inside the mouse handler. The tick stops the timer after raising it. Each double click
@@ -66,9 +66,9 @@ namespace TelmeTo.Controls
         {
             if (e.ClickCount == 2)
             {
-                Timer2 = new DispatcherTimer();
-                Timer2.Interval = new TimeSpan(0, 0, 0, 0, 188);
-                Timer2.Tick += new EventHandler(delegate (object sender2, EventArgs e2)
+                DoubleClickTimer = new DispatcherTimer();
+                DoubleClickTimer.Interval = new TimeSpan(0, 0, 0, 0, 188);
+                DoubleClickTimer.Tick += new EventHandler(delegate (object sender2, EventArgs e2)
                 {
                     SSChannel channel = ((sender as Border).DataContext as SSChannel);
                     if (channel != null)
@@ -77,7 +77,7 @@ namespace TelmeTo.Controls
                     }
                     (sender2 as DispatcherTimer).Stop();
                 });
-                Timer2.Start();
+                DoubleClickTimer.Start();
             }
         }
 
