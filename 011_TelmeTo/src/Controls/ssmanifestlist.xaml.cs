@@ -138,18 +138,18 @@ namespace TelmeTo.Controls
         /// </summary>
         public bool AddFile(SSFile file)
         {
-            SSYoutubeExtractor srcy = file as SSYoutubeExtractor;
+            SSYoutubeExtractor newYoutubeFile = file as SSYoutubeExtractor;
 
             foreach (SSFileListDataItem item in this.ListItems)
             {
-                if (srcy != null)
+                if (newYoutubeFile != null)
                 {
                     if (item.ssfile is SSYoutubeExtractor)
                     {
-                        SSYoutubeExtractor iy = item.ssfile as SSYoutubeExtractor;
-                        if(iy != null)
+                        SSYoutubeExtractor existingYoutubeFile = item.ssfile as SSYoutubeExtractor;
+                        if(existingYoutubeFile != null)
                         {
-                            if (iy.YouTubePageURL == srcy.YouTubePageURL)
+                            if (existingYoutubeFile.YouTubePageURL == newYoutubeFile.YouTubePageURL)
                             {
                                 this.ListItems.Remove(item);
                                 break;
