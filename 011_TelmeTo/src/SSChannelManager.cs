@@ -68,7 +68,7 @@ namespace TelmeTo
         TelmeToServiceClient _ServiceClient;
         string CurrentSearchString;
         public bool AreSubscriptionUpdatesInProgress = false;
-        Thread thread2;
+        Thread subscriptionUpdatesThread;
         Thread thread;
         public TelmeToUser User
         {
@@ -1287,7 +1287,7 @@ namespace TelmeTo
         {
             try
             {
-                thread2 = new Thread(() =>
+                subscriptionUpdatesThread = new Thread(() =>
                     {
                         // The posted work runs on the dispatcher thread, so the HTTP fetches, and
                         // the 50 ms sleep per channel, all block the UI thread. The new thread
@@ -1330,8 +1330,8 @@ namespace TelmeTo
                             }
                         }));
                     });
-                thread2.Priority = ThreadPriority.Lowest;
-                thread2.Start();
+                subscriptionUpdatesThread.Priority = ThreadPriority.Lowest;
+                subscriptionUpdatesThread.Start();
 
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
