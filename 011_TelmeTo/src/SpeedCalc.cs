@@ -69,7 +69,7 @@ namespace TelmeTo
             Entry entry = (Entry)Queue.Peek();
             // One tick is 100 ns, so 10,000,000 ticks make one second; only the oldest entry is
             // dropped per read.
-            if ((Math.Abs(Ticks - entry.Ticks)) > (10000000 * nSecondsToAverage))
+            if ((Math.Abs(Ticks - entry.Ticks)) > (TimeSpan.TicksPerSecond * nSecondsToAverage))
             {
                 Queue.Dequeue();
             }
