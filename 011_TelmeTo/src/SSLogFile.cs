@@ -40,7 +40,6 @@ namespace TelmeTo
             {
                 if (!File.Exists(LogPath))
                 {
-                    String strTemp = "no entries: " + LogPath + " doesn't exist";
                     return strcolReturn;
                 }
                 // The true argument lets the reader detect the encoding from a byte order mark.
