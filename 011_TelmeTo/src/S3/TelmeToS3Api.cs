@@ -51,8 +51,8 @@ namespace TelmeTo.S3
 
                 // Must follow the assignment of m_credentials, because AccessKey and SecretKey
                 // read from it.
-                BasicAWSCredentials baswsCredentials = new BasicAWSCredentials(AccessKey, SecretKey);
-                s3Client = new AmazonS3Client(baswsCredentials, Config);
+                BasicAWSCredentials awsCredentials = new BasicAWSCredentials(AccessKey, SecretKey);
+                s3Client = new AmazonS3Client(awsCredentials, Config);
 
                 BucketName = strBucketName;
                 ListBucketsResponse response = s3Client.ListBuckets();
