@@ -136,7 +136,7 @@ namespace TelmeTo
             String StrPath = DeriveLogFile();
             if (File.Exists(StrPath))
             {
-                var ps1 = Process.Start(StrPath);
+                Process.Start(StrPath);
 
             }
 
