@@ -95,7 +95,7 @@ namespace TelmeTo
                 // The subject goes into HTML text, so it is HTML-encoded. JSON-style escaping
                 // would not be correct here.
                 sb.AppendLine("<title>" + Esc(playlist.Subject ?? "Mitaren") + " - Mitaren</title>");
-                // theme-color follows the background chosen at line 42, e.g. "#0a0a14" for dark.
+                // theme-color follows the background chosen above, e.g. "#0a0a14" for dark.
                 sb.AppendLine("<meta name=\"theme-color\" content=\"" + Esc(HtmlThemeInfo.Current.BackgroundColor) + "\">");
                 sb.AppendLine("<meta name=\"apple-mobile-web-app-capable\" content=\"yes\">");
                 sb.AppendLine("<meta name=\"apple-mobile-web-app-status-bar-style\" content=\"black-translucent\">");
