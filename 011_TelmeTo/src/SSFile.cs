@@ -743,10 +743,10 @@ namespace TelmeTo
         ///  putting these in an /avatars folder was causing Dropbox issues
         /// </summary>
         /// <param name="strDestinationFilePath"></param>
-        /// <param name="strFacebookID"></param>
+        /// <param name="nFacebookID"></param>
         /// <param name="LogEvent"></param>
         /// <returns></returns>
-        public static bool DownloadUserFacebookAvatar(string strDestinationFilePath, long strFacebookID, SSManifest.LogEventHandler LogEvent)
+        public static bool DownloadUserFacebookAvatar(string strDestinationFilePath, long nFacebookID, SSManifest.LogEventHandler LogEvent)
         {
             try
             {
@@ -754,7 +754,7 @@ namespace TelmeTo
 
                 // The numeric ID is placed straight into the URL; the picture is requested in its
                 // large size.
-                FileDownload dl = new FileDownload("http://graph.facebook.com/" + strFacebookID.ToString() + "/picture?type=large", strDestinationFilePath, LogEvent);
+                FileDownload dl = new FileDownload("http://graph.facebook.com/" + nFacebookID.ToString() + "/picture?type=large", strDestinationFilePath, LogEvent);
                 dl.StartBackgroundDownload();
 
                 return true;
