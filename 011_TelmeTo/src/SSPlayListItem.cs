@@ -33,7 +33,7 @@ namespace TelmeTo
             int FlagForDebugging = 0;
             try
             {
-                XmlNode node1 = doc.CreateElement("File");
+                XmlNode fileNode = doc.CreateElement("File");
 
                 if (!string.IsNullOrEmpty(URL))
                 {
@@ -42,7 +42,7 @@ namespace TelmeTo
                     // back. The element therefore holds the value as literal text rather than as
                     // markup.
                     url.InnerXml = HttpUtility.HtmlEncode(URL);
-                    node1.InsertAfter(url, node1.LastChild);
+                    fileNode.InsertAfter(url, fileNode.LastChild);
                     FlagForDebugging++;
                 }
 
@@ -50,7 +50,7 @@ namespace TelmeTo
                 {
                     XmlNode name = doc.CreateElement("Name");
                     name.InnerXml = HttpUtility.HtmlEncode(Name);
-                    node1.InsertAfter(name, node1.LastChild);
+                    fileNode.InsertAfter(name, fileNode.LastChild);
                 }
 
                 // And maybe a FileSize attribute & CheckSum tag
@@ -62,11 +62,11 @@ namespace TelmeTo
                     FlagForDebugging++;
                     XmlNode fileSize = doc.CreateElement("FileSize");
                     fileSize.InnerXml = FileSize.ToString();
-                    node1.InsertAfter(fileSize, node1.LastChild);
+                    fileNode.InsertAfter(fileSize, fileNode.LastChild);
                     FlagForDebugging++;
                     XmlNode checkSum = doc.CreateElement("CheckSum");
                     checkSum.InnerXml = this.CheckSum;
-                    node1.InsertAfter(checkSum, node1.LastChild);
+                    fileNode.InsertAfter(checkSum, fileNode.LastChild);
                 }
 
 
@@ -75,35 +75,35 @@ namespace TelmeTo
                 {
                     XmlNode downloadURL = doc.CreateElement("DownloadURL");
                     downloadURL.InnerXml = HttpUtility.HtmlEncode(DownloadURL);
-                    node1.InsertAfter(downloadURL, node1.LastChild);
+                    fileNode.InsertAfter(downloadURL, fileNode.LastChild);
                 }
 
                 if (!string.IsNullOrEmpty(ThumbnailURL))
                 {
                     XmlNode thumbnailURL = doc.CreateElement("ThumbnailURL");
                     thumbnailURL.InnerXml = HttpUtility.HtmlEncode(ThumbnailURL);
-                    node1.InsertAfter(thumbnailURL, node1.LastChild);
+                    fileNode.InsertAfter(thumbnailURL, fileNode.LastChild);
                 }
 
                 if (!string.IsNullOrEmpty(Description))
                 {
                     XmlNode description = doc.CreateElement("Description");
                     description.InnerXml = HttpUtility.HtmlEncode(Description);
-                    node1.InsertAfter(description, node1.LastChild);
+                    fileNode.InsertAfter(description, fileNode.LastChild);
                 }
 
                 if (!string.IsNullOrEmpty(HtmlFilePath))
                 {
                     XmlNode htmlFilePath = doc.CreateElement("HtmlFilePath");
                     htmlFilePath.InnerXml = HttpUtility.HtmlEncode(HtmlFilePath);
-                    node1.InsertAfter(htmlFilePath, node1.LastChild);
+                    fileNode.InsertAfter(htmlFilePath, fileNode.LastChild);
                 }
 
                 if (!string.IsNullOrEmpty(PdfFilePath))
                 {
                     XmlNode pdfFilePath = doc.CreateElement("PdfFilePath");
                     pdfFilePath.InnerXml = HttpUtility.HtmlEncode(PdfFilePath);
-                    node1.InsertAfter(pdfFilePath, node1.LastChild);
+                    fileNode.InsertAfter(pdfFilePath, fileNode.LastChild);
                 }
 
 
@@ -118,7 +118,7 @@ namespace TelmeTo
                     {
                         XmlNode name = doc.CreateElement("Name");
                         name.InnerXml = HttpUtility.HtmlEncode(finfo.Name);
-                        node1.InsertAfter(name, node1.LastChild);
+                        fileNode.InsertAfter(name, fileNode.LastChild);
                     }
 
                     // add FullFileName attribute
@@ -128,14 +128,14 @@ namespace TelmeTo
                     {
                         XmlNode fullName = doc.CreateElement("FullName");
                         fullName.InnerXml = HttpUtility.HtmlEncode(finfo.FullName);
-                        node1.InsertAfter(fullName, node1.LastChild);
+                        fileNode.InsertAfter(fullName, fileNode.LastChild);
                     }
 
                     if (!string.IsNullOrEmpty(FilePath) && File.Exists(FilePath))
                     {
                         XmlNode size = doc.CreateElement("Size");
                         size.InnerXml = SSFile.GetFileSize(FilePath).ToString();
-                        node1.InsertAfter(size, node1.LastChild);
+                        fileNode.InsertAfter(size, fileNode.LastChild);
 
                     }
 
@@ -145,7 +145,7 @@ namespace TelmeTo
                     {
                         XmlNode description = doc.CreateElement("Description");
                         description.InnerXml = "";
-                        node1.InsertAfter(description, node1.LastChild);
+                        fileNode.InsertAfter(description, fileNode.LastChild);
 
                     }
                 }
@@ -155,19 +155,19 @@ namespace TelmeTo
                     XmlNode fileType = doc.CreateElement("FileType");
                     // InnerText escapes the value itself, so it is not HTML-encoded first.
                     fileType.InnerText = FileType;
-                    node1.InsertAfter(fileType, node1.LastChild);
+                    fileNode.InsertAfter(fileType, fileNode.LastChild);
                 }
 
                 if (!string.IsNullOrEmpty(Info))
                 {
                     XmlNode fileType = doc.CreateElement("Info");
                     fileType.InnerXml = HttpUtility.HtmlEncode(Info);
-                    node1.InsertAfter(fileType, node1.LastChild);
+                    fileNode.InsertAfter(fileType, fileNode.LastChild);
                 }
 
 
                 FlagForDebugging++;
-                return node1;
+                return fileNode;
             }
             catch (System.Exception e)
             {
