@@ -24,8 +24,8 @@ namespace TelmeTo
         /// These locks are static, so flag checks and writes are serialised across all instances,
         /// not per video.
         /// </summary>
-        private static object lockobj = new object();
-        private static object lockobj2 = new object();
+        private static object completionFlagWriteLock = new object();
+        private static object completionFlagCheckLock = new object();
 
         private IEnumerable<VideoInfo> videoInfos;
         private VideoInfo m_videoinfo;
@@ -589,12 +589,12 @@ namespace TelmeTo
         /// </summary>
         public bool DoesCompletionFileExist()
         {
-            if (Monitor.TryEnter(lockobj2, 1000)) {
+            if (Monitor.TryEnter(completionFlagCheckLock, 1000)) {
                 if (File.Exists(this.CompletionFlagPath)) {
                     this.Progress = 100;
                     UpdateFileStatus();
-                    Monitor.PulseAll(lockobj2);
-                    Monitor.Exit(lockobj2);
+                    Monitor.PulseAll(completionFlagCheckLock);
+                    Monitor.Exit(completionFlagCheckLock);
                     return true;
                 }
             }
@@ -604,8 +604,8 @@ namespace TelmeTo
             // Releases the lock on the not-found path. When TryEnter failed, Exit throws
             // SynchronizationLockException, which is swallowed.
             try {
-                Monitor.PulseAll(lockobj2);
-                Monitor.Exit(lockobj2);
+                Monitor.PulseAll(completionFlagCheckLock);
+                Monitor.Exit(completionFlagCheckLock);
             }
             catch (Exception) {
             }
@@ -632,7 +632,7 @@ namespace TelmeTo
             //otherwise we have a minor bug where a thread can override it since the last progress changed object call
             bool bLocked = false;
             try {
-                if (!Monitor.TryEnter(lockobj, 1000)) {
+                if (!Monitor.TryEnter(completionFlagWriteLock, 1000)) {
                     LogEvent("failed to lock completion file upon write");
                     return;
                 }
@@ -658,7 +658,7 @@ namespace TelmeTo
             finally {
                 // Released here, so a write that throws does not leave the lock held.
                 if (bLocked) {
-                    Monitor.Exit(lockobj);
+                    Monitor.Exit(completionFlagWriteLock);
                 }
             }
         }
