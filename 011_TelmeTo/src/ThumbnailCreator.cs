@@ -120,7 +120,7 @@ namespace TelmeTo
        
             BitmapEncoder encoder = null;
             System.Drawing.Bitmap bMap = null;
-            System.Drawing.Bitmap bMap2 = null;
+            System.Drawing.Bitmap bitmapCopy = null;
 
             using (System.IO.MemoryStream outStream = new System.IO.MemoryStream())
             {
@@ -149,7 +149,7 @@ namespace TelmeTo
                 // A GDI+ Bitmap built from a stream needs that stream to stay open. The copy is
                 // independent of it, which is why the copy is returned after the using block
                 // disposes outStream.
-                bMap2 = new System.Drawing.Bitmap(bMap);
+                bitmapCopy = new System.Drawing.Bitmap(bMap);
 
                 // GetBuffer returns the whole backing array, which can be longer than the bytes
                 // written. The reported size is therefore the buffer capacity.
@@ -165,7 +165,7 @@ namespace TelmeTo
                 sInfo = StrInfo;
             }
 
-            return bMap2;
+            return bitmapCopy;
         }
         
        
