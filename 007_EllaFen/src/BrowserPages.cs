@@ -25,12 +25,12 @@ namespace EllaFen
     {
       if (this.PropertyChanged == null)
         return;
-      this.PropertyChanged((object) this, e);
+      this.PropertyChanged(this, e);
     }
 
     protected void OnPropertyChanged([CallerMemberName] string name = null)
     {
-      this.PropertyChanged?.Invoke((object) this, new PropertyChangedEventArgs(name));
+      this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
     }
 
     public TabSet ActiveTabSet
@@ -50,15 +50,15 @@ namespace EllaFen
 
     public TabSet CreateSearchTabSet(string query)
     {
-      MitarenBrowserLog.LogEntry(string.Format("[CreateSearchTabSet] query='{0}', BrowseTabSet.RawPages={1}, BrowseTabSet.SortedPages={2}", (object) query, (object) this.BrowseTabSet.RawPages.Count, (object) this.BrowseTabSet.SortedPages.Count));
-      foreach (WebPageData rawPage in (Collection<WebPageData>) this.BrowseTabSet.RawPages)
-        MitarenBrowserLog.LogEntry(string.Format("[CreateSearchTabSet]   BrowseTab: '{0}' url={1} disposed={2}", (object) rawPage.Title, (object) rawPage.Url, (object) rawPage.IsDisposed));
+      MitarenBrowserLog.LogEntry(string.Format("[CreateSearchTabSet] query='{0}', BrowseTabSet.RawPages={1}, BrowseTabSet.SortedPages={2}", query, this.BrowseTabSet.RawPages.Count, this.BrowseTabSet.SortedPages.Count));
+      foreach (WebPageData rawPage in this.BrowseTabSet.RawPages)
+        MitarenBrowserLog.LogEntry(string.Format("[CreateSearchTabSet]   BrowseTab: '{0}' url={1} disposed={2}", rawPage.Title, rawPage.Url, rawPage.IsDisposed));
       // Only one search set is kept: an existing one is emptied and relabelled for the new query
       // rather than a second being created.
-      TabSet tabSet = this.TabSets.FirstOrDefault<TabSet>((Func<TabSet, bool>) (t => t.ModeType == "search"));
+      TabSet tabSet = this.TabSets.FirstOrDefault<TabSet>(t => t.ModeType == "search");
       if (tabSet != null)
       {
-        MitarenBrowserLog.LogEntry(string.Format("[CreateSearchTabSet] Reusing existing search tabset '{0}' — clearing {1} old tabs", (object) tabSet.Name, (object) tabSet.RawPages.Count));
+        MitarenBrowserLog.LogEntry(string.Format("[CreateSearchTabSet] Reusing existing search tabset '{0}' — clearing {1} old tabs", tabSet.Name, tabSet.RawPages.Count));
         // The reuse path neither saves nor raises TabSets changes, since the set's membership in
         // TabSets is unchanged.
         tabSet.ClearTabs();
@@ -68,7 +68,7 @@ namespace EllaFen
         return tabSet;
       }
       ++this._searchCounter;
-      TabSet searchTabSet = new TabSet(string.Format("search-{0}", (object) this._searchCounter), "Search: " + query, Colors.LimeGreen, false, "search");
+      TabSet searchTabSet = new TabSet(string.Format("search-{0}", this._searchCounter), "Search: " + query, Colors.LimeGreen, false, "search");
       searchTabSet.SearchQuery = query;
       this.TabSets.Add(searchTabSet);
       this.OnPropertyChanged("TabSets");
@@ -83,14 +83,14 @@ namespace EllaFen
     /// </summary>
     public TabSet GetOrCreateSearchTabSet(string query)
     {
-      TabSet orCreateSearchTabSet = this.TabSets.FirstOrDefault<TabSet>((Func<TabSet, bool>) (t => t.ModeType == "search"));
+      TabSet orCreateSearchTabSet = this.TabSets.FirstOrDefault<TabSet>(t => t.ModeType == "search");
       if (orCreateSearchTabSet != null)
       {
-        MitarenBrowserLog.LogEntry(string.Format("[GetOrCreateSearchTabSet] Appending to existing search tabset '{0}' ({1} existing tabs)", (object) orCreateSearchTabSet.Name, (object) orCreateSearchTabSet.RawPages.Count));
+        MitarenBrowserLog.LogEntry(string.Format("[GetOrCreateSearchTabSet] Appending to existing search tabset '{0}' ({1} existing tabs)", orCreateSearchTabSet.Name, orCreateSearchTabSet.RawPages.Count));
         return orCreateSearchTabSet;
       }
       ++this._searchCounter;
-      TabSet orCreateSearchTabSet1 = new TabSet(string.Format("search-{0}", (object) this._searchCounter), "Search: " + query, Colors.LimeGreen, false, "search");
+      TabSet orCreateSearchTabSet1 = new TabSet(string.Format("search-{0}", this._searchCounter), "Search: " + query, Colors.LimeGreen, false, "search");
       orCreateSearchTabSet1.SearchQuery = query;
       this.TabSets.Add(orCreateSearchTabSet1);
       this.OnPropertyChanged("TabSets");
@@ -103,7 +103,7 @@ namespace EllaFen
     {
       // Social sets are matched by display name ignoring case, so one set exists per feed name and
       // reopening a feed clears its old tabs.
-      TabSet socialTabSet = this.TabSets.FirstOrDefault<TabSet>((Func<TabSet, bool>) (t => t.ModeType == "social" && string.Equals(t.DisplayName, displayName, StringComparison.OrdinalIgnoreCase)));
+      TabSet socialTabSet = this.TabSets.FirstOrDefault<TabSet>(t => t.ModeType == "social" && string.Equals(t.DisplayName, displayName, StringComparison.OrdinalIgnoreCase));
       if (socialTabSet != null)
       {
         socialTabSet.ClearTabs();
@@ -111,7 +111,7 @@ namespace EllaFen
         return socialTabSet;
       }
       ++this._socialCounter;
-      TabSet tabSet = new TabSet(string.Format("social-{0}", (object) this._socialCounter), displayName, (Color) ColorConverter.ConvertFromString("#FF4400"), false, "social");
+      TabSet tabSet = new TabSet(string.Format("social-{0}", this._socialCounter), displayName, (Color) ColorConverter.ConvertFromString("#FF4400"), false, "social");
       this.TabSets.Add(tabSet);
       this.OnPropertyChanged("TabSets");
       this.OnPropertyChanged("HasBothModes");
@@ -141,22 +141,22 @@ namespace EllaFen
 
     public TabSet FindTabSetForPage(WebPageData page)
     {
-      foreach (TabSet tabSet in (Collection<TabSet>) this.TabSets)
+      foreach (TabSet tabSet in this.TabSets)
       {
         if (tabSet.RawPages.Contains(page))
           return tabSet;
       }
-      return (TabSet) null;
+      return null;
     }
 
     public IReadOnlyList<TabSet> GetSiblingTabSets(TabSet tabSet)
     {
-      return tabSet == null ? (IReadOnlyList<TabSet>) new List<TabSet>() : (IReadOnlyList<TabSet>) this.TabSets.Where<TabSet>((Func<TabSet, bool>) (t => t.ModeType == tabSet.ModeType)).ToList<TabSet>();
+      return tabSet == null ? new List<TabSet>() : this.TabSets.Where<TabSet>(t => t.ModeType == tabSet.ModeType).ToList<TabSet>();
     }
 
     public IReadOnlyList<TabSet> GetTabSetsOfType(string modeType)
     {
-      return (IReadOnlyList<TabSet>) this.TabSets.Where<TabSet>((Func<TabSet, bool>) (t => t.ModeType == modeType)).ToList<TabSet>();
+      return this.TabSets.Where<TabSet>(t => t.ModeType == modeType).ToList<TabSet>();
     }
 
     private ObservableCollection<WebPageData> Pages
@@ -182,7 +182,7 @@ namespace EllaFen
         FileStream fileStream = new FileStream(this.XMLFilePath, FileMode.Create);
         // Only pages without a ContentPage and not disposed are written, so content pages and
         // removed pages never reach favorites.xml.
-        new DataContractSerializer(typeof (ObservableCollection<WebPageData>)).WriteObject((Stream) fileStream, (object) new ObservableCollection<WebPageData>((IEnumerable<WebPageData>) ((IEnumerable<WebPageData>) this.Pages).Where<WebPageData>((Func<WebPageData, bool>) (p => p.ContentPage == null && !p.IsDisposed))));
+        new DataContractSerializer(typeof (ObservableCollection<WebPageData>)).WriteObject(fileStream, new ObservableCollection<WebPageData>(this.Pages.Where<WebPageData>(p => p.ContentPage == null && !p.IsDisposed)));
         fileStream.Close();
       }
       this.SaveTabSets();
@@ -200,14 +200,14 @@ namespace EllaFen
         {
           // Persisted tab sets such as Browse are excluded; only search and social sets go to
           // tabsets.xml, and Browse pages are saved by Save instead.
-          List<TabSet> list = this.TabSets.Where<TabSet>((Func<TabSet, bool>) (t => !t.IsPersisted)).ToList<TabSet>();
-          DataContractSerializer serializer = new DataContractSerializer(typeof (List<TabSet>), (IEnumerable<Type>) new Type[2]
+          List<TabSet> list = this.TabSets.Where<TabSet>(t => !t.IsPersisted).ToList<TabSet>();
+          DataContractSerializer serializer = new DataContractSerializer(typeof (List<TabSet>), new Type[2]
           {
             typeof (WebPageData),
             typeof (ObservableCollection<WebPageData>)
           });
           using (FileStream fileStream = new FileStream(this.TabSetsXMLFilePath, FileMode.Create))
-            serializer.WriteObject((Stream) fileStream, (object) list);
+            serializer.WriteObject(fileStream, list);
         }
         catch (Exception ex)
         {
@@ -224,14 +224,14 @@ namespace EllaFen
       {
         try
         {
-          DataContractSerializer deserializer = new DataContractSerializer(typeof (List<TabSet>), (IEnumerable<Type>) new Type[2]
+          DataContractSerializer deserializer = new DataContractSerializer(typeof (List<TabSet>), new Type[2]
           {
             typeof (WebPageData),
             typeof (ObservableCollection<WebPageData>)
           });
           using (FileStream fileStream = new FileStream(this.TabSetsXMLFilePath, FileMode.Open))
           {
-            List<TabSet> list = deserializer.ReadObject((Stream) fileStream) as List<TabSet>;
+            List<TabSet> list = deserializer.ReadObject(fileStream) as List<TabSet>;
             if (list != null)
             {
               foreach (TabSet tabSet in list)
@@ -273,7 +273,7 @@ namespace EllaFen
         {
           using (FileStream fileStream = new FileStream(this.XMLFilePath, FileMode.Open))
           {
-            object obj = deserializer.ReadObject((Stream) fileStream);
+            object obj = deserializer.ReadObject(fileStream);
             // This replaces the Browse set's page collection; if the file holds some other type,
             // the cast yields null.
             this.Pages = obj as ObservableCollection<WebPageData>;
@@ -321,7 +321,7 @@ namespace EllaFen
         // A DisplayOrder of 0 means unordered and is mapped to int.MaxValue so those pages sort
         // after every explicitly ordered page; ties fall back to pinned first, then higher
         // PinnedOrder, then newest first visit.
-        return (IReadOnlyList<WebPageData>) ((IEnumerable<WebPageData>) this.Pages).Where<WebPageData>((Func<WebPageData, bool>) (p => !p.IsDisposed)).OrderBy<WebPageData, int>((Func<WebPageData, int>) (p => p.DisplayOrder == 0 ? int.MaxValue : p.DisplayOrder)).ThenByDescending<WebPageData, bool>((Func<WebPageData, bool>) (p => p.IsPinned)).ThenByDescending<WebPageData, long>((Func<WebPageData, long>) (p => p.PinnedOrder)).ThenByDescending<WebPageData, DateTime>((Func<WebPageData, DateTime>) (p => p.FirstVisit)).ToList<WebPageData>();
+        return this.Pages.Where<WebPageData>(p => !p.IsDisposed).OrderBy<WebPageData, int>(p => p.DisplayOrder == 0 ? int.MaxValue : p.DisplayOrder).ThenByDescending<WebPageData, bool>(p => p.IsPinned).ThenByDescending<WebPageData, long>(p => p.PinnedOrder).ThenByDescending<WebPageData, DateTime>(p => p.FirstVisit).ToList<WebPageData>();
       }
     }
 
@@ -344,7 +344,7 @@ namespace EllaFen
     /// True when more than one tab set, Browse included, has pages, e.g. Browse with 3 pages and
     /// one search set with 1 page gives true.
     /// </summary>
-    public bool HasBothModes => this.TabSets.Count<TabSet>((Func<TabSet, bool>) (t => t.SortedPages.Count > 0)) > 1;
+    public bool HasBothModes => this.TabSets.Count<TabSet>(t => t.SortedPages.Count > 0) > 1;
 
     public WebPageData AddTabToSet(
       TabSet tabSet,
@@ -390,7 +390,7 @@ namespace EllaFen
         this.OnPropertyChanged("ScrollLeftVisibility");
       if (this.IsLastPageSelected)
         this.OnPropertyChanged("ScrollRightVisibility");
-      foreach (TabSet tabSet in (Collection<TabSet>) this.TabSets)
+      foreach (TabSet tabSet in this.TabSets)
         tabSet.RefreshSorted();
       this.OnPropertyChanged("SortedPages");
       this.OnPropertyChanged("ActiveSortedPages");
@@ -422,7 +422,7 @@ namespace EllaFen
             if (page.BrowserPage != null)
             {
               page.BrowserPage.CloseAndDispose();
-              page.BrowserPage = (MitarenBrowserPage) null;
+              page.BrowserPage = null;
             }
           }
           catch (Exception ex)
@@ -449,9 +449,9 @@ namespace EllaFen
       if (page.BrowserPage != null)
       {
         page.BrowserPage.CloseAndDispose();
-        page.BrowserPage = (MitarenBrowserPage) null;
+        page.BrowserPage = null;
       }
-      page.ContentPage = (MitarenContentPage) null;
+      page.ContentPage = null;
       this.Pages.Remove(page);
       this.RefreshCachedCollections();
       this.Save();
@@ -523,30 +523,30 @@ namespace EllaFen
       if (string.IsNullOrEmpty(url))
       {
         MitarenBrowserLog.LogEntry("BrowserPages.AddOrUpdateEntry: Rejected empty URL (title=" + title + ")");
-        return (WebPageData) null;
+        return null;
       }
       if (url == "about:blank" || title == "about:blank")
-        return (WebPageData) null;
+        return null;
       if (url.StartsWith("data:", StringComparison.OrdinalIgnoreCase))
       {
         // Only the first 80 characters of a data: URL are logged to keep log lines short.
         MitarenBrowserLog.LogEntry("BrowserPages.AddOrUpdateEntry: Rejected data: URL (title=" + title + ", url=" + url.Substring(0, Math.Min(80, url.Length)) + "...)");
-        return (WebPageData) null;
+        return null;
       }
       if (url == "http://youtubeservice/")
-        return (WebPageData) null;
+        return null;
       if (browserPage != null && browserPage.IsDisposed)
-        return (WebPageData) null;
+        return null;
       WebPageData webPageData1 = new WebPageData(url);
       webPageData1.Title = title;
       // First match requires the same browser page and the same page identity; failing that, the
       // same browser page alone is taken as an in-tab navigation and the existing entry is
       // rewritten in place, so one browser page keeps one entry.
-      WebPageData webPageData2 = this.Pages.Where<WebPageData>((Func<WebPageData, bool>) (u => u.SameBrowser(browserPage) && u.SamePage(url, title))).FirstOrDefault<WebPageData>();
+      WebPageData webPageData2 = this.Pages.Where<WebPageData>(u => u.SameBrowser(browserPage) && u.SamePage(url, title)).FirstOrDefault<WebPageData>();
       string str = "PRIMARY";
       if (webPageData2 == null && browserPage != null)
       {
-        webPageData2 = this.Pages.Where<WebPageData>((Func<WebPageData, bool>) (u => u.SameBrowser(browserPage))).FirstOrDefault<WebPageData>();
+        webPageData2 = this.Pages.Where<WebPageData>(u => u.SameBrowser(browserPage)).FirstOrDefault<WebPageData>();
         if (webPageData2 != null)
         {
           str = "SECONDARY (in-tab nav)";
@@ -564,7 +564,7 @@ namespace EllaFen
       }
       else
         webPageData1 = webPageData2;
-      MitarenBrowserLog.LogEntry(string.Format("[TabLife] AddOrUpdateEntry — path={0}, result=[url=\"{1}\", title=\"{2}\", hash={3}], totalPages={4}", (object) str, (object) webPageData1.Url, (object) webPageData1.Title, (object) webPageData1.GetHashCode(), (object) this.Pages.Count));
+      MitarenBrowserLog.LogEntry(string.Format("[TabLife] AddOrUpdateEntry — path={0}, result=[url=\"{1}\", title=\"{2}\", hash={3}], totalPages={4}", str, webPageData1.Url, webPageData1.Title, webPageData1.GetHashCode(), this.Pages.Count));
       webPageData1.BrowserPage = browserPage;
       webPageData1.NewVisit();
       webPageData1.LastActive = DateTime.Now;
@@ -581,23 +581,23 @@ namespace EllaFen
       if (string.IsNullOrEmpty(pageData.Url))
       {
         MitarenBrowserLog.LogEntry("BrowserPages.AddOrUpdateEntry(WebPageData): Rejected empty URL (title=" + pageData.Title + ")");
-        return (WebPageData) null;
+        return null;
       }
       if (pageData.Url == "about:blank")
-        return (WebPageData) null;
+        return null;
       if (pageData.Url.StartsWith("data:", StringComparison.OrdinalIgnoreCase))
       {
         MitarenBrowserLog.LogEntry("BrowserPages.AddOrUpdateEntry(WebPageData): Rejected data: URL (title=" + pageData.Title + ", url=" + pageData.Url.Substring(0, Math.Min(80, pageData.Url.Length)) + "...)");
-        return (WebPageData) null;
+        return null;
       }
       if (pageData.BrowserPage != null && pageData.BrowserPage.IsDisposed)
-        return (WebPageData) null;
+        return null;
       // Unlike the url overload, the primary lookup takes the last match rather than the first, so
       // with duplicates the oldest inserted entry is reused.
-      WebPageData webPageData1 = this.Pages.Where<WebPageData>((Func<WebPageData, bool>) (u => u.SameBrowser(pageData.BrowserPage) && u.SamePage(pageData.Url, pageData.Title))).LastOrDefault<WebPageData>();
+      WebPageData webPageData1 = this.Pages.Where<WebPageData>(u => u.SameBrowser(pageData.BrowserPage) && u.SamePage(pageData.Url, pageData.Title)).LastOrDefault<WebPageData>();
       if (webPageData1 == null && pageData.BrowserPage != null)
       {
-        webPageData1 = this.Pages.Where<WebPageData>((Func<WebPageData, bool>) (u => u.SameBrowser(pageData.BrowserPage))).FirstOrDefault<WebPageData>();
+        webPageData1 = this.Pages.Where<WebPageData>(u => u.SameBrowser(pageData.BrowserPage)).FirstOrDefault<WebPageData>();
         if (webPageData1 != null)
         {
           webPageData1.Url = pageData.Url;
@@ -631,7 +631,7 @@ namespace EllaFen
       MitarenLogger.LogCommand("BrowserPages.DeleteEntry(" + pageData.Title + ")");
       // The lookup matches on page identity only, ignoring the browser page, so the first matching
       // entry is removed even if it belongs to another tab.
-      WebPageData pageData1 = this.Pages.Where<WebPageData>((Func<WebPageData, bool>) (u => u.SamePage(pageData.Url, pageData.Title))).FirstOrDefault<WebPageData>();
+      WebPageData pageData1 = this.Pages.Where<WebPageData>(u => u.SamePage(pageData.Url, pageData.Title)).FirstOrDefault<WebPageData>();
       if (pageData1 != null)
       {
         this.RemovePage(pageData1);
