@@ -83,20 +83,20 @@ namespace EllaFen
     /// </summary>
     public TabSet GetOrCreateSearchTabSet(string query)
     {
-      TabSet orCreateSearchTabSet = this.TabSets.FirstOrDefault<TabSet>(t => t.ModeType == "search");
-      if (orCreateSearchTabSet != null)
+      TabSet tabSet = this.TabSets.FirstOrDefault<TabSet>(t => t.ModeType == "search");
+      if (tabSet != null)
       {
-        MitarenBrowserLog.LogEntry(string.Format("[GetOrCreateSearchTabSet] Appending to existing search tabset '{0}' ({1} existing tabs)", orCreateSearchTabSet.Name, orCreateSearchTabSet.RawPages.Count));
-        return orCreateSearchTabSet;
+        MitarenBrowserLog.LogEntry(string.Format("[GetOrCreateSearchTabSet] Appending to existing search tabset '{0}' ({1} existing tabs)", tabSet.Name, tabSet.RawPages.Count));
+        return tabSet;
       }
       ++this._searchCounter;
-      TabSet orCreateSearchTabSet1 = new TabSet(string.Format("search-{0}", this._searchCounter), "Search: " + query, Colors.LimeGreen, false, "search");
-      orCreateSearchTabSet1.SearchQuery = query;
-      this.TabSets.Add(orCreateSearchTabSet1);
+      TabSet searchTabSet = new TabSet(string.Format("search-{0}", this._searchCounter), "Search: " + query, Colors.LimeGreen, false, "search");
+      searchTabSet.SearchQuery = query;
+      this.TabSets.Add(searchTabSet);
       this.OnPropertyChanged("TabSets");
       this.OnPropertyChanged("HasBothModes");
       this.SaveTabSets();
-      return orCreateSearchTabSet1;
+      return searchTabSet;
     }
 
     public TabSet CreateSocialTabSet(string displayName)
@@ -462,12 +462,12 @@ namespace EllaFen
       string path = Path.Combine(dir, "Browser");
       if (!Directory.Exists(path))
         Directory.CreateDirectory(path);
-      string combine = Path.Combine(path, "Pages");
-      if (!Directory.Exists(combine))
-        Directory.CreateDirectory(combine);
+      string pagesDir = Path.Combine(path, "Pages");
+      if (!Directory.Exists(pagesDir))
+        Directory.CreateDirectory(pagesDir);
       // PagesPath is static, so constructing another instance with a different directory redirects
       // the file paths of every instance.
-      BrowserPages.PagesPath = combine;
+      BrowserPages.PagesPath = pagesDir;
     }
 
     public bool IsLastPageSelected
@@ -537,42 +537,42 @@ namespace EllaFen
         return null;
       if (browserPage != null && browserPage.IsDisposed)
         return null;
-      WebPageData webPageData1 = new WebPageData(url);
-      webPageData1.Title = title;
+      WebPageData entry = new WebPageData(url);
+      entry.Title = title;
       // First match requires the same browser page and the same page identity; failing that, the
       // same browser page alone is taken as an in-tab navigation and the existing entry is
       // rewritten in place, so one browser page keeps one entry.
-      WebPageData webPageData2 = this.Pages.Where<WebPageData>(u => u.SameBrowser(browserPage) && u.SamePage(url, title)).FirstOrDefault<WebPageData>();
-      string str = "PRIMARY";
-      if (webPageData2 == null && browserPage != null)
+      WebPageData existing = this.Pages.Where<WebPageData>(u => u.SameBrowser(browserPage) && u.SamePage(url, title)).FirstOrDefault<WebPageData>();
+      string matchPath = "PRIMARY";
+      if (existing == null && browserPage != null)
       {
-        webPageData2 = this.Pages.Where<WebPageData>(u => u.SameBrowser(browserPage)).FirstOrDefault<WebPageData>();
-        if (webPageData2 != null)
+        existing = this.Pages.Where<WebPageData>(u => u.SameBrowser(browserPage)).FirstOrDefault<WebPageData>();
+        if (existing != null)
         {
-          str = "SECONDARY (in-tab nav)";
-          MitarenBrowserLog.LogEntry("[TabLife] AddOrUpdateEntry SECONDARY — updating existing entry [oldUrl=\"" + webPageData2.Url + "\", oldTitle=\"" + webPageData2.Title + "\"] → [newUrl=\"" + url + "\", newTitle=\"" + title + "\"]");
-          webPageData2.Url = url;
-          webPageData2.Title = title;
+          matchPath = "SECONDARY (in-tab nav)";
+          MitarenBrowserLog.LogEntry("[TabLife] AddOrUpdateEntry SECONDARY — updating existing entry [oldUrl=\"" + existing.Url + "\", oldTitle=\"" + existing.Title + "\"] → [newUrl=\"" + url + "\", newTitle=\"" + title + "\"]");
+          existing.Url = url;
+          existing.Title = title;
         }
       }
-      if (webPageData2 == null)
+      if (existing == null)
       {
-        str = "NEW INSERT";
+        matchPath = "NEW INSERT";
         // New entries go to the front of the browse set, so the newest page is first in raw order
         // until sorting applies DisplayOrder.
-        this.Pages.Insert(0, webPageData1);
+        this.Pages.Insert(0, entry);
       }
       else
-        webPageData1 = webPageData2;
-      MitarenBrowserLog.LogEntry(string.Format("[TabLife] AddOrUpdateEntry — path={0}, result=[url=\"{1}\", title=\"{2}\", hash={3}], totalPages={4}", str, webPageData1.Url, webPageData1.Title, webPageData1.GetHashCode(), this.Pages.Count));
-      webPageData1.BrowserPage = browserPage;
-      webPageData1.NewVisit();
-      webPageData1.LastActive = DateTime.Now;
+        entry = existing;
+      MitarenBrowserLog.LogEntry(string.Format("[TabLife] AddOrUpdateEntry — path={0}, result=[url=\"{1}\", title=\"{2}\", hash={3}], totalPages={4}", matchPath, entry.Url, entry.Title, entry.GetHashCode(), this.Pages.Count));
+      entry.BrowserPage = browserPage;
+      entry.NewVisit();
+      entry.LastActive = DateTime.Now;
       // The collections are refreshed only when a page was inserted; an update to an existing
       // entry relies on that entry's own change notifications.
-      if (webPageData2 == null)
+      if (existing == null)
         this.RefreshCachedCollections();
-      return webPageData1;
+      return entry;
     }
 
     public WebPageData AddOrUpdateEntry(WebPageData pageData, bool updateVisits)
@@ -594,24 +594,24 @@ namespace EllaFen
         return null;
       // Unlike the url overload, the primary lookup takes the last match rather than the first, so
       // with duplicates the oldest inserted entry is reused.
-      WebPageData webPageData1 = this.Pages.Where<WebPageData>(u => u.SameBrowser(pageData.BrowserPage) && u.SamePage(pageData.Url, pageData.Title)).LastOrDefault<WebPageData>();
-      if (webPageData1 == null && pageData.BrowserPage != null)
+      WebPageData existing = this.Pages.Where<WebPageData>(u => u.SameBrowser(pageData.BrowserPage) && u.SamePage(pageData.Url, pageData.Title)).LastOrDefault<WebPageData>();
+      if (existing == null && pageData.BrowserPage != null)
       {
-        webPageData1 = this.Pages.Where<WebPageData>(u => u.SameBrowser(pageData.BrowserPage)).FirstOrDefault<WebPageData>();
-        if (webPageData1 != null)
+        existing = this.Pages.Where<WebPageData>(u => u.SameBrowser(pageData.BrowserPage)).FirstOrDefault<WebPageData>();
+        if (existing != null)
         {
-          webPageData1.Url = pageData.Url;
-          webPageData1.Title = pageData.Title;
+          existing.Url = pageData.Url;
+          existing.Title = pageData.Title;
         }
       }
       WebPageData webPageData;
-      if (webPageData1 == null)
+      if (existing == null)
       {
         webPageData = new WebPageData(pageData.Url);
         this.Pages.Insert(0, webPageData);
       }
       else
-        webPageData = webPageData1;
+        webPageData = existing;
       // Title and metadata are copied even onto a reused entry, so an existing entry takes on the
       // caller's values, including null ones.
       webPageData.Title = pageData.Title;
@@ -621,7 +621,7 @@ namespace EllaFen
       webPageData.BrowserPage = pageData.BrowserPage;
       webPageData.LastActive = DateTime.Now;
       webPageData.IsSelected = pageData.IsSelected;
-      if (webPageData1 == null)
+      if (existing == null)
         this.RefreshCachedCollections();
       return webPageData;
     }
@@ -631,10 +631,10 @@ namespace EllaFen
       MitarenLogger.LogCommand("BrowserPages.DeleteEntry(" + pageData.Title + ")");
       // The lookup matches on page identity only, ignoring the browser page, so the first matching
       // entry is removed even if it belongs to another tab.
-      WebPageData pageData1 = this.Pages.Where<WebPageData>(u => u.SamePage(pageData.Url, pageData.Title)).FirstOrDefault<WebPageData>();
-      if (pageData1 != null)
+      WebPageData existing = this.Pages.Where<WebPageData>(u => u.SamePage(pageData.Url, pageData.Title)).FirstOrDefault<WebPageData>();
+      if (existing != null)
       {
-        this.RemovePage(pageData1);
+        this.RemovePage(existing);
       }
       else
       {
