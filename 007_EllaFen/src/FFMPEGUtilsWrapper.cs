@@ -248,10 +248,10 @@ namespace EllaFen
                 set
                 {
                     m_strOutput = value;
-                    string SCV_REPLACE = "xyz123";
-                    m_strOutput = m_strOutput.Replace( "\r\n", SCV_REPLACE );
-                    m_strOutput = m_strOutput.Replace( "\r", SCV_REPLACE );
-                    m_strOutput = m_strOutput.Replace( SCV_REPLACE, "\r\n" );
+                    string strNewLineHolder = "xyz123";
+                    m_strOutput = m_strOutput.Replace( "\r\n", strNewLineHolder );
+                    m_strOutput = m_strOutput.Replace( "\r", strNewLineHolder );
+                    m_strOutput = m_strOutput.Replace( strNewLineHolder, "\r\n" );
                 }
             }
 

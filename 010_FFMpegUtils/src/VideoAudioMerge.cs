@@ -255,10 +255,10 @@ namespace FFMpegUtils
                 // Bare "\r" progress updates become "\r\n", and existing "\r\n" pairs survive
                 // because they are swapped out first, so each progress update gets its own line in
                 // the log.
-                string xyz = "xyz123";
-                m_strOutput = m_strOutput.Replace("\r\n", xyz);
-                m_strOutput = m_strOutput.Replace("\r", xyz);
-                m_strOutput = m_strOutput.Replace(xyz, "\r\n");
+                string strNewLineHolder = "xyz123";
+                m_strOutput = m_strOutput.Replace("\r\n", strNewLineHolder);
+                m_strOutput = m_strOutput.Replace("\r", strNewLineHolder);
+                m_strOutput = m_strOutput.Replace(strNewLineHolder, "\r\n");
             }
         }
 
