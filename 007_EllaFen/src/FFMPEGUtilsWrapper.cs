@@ -95,8 +95,7 @@ namespace EllaFen
         {
             VideoConverter converter = new VideoConverter( file, null, null );
             converter.FFMpegEXEPath = FFMpegPath;
-            VideoConverter.VideoInfo file_info = converter.GetInputFileInfo();
-            return file_info;
+            return converter.GetInputFileInfo();
         }
 
         /// <summary>
@@ -165,11 +164,10 @@ namespace EllaFen
                 // -loop 1 repeats the photo and -shortest stops at the end of the audio. The crop
                 // trims width and height down to even numbers, e.g. 1001x751 becomes 1000x750, as
                 // yuv420p needs even dimensions.
-                string prmts = $@"-y -loop 1 -i ""{PhotoInputFile}"" -i ""{AudioInputFile}"" " +
+                return $@"-y -loop 1 -i ""{PhotoInputFile}"" -i ""{AudioInputFile}"" " +
                                $@"-c:v libx264 -tune stillimage -c:a aac -b:a 192k " +
                                $@"-pix_fmt yuv420p -shortest " +
                                $@"-vf ""crop=trunc(iw/2)*2:trunc(ih/2)*2"" ""{OutputFile}""";
-                return prmts;
             }
 
             /// <summary>

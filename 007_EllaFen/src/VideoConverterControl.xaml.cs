@@ -261,8 +261,7 @@ namespace EllaFen
 
         static public string GetConversionFileName(String strSourceFile)
         {
-            string strDestFile = strSourceFile + "_converted.mp4";
-            return strDestFile;
+            return strSourceFile + "_converted.mp4";
         }
 
         private void Convert_Click(object sender, RoutedEventArgs e)
@@ -286,9 +285,7 @@ namespace EllaFen
             openFileDialog.InitialDirectory = @"C:\Photos from 2010\Great Video\";
             if (openFileDialog.ShowDialog() == true)
             {
-                string strFileName = openFileDialog.FileName;
-
-                return strFileName;
+                return openFileDialog.FileName;
             }
             return "";
         }

@@ -455,8 +455,7 @@ namespace EllaFen
         private string FormatSecondsAsTimeStamp(double d)
         {
             TimeSpan t = TimeSpan.FromSeconds(d);
-            string timeStr = string.Format("{0:00}:{1:00}.{2:00}", t.Minutes, t.Seconds, t.Milliseconds/10);
-            return timeStr;
+            return string.Format("{0:00}:{1:00}.{2:00}", t.Minutes, t.Seconds, t.Milliseconds/10);
         }
 
         /// <summary>

@@ -175,8 +175,7 @@ namespace EllaFen
                 {
                     Directory.CreateDirectory(directory);
                 }
-                string fileName = Path.Combine(directory, "thumbnail.jpg");
-                return fileName; ;
+                return Path.Combine(directory, "thumbnail.jpg");
             }
         }
 
