@@ -129,8 +129,7 @@ namespace FFMpegUtils
 
         private string GetFFMpegFileInfoArguments()
         {
-            string strResult = "-i \"" + InputFile + "\"";
-            return strResult;
+            return "-i \"" + InputFile + "\"";
         }
 
         private string GetFFMpegConversionArguments()
@@ -242,8 +241,7 @@ namespace FFMpegUtils
                 }
             }
 
-            VideoInfo result = GetVideoInfo(Output);
-            return result;
+            return GetVideoInfo(Output);
         }
 
         private VideoInfo GetVideoInfo(string strInput)
