@@ -543,7 +543,7 @@ namespace EllaFen
             Play();
             // The element's volume is copied from the package toolbar slider on every play so the
             // two stay aligned.
-            mediaPlayerMain.Volume = (double)packageToolBar.sliderVolume.Value; //keep the volumes in sync
+            mediaPlayerMain.Volume = packageToolBar.sliderVolume.Value; //keep the volumes in sync
         }
 
         private void ucMediaPlayer_Loaded(object sender, RoutedEventArgs e)
@@ -558,7 +558,7 @@ namespace EllaFen
 
         private void ChangeMediaVolume(object sender, RoutedPropertyChangedEventArgs<double> args)
         {
-            mediaPlayerMain.Volume = (double)packageToolBar.sliderVolume.Value;
+            mediaPlayerMain.Volume = packageToolBar.sliderVolume.Value;
         }
 
         private void btnMediaPlayerMain_Click(object sender, RoutedEventArgs e)

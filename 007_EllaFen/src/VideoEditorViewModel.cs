@@ -92,7 +92,7 @@ namespace EllaFen
             }
             set
             {
-                SelectedThumbnail = (string)value;
+                SelectedThumbnail = value;
             }
 
         }
