@@ -324,7 +324,7 @@ namespace EllaFen
                     new BackEase { EasingMode = EasingMode.EaseOut, Amplitude = 0.3 });
                 AnimateOpacity(IconGrid, HoverIconOpacity, 200);
 
-                AnimateOpacity(GlowRing, 0.85, 350);
+                AnimateOpacity(GlowRing, GlowHigh, 350);
                 StartSelectedPulse();
             }
             else
@@ -375,8 +375,8 @@ namespace EllaFen
 
             // The glow ring breathes between 0.85 and 0.35 once per second, in step with shimmer
             // A.
-            double glowFrom = _pulsePhase ? 0.85 : GlowLow;
-            double glowTo = _pulsePhase ? GlowLow : 0.85;
+            double glowFrom = _pulsePhase ? GlowHigh : GlowLow;
+            double glowTo = _pulsePhase ? GlowLow : GlowHigh;
             AnimateOpacity(GlowRing, glowFrom, glowTo, SelectedPulseMs);
 
             _pulseTimer?.Stop();
