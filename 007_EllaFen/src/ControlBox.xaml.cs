@@ -1849,7 +1849,7 @@ namespace EllaFen
             // Check if click is outside the popup
             if (ScreenMapPopup.IsOpen)
                 {
-                var popupContent = ScreenMapPopup.Child as UIElement;
+                var popupContent = ScreenMapPopup.Child;
                 if (popupContent != null)
                     {
                     Point clickPos = e.GetPosition(popupContent);

@@ -121,7 +121,7 @@ namespace EllaFen
                 this.VideoOptions.ViewModel = value;
                 // DataContext is set last so the bindings in the XAML refresh after every child
                 // already holds the new model.
-                this.DataContext = (object)viewModel;
+                this.DataContext = viewModel;
             }
         }
         private VideoEditorViewModel viewModel = null;

@@ -101,7 +101,7 @@ namespace EllaFen
                         // no more next/prev
                         NextPrevButtonsPanel.Visibility = Visibility.Collapsed;
 
-                        (YoutubeBufferingPanel as BufferingPanel).Visibility = Visibility.Collapsed;
+                        YoutubeBufferingPanel.Visibility = Visibility.Collapsed;
 
                         // Share and cache act the same here; the event still reaches subscribers
                         // after the break.
@@ -112,7 +112,7 @@ namespace EllaFen
                         // no more next/prev
                         NextPrevButtonsPanel.Visibility = Visibility.Collapsed;
 
-                        (YoutubeBufferingPanel as BufferingPanel).Visibility = Visibility.Collapsed;
+                        YoutubeBufferingPanel.Visibility = Visibility.Collapsed;
 
                         break;
                     }
