@@ -137,7 +137,7 @@ namespace RecorderLibrary
             }
 
             // The integer division gives 44 for 44100, so the x axis runs in roughly milliseconds.
-            SignalPlot p = plot.Plot.AddSignal(AudioValues, (double)(format.SampleRate / 1000), color: Color.Lime);
+            SignalPlot p = plot.Plot.AddSignal(AudioValues, format.SampleRate / 1000, color: Color.Lime);
             plot.Plot.YLabel("");
             plot.Plot.XLabel("");
             plot.Plot.Title("", bold: true);
@@ -248,7 +248,7 @@ namespace RecorderLibrary
                 return;
             }
             TimeSpan span = new TimeSpan(0, 0, Seconds);
-            if (span.TotalHours > (double)1)
+            if (span.TotalHours > 1)
             {
                 txtTimer.Text = string.Format("{0:D2}:{1:D2}:{2:D2}", span.Hours, span.Minutes, span.Seconds);
             }
