@@ -653,8 +653,8 @@ namespace RecorderLibrary
                     // trailing partial frame is never read past the end of BytesRecorded.
                     for (int i = 0; i + 3 < e.BytesRecorded; i += frameSize)
                     {
-                        float s1 = Math.Abs(BitConverter.ToSingle(e.Buffer, i));
-                        if (s1 > peak) peak = s1;
+                        float sample = Math.Abs(BitConverter.ToSingle(e.Buffer, i));
+                        if (sample > peak) peak = sample;
                     }
                     // Float samples can go beyond 1.0, so the peak is clamped to keep the event in
                     // its 0–1 range.
