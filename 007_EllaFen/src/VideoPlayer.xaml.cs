@@ -1095,23 +1095,23 @@ namespace EllaFen
         /// <summary>Clip: cut [In,Out] OUT of the middle, keeping before + after. Re-encodes; head and tail are spliced on one timeline.</summary>
         private static string BuildRemoveMiddleArgs(string inputPath, string outputPath, double inSec, double outSec, double totalSec)
         {
-            CultureInfo iv = CultureInfo.InvariantCulture;
+            CultureInfo invariant = CultureInfo.InvariantCulture;
             // An edge within 0.05 s of the start or end counts as no head or no tail. With only
             // one stretch left a plain seek or length limit is enough, and no concat is needed.
             bool head = inSec > 0.05, tail = outSec < totalSec - 0.05;
             if (!head && tail)
-                return "-y -ss " + outSec.ToString("0.###", iv) + " -i \"" + inputPath + "\" -c:v libx264 -preset veryfast -crf 20 -c:a aac -movflags +faststart \"" + outputPath + "\"";
+                return "-y -ss " + outSec.ToString("0.###", invariant) + " -i \"" + inputPath + "\" -c:v libx264 -preset veryfast -crf 20 -c:a aac -movflags +faststart \"" + outputPath + "\"";
             if (head && !tail)
-                return "-y -t " + inSec.ToString("0.###", iv) + " -i \"" + inputPath + "\" -c:v libx264 -preset veryfast -crf 20 -c:a aac -movflags +faststart \"" + outputPath + "\"";
+                return "-y -t " + inSec.ToString("0.###", invariant) + " -i \"" + inputPath + "\" -c:v libx264 -preset veryfast -crf 20 -c:a aac -movflags +faststart \"" + outputPath + "\"";
 
-            string iS = inSec.ToString("0.###", iv), oS = outSec.ToString("0.###", iv);
+            string inStr = inSec.ToString("0.###", invariant), outStr = outSec.ToString("0.###", invariant);
             // Both stretches are trimmed from the single input and their timestamps reset to zero,
             // so concat joins them back to back. Example: In 10, Out 25 gives 0–10 followed by
             // 25–end.
-            string fc = "[0:v]trim=start=0:end=" + iS + ",setpts=PTS-STARTPTS[v0];" +
-                        "[0:a]atrim=start=0:end=" + iS + ",asetpts=PTS-STARTPTS[a0];" +
-                        "[0:v]trim=start=" + oS + ",setpts=PTS-STARTPTS[v1];" +
-                        "[0:a]atrim=start=" + oS + ",asetpts=PTS-STARTPTS[a1];" +
+            string fc = "[0:v]trim=start=0:end=" + inStr + ",setpts=PTS-STARTPTS[v0];" +
+                        "[0:a]atrim=start=0:end=" + inStr + ",asetpts=PTS-STARTPTS[a0];" +
+                        "[0:v]trim=start=" + outStr + ",setpts=PTS-STARTPTS[v1];" +
+                        "[0:a]atrim=start=" + outStr + ",asetpts=PTS-STARTPTS[a1];" +
                         "[v0][a0][v1][a1]concat=n=2:v=1:a=1[outv][outa]";
             return "-y -i \"" + inputPath + "\" -filter_complex \"" + fc + "\" -map \"[outv]\" -map \"[outa]\" -c:v libx264 -preset veryfast -crf 20 -c:a aac -movflags +faststart \"" + outputPath + "\"";
         }
