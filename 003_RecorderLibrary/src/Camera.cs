@@ -212,41 +212,41 @@ namespace RecorderLibrary
 
                 var tempConverts = new List<Resolution>();
 
-                var v = new VideoInfoHeader();
-                var v2 = new VideoInfoHeader2();
+                var videoInfo = new VideoInfoHeader();
+                var videoInfo2 = new VideoInfoHeader2();
 
                 pin.EnumMediaTypes(out mediaTypeEnum);
 
                 var mediaTypes = new AMMediaType[1];
-                var f = IntPtr.Zero;
+                var fetched = IntPtr.Zero;
 
                 // Fetches one media type at a time; the loop ends when Next leaves the slot null.
-                mediaTypeEnum.Next(1, mediaTypes, f);
+                mediaTypeEnum.Next(1, mediaTypes, fetched);
 
                 while (mediaTypes[0] != null)
                 {
                     if (mediaTypes[0].formatType == FormatType.VideoInfo2)
                     {
-                        Marshal.PtrToStructure(mediaTypes[0].formatPtr, v2);
-                        v.BmiHeader = v2.BmiHeader;
+                        Marshal.PtrToStructure(mediaTypes[0].formatPtr, videoInfo2);
+                        videoInfo.BmiHeader = videoInfo2.BmiHeader;
                     }
                     else
                     {
-                        Marshal.PtrToStructure(mediaTypes[0].formatPtr, v);
+                        Marshal.PtrToStructure(mediaTypes[0].formatPtr, videoInfo);
                     }
 
                     // Entries with an empty bitmap header or zero bit count carry no usable size
                     // and are skipped.
-                    if (v.BmiHeader.Size != 0 && v.BmiHeader.BitCount != 0)
+                    if (videoInfo.BmiHeader.Size != 0 && videoInfo.BmiHeader.BitCount != 0)
                     {
-                        if (v.BmiHeader.BitCount > maxBit)
+                        if (videoInfo.BmiHeader.BitCount > maxBit)
                         {
                             tempConverts.Clear();
-                            maxBit = v.BmiHeader.BitCount;
+                            maxBit = videoInfo.BmiHeader.BitCount;
                         }
-                        tempConverts.Add(new Resolution { Width = v.BmiHeader.Width, Height = v.BmiHeader.Height});
+                        tempConverts.Add(new Resolution { Width = videoInfo.BmiHeader.Width, Height = videoInfo.BmiHeader.Height});
                     }
-                    mediaTypeEnum.Next(1, mediaTypes, f);
+                    mediaTypeEnum.Next(1, mediaTypes, fetched);
                 }
                 // Duplicate sizes are kept; Init only needs the closest match.
                 return tempConverts;
