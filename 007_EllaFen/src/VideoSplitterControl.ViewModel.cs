@@ -437,9 +437,9 @@ namespace EllaFen
             return true;
         }
 
-        private void Beep( int i1, int i2)
+        private void Beep( int frequency, int duration)
         {
-            Console.Beep(i1, i2);
+            Console.Beep(frequency, duration);
         }
 
         private string FormatCutText(double start, double length)
