@@ -59,12 +59,12 @@ namespace EllaFen
         public Page SetSharePage(Page packagePage)
         {
             PackagePage = packagePage;
-            Page _OverlayFramePage = new OverlayFramePage(PackagePage);
+            Page framePage = new OverlayFramePage(PackagePage);
             SharePanel.Visibility = Visibility.Visible;
             SharePanelFrame.NavigationUIVisibility = NavigationUIVisibility.Hidden;
 
-            SharePanelFrame.Navigate(_OverlayFramePage);
-            return _OverlayFramePage;
+            SharePanelFrame.Navigate(framePage);
+            return framePage;
         }
 
         /// <summary>
@@ -73,8 +73,8 @@ namespace EllaFen
         /// </summary>
         public void ClearSharePage()
         {
-            object _OverlayFramePage = new object();
-            SharePanelFrame.Navigate(_OverlayFramePage);
+            object blankContent = new object();
+            SharePanelFrame.Navigate(blankContent);
             SharePanel.Visibility = Visibility.Collapsed;
         }
 
@@ -85,7 +85,7 @@ namespace EllaFen
         public void OnOverlayEvent(string strEvent, object param = null)
         {
             // Built on every call, even for events that never show the info panel.
-            var ovv = new YoutubeVideoInfoPanel(this.DataContext);
+            var videoInfoPanel = new YoutubeVideoInfoPanel(this.DataContext);
 
             switch (strEvent.ToLower())
             {
@@ -121,17 +121,17 @@ namespace EllaFen
                         OptionsPanel.Visibility = Visibility.Visible;
                         OptionsPanelFrame.NavigationUIVisibility = NavigationUIVisibility.Hidden;
 
-                        OverlayFramePage _OverlayFramePage = new OverlayFramePage(ovv);
+                        OverlayFramePage framePage = new OverlayFramePage(videoInfoPanel);
 
-                        OptionsPanelFrame.Navigate(_OverlayFramePage);
+                        OptionsPanelFrame.Navigate(framePage);
                         break;
                     }
                 case ("info"):
                     {
                         InfoPanel.Visibility = Visibility.Visible;
                         InfoPanelFrame.NavigationUIVisibility = NavigationUIVisibility.Hidden;
-                        OverlayFramePage _OverlayFramePage2 = new OverlayFramePage(ovv);
-                        InfoPanelFrame.Navigate(_OverlayFramePage2);
+                        OverlayFramePage framePage = new OverlayFramePage(videoInfoPanel);
+                        InfoPanelFrame.Navigate(framePage);
                         break;
                     }
             }
