@@ -1064,10 +1064,10 @@ namespace EllaFen
                 HtmlDocument doc = new HtmlDocument();
                 doc.LoadHtml(Html);
 
-                HtmlNode _document = doc.DocumentNode;
+                HtmlNode documentNode = doc.DocumentNode;
 
-                HeadNode = _document.SelectSingleNode("//head");
-                BodyNode = _document.SelectSingleNode("//body");
+                HeadNode = documentNode.SelectSingleNode("//head");
+                BodyNode = documentNode.SelectSingleNode("//body");
 
                 // Subject is captured before ParseHeaders, because ParseHeaders resets Subject,
                 // ThumbnailUrl, Description, Ico and YouTubeID to null before it reads the new
@@ -1315,7 +1315,7 @@ namespace EllaFen
             this.Subject = null;
             this.Ico = null;
 
-            string _headers = "";
+            string headers = "";
 
             if (HeadNode != null)
             {
@@ -1340,17 +1340,17 @@ namespace EllaFen
                         string property = node.GetAttributeValue("property", "");
                         if (node.Name == "title")
                         {
-                            _headers += Environment.NewLine + node.OuterHtml;
+                            headers += Environment.NewLine + node.OuterHtml;
                             this.Subject = meta;
                         }
                         if (node.Name == "description")
                         {
-                            _headers += Environment.NewLine + node.OuterHtml;
+                            headers += Environment.NewLine + node.OuterHtml;
                             this.Description = meta;
                         }
                         if (node.Name == "meta")
                         {
-                            _headers += Environment.NewLine + node.OuterHtml;
+                            headers += Environment.NewLine + node.OuterHtml;
 
                             if (name == "description")
                             { this.Description = meta; }
@@ -1388,7 +1388,7 @@ namespace EllaFen
 
                 }
 
-                this.Headers = _headers;
+                this.Headers = headers;
             }
 
         }
