@@ -365,7 +365,7 @@ namespace Calrorio
                 // A copy marked "sending..." is written under each recipient's chat folder before
                 // the server call, so the message shows at once. It is replaced by the ID-named
                 // file once the send completes.
-                foreach (string CurrentUserID in (string[])(object)pushNotification.RecipientUserID)
+                foreach (string CurrentUserID in pushNotification.RecipientUserID)
                 {
                     String strFile = App.GetChatStoragePath(null, null) + @"\" + CurrentUserID;
                     App.CreateDirectoryIfItDoesntExist(strFile);
