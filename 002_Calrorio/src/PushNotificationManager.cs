@@ -365,9 +365,9 @@ namespace Calrorio
                 // A copy marked "sending..." is written under each recipient's chat folder before
                 // the server call, so the message shows at once. It is replaced by the ID-named
                 // file once the send completes.
-                foreach (string CurrentUserID in pushNotification.RecipientUserID)
+                foreach (string recipientUserID in pushNotification.RecipientUserID)
                 {
-                    String strFile = App.GetChatStoragePath(null, null) + @"\" + CurrentUserID;
+                    String strFile = App.GetChatStoragePath(null, null) + @"\" + recipientUserID;
                     App.CreateDirectoryIfItDoesntExist(strFile);
                     WritePushNotificationToFile(strFile + @"\" + pushNotification.ID + ".xml", pushNotification);
                 }
