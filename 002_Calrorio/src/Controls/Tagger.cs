@@ -688,10 +688,10 @@ namespace Calrorio.Controls
             }
         }
 
-        private void ShowEditor(bool v = true)
+        private void ShowEditor(bool show = true)
         {
             DoubleAnimation da;
-            if (v)
+            if (show)
             {
                 Editor.Visibility = System.Windows.Visibility.Visible;
                 // The same animation instance runs on both the editor and the text box, so they
