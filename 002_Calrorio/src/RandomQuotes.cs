@@ -39,13 +39,13 @@ namespace Calrorio
 
        public static string GetRandomQuote()
        {
-            int pos = quotes.Length;
-            // Next(n) returns 0 to n-1, so q is always a valid index. With 13 quotes that is 0 to
+            int quoteCount = quotes.Length;
+            // Next(n) returns 0 to n-1, so index is always in range. With 13 quotes that is 0 to
             // 12. The array must not be empty.
-            int q = rnd.Next(pos);
+            int index = rnd.Next(quoteCount);
             // For example, the third call made at 14:05:09 gives "3 <quote> 14:05:09". HH is the
             // 24-hour clock.
-            return ++QuoteCounter + " " + quotes[q] + " " + DateTime.Now.ToString("HH:mm:ss") ;
+            return ++QuoteCounter + " " + quotes[index] + " " + DateTime.Now.ToString("HH:mm:ss") ;
        }
 
     }
