@@ -890,8 +890,7 @@ namespace Calrorio
         private TabItem GetTabForChatRoom(Contact contact)
         {
             LobbyListItem item = new LobbyListItem(contact);
-            TabItem tabItem = GetTabForChatRoom(item);
-            return tabItem;
+            return GetTabForChatRoom(item);
         }
 
         /// <summary>

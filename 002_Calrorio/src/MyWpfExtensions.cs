@@ -12,8 +12,7 @@ namespace Calrorio
             // FromVisual returns null until the visual is connected to a window, so this must only
             // be called after the window is shown.
             var source = System.Windows.PresentationSource.FromVisual(visual) as System.Windows.Interop.HwndSource;
-            IWin32Window win = new OldWindow(source.Handle);
-            return win;
+            return new OldWindow(source.Handle);
         }
 
         /// <summary>

@@ -79,11 +79,9 @@ namespace Calrorio
         /// </summary>
         private XDocument LoadXDocumentFromXMLReader(XmlReader reader)
         {
-            XDocument xdoc;
             try
             {
-                xdoc = XDocument.Load(reader);
-                return xdoc;
+                return XDocument.Load(reader);
             }
             catch (Exception)
             {
@@ -95,8 +93,7 @@ namespace Calrorio
                     {
                         string strFile = new Uri(reader.BaseURI).LocalPath.ToString();
                         string strPackageContents = ReadFileIntoString(strFile).Trim();
-                        xdoc = XDocument.Parse(strPackageContents);
-                        return xdoc;
+                        return XDocument.Parse(strPackageContents);
                     }
                     return null;
                 }
