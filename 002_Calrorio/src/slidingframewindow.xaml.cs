@@ -524,19 +524,19 @@ namespace Calrorio
                 App.LogEvent($"[SFW] SlideDown: Reusing stored dims — L={m_left}, T={m_top}, W={m_width}, H={m_height}");
             }
 
-            var timeSpan1 = new Duration(new TimeSpan(0, 0, 0, 0, 1000));
-            var timeSpan22 = new Duration(new TimeSpan(0, 0, 0, 0, 300));
-            var timeSpan222 = new Duration(new TimeSpan(0, 0, 0, 0, 300));
+            var fadeInDuration = new Duration(new TimeSpan(0, 0, 0, 0, 1000));
+            var logoFadeDuration = new Duration(new TimeSpan(0, 0, 0, 0, 300));
+            var rollDownDuration = new Duration(new TimeSpan(0, 0, 0, 0, 300));
 
 
-            var oAnimation = new DoubleAnimation(0.5, 1.0, timeSpan1);
+            var oAnimation = new DoubleAnimation(0.5, 1.0, fadeInDuration);
             // With the default HoldEnd behaviour, the running animation overrides the local value.
             // Opacity is held at 1.0 only after the second is up; the local 1 shows only once the
             // animation is removed.
             this.BeginAnimation(Window.OpacityProperty, oAnimation);
             this.Opacity = 1;
 
-            var oAnimation2 = new DoubleAnimation(1.0, 0.5, timeSpan22);
+            var oAnimation2 = new DoubleAnimation(1.0, 0.5, logoFadeDuration);
             Logo.BeginAnimation(UIElement.OpacityProperty, oAnimation2);
             txtLoadingMessage.BeginAnimation(UIElement.OpacityProperty, oAnimation2);
 
@@ -546,7 +546,7 @@ namespace Calrorio
             // Height 700 animates PageFrame from 0 to 650. Both branches give the same value.
             double nHeight = (_windowManager != null) ? this.Height - 50 : this.Height - 50;
             App.LogEvent($"[SFW] SlideDown: Animation targetHeight={nHeight} (Window.Height={this.Height})");
-            var oAnimation3 = new DoubleAnimation(0, nHeight, timeSpan222);
+            var oAnimation3 = new DoubleAnimation(0, nHeight, rollDownDuration);
             oAnimation3.Completed += new EventHandler(DARollDown_Completed);
             PageFrame.BeginAnimation(FrameworkElement.HeightProperty, oAnimation3);
 
