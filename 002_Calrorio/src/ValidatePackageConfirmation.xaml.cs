@@ -160,7 +160,7 @@ namespace Calrorio
                 {
                     // The stored FileSize is used only when the file on disk gave no size. Zero or
                     // negative values show an empty string.
-                    adi.DisplaySize = item.FileSize > 0 ? SSFile.GetFileSizeString((double)item.FileSize) : "";
+                    adi.DisplaySize = item.FileSize > 0 ? SSFile.GetFileSizeString(item.FileSize) : "";
                 }
                 if (string.IsNullOrEmpty(adi.DisplayDate))
                 {
