@@ -366,13 +366,13 @@ namespace Calrorio.Controls
         {
             get
             {
-                int x = 0;
+                int count = 0;
                 // Counts the Selected flags only, independently of SelectedPhoto.
                 foreach (Photo photo in base.Items)
                 {
-                    if (photo.Selected) x++;
+                    if (photo.Selected) count++;
                 }
-                return x;
+                return count;
             }
         }
         /// <summary>
