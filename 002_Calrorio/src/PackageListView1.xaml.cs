@@ -46,7 +46,7 @@ namespace Calrorio
 
             DoubleAnimation myDoubleAnimationRotateTransformAngle = new DoubleAnimation(0, 15, FastDuration);
 
-            DoubleAnimation myDoubleAnimationRotateTransformCenterY = new DoubleAnimation(0, (double)500, FastDuration);
+            DoubleAnimation myDoubleAnimationRotateTransformCenterY = new DoubleAnimation(0, 500, FastDuration);
             DoubleAnimation myDoubleAnimationRotateTransformCenterX = new DoubleAnimation(0, 0, FastDuration);
             // The children go in rotate, skew, translate, scale order, and this order fixes the
             // composed result. Reordering changes where the panel moves while it animates.

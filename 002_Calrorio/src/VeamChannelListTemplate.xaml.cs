@@ -20,7 +20,7 @@ namespace Calrorio
         private void ShareToolbarOverlay_OverlayEvent(string strEvent)
         {
             if (OverlayEvent != null)
-                OverlayEvent(strEvent, ((VeamChannelListTemplate)this).DataContext, this);
+                OverlayEvent(strEvent, this.DataContext, this);
         }
         private void Button_Click(object sender, RoutedEventArgs e)
         {
