@@ -143,7 +143,7 @@ namespace Calrorio
                         {
                             try { process.Kill(); } catch { }
                             CleanupFile(outputFile);
-                            return (string)null;
+                            return null;
                         }
 
                         var read = reader.Read(buffer, 0, buffer.Length);
@@ -182,7 +182,7 @@ namespace Calrorio
                     if (cts.Token.IsCancellationRequested)
                     {
                         CleanupFile(outputFile);
-                        return (string)null;
+                        return null;
                     }
 
                     // An exit code of 0 alone is not enough; a missing or empty output file also
@@ -196,7 +196,7 @@ namespace Calrorio
                     {
                         progressCallback?.Invoke(0, "Conversion failed");
                         CleanupFile(outputFile);
-                        return (string)null;
+                        return null;
                     }
                 }
                 catch (OperationCanceledException)
@@ -206,13 +206,13 @@ namespace Calrorio
                         try { process.Kill(); } catch { }
                     }
                     CleanupFile(outputFile);
-                    return (string)null;
+                    return null;
                 }
                 catch (Exception ex)
                 {
                     progressCallback?.Invoke(0, "Error: " + ex.Message);
                     CleanupFile(outputFile);
-                    return (string)null;
+                    return null;
                 }
                 finally
                 {
