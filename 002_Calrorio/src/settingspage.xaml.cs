@@ -2839,18 +2839,18 @@ namespace Calrorio
             // used above.
             Brush txt = Application.Current.Resources["TextForeground"] as Brush;
             if (txt == null)
-                txt = _isDarkText ? (Brush)Brushes.Black : (Brush)Brushes.White;
+                txt = _isDarkText ? Brushes.Black : Brushes.White;
 
             if (App.MainAppWindow != null)
             {
                 // The window and the welcome page get their brushes assigned directly as well,
                 // because a locally set Background or Foreground does not follow resource changes.
-                App.MainAppWindow.Background = bg ?? (_isDarkMode ? (Brush)Brushes.Black : (Brush)Brushes.White);
+                App.MainAppWindow.Background = bg ?? (_isDarkMode ? Brushes.Black : Brushes.White);
                 App.MainAppWindow.Foreground = txt;
             }
             if (App.WelcomePage != null)
             {
-                App.WelcomePage.Background = bg ?? (_isDarkMode ? (Brush)Brushes.Black : (Brush)Brushes.White);
+                App.WelcomePage.Background = bg ?? (_isDarkMode ? Brushes.Black : Brushes.White);
                 App.WelcomePage.Foreground = txt;
             }
 
