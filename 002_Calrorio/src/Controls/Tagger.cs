@@ -320,26 +320,26 @@ namespace Calrorio.Controls
                         txtSpeechCommand.Text = "start";
                         // Alpha 188 matches the #BC alpha of the microphone background set in the
                         // XAML.
-                        MicrophoneBorder.Background = new SolidColorBrush(Color.FromArgb((byte)188, 0, 88, 0));
+                        MicrophoneBorder.Background = new SolidColorBrush(Color.FromArgb(188, 0, 88, 0));
                         break;
                     case Listener.Mode.Listening:
                         txtMode.Text = "listening...";
                         txtModeAnimation.Visibility = Visibility.Visible;
                         txtSpeechCommand.Text = "stop";
-                        MicrophoneBorder.Background = new SolidColorBrush(Color.FromArgb((byte)188, 134, 0, 0));
+                        MicrophoneBorder.Background = new SolidColorBrush(Color.FromArgb(188, 134, 0, 0));
                         txtPlaceholder.Text = string.Empty;
                         break;
                     case Listener.Mode.Connecting:
                         txtMode.Text = "connecting...";
                         txtModeAnimation.Visibility = Visibility.Visible;
                         txtSpeechCommand.Text = "cancel";
-                        MicrophoneBorder.Background = new SolidColorBrush(Color.FromArgb((byte)188, 134, 0, 188));
+                        MicrophoneBorder.Background = new SolidColorBrush(Color.FromArgb(188, 134, 0, 188));
                         break;
                     case Listener.Mode.Disconnecting:
                         txtMode.Text = "disconnecting...";
                         txtModeAnimation.Visibility = Visibility.Visible;
                         txtSpeechCommand.Text = "cancel";
-                        MicrophoneBorder.Background = new SolidColorBrush(Color.FromArgb((byte)188, 188, 0, 134));
+                        MicrophoneBorder.Background = new SolidColorBrush(Color.FromArgb(188, 188, 0, 134));
                         break;
                     default:
                         break;
