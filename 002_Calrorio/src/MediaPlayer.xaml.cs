@@ -126,7 +126,7 @@ namespace Calrorio
             {
                 sliderTime.Value = Position.TotalMilliseconds;
             }         
-            txtPosition.Text = (String)(FormatTimeSpan(Position) + " / " + FormatTimeSpan(MediaLength));
+            txtPosition.Text = FormatTimeSpan(Position) + " / " + FormatTimeSpan(MediaLength);
             Tick?.Invoke(CurrentState, Position, MediaLength);
         }
 
