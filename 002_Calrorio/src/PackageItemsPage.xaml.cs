@@ -197,7 +197,7 @@ namespace Calrorio
         private void EditPhoto(AttachmentListItem Item)
         {
             var editPage = new EditPhotoPage(Item.FilePath);
-            var frame = new FadingFrameWindow(editPage as Page);
+            var frame = new FadingFrameWindow(editPage);
             if (!String.IsNullOrEmpty(editPage.SavedFilePath))
             {
                 PackagePage.RemoveAttachment(Item);
@@ -810,7 +810,7 @@ namespace Calrorio
                 }
 
                 //generate thumbnail
-               return  ((ShellObject)ShellFile.FromFilePath(path)).Thumbnail.ExtraLargeBitmapSource;
+               return  ShellFile.FromFilePath(path).Thumbnail.ExtraLargeBitmapSource;
             }
             catch (Exception)
             {
