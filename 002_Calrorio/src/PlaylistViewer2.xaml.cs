@@ -30,9 +30,7 @@ namespace Calrorio
 		{
 
 			string strPackageID = packagelistitem.PackageID;
-			// The item must be a TelmeToPackage at run time, or this cast throws
-			// InvalidCastException before any UI is built.
-			string strOwnerID = ((TelmeTo.ServiceReference.TelmeToPackage)(packagelistitem)).OwnerID;
+			string strOwnerID = packagelistitem.OwnerID;
 
 			string DeployLink = "https://player.example/view";
 
