@@ -505,7 +505,7 @@ namespace Calrorio
                 };
 
                 // Send to each recipient except self
-                foreach (object recipientObj in (object[])pushNotification.RecipientUserID)
+                foreach (object recipientObj in pushNotification.RecipientUserID)
                 {
                     string recipientId = recipientObj?.ToString();
                     if (!string.IsNullOrEmpty(recipientId) && recipientId != App.CurrentUserID)
@@ -1287,17 +1287,13 @@ public static async Task<bool> InitFirebaseOnly()
 
             if (pushNotification.RecipientUserID != null)
             {
-                // The casts to object[] assume the recipient and installation arrays arrive as
-                // object arrays from the deserializer; the sender side builds them with
-                // strList.ToArray(), which a string[] also satisfies because array covariance lets
-                // a string[] be read as object[].
-                foreach (object RecipientUserID in (object[])pushNotification.RecipientUserID)
+                foreach (object RecipientUserID in pushNotification.RecipientUserID)
                 {
                     if ((string)RecipientUserID == App.CurrentUserID)
                     {
 
                         if (pushNotification.NotifiedInstallations != null)
-                            foreach (object installationID in (object[])pushNotification.NotifiedInstallations)
+                            foreach (object installationID in pushNotification.NotifiedInstallations)
                             {
 
                                 // Installations are matched as "<InstallationID>-<CurrentUserID>",
