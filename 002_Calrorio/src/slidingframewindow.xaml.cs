@@ -424,11 +424,11 @@ namespace Calrorio
             // area of its screen is used.
             if (mainWin.WindowState == WindowState.Maximized)
             {
-                var screen2 = WpfScreen.GetScreenFrom(mainWin);
-                left = screen2.WorkingArea.Left;
-                top = screen2.WorkingArea.Top;
-                width = screen2.WorkingArea.Width;
-                height = screen2.WorkingArea.Height;
+                var screen = WpfScreen.GetScreenFrom(mainWin);
+                left = screen.WorkingArea.Left;
+                top = screen.WorkingArea.Top;
+                width = screen.WorkingArea.Width;
+                height = screen.WorkingArea.Height;
             }
             App.LogEvent($"[SFW] Resize: Title='{this.TitleBarText}', L={left}, T={top}, W={width}, H={height}, MW.State={mainWin.WindowState}");
             this.txtDiag.Text = "left: " + left.ToString() + " top: " + top.ToString() + " width: " + width.ToString() + " height: " + height.ToString();
