@@ -91,7 +91,7 @@ namespace Calrorio
                     // to read from.
                     if (reader.ReadState == ReadState.Error)
                     {
-                        string strFile = new Uri(reader.BaseURI).LocalPath.ToString();
+                        string strFile = new Uri(reader.BaseURI).LocalPath;
                         string strPackageContents = ReadFileIntoString(strFile).Trim();
                         return XDocument.Parse(strPackageContents);
                     }

@@ -132,7 +132,7 @@ namespace Calrorio
                     {
                         System.Uri uri = new Uri(reader.BaseURI);
 
-                        string strFileName = uri.LocalPath.ToString();
+                        string strFileName = uri.LocalPath;
 
                         // Reads with encoding detection from the byte order mark.
                         string strFile = ReadFileIntoString(strFileName);
