@@ -1341,7 +1341,7 @@ namespace Calrorio
         public static bool ShowGamesPage()
         {
             var strURL = "http://html5games.com/";
-            MainAppWindow.RunOnlineViewer(strURL, true);
+            MainAppWindow.RunOnlineViewer(strURL, false);
             MainAppWindow.OnlineViewerWindow.TitleBarText = "game pages under contruction";
             MainAppWindow.OnlineViewerWindow.SetColors(Brushes.Tomato, Brushes.White);
             return true;

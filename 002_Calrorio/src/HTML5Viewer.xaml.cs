@@ -24,7 +24,7 @@ namespace Calrorio
         public void Navigate(string strURL, bool bAddCredentials = false)
         {
             if (bAddCredentials)
-				strURL = strURL + App.CurrentUserID + "&hp=" + App.SavedPassword;
+				strURL = strURL + System.Uri.EscapeDataString(App.CurrentUserID) + "&hp=" + System.Uri.EscapeDataString(App.SavedPassword);
             this.Browser.Navigate(strURL);
         }
         private void Browser_Navigated(object sender, NavigationEventArgs e)

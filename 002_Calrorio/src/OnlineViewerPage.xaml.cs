@@ -81,7 +81,7 @@ namespace Calrorio
         {
             if (bAddCredentials == true)
             {
-                strURL = strURL + App.CurrentUserID + "&hp=" + App.SavedPassword;
+                strURL = strURL + Uri.EscapeDataString(App.CurrentUserID) + "&hp=" + Uri.EscapeDataString(App.SavedPassword);
             }
 
             if (webBrowser.Url != null && webBrowser.Url.ToString() == strURL)
