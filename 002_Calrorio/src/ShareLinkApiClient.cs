@@ -77,7 +77,7 @@ namespace Calrorio
                 // BuildJson.
                 var json = "{\"ShareLinkID\":\"" + shareLinkId + "\",\"PostedAt\":\"" + DateTime.UtcNow.ToString("o") + "\"}";
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
-                var response = await _client.PostAsync(GetApiBase() + "marksharelinkosted", content);
+                var response = await _client.PostAsync(GetApiBase() + "marksharelinkposted", content);
                 return response.IsSuccessStatusCode;
             }
             catch (Exception ex)
