@@ -1594,7 +1594,7 @@ namespace Calrorio
 
         private void chkSendEmailNotifications_Checked(object sender, RoutedEventArgs e)
         {
-
+            App.SaveUserSetting("SendNotificationEmails", chkSendEmailNotifications.IsChecked ?? false);
         }
         private void txtName_LostFocus(object sender, RoutedEventArgs e)
         {
