@@ -508,8 +508,8 @@ namespace RecorderLibrary
                 {
                     // Gain is applied in place, so the WAV, the waveform and the aggregator all
                     // see the gained samples. For example, a sample of 10000 at gain 1.5 becomes
-                    // 15000.
-                    Array.Copy(BitConverter.GetBytes((short)(BitConverter.ToInt16(e.Buffer, index) * gain)), 0, e.Buffer, index, 2);
+                    // 15000, and 30000 at gain 1.5 is held at 32767.
+                    Array.Copy(BitConverter.GetBytes((short)Math.Max(short.MinValue, Math.Min(short.MaxValue, BitConverter.ToInt16(e.Buffer, index) * gain))), 0, e.Buffer, index, 2);
                 }
 
 
