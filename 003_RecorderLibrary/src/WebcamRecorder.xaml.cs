@@ -179,10 +179,10 @@ namespace RecorderLibrary
             }
             else
             {
-                // When no settings are produced (the named camera was not found), Init calls
-                // itself again with the same arguments; it keeps retrying until the device
-                // appears, with no delay or limit.
-                Init(videoDeviceName, FormattedVideoEncodingProperties, audioDeviceName);
+                // When no settings are produced (the named camera was not found), the error
+                // set by GetInitalizationSettings is shown and reported as a failure.
+                this.txtError.Text = Error;
+                this.StatusChanged("failure");
             }
 
         }
