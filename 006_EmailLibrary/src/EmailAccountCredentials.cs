@@ -4,6 +4,8 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.IO;
 using System.ComponentModel;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows;
 
 namespace EmailLibrary
@@ -40,17 +42,46 @@ namespace EmailLibrary
         [DataMember]
         public string UserName { get { return userName; } set { userName = value; OnPropertyChanged("UserName"); } }
 
-        [DataMember]
         public string Token { get { return token; } set { token = value; OnPropertyChanged("Token"); } }
 
         [DataMember]
         public string MicrosoftAccountEmail { get { return microsoftAccountEmail; } set { microsoftAccountEmail = value; OnPropertyChanged("MicrosoftAccountEmail"); } }
 
-        [DataMember]
         public string OutlookRefreshToken { get { return outlookRefreshToken; } set { outlookRefreshToken = value; OnPropertyChanged("OutlookRefreshToken"); } }
 
-        [DataMember]
         public string Password { get { return password; } set { password = value; OnPropertyChanged("Password"); } }
+
+        // The secrets are written encrypted with DPAPI for the current Windows user, under their
+        // former element names; a file written before holds them as plain text, which is read as is.
+        [DataMember(Name = "Token")]
+        private string ProtectedToken { get { return Protect(token); } set { token = Unprotect(value); } }
+
+        [DataMember(Name = "OutlookRefreshToken")]
+        private string ProtectedOutlookRefreshToken { get { return Protect(outlookRefreshToken); } set { outlookRefreshToken = Unprotect(value); } }
+
+        [DataMember(Name = "Password")]
+        private string ProtectedPassword { get { return Protect(password); } set { password = Unprotect(value); } }
+
+        private static string Protect(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+                return value;
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser));
+        }
+
+        private static string Unprotect(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+                return value;
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception ex) when (ex is FormatException || ex is CryptographicException)
+            {
+                return value;
+            }
+        }
 
         [DataMember]
         public string ServerDomain { get { return serverDomain; } set { serverDomain = value; OnPropertyChanged("ServerDomain"); } }
