@@ -664,7 +664,7 @@ namespace EmailLibrary
                     HomeTabs.SelectedItem = RecentTab;
                 }
 
-                OpenSelectedAccount();
+                OpenSelectedAccount(false, (sender as Selector)?.SelectedItem as AccountViewModel);
             }
             finally
             {
@@ -673,18 +673,18 @@ namespace EmailLibrary
         }
         private void AccountList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            OpenSelectedAccount();
+            OpenSelectedAccount(false, (sender as Selector)?.SelectedItem as AccountViewModel);
         }
-        private void OpenSelectedAccount(bool startSync = false)
+        private void OpenSelectedAccount(bool startSync = false, AccountViewModel selected = null)
         {
 
 
-            // Get the first account from the sorted accounts list
+            // Open the selected account, else the first account from the sorted accounts list
             List<AccountViewModel> sortedAccounts = EmailMasterPage.AccountsPage.SortedAccounts;
             if (sortedAccounts.Count == 0)
                 return;
 
-            AccountViewModel account = sortedAccounts[0];
+            AccountViewModel account = selected ?? sortedAccounts[0];
 
             // Open the account - this will set CurrentAccountPage correctly
             EmailMasterPage.MasterPage.OpenAccount(account);
@@ -778,7 +778,7 @@ namespace EmailLibrary
                 }
 
                 // Open the account in the AccountFrame
-                OpenSelectedAccount();
+                OpenSelectedAccount(false, (sender as Selector)?.SelectedItem as AccountViewModel);
             }
             finally
             {
@@ -802,7 +802,7 @@ namespace EmailLibrary
             }
 
             // Open the account and start syncing
-            OpenSelectedAccount(true);
+            OpenSelectedAccount(true, account);
         }
 
         private void ShowOptionsMenu_Click(object sender, RoutedEventArgs e)
@@ -817,7 +817,7 @@ namespace EmailLibrary
 
         private void AccountDropdown_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            OpenSelectedAccount();
+            OpenSelectedAccount(false, (sender as Selector)?.SelectedItem as AccountViewModel);
         }
 
         private void SearchMessages(string searchText)
