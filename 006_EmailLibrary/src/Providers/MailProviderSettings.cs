@@ -64,13 +64,12 @@ namespace EmailLibrary.Providers
             if (!File.Exists(filePath))
                 return new MailProviderSettings();
 
-            var serializer = new XmlSerializer(typeof(MailProviderSettings));
-            using (var reader = new StreamReader(filePath))
-            {
-                // XmlSerializer cannot handle Dictionary properties, so this path may throw when
-                // the serializer is built.
-                return (MailProviderSettings)serializer.Deserialize(reader) ?? new MailProviderSettings();
-            }
+            // XmlSerializer cannot handle the Dictionary properties, so the XML (one element per
+            // property, one per key) is read through the JSON form; empty elements keep the defaults.
+            var document = new XmlDocument();
+            document.Load(filePath);
+            var json = JsonConvert.SerializeXmlNode(document.DocumentElement, Newtonsoft.Json.Formatting.None, true);
+            return JsonConvert.DeserializeObject<MailProviderSettings>(json, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }) ?? new MailProviderSettings();
         }
 
         /// <summary>
@@ -137,11 +136,7 @@ namespace EmailLibrary.Providers
         /// </summary>
         public void SaveToXml(string filePath)
         {
-            var serializer = new XmlSerializer(typeof(MailProviderSettings));
-            using (var writer = new StreamWriter(filePath))
-            {
-                serializer.Serialize(writer, this);
-            }
+            JsonConvert.DeserializeXmlNode(JsonConvert.SerializeObject(this), "MailProviderSettings").Save(filePath);
         }
 
         /// <summary>
