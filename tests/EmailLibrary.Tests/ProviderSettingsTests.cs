@@ -27,5 +27,18 @@ namespace EmailLibrary.Tests
             }
             finally { File.Delete(file); }
         }
+
+        [Fact]
+        public void Initialize_KeepsTheFilesDefaultProvider()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".json");
+            try
+            {
+                File.WriteAllText(file, "{ \"DefaultProvider\": \"gmail\" }");
+                MailProviderService.Initialize(file);
+                Assert.Equal("gmail", MailProviderService.Settings.DefaultProvider);
+            }
+            finally { File.Delete(file); MailProviderService.Initialize((MailProviderSettings)null); }
+        }
     }
 }

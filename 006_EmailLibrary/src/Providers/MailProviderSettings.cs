@@ -77,7 +77,9 @@ namespace EmailLibrary.Providers
         /// </summary>
         public static MailProviderSettings LoadFromEnvironment()
         {
-            var settings = new MailProviderSettings();
+            // The default provider stays unset without MAIL_DEFAULT_PROVIDER, so that merging these
+            // settings does not replace the file's with "outlook".
+            var settings = new MailProviderSettings { DefaultProvider = null };
 
             var defaultProvider = Environment.GetEnvironmentVariable("MAIL_DEFAULT_PROVIDER");
             if (!string.IsNullOrEmpty(defaultProvider))
