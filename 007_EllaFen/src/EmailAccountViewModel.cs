@@ -30,13 +30,13 @@ namespace EllaFen
 			this.Password = password;
 			this.PopModel = new EmailPOP3Model(folderpath, username, password, serverdomain, port);
 			// Log lines from the POP3 model are relayed through this class's OnLogEvent. Subscribe
-			// there before calling DownloadNewMessages.
+			// there before calling DownloadNewMessages to see them.
 			PopModel.OnLogEvent += PopModel_OnLogEvent;
 		}
 
 		private void PopModel_OnLogEvent(string strEvent)
 		{
-			OnLogEvent(strEvent);
+			OnLogEvent?.Invoke(strEvent);
 		}
 
 		public delegate void LogEvent(string strEvent);
