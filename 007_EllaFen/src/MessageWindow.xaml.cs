@@ -32,8 +32,8 @@ namespace EllaFen
 
         /// <summary>
         /// Sizes and positions the dialog to cover its owner window exactly. The brief Topmost
-        /// toggle brings the owner to the front. The code after the null check still reads w, so an
-        /// element with no window throws here.
+        /// toggle brings the owner to the front. An element with no window leaves the dialog at its
+        /// own size and place.
         /// </summary>
         private void Setup( FrameworkElement e )
         {
@@ -44,15 +44,15 @@ namespace EllaFen
                 w.Activate();
                 w.Topmost = true;
                 w.Topmost = false;
-            }
 
-            WindowState = w.WindowState;
-            Width = w.Width;
-            Height = w.Height;
-            // With size equal to the owner's, these offsets are zero and the dialog sits at the
-            // owner's top-left.
-            Top = w.Top + ( w.Height - this.Height ) / 2;
-            Left = w.Left + ( w.Width - this.Width ) / 2;
+                WindowState = w.WindowState;
+                Width = w.Width;
+                Height = w.Height;
+                // With size equal to the owner's, these offsets are zero and the dialog sits at the
+                // owner's top-left.
+                Top = w.Top + ( w.Height - this.Height ) / 2;
+                Left = w.Left + ( w.Width - this.Width ) / 2;
+            }
             MessageBoxPanel.Visibility = Visibility.Visible;
 
             this.Topmost = true;
