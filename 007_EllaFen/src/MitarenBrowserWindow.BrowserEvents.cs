@@ -538,13 +538,13 @@ namespace EllaFen
                         BeginTime = TimeSpan.FromSeconds(3)
                     };
 
-                    CredentialNotification.BeginAnimation(System.Windows.UIElement.OpacityProperty, fadeIn);
-                    // The handler is attached after BeginAnimation. This still works because
-                    // Completed fires only after the 300 ms animation ends, on this same thread.
+                    // The handler is attached before BeginAnimation, whose clock takes a frozen
+                    // copy of fadeIn with the handlers it has at that moment.
                     fadeIn.Completed += (s, e) =>
                     {
                         CredentialNotification.BeginAnimation(System.Windows.UIElement.OpacityProperty, fadeOut);
                     };
+                    CredentialNotification.BeginAnimation(System.Windows.UIElement.OpacityProperty, fadeIn);
                 });
             }
             catch (Exception ex)
