@@ -89,7 +89,7 @@ namespace EllaFen
                 typeof(CustomCommands),
                 new InputGestureCollection()
                 {
-                    new KeyGesture(Key.F9, ModifierKeys.Alt)
+                    new KeyGesture(Key.F10, ModifierKeys.Alt)
                 }
           );
         public static readonly RoutedUICommand Info = new RoutedUICommand
@@ -99,7 +99,7 @@ namespace EllaFen
                 typeof(CustomCommands),
                 new InputGestureCollection()
                 {
-                    new KeyGesture(Key.F9, ModifierKeys.Alt)
+                    new KeyGesture(Key.F11, ModifierKeys.Alt)
                 }
           );
         public static readonly RoutedUICommand Delete = new RoutedUICommand
@@ -109,7 +109,7 @@ namespace EllaFen
                 typeof(CustomCommands),
                 new InputGestureCollection()
                 {
-                    new KeyGesture(Key.F9, ModifierKeys.Alt)
+                    new KeyGesture(Key.F12, ModifierKeys.Alt)
                 }
            );
     }
