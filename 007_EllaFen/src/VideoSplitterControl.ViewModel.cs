@@ -242,10 +242,9 @@ namespace EllaFen
                 // fixed.
                 if (!this._Splitting)
                 {
-                    // SetMode runs before the new value is stored, so the layout it builds uses
-                    // the position held before this call.
-                    this.SetMode(CurrentSplitterOption);
+                    // The new value is stored before SetMode, so the layout it builds uses it.
                     this._PlayerPosition = value;
+                    this.SetMode(CurrentSplitterOption);
                 }
             }
         }
