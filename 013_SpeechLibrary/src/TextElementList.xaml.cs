@@ -103,17 +103,14 @@ namespace SpeechLibrary
 
             EllaFen.MitarenLogger.LogEvent($"UpButton_Click: Fragment = '{fragment.Text}'");
 
-            // Resolve paragraph and index synchronously in the current stack frame.
+            // Resolve the paragraph synchronously in the current stack frame; the index is looked up
+            // inside the callback, so it reflects the list as it is when the move runs.
             var paragraph = this.DataContext as Paragraph;
             if (paragraph == null)
             {
                 EllaFen.MitarenLogger.LogEvent("UpButton_Click: Paragraph is null");
                 return;
             }
-
-            // IndexOf returns -1 when the fragment is not present.
-            int index = paragraph.TextFragments.IndexOf(fragment);
-            EllaFen.MitarenLogger.LogEvent($"UpButton_Click: Found at index {index}, total count = {paragraph.TextFragments.Count}");
 
             // Background priority lets the current click routing finish before the collection is
             // reordered under the clicked item.
@@ -123,6 +120,9 @@ namespace SpeechLibrary
                 {
                     EllaFen.MitarenLogger.LogEvent("UpButton_Click: BeginInvoke callback started");
                     isMoving = true;
+                    // IndexOf returns -1 when the fragment is not present.
+                    int index = paragraph.TextFragments.IndexOf(fragment);
+                    EllaFen.MitarenLogger.LogEvent($"UpButton_Click: Found at index {index}, total count = {paragraph.TextFragments.Count}");
                     EllaFen.MitarenLogger.LogEvent($"UpButton_Click: Calling MoveTextElement({index}, {index - 1})");
                     // No range check here, unlike DownButton_Click; index 0 asks for a move to -1,
                     // and any exception is caught and logged below.
