@@ -788,9 +788,17 @@ namespace Calrorio
             {
                 fileNameShort = fileDetails.Substring(0, 24) + "..." + fileDetails.Substring ( fileDetails.Length - 6, 6);
             }
-            // The folder is keyed by the shortened name, so two files with the same short name
-            // share one package folder and overwrite each other's copy.
+            // The folder is keyed by the shortened name. A folder that already holds another
+            // attachment's copy is not reused: the copy takes the next free numbered name, e.g.
+            // "clip_2", so it also keeps its own name when the package folder is built.
+            string numberedName = fileNameShort;
             string dirName = App.GetPackageTempPath(PackageId, fileNameShort);
+            for (int n = 2; !strAttachmentFile.Contains(dirName) && Directory.GetFiles(dirName).Length > 0; n++)
+            {
+                numberedName = fileNameShort + "_" + n;
+                dirName = App.GetPackageTempPath(PackageId, numberedName);
+            }
+            fileNameShort = numberedName;
             if (!Directory.Exists(dirName))
             {
                 Directory.CreateDirectory(dirName);
