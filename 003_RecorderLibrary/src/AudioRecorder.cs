@@ -592,12 +592,15 @@ namespace RecorderLibrary
         {
             // The whole WAV is held in memory and encoded at 128 kbit/s. The input must be a
             // complete RIFF WAV.
+            // The bytes are taken after the writer is disposed, which writes the final frames.
             using (var retMs = new MemoryStream())
-            using (var ms = new MemoryStream(wavFile))
-            using (var rdr = new WaveFileReader(ms))
-            using (var wtr = new LameMP3FileWriter(retMs, rdr.WaveFormat, 128))
             {
-                rdr.CopyTo(wtr);
+                using (var ms = new MemoryStream(wavFile))
+                using (var rdr = new WaveFileReader(ms))
+                using (var wtr = new LameMP3FileWriter(retMs, rdr.WaveFormat, 128))
+                {
+                    rdr.CopyTo(wtr);
+                }
                 return retMs.ToArray();
             }
         }
