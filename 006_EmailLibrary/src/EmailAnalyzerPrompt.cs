@@ -115,8 +115,7 @@ namespace EmailLibrary
         }
 
         /// <summary>
-        /// Missing paths throw, but a load or parse failure returns the exception text in place of
-        /// a prompt, so callers cannot tell the two apart by type.
+        /// Missing paths throw, and so does a file that fails to load or parse or has no body.
         /// </summary>
         public static async Task<string> GetPromptFromFile(string emailFilePath)
         {
@@ -143,9 +142,9 @@ namespace EmailLibrary
                 // The body is already separated from the headers, so it is not split again.
                 return _promptTemplate.Replace("{email_with_headers}", StripHtmlAndCss(content));
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                return exception.ToString() ;
+                throw;
             }
         }
 

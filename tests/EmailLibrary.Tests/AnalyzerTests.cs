@@ -32,6 +32,18 @@ namespace EmailLibrary.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task PromptFromFile_WithoutABody_Throws()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            try
+            {
+                System.IO.File.WriteAllText(file, "From: Ann <ann@example.com>\r\nSubject: Lunch\r\n\r\n");
+                await Assert.ThrowsAsync<ArgumentNullException>(() => EmailAnalyzerPrompt.GetPromptFromFile(file));
+            }
+            finally { System.IO.File.Delete(file); }
+        }
+
+        [Fact]
         public void Verdict_InThePromptsShape_IsRead()
         {
             var verdict = EmailAnalysisModel.FromJson(@"{
