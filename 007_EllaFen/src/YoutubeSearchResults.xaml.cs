@@ -175,10 +175,9 @@ namespace EllaFen
 			( SearchingOverlay.GetElementByUid("txtSearchingFor") as TextBlock ).Visibility = Visibility.Collapsed;
 			ShowSearchPanel();
 
-			// ListData is static and shared by all instances. Region and category searches keep
-			// existing entries, so new results are appended to them.
-			if( ListData == null )
-				ListData = new ObservableCollection<YoutubeSearchV3.resultEntry>();
+			// ListData is static and shared by all instances. A new search starts from an empty
+			// list; the window pages on through GetMore when the terms repeat.
+			ListData = new ObservableCollection<YoutubeSearchV3.resultEntry>();
 
             ResultsListBox.DataContext = null;
             DataContext = null;
@@ -198,8 +197,7 @@ namespace EllaFen
 			( SearchingOverlay.GetElementByUid("txtSearchingFor") as TextBlock ).Visibility = Visibility.Collapsed;
 			ShowSearchPanel();
 
-			if( ListData == null )
-				ListData = new ObservableCollection<YoutubeSearchV3.resultEntry>();
+			ListData = new ObservableCollection<YoutubeSearchV3.resultEntry>();
 
 			ResultsListBox.DataContext = null;
 			DataContext = null;
