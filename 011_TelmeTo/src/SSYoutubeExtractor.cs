@@ -338,13 +338,16 @@ namespace TelmeTo
         }
 
         /// <summary>
-        /// Any non-empty Error reports Error. Otherwise the status is always Downloading, even
-        /// after completion.
+        /// Any non-empty Error reports Error. A finished download (Progress 100, as set at the end
+        /// or from the completion flag) reports Ready; otherwise the status is Downloading.
         /// </summary>
         public override DownloadStatusCode DownloadStatus {
             get {
                 if (!string.IsNullOrEmpty(Error)) {
                     return DownloadStatusCode.Error;
+                }
+                if (Progress >= 100) {
+                    return DownloadStatusCode.Ready;
                 }
                 else return DownloadStatusCode.Downloading;
             }

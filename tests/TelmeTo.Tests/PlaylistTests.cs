@@ -124,6 +124,15 @@ namespace TelmeTo.Tests
         }
 
         [Fact]
+        public void FinishedYouTubeDownloadIsReady()
+        {
+            var video = new SSYoutubeExtractor("https://www.youtube.com/watch?v=abc", null);
+            Assert.Equal(SSFile.DownloadStatusCode.Downloading, video.DownloadStatus);
+            video.Progress = 100;
+            Assert.Equal(SSFile.DownloadStatusCode.Ready, video.DownloadStatus);
+        }
+
+        [Fact]
         public void ReaderRejectsFileWithoutPlayListItemsRoot()
         {
             using (var dir = new TempDir())
